@@ -1,0 +1,8 @@
+namespace Sysatro.Dorvoza.NumLib.Fitting {
+   /// <summary>
+   ///     The Fitting namespace holds classes and methods to perform
+   ///     regression
+   /// </summary>
+
+   internal class NamespaceDoc {}
+}

@@ -1,0 +1,8 @@
+namespace Sysatro.Dorvoza.NumLib.Matrix {
+   /// <summary>
+   ///     The Matrix namespace holds classes and methods to perform matrix algebra
+   /// </summary>
+
+   internal class NamespaceDoc {}
+   
+}

@@ -1,0 +1,7 @@
+namespace Sysatro.Dorvoza.NumLib.SpecFunc {
+   /// <summary>
+   ///   The SpecFunc namespace holds classes and methods to calculation special functions
+   /// </summary>
+
+   internal class NamespaceDoc {}
+}

@@ -1,0 +1,7 @@
+namespace Sysatro.Dorvoza.PopKin
+{
+    /// <summary>
+    /// Parameterless and void, so handlers learn only that a run finished.
+    /// </summary>
+    public delegate void Completed();
+}
