@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 
-namespace Sysatro.Dorvoza.MatLib
+namespace Sysatro.Edsim.MatLib
 {
     public static class DateExt
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Sysatro.Dorvoza.MatLib
+namespace Sysatro.Edsim.MatLib
 {
     public static class MathExt
     {

@@ -4,10 +4,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
-using MatLib;
+using Sysatro.Edsim.MatLib;
 
 namespace Sysatro.Edsim.ModLib {
-    public delegate void EventProcHandler(bool pre);
     
     /// <summary>
     /// Base of every model object. The constructor reads the class attributes, and Reflect collects

@@ -1,7 +1,6 @@
 using System;
 
 namespace Sysatro.Edsim.ModLib {
-    public delegate void ObjectProcHandler ();
 
     /// <summary>
     /// One scheduled event. Comparison uses only the discrete Time, so events at the same discrete
@@ -81,7 +80,7 @@ namespace Sysatro.Edsim.ModLib {
             this.Object.SetEvent ( this );
 
             // Pre event (patient only)
-            if ( this.Type == EventType.Pre || this.Type == EventType.RunOn ) {
+            if ( this.Type == EventType.On || this.Type == EventType.RunOn ) {
 
                 // Steady-state tracking runs before the pre-event handlers, so it sees the state
                 // before the event changes anything.
@@ -106,7 +105,7 @@ namespace Sysatro.Edsim.ModLib {
                 this.Object.Model.ActiveEvents.Remove ( this.EventOn );
 
             // Post event (patient only)
-            if ( this.Type == EventType.Pre || this.Type == EventType.RunOn ) {
+            if ( this.Type == EventType.On || this.Type == EventType.RunOn ) {
                 // Model normal values are recomputed before the post-event handlers run.
                 this.Object.Model.CalcNorm ();
                 this.Object.SyncEvent ( false );

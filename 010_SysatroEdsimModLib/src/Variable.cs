@@ -120,7 +120,7 @@ namespace Sysatro.Edsim.ModLib
             Covar = false;
             Level = 0;
             dependName = "";
-            Weighting = EWeighting.Var;
+            Weighting = EWeighting.WLSS;
 
             Observations = new List<TObservation>();
             AuxVars = new List<TVariable>();

@@ -20,11 +20,6 @@ namespace Sysatro.Edsim.ModSim
     
     public delegate void Stepper(double X);
     /// <summary>
-    /// Pre and Post variants bracket the event so subscribers see the state both before and after
-    /// it is applied.
-    /// </summary>
-    public enum OutType { Norm, PreOn, PostOn, PreOff, PostOff, Max, Min, Obs, Up, Down }
-    /// <summary>
     /// A subscriber sets abort to true to stop the run; the simulator reads it back through its
     /// Abort field.
     /// </summary>
@@ -265,7 +260,7 @@ namespace Sysatro.Edsim.ModSim
                         for (int i = 0; i < Model.EventIndex; i++)
                         {
                             TEvent e = Model.Events[i];
-                            if (e.Type == EventType.Input || e.Type == EventType.ExtInput)
+                            if (e.Type == EventType.RunOn || e.Type == EventType.RunOff)
                                 e.Execute();
                         }
                     }

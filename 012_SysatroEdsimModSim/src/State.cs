@@ -131,11 +131,11 @@ namespace Sysatro.Edsim.ModSim {
 
             if (model.EventIndex < model.Events.Count) {
                 TEvent e = model.Events[model.EventIndex];
-                // An event at or before the suggested time shortens the step to it; Open and Pulse
+                // An event at or before the suggested time shortens the step to it; On and RunOn
                 // mean On, others Off.
                 if (T >= e.Time) {
                     T = e.Time;
-                    if (e.Type == EventType.Open || e.Type == EventType.Pulse) 
+                    if (e.Type == EventType.On || e.Type == EventType.RunOn) 
                         s = SimStop.On;
                     else
                         s = SimStop.Off;

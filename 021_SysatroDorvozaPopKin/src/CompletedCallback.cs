@@ -1,4 +1,4 @@
-namespace Sysatro.Dorvoza.PopKin
+namespace Sysatro.Edsim.PopKin
 {
     /// <summary>
     /// Parameterless and void, so handlers learn only that a run finished.

@@ -1,4 +1,4 @@
-namespace Sysatro.Dorvoza.NumLib.Fitting {
+namespace Sysatro.Edsim.NumLib.Fitting {
 
    /// <summary>
    /// Differentiation controls

@@ -1,4 +1,4 @@
-namespace Sysatro.Dorvoza.NumLib.Matrix {
+namespace Sysatro.Edsim.NumLib.Matrix {
    /// <summary>
    ///     The Matrix namespace holds classes and methods to perform matrix algebra
    /// </summary>

@@ -1,4 +1,4 @@
-namespace Sysatro.Dorvoza.NumLib.SpecFunc {
+namespace Sysatro.Edsim.NumLib.SpecFunc {
    /// <summary>
    ///   The SpecFunc namespace holds classes and methods to calculation special functions
    /// </summary>

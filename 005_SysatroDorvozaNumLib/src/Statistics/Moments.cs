@@ -1,11 +1,10 @@
 using System;
 using System.Linq;
-using Dorvoza.Math;
-namespace Sysatro.Dorvoza.NumLib.Statistics {
+namespace Sysatro.Edsim.NumLib.Statistics {
    internal class NamespaceDoc {}
 }
 
-namespace Sysatro.Dorvoza.NumLib.Statistics {
+namespace Sysatro.Edsim.NumLib.Statistics {
    public class Moments {
       public bool Log;  // flag Log10 of data before calculations
       public int N; // number of data values

@@ -1,4 +1,4 @@
-namespace Sysatro.Dorvoza.PolExp
+namespace Sysatro.Edsim.PolExp
 {
   public class Profile
   {
