@@ -75,6 +75,7 @@ namespace Sysatro.Edsim.ModLib {
         public int Order { get; set; }
         
         public bool FixedSubstance { get; set; }
+        public bool NoPop { get; set; }
         #endregion         
         
 		#region Ctor
@@ -168,6 +169,9 @@ namespace Sysatro.Edsim.ModLib {
 
         // Flow rate (input -> output)
         public virtual double Rate ( TObject obj ) { return 0.0; }
+
+        // Simulator output (sampling objects)
+        public virtual void Output ( OutType outtype, TDifVariable difvar ) { }
         #endregion
 		
 		#region Reflection Methods
@@ -463,6 +467,7 @@ namespace Sysatro.Edsim.ModLib {
 
         // Swap population and regular parameter values
         private void SwapPopParms ( bool restore, bool keepPop ) {
+            if ( NoPop ) return;
             var scalers = new List<TSymbol>();
 
             // External parameters are swapped as well but never keep population values. A scaler

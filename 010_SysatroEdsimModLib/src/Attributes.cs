@@ -86,6 +86,8 @@ namespace Sysatro.Edsim.ModLib {
         public int MaxIn { get; set; }
         public int MaxOut { get; set; }
 
+        public MaxInOutAttribute ( int maxIn ) : this ( maxIn, 0 ) {}
+
         public MaxInOutAttribute ( int maxIn, int maxOut ) {
             this.MaxIn = maxIn;
             this.MaxOut = maxOut;

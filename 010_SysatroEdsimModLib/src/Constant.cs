@@ -20,7 +20,7 @@ namespace Sysatro.Edsim.ModLib
         {
         }
 
-        public TConstant(string extname, ExtLocation extloc, bool extfix = true, bool? extint = null)
+        public TConstant(string extname, ExtLocation extloc = ExtLocation.Source, bool extfix = true, bool? extint = null)
             : base(extname, extloc, extfix, extint)
         {
         }
@@ -73,7 +73,7 @@ namespace Sysatro.Edsim.ModLib
         {
         }
 
-        public TOptConstant(string extname, ExtLocation extloc, bool extfix = true, bool? extint = null)
+        public TOptConstant(string extname, ExtLocation extloc = ExtLocation.Source, bool extfix = true, bool? extint = null)
             : base(extname, extloc, extfix, extint)
         {
         }
@@ -105,7 +105,7 @@ namespace Sysatro.Edsim.ModLib
         public TEvtConstant(TUnit unit, double value) : base(unit, value, false)
         { }
 
-        public TEvtConstant(string extname, ExtLocation extloc, 
+        public TEvtConstant(string extname, ExtLocation extloc = ExtLocation.Source, 
             bool extfix = true, bool? extint = null)
             : base(extname, extloc, extfix, extint)
         { }

@@ -27,6 +27,15 @@ namespace Sysatro.Edsim.ModLib
 
         public double Delta { get; set; }
 
+        /// <summary>
+        /// Delta in moles of the owner's substance.
+        /// </summary>
+        public double MolDelta
+        {
+            get { return Delta / MolWeight; }
+            set { Delta = value * MolWeight; }
+        }
+
         public bool DetectPeak { get; set; }
         
         public bool DetectSS { get; set; }
@@ -54,7 +63,7 @@ namespace Sysatro.Edsim.ModLib
             Init();
         }
 
-        public TDifVariable(string extname, ExtLocation extloc, bool extfix = true, bool? extint = null)
+        public TDifVariable(string extname, ExtLocation extloc = ExtLocation.Source, bool extfix = true, bool? extint = null)
             : base(extname, extloc, extfix, extint)
         {
             Init();

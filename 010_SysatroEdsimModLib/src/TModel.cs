@@ -22,6 +22,7 @@ public class TModel : MarshalByRefObject {
     public event ObjectProcHandler PreStepProc;
     public event ObjectProcHandler CalcNormProc;
     public event ObjectProcHandler CalcDiffProc;
+    public event OutputProcHandler OutputProc;
 
     // debug event
 
@@ -350,6 +351,10 @@ public class TModel : MarshalByRefObject {
         if (CalcDiffProc != null) CalcDiffProc();
     }
 
+    public void Output(OutType outtype, TDifVariable difvar) {
+        OutputProc?.Invoke(outtype, difvar);
+    }
+
     public void CalcEvts() {
         // Events must be sorted by Time; only those exactly at the current time fire, and the
         // index moves past each one so it fires once.
@@ -479,7 +484,7 @@ public class TModel : MarshalByRefObject {
             types = types + "," + type.Name;
             if (type.IsAssignableFrom(target.GetType())) match = true;
         }
-        types = types.Substring(1);
+        if (types != "") types = types.Substring(1);
         return match;
     }
 
@@ -621,6 +626,7 @@ public class TModel : MarshalByRefObject {
         PreStepProc = null;
         CalcNormProc = null;
         CalcDiffProc = null;
+        OutputProc = null;
         foreach (TObject obj in Objects.Values) {
             if (ReflectionHelper.IsOverride(obj, "Init", "TObject")) InitProc += obj.Init;
             if (ReflectionHelper.IsOverride(obj, "Connect", "TObject")) ConnectProc += obj.Connect;
@@ -630,6 +636,7 @@ public class TModel : MarshalByRefObject {
             if (ReflectionHelper.IsOverride(obj, "PreStep", "TObject")) PreStepProc += obj.PreStep;
             if (ReflectionHelper.IsOverride(obj, "CalcNorm", "TObject")) CalcNormProc += obj.CalcNorm;
             if (ReflectionHelper.IsOverride(obj, "CalcDiff", "TObject")) CalcDiffProc += obj.CalcDiff;
+            if (ReflectionHelper.IsOverride(obj, "Output", "TObject")) OutputProc += obj.Output;
         }
     }
 

@@ -236,7 +236,7 @@ namespace Sysatro.Edsim.ModLib
 		{
 			Init();
 		}
-		public TParameter(string extname, ExtLocation extloc, bool extfix = true, bool? extint = null)
+		public TParameter(string extname, ExtLocation extloc = ExtLocation.Source, bool extfix = true, bool? extint = null)
 			: base(extname, extloc, extfix, extint)
 		{
 			Init();

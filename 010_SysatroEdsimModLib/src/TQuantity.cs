@@ -21,6 +21,7 @@ namespace Sysatro.Edsim.ModLib
 		public static readonly TQuantity Volume;
 		public static readonly TQuantity Conc;
 		public static readonly TQuantity Rate;
+		public static readonly TQuantity SRate;
 		public static readonly TQuantity FRate;
 		public static readonly TQuantity Flow;
 		public static readonly TQuantity Length;
@@ -69,6 +70,7 @@ namespace Sysatro.Edsim.ModLib
 			Volume = new TQuantity("Volume");
 			Conc = new TQuantity("Conc", "Concentration");
 			Rate = new TQuantity("Rate");
+			SRate = new TQuantity("SRate", "Concentration Rate");
 			FRate = new TQuantity("FRate", "Fractional Rate");
 			Flow = new TQuantity("Flow");
 			Length = new TQuantity("Length");
@@ -90,6 +92,7 @@ namespace Sysatro.Edsim.ModLib
 			Volume.DefUnit = new TUnit(Volume, "L");
 			Conc.DefUnit = new TUnit(Conc, "mg/L");
 			Rate.DefUnit = new TUnit(Rate, "mg/h");
+			SRate.DefUnit = new TUnit(SRate, "mg/L/h");
 			FRate.DefUnit = new TUnit(FRate, "1/h", 1);
 			Flow.DefUnit = new TUnit(Flow, "L/h");
 			Length.DefUnit = new TUnit(Length, "m");
@@ -106,6 +109,7 @@ namespace Sysatro.Edsim.ModLib
 			Volume.StdUnit = new TUnit(Volume.DefUnit);
 			Conc.StdUnit = new TUnit(Conc.DefUnit);
 			Rate.StdUnit = new TUnit(Rate.DefUnit);
+			SRate.StdUnit = new TUnit(SRate.DefUnit);
 			FRate.StdUnit = new TUnit(FRate.DefUnit);
 			Flow.StdUnit = new TUnit(Flow.DefUnit);
 			Length.StdUnit = new TUnit(Length.DefUnit);
@@ -248,14 +252,19 @@ namespace Sysatro.Edsim.ModLib
 			Rate.Add(new TUnit(Rate, "mmol/s", 1.0 * 60 * 60, true));
 			Rate.Add(new TUnit(Rate, "mol/s", 1000.0 * 60 * 60, true));
 
+			SRate.Add(SRate.DefUnit);
+			SRate.Add(new TUnit(SRate, "ng/mL/day", 1e-3 / 24));
+
 			FRate.Add(FRate.DefUnit);
 			// Fractional rates are per hour, so 1/s = 3600 per hour.
 			FRate.Add(new TUnit(FRate, "1/s", 60.0 * 60));
 			FRate.Add(new TUnit(FRate, "1/min", 60.0));
+			FRate.Add(new TUnit(FRate, "1/day", 1.0 / 24));
 
 			Flow.Add(Flow.DefUnit);
 			// 1 mL/min = 0.001 L * 60 = 0.06 L/h.
 			Flow.Add(new TUnit(Flow, "mL/min", 1e-3 * 60)); 
+			Flow.Add(new TUnit(Flow, "mL/h", 1e-3));
 
 			Length.Add(Length.DefUnit);
 			// Length factors are in metres, area in m²: 1 cm² = 1e-4 m².
@@ -277,6 +286,7 @@ namespace Sysatro.Edsim.ModLib
 			Quantities.Add(Volume.Name, Volume);
 			Quantities.Add(Conc.Name, Conc);
 			Quantities.Add(Rate.Name, Rate);
+			Quantities.Add(SRate.Name, SRate);
 			Quantities.Add(FRate.Name, FRate);
 			Quantities.Add(Flow.Name, Flow);
 			Quantities.Add(Length.Name, Length);

@@ -50,6 +50,9 @@ namespace Sysatro.Edsim.ModLib
         public int Line { get; set; }
         public object Tag { get; set; }
         public string Description { get; set; }
+        public string Label { get; set; } = "";
+        public string Alias { get; set; } = "";
+        public bool Hidden { get; set; }
 
         public virtual bool ReadOnly { get; set; }
         bool logDist;
@@ -245,7 +248,7 @@ namespace Sysatro.Edsim.ModLib
         /// This constructor does not chain to the default one, so Name, Unit, Quantity and the
         /// other defaults stay unset.
         /// </summary>
-        public TSymbol(string extname, ExtLocation extloc, bool extfix = true, bool? extint = null)
+        public TSymbol(string extname, ExtLocation extloc = ExtLocation.Source, bool extfix = true, bool? extint = null)
         {
             ExtName = extname;
             ExtLoc = extloc;

@@ -19,7 +19,7 @@ namespace Sysatro.Edsim.ModLib
         
         public bool Observed { get; set; }
         public bool Fitted { get; set; }
-        public bool Hidden { get; set; }
+        public bool Interval { get; set; }
         public bool Covar { get; set; }
 
         /// <summary>
@@ -33,6 +33,19 @@ namespace Sysatro.Edsim.ModLib
         public EWeighting Weighting { get; set; }
 
         public List<TVariable> AuxVars { get; set; }
+
+        /// <summary>
+        /// Value in moles of the owner's substance.
+        /// </summary>
+        public double MolValue
+        {
+            get { return Value / MolWeight; }
+        }
+
+        protected double MolWeight
+        {
+            get { return Object != null && Object.Substance != null && Object.Substance.MolWeight != 0 ? Object.Substance.MolWeight : 1; }
+        }
 
         public List<TObservation> Observations { get; set; }
 
@@ -108,7 +121,7 @@ namespace Sysatro.Edsim.ModLib
             this.dependName = dependName;
         }
 
-        public TVariable(string extname, ExtLocation extloc, 
+        public TVariable(string extname, ExtLocation extloc = ExtLocation.Source, 
             bool extfix = true, bool? extint = null) : base(extname, extloc, extfix, extint)
         {
             Init();
@@ -327,7 +340,7 @@ namespace Sysatro.Edsim.ModLib
             Init();
         }
 
-        public TIntVariable(string extname, ExtLocation extloc, bool extfix = true, bool? extint = null)
+        public TIntVariable(string extname, ExtLocation extloc = ExtLocation.Source, bool extfix = true, bool? extint = null)
             : base(extname, extloc, extfix, extint)
         {
             Init();
@@ -405,7 +418,7 @@ namespace Sysatro.Edsim.ModLib
             Init();
         }
 
-        public TTabVariable(string extname, ExtLocation extloc, bool extfix = true, bool? extint = null)
+        public TTabVariable(string extname, ExtLocation extloc = ExtLocation.Source, bool extfix = true, bool? extint = null)
             : base(extname, extloc, extfix, extint)
         {
             Init();

@@ -13,40 +13,40 @@ namespace Sysatro.Edsim.ModObj
     public class TInteraction: BEffect {
 
         [Description("Operational mode.")]
-        public TOptConstant Modea = new TOptConstant("Mode", ExtLocation.Local, true, false);
+        public TOptConstant Modea = new TOptConstant("Mode", ExtLocation.Source, true, false);
 
         [Description("Operational mode.")]
-        public TOptConstant Modeb = new TOptConstant("Mode", ExtLocation.Local, true, true);
+        public TOptConstant Modeb = new TOptConstant("Mode", ExtLocation.Source, true, true);
 
         [Description("Concentration drug A in attached effect object.")]
-        public TVariable Ca = new TVariable("C", ExtLocation.Local, true, false);
+        public TVariable Ca = new TVariable("C", ExtLocation.Source, true, false);
 
         [Description("Concentration drug B in attached interactant effect object.")]
-        public TVariable Cb = new TVariable("C", ExtLocation.Local, true, true);
+        public TVariable Cb = new TVariable("C", ExtLocation.Source, true, true);
 
         [Description("Concentration of drug A of half-maximal effect.")]
-        public TParameter EC50a = new TParameter("EC50", ExtLocation.Local, true, false);
+        public TParameter EC50a = new TParameter("EC50", ExtLocation.Source, true, false);
 
         [Description("Concentration of drug B of half-maximal interactant effect.")]
-        public TParameter EC50b = new TParameter("EC50", ExtLocation.Local, true, true);
+        public TParameter EC50b = new TParameter("EC50", ExtLocation.Source, true, true);
 
         [Description("Effect in absence of drug A and drug B.")]
-        public TParameter E0a = new TParameter("E0", ExtLocation.Local, true, false);
+        public TParameter E0a = new TParameter("E0", ExtLocation.Source, true, false);
 
         [Description("Effect in absence of drug A and drug B.")]
-        public TParameter E0b = new TParameter("E0", ExtLocation.Local, true, true);
+        public TParameter E0b = new TParameter("E0", ExtLocation.Source, true, true);
 
         [Description("Maximum effect drug A.")]
-        public TParameter Emaxa = new TParameter("Emax", ExtLocation.Local, true, false);
+        public TParameter Emaxa = new TParameter("Emax", ExtLocation.Source, true, false);
 
         [Description("Maximum effect interactant drug B.")]
-        public TParameter Emaxb = new TParameter("Emax", ExtLocation.Local, true, true);
+        public TParameter Emaxb = new TParameter("Emax", ExtLocation.Source, true, true);
 
         [Description("Hill-coefficient drug A.")]
-        public TParameter ja = new TParameter("j", ExtLocation.Local, true, false);
+        public TParameter ja = new TParameter("j", ExtLocation.Source, true, false);
 
         [Description("Hill-coefficient drug B (interactant).")]
-        public TParameter jb = new TParameter("j", ExtLocation.Local, true, true);
+        public TParameter jb = new TParameter("j", ExtLocation.Source, true, true);
 
         [Description("Combined effect of drug A and drug B.")]
         public TVariable E = new TVariable(TQuantity.None.DefUnit, 0, true);
@@ -55,7 +55,7 @@ namespace Sysatro.Edsim.ModObj
         {
             E.LogDist = false;
             E.MinValue = -E.MaxValue;
-            E.Weighting = EWeighting.Group;
+            E.Weighting = EWeighting.OLSA;
         }
 
         public override void Connect()
@@ -103,7 +103,7 @@ namespace Sysatro.Edsim.ModObj
         }
 
         [Description("Concentration in attached compartment.")]
-        public TVariable C = new TVariable("Cu", ExtLocation.Local, false, null);
+        public TVariable C = new TVariable("Cu", ExtLocation.Source, false, null);
 
         [Description("Effect in absence of drug.")]
         public TParameter E0 = new TParameter(TQuantity.None.DefUnit, 00, false);
@@ -313,7 +313,7 @@ namespace Sysatro.Edsim.ModObj
         {
             E.LogDist = false;
             E.MinValue = -E.MaxValue;
-            E.Weighting = EWeighting.Group;
+            E.Weighting = EWeighting.OLSA;
         }
 
         public override void Final()

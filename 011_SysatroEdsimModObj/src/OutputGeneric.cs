@@ -9,7 +9,7 @@ namespace Sysatro.Edsim.ModObj {
 [SourceAttribute(typeof(TCompartment))]
 [DescriptionAttribute("Elimination output base class. You cannot create TElimination objects.")]
 [NoInstance]
-public class TOutput : BOutput {
+public class TOutput : BOutput, IRate {
 
   /// <summary>
   /// The eliminated amount takes on the substance of the source compartment.
@@ -25,7 +25,7 @@ public class TOutput : BOutput {
   public override void CalcDiff()
   {
     Ax.Delta += -R.Value;
-    A.Delta += +R.Value;
+    Ae.Delta += +R.Value;
   }
 
   public override double Rate(TObject obj) { 
@@ -39,7 +39,7 @@ public class TOutput : BOutput {
   public TDifVariable Ax = new TDifVariable("A", ExtLocation.Source, true);
 
   [DescriptionAttribute("Amount eliminated.")]
-  public TDifVariable A = new TDifVariable(TQuantity.Amount.DefUnit);
+  public TDifVariable Ae = new TDifVariable(TQuantity.Amount.DefUnit, 0);
 
   [DescriptionAttribute("Transport rate.")]
   public TVariable R = new TVariable(TQuantity.Rate.DefUnit, 0, true);  
@@ -133,7 +133,7 @@ public class XElimination : TElimination {
   {
     Ax.Delta  += -Rx; // normal metabolism
     AAx.Delta += -RRx; // extra metabolism
-    A.Delta += +R.Value; // total metabolism
+    Ae.Delta += +R.Value; // total metabolism
   }
 
   /// <summary>
@@ -171,16 +171,16 @@ public class TDialysis : TOutput {
   public TConstant OnOff2 = new TConstant(TQuantity.None.DefUnit, 0.95, false);
 
   [DescriptionAttribute("Start time.")]
-  public TEvtConstant Tnul = new TEvtConstant(TQuantity.Time.DefUnit, 0.0, EvtConstantType.StartTime);
+  public TEvtConstant Tnul = new TEvtConstant(TQuantity.Time.DefUnit, 0.0, EvtConstantType.Tnul);
 
   [DescriptionAttribute("Dialysis duration.")]
-  public TEvtConstant Tdur = new TEvtConstant(TQuantity.Time.DefUnit, 1.0, EvtConstantType.Duration);
+  public TEvtConstant Tdur = new TEvtConstant(TQuantity.Time.DefUnit, 1.0, EvtConstantType.Tdur);
 
   [DescriptionAttribute("Dialysis interval.")]
-  public TEvtConstant Tint = new TEvtConstant(TQuantity.Time.DefUnit, 24.0, EvtConstantType.Interval);
+  public TEvtConstant Tint = new TEvtConstant(TQuantity.Time.DefUnit, 24.0, EvtConstantType.Tint);
 
   [DescriptionAttribute("Number of dialyses.")]
-  public TEvtConstant Nevt = new TEvtConstant(TQuantity.None.DefUnit, 1, EvtConstantType.Repeat);
+  public TEvtConstant Nevt = new TEvtConstant(TQuantity.None.DefUnit, 1, EvtConstantType.Nevt);
 
   /// <summary>
   /// The OnOff toggle moves between OnOff1 and OnOff2 on each event so that sessions can be seen on

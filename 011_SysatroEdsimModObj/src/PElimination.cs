@@ -52,7 +52,7 @@ namespace Sysatro.Edsim.ModObj
 			Ae.Delta = Ae.Delta + R.Value;
 		}
 
-		public virtual double Rate(TObject obj)
+		public override double Rate(TObject obj)
 		{
 			return R.Value;
 		}

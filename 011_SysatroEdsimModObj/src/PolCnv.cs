@@ -132,18 +132,15 @@ namespace Sysatro.Edsim.ModObj {
         /// <param name="polySeq">the polyexp to use</param>
         /// <param name="obj">class model object</param>
         public static void MakePolyRoa(PolyExp polySeq, dynamic obj) {
-            if (obj.TypeOf(typeof(TInjection))) polySeq.Roa = ERoa.Injection;
-            else if (obj.TypeOf(false, typeof(TInfusion))) polySeq.Roa = ERoa.Infusion;
+            if (obj.TypeOf(typeof(TInjection))) polySeq.Roa = ERoa.IN;
+            else if (obj.TypeOf(false, typeof(TInfusion))) polySeq.Roa = ERoa.IF;
             else if (obj.TypeOf(false, typeof(TAbsorption))) {
-                polySeq.Roa = ERoa.Absorption;
+                polySeq.Roa = ERoa.EV;
                 polySeq.F = obj.F.Value;
                 polySeq.t0 = obj.t0.Value;
                 polySeq.ka = obj.k.Value;
             }
             polySeq.LRoa = polySeq.Roa;
-            // A model with no recognised dosing object falls back to bolus injection for LRoa,
-            // while Roa stays Unknown.
-            if (polySeq.LRoa == ERoa.Unknown) polySeq.LRoa = ERoa.Injection;
             // Exceptions from UpdateModel are swallowed here, so the route fields stay set even
             // when the update fails.
             try {

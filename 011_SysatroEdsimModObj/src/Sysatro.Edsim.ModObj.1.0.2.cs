@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 
 using Sysatro.Edsim.ModLib;
 
@@ -18,13 +17,13 @@ namespace Sysatro.Edsim.ModObj
   {
 
     [Description("Amount in source compartment.")]
-    public TDifVariable Ax = new TDifVariable("A", ExtLocation.XTR, true);
+    public TDifVariable Ax = new TDifVariable("A", ExtLocation.Source, true);
 
     [Description("Amount in destination compartment.")]
-    public TDifVariable Ay = new TDifVariable("A", ExtLocation.YTR, true);
+    public TDifVariable Ay = new TDifVariable("A", ExtLocation.Target, true);
 
     [Description("Volume in source compartment.")]
-    public TParameter Vx = new TParameter("V", ExtLocation.XTR, true);
+    public TParameter Vx = new TParameter("V", ExtLocation.Source, true);
 
     [Description("Maximal elimination rate constant.")]
     public TParameter Vmax = new TParameter(TQuantity.Rate.DefUnit, 1.0);
@@ -73,7 +72,7 @@ namespace Sysatro.Edsim.ModObj
 
   [MaxInOut(2, 1)]
   [Source(typeof(TCompartment))]
-  [Direction(EDirection.InpOpt, typeof(TCompartment), true)]
+  [Direction(EDirection.Interactive, typeof(TCompartment), true)]
 
   [Target(typeof(TCompartment))]
 
@@ -81,10 +80,10 @@ namespace Sysatro.Edsim.ModObj
   {
 
     [Description("Amount in interactant source compartment.")]
-    public TDifVariable Aix = new TDifVariable("A", ExtLocation.XTR, true, true);
+    public TDifVariable Aix = new TDifVariable("A", ExtLocation.Source, true, true);
 
     [Description("Volume in interactant source compartment.")]
-    public TParameter Vix = new TParameter("V", ExtLocation.XTR, true, true);
+    public TParameter Vix = new TParameter("V", ExtLocation.Source, true, true);
 
     [Description("Operational mode.")]
     public TOptConstant Mode = new TOptConstant();
@@ -217,13 +216,13 @@ namespace Sysatro.Edsim.ModObj
   [Description("Competitive interaction model model for enzymatic transformation of drugs.")]
 
   [MaxInOut(2, 2)]
-  [Direction(EDirection.InOut)]
+  [Direction(EDirection.Interactive)]
 
   public class TCompetition : TInhibition
   {
 
     [Description("Amount in interactant destination compartment.")]
-    public TDifVariable Aiy = new TDifVariable("A", ExtLocation.YTR, true, true);
+    public TDifVariable Aiy = new TDifVariable("A", ExtLocation.Target, true, true);
 
     [Description("Maximal elimination rate constant inhibitor.")]
     public TParameter Vimax = new TParameter(TQuantity.Rate.DefUnit, 1.0);

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 
 using Sysatro.Edsim.ModLib;
 
@@ -14,16 +13,16 @@ namespace Sysatro.Edsim.ModObj
 
   [MaxInOut(1, 1)]
   [Description("Transfer class describing bidirectional first order material transport using clearance CL and volume V as parameters.")]
-  [Direction(EDirection.InOpt2)]
+  [Direction(EDirection.BiDirectional)]
 
   public class TDistribution : TTransport
   {
 
     [Description("Target initial concentration.")]
-    public TParameter C0y = new TParameter("C0", ExtLocation.YTR, true);
+    public TParameter C0y = new TParameter("C0", ExtLocation.Target, true);
 
     [Description("Target baseline concentration.")]
-    public TParameter Cby = new TParameter("Cb", ExtLocation.YTR, true);
+    public TParameter Cby = new TParameter("Cb", ExtLocation.Target, true);
 
     [Description("Backward fractional rate constant.")]
     public TParameter kyx = new TParameter(TQuantity.FRate.DefUnit, 0.1);

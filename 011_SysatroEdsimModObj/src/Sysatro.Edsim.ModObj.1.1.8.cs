@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 
 using Sysatro.Edsim.ModLib;
 
@@ -17,10 +16,10 @@ namespace Sysatro.Edsim.ModObj
   {
 
     [Description("Source elimination rate.")]
-    public TVariable R = new TVariable("R", ExtLocation.XTR, true);
+    public TVariable R = new TVariable("R", ExtLocation.Source, true);
 
     [Description("Excreted amount.")]
-    public TDifVariable Ay = new TDifVariable("A", ExtLocation.YTR, true);
+    public TDifVariable Ay = new TDifVariable("A", ExtLocation.Target, true);
 
     [Description("Fraction excreted.")]
     public TParameter fx = new TParameter(TQuantity.None.DefUnit, 1.0);

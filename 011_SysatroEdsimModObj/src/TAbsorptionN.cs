@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Forms;
 using Sysatro.Edsim.ModLib;
 using Sysatro.Edsim.ModSim;
 
@@ -31,7 +30,7 @@ public class TAbsorptionN : TAbsorption {
     Mode.AddOption(3, "Mean Absorption Time (MAT)");
     for(int i=0; i<Nmax; i++)
     {
-      AA[i] = new TDifVariable(TQuantity.Amount.DefUnit);
+      AA[i] = new TDifVariable(TQuantity.Amount.DefUnit, 0);
       RT[i] = new TVariable(TQuantity.Rate.DefUnit, 0, true);
     }
     Ncomp.MinValue = 0;

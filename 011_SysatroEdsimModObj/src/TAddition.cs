@@ -6,7 +6,7 @@ namespace Sysatro.Edsim.ModObj {
   public class TAddition : TTool {
 
     [Description("Monitored variable to be added.")]
-    public TVariable M2 = new TVariable("C", ExtLocation.InObj, false);
+    public TVariable M2 = new TVariable("C", ExtLocation.Source, false);
 
     [Description("The sum of the monitored variables.")]
     public TVariable SUM = new TVariable(TQuantity.None.DefUnit, 0, true);

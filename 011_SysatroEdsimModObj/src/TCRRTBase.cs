@@ -20,13 +20,13 @@ namespace Sysatro.Edsim.ModObj
         /// Operational mode of connected compartment.
         /// </summary> 
         [Description("Operational mode of connected compartment.")]
-        public TOptConstant PKModex = new TOptConstant("PKMode", ExtLocation.Ext);
+        public TOptConstant PKModex = new TOptConstant("PKMode", ExtLocation.Source);
 
         /// <summary>
         /// Fraction unbound in connected compartment.
         /// </summary> 
         [Description("Fraction unbound in connected compartment.")]
-        public TParameter fux = new TParameter("fu", ExtLocation.Ext);
+        public TParameter fux = new TParameter("fu", ExtLocation.Source);
 
         /// <summary>
         /// Blood flow.

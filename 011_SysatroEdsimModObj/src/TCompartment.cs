@@ -13,7 +13,7 @@ namespace Sysatro.Edsim.ModObj
     Source(typeof(BTransfer), typeof(BInput), typeof(TPortal)),
     Target(typeof(BTransfer), typeof(BOutput), typeof(BTool), typeof(BEffect), typeof(TCompLinked), typeof(TVirtualLinked))]
 
-    public class TCompartment : BCompartment
+    public class TCompartment : BCompartment, IAmountVolume, IAmount, IConcentration
     {
         public bool IsPeripheral { get; set; }
 
@@ -138,7 +138,7 @@ namespace Sysatro.Edsim.ModObj
             // Baseline production is the sum of every outflow this compartment feeds, so that at
             // the baseline amount inflow P balances outflow. Links whose target direction is Out
             // are left out.
-            List<Link> links = Model.Links.Where(lnk => lnk.source == this && lnk.target.Direction != EDirection.Out
+            List<Link> links = Model.Links.Where(lnk => lnk.source == this && lnk.target.Direction != EDirection.Source
                 && (lnk.target is BCompartment || lnk.target is BOutput || lnk.target is BTransfer)).ToList();
             foreach (Link lnk in links)
             {

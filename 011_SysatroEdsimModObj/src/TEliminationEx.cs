@@ -44,7 +44,7 @@ namespace Sysatro.Edsim.ModObj
             {
                 rates = (from lnk in Model.Links
                          where lnk.source == Ax.Object && lnk.target != this &&
-                               lnk.target is IRate && lnk.target.Direction != EDirection.Read
+                               lnk.target is IRate && lnk.target.Direction != EDirection.Causal
                          select lnk.target as IRate).ToList();
             }
 

@@ -24,7 +24,7 @@ namespace Sysatro.Edsim.ModObj
             // This is set in the constructor and again in Final, so base initialisation cannot
             // leave it cleared.
             Interactant = true;
-            Axx.ExtInt = Ax.ExtInt = false;
+            Ax.ExtInt = false;
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace Sysatro.Edsim.ModObj
             // Both the auxiliary compartment and the source lose drug at rate k. Ae gains the
             // combined rate R, which keeps mass balanced.
             A.Delta += -k.Value * A.Value;
-            Ax.Delta += -k.Value * Axx.Value;
+            Ax.Delta += -k.Value * Ax.Value;
             Ae.Delta += R.Value;
         }
 
@@ -70,7 +70,7 @@ namespace Sysatro.Edsim.ModObj
         {
             // The rate seen by other objects is the source loss only. It is negative because it is
             // an outflow.
-            return -k.Value * Axx.Value;
+            return -k.Value * Ax.Value;
         }
     }
 }

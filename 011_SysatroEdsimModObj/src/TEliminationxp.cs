@@ -8,7 +8,7 @@ namespace Sysatro.Edsim.ModObj
     [Description("Physiologic elimination output class (1st-order).")]
     [Source(typeof(IAmountVolume), typeof(TAbsorptionXP))]
     [Target(typeof(IMonitor))]
-    [Direction(EDirection.Read)]
+    [Direction(EDirection.Causal)]
     [MaxInOut(2)]
     public class TEliminationXP : TOutput
     {
@@ -46,13 +46,13 @@ namespace Sysatro.Edsim.ModObj
         /// Source concentration.
         /// </summary> 
         [Description("Source concentration.")]
-        public TVariable Cx = new TVariable("C", ExtLocation.Ext, true);
+        public TVariable Cx = new TVariable("C", ExtLocation.Source, true);
 
         /// <summary>
         /// Source input rate.
         /// </summary> 
         [Description("Source input rate.")]
-        public TVariable Rx = new TVariable("R", ExtLocation.Ext, true);
+        public TVariable Rx = new TVariable("R", ExtLocation.Source, true);
 
         /// <summary>
         /// Initialize a TEliminationXP object.

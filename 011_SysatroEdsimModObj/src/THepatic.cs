@@ -49,19 +49,19 @@ namespace Sysatro.Edsim.ModObj
         /// Fraction unbound.
         /// </summary> 
         [Description("Fraction unbound.")]
-        public TParameter fux = new TParameter("fux", ExtLocation.Ext, true);
+        public TParameter fux = new TParameter("fux", ExtLocation.Source, true);
 
         /// <summary>
         /// Hepatic plasma flow.
         /// </summary> 
         [Description("Hepatic plasma flow.")]
-        public TParameter Qhpx = new TParameter("Qhp", ExtLocation.Ext, true);
+        public TParameter Qhpx = new TParameter("Qhp", ExtLocation.Source, true);
 
         /// <summary>
         /// Hepatic extraction ratio.
         /// </summary> 
         [Description("Hepatic extraction ratio.")]
-        public TParameter Ehx = new TParameter("Eh", ExtLocation.Ext, true);
+        public TParameter Ehx = new TParameter("Eh", ExtLocation.Source, true);
 
         /// <summary>
         /// Construct a THepatic object.
@@ -132,7 +132,7 @@ namespace Sysatro.Edsim.ModObj
 
             // The rate uses the total source amount, which is consistent with CL being defined on
             // the total volume Vx.
-            R.Value = k.Value * Axx.Value;
+            R.Value = k.Value * Ax.Value;
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Sysatro.Edsim.ModObj
   public class TInput : BInput
   {
     // Visualization
-    EvtVis evtVis;
+    protected EvtVis evtVis;
 
     // Parameters
 
@@ -34,23 +34,23 @@ namespace Sysatro.Edsim.ModObj
     [Description("On event state toggle value 2.")]
     public TConstant OnOff2 = new TConstant(TQuantity.None.DefUnit, 0.95, false);
     [Description("Amount in target compartment.")]
-    public TDifVariable Ay = new TDifVariable("A", ExtLocation.X);
+    public TDifVariable Ay = new TDifVariable("A", ExtLocation.Target);
 
     // Events
     [Description("Dose.")]
-    public TEvtConstant Dose = new TEvtConstant(TQuantity.Amount.DefUnit, 1, EvtConstantType.Evaluation);
+    public TEvtConstant Dose = new TEvtConstant(TQuantity.Amount.DefUnit, 1, EvtConstantType.Eval);
 
     [Description("Start time.")]
-    public TEvtConstant Tnul = new TEvtConstant(TQuantity.Time.DefUnit, 0, EvtConstantType.Nul_Time);
+    public TEvtConstant Tnul = new TEvtConstant(TQuantity.Time.DefUnit, 0, EvtConstantType.Tnul);
 
     [Description("Infusion/Absorption duration.")]
-    public TEvtConstant Tdur = new TEvtConstant(TQuantity.Time.DefUnit, 0, EvtConstantType.Duration);
+    public TEvtConstant Tdur = new TEvtConstant(TQuantity.Time.DefUnit, 0, EvtConstantType.Tdur);
 
     [Description("Dosing interval.")]
-    public TEvtConstant Tint = new TEvtConstant(TQuantity.Time.DefUnit, 24, EvtConstantType.Interval);
+    public TEvtConstant Tint = new TEvtConstant(TQuantity.Time.DefUnit, 24, EvtConstantType.Tint);
 
     [Description("Number of dosages.")]
-    public TEvtConstant Ndos = new TEvtConstant(TQuantity.None.DefUnit, 1, EvtConstantType.Num_Doses);
+    public TEvtConstant Ndos = new TEvtConstant(TQuantity.None.DefUnit, 1, EvtConstantType.Nevt);
 
     // Constructor
     public TInput()

@@ -5,16 +5,16 @@ namespace Sysatro.Edsim.ModObj {
   public class TIntegrator : TTool {
 
     [Description("Average value.")]
-    public TVariable AVE = new TVariable(OnTrace: true);
+    public TVariable AVE = new TVariable(readOnly: true);
 
     [Description("Average value (cumulative).")]
-    public TVariable AVEC = new TVariable(OnTrace: true);
+    public TVariable AVEC = new TVariable(readOnly: true);
 
     [Description("Area Under the Curve.")]
-    public TDifVariable AUC = new TDifVariable(OnTrace: true);
+    public TDifVariable AUC = new TDifVariable(readOnly: true);
 
     [Description("Area Under the Curve (cumulative).")]
-    public TDifVariable AUCC = new TDifVariable(OnTrace: true);
+    public TDifVariable AUCC = new TDifVariable(readOnly: true);
 
     [Description("Current time of integration.")]
     public TDifVariable Tin = new TDifVariable(TQuantity.Time.DefUnit, 0, true);

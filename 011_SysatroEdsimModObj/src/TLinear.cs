@@ -9,7 +9,7 @@ namespace Sysatro.Edsim.ModObj
   public class TLinear : BEffect, IMonitor, ICovariate
   {
     [Description("Concentration in attached compartment.")]
-    public TVariable C = new TVariable("Cu", ExtLocation.SOURCE);
+    public TVariable C = new TVariable("Cu", ExtLocation.Source);
     [Description("Effect.")]
     public TVariable E = new TVariable(TQuantity.None.DefUnit, 0, "C", true);
     [Description("Slope parameter.")]

@@ -34,7 +34,7 @@ namespace Sysatro.Edsim.ModObj
       }
 
       [Description("Any variable, parameter or constant.")]
-      public TSymbol M = new TSymbol("C", ExtLocation.NoLoc, false);
+      public TSymbol M = new TSymbol("C", ExtLocation.Source, false);
       [Description("Expose as variable that can be observed.")]
       public TVariable Var = new TVariable(true);
    }

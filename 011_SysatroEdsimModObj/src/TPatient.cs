@@ -251,11 +251,11 @@ namespace Sysatro.Edsim.ModObj
       PatLib.Patient.ERFunc rf = (PatLib.Patient.ERFunc) RFunc.Value;
       // The user-defined method always interpolates CLcr. Conversely, mode 1 with another method
       // is treated as user-defined, but only for the read-only flags below, since rf is local.
-      if (rf == PatLib.Patient.ERFunc.User)
+      if (rf == PatLib.Patient.ERFunc.USER)
         Mode.Value = 1.0;  // always interpolate CLcr 
       else
       if (Mode.Value == 1)
-        rf = PatLib.Patient.ERFunc.User;
+        rf = PatLib.Patient.ERFunc.USER;
       // Clearing the tables makes PreSim rebuild them from current inputs.
       Age.Table = Bw.Table = Bh.Table = Ccr.Table = Ccr0.Table = dt.Table = RF.Table = LF.Table= VF.Table = null;
       Lbm.Table = Lbmc.Table = Bsa.Table = Bmi.Table = Ffm.Table = V.Table = null;
@@ -267,8 +267,8 @@ namespace Sysatro.Edsim.ModObj
       A.Value = V.Value * Ccr.Value;
       CalcNorm();
       
-      CLcr.ReadOnly = !(rf == PatLib.Patient.ERFunc.User);
-      Ccr0.ReadOnly = !(rf == PatLib.Patient.ERFunc.Jelliffe22);
+      CLcr.ReadOnly = !(rf == PatLib.Patient.ERFunc.USER);
+      Ccr0.ReadOnly = !(rf == PatLib.Patient.ERFunc.JELLIFFE22);
       // Exactly one of Ccr and CLcr is editable: either creatinine or clearance drives the
       // patient.
       Ccr.ReadOnly = !CLcr.ReadOnly;
@@ -344,10 +344,10 @@ namespace Sysatro.Edsim.ModObj
 
     public void CalcPopulation()
     { var pat = new PatLib.Patient(true);
-      pat.Sex = PatLib.Patient.ESex.Male;
-      pat.Race = PatLib.Patient.ERace.Caucasian;
-      pat.RFunc = PatLib.Patient.ERFunc.Jelliffe21;
-      pat.RFuncW = PatLib.Patient.ERFuncW.Lbm;
+      pat.Sex = PatLib.Patient.ESex.MALE;
+      pat.Race = PatLib.Patient.ERace.CAUCASIAN;
+      pat.RFunc = PatLib.Patient.ERFunc.JELLIFFE21;
+      pat.RFuncW = PatLib.Patient.ERFuncW.LBM;
       pat.KChild = KChild.Value;
       pat.Fd = Fd.PopValue;
       pat.Age = Age.PopValue;
@@ -546,7 +546,7 @@ namespace Sysatro.Edsim.ModObj
       {
         sse = 0.0;
         // Each iteration reruns the whole simulation on the current tables to get new predictions.
-        sim.Run(SimMode.Delta, false);
+        sim.Run(SimMode.Standard, false);
 
         // Calculate SSE of calculated versus observed creatinine
         sse = 0;

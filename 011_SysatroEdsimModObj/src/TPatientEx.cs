@@ -250,7 +250,7 @@ namespace Sysatro.Edsim.ModObj
 			patient.Fd = Fd.Value;
 			// A user-defined renal function has no formula, so clearance must come from observed
 			// CLcr and the mode is forced to match.
-			if ( patient.RFunc == Patient.ERFunc.User )
+			if ( patient.RFunc == Patient.ERFunc.USER )
 			{
 				Mode.Value = INT_OBS_CLCR;
 			}
@@ -281,8 +281,8 @@ namespace Sysatro.Edsim.ModObj
 			// Only one of Ccr and CLcr is editable. CLcr is editable for the user function, and
 			// Ccr is editable otherwise. Ccr0 is editable only for Jelliffe 22, which uses a
 			// previous level.
-			CLcr.ReadOnly = ! ( patient.RFunc == Patient.ERFunc.User );
-			Ccr0.ReadOnly = ! ( patient.RFunc == Patient.ERFunc.Jelliffe22 );
+			CLcr.ReadOnly = ! ( patient.RFunc == Patient.ERFunc.USER );
+			Ccr0.ReadOnly = ! ( patient.RFunc == Patient.ERFunc.JELLIFFE22 );
 			Ccr.ReadOnly = ! CLcr.ReadOnly;
 			// Computed values become the new initial values, so later Connect calls start from
 			// this state.
@@ -454,10 +454,10 @@ namespace Sysatro.Edsim.ModObj
 			// This local shadows the field on purpose. Population values always use a fixed
 			// reference of male, Caucasian, Jelliffe 21 and Lbm, whatever the options are set to.
 			Patient patient = new Patient(true);
-			patient.Sex = Patient.ESex.Male;
-			patient.Race = Patient.ERace.Causasian;
-			patient.RFunc = Patient.ERFunc.Jelliffe21;
-			patient.RFuncW = Patient.ERFuncW.Lbm;
+			patient.Sex = Patient.ESex.MALE;
+			patient.Race = Patient.ERace.CAUCASIAN;
+			patient.RFunc = Patient.ERFunc.JELLIFFE21;
+			patient.RFuncW = Patient.ERFuncW.LBM;
 			patient.KChild = KChild.Value;
 			patient.Fd = Fd.PopValue;
 			patient.Age = Age.PopValue;
@@ -497,7 +497,7 @@ namespace Sysatro.Edsim.ModObj
 			s.SmartXend();
 			for (int n = 0; n < MaxIT.Value; n++)
 			{
-				s.Run(SimMode.Figure, false);
+				s.Run(SimMode.Standard, false);
 
 				double SUMSQERR = 0;
 				for (int i = 0; i < C.Observations.Count; i++)

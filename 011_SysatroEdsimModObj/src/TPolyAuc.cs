@@ -52,11 +52,11 @@ namespace Sysatro.Edsim.ModObj
             {
                 // Only observed outputs are integrated; an unobserved output stays at zero.
                 if (AVE.Observed)
-                    AVE.Value += pe.Auc(Sys.Tsim.Value, il0: 0, icum: false, ildt: 1, ione: false, tc: 0, times: times, update: true);
+                    AVE.Value += pe.Auc(Sys.Tsim.Value, N: 0, all: false, idx: 1, free: false, Tsta: 0, times: times, ave: true);
                 if (AUC.Observed)
-                    AUC.Value += pe.Auc(Sys.Tsim.Value, il0: 0, icum: false, ildt: 1, ione: false, tc: 0, times: times, update: false);
+                    AUC.Value += pe.Auc(Sys.Tsim.Value, N: 0, all: false, idx: 1, free: false, Tsta: 0, times: times, ave: false);
                 if (AUCC.Observed)
-                    AUCC.Value += pe.Auc(Sys.Tsim.Value, il0: 0, icum: true, ildt: 1, ione: false, tc: 0, times: times, update: false);
+                    AUCC.Value += pe.Auc(Sys.Tsim.Value, N: 0, all: true, idx: 1, free: false, Tsta: 0, times: times, ave: false);
             }
 
             // At time zero there is no area to divide, so the cumulative average falls back to the
@@ -86,7 +86,7 @@ namespace Sysatro.Edsim.ModObj
                     double et = pm.Tnul + ndo * pm.Tint;
 
                     // For subcutaneous dosing the reset is shifted later by t0.
-                    if (pm.Roa == ERoa.Subcutaneous)
+                    if (pm.Roa == ERoa.EV)
                         et += pm.t0;
 
                     etimes.Add(et);

@@ -38,16 +38,16 @@ namespace Sysatro.Edsim.ModObj
         public TVariable S = new TVariable(TQuantity.None.DefUnit, 1, true);
 
         [Description("Gate state (0 = off, 1 = on (default).")]
-        public TEvtConstant Eval = new TEvtConstant(TQuantity.None.DefUnit, 1, EvtConstantType.Value);
+        public TEvtConstant Eval = new TEvtConstant(TQuantity.None.DefUnit, 1, EvtConstantType.Eval);
 
         [Description("Start time.")]
-        public TEvtConstant Tnul = new TEvtConstant(TQuantity.Time.DefUnit, 0, EvtConstantType.Nul);
+        public TEvtConstant Tnul = new TEvtConstant(TQuantity.Time.DefUnit, 0, EvtConstantType.Tnul);
 
         [Description("Gate state duration.")]
-        public TEvtConstant Tdur = new TEvtConstant(TQuantity.Time.DefUnit, 1, EvtConstantType.Duration);
+        public TEvtConstant Tdur = new TEvtConstant(TQuantity.Time.DefUnit, 1, EvtConstantType.Tdur);
 
         [Description("Gate state interval.")]
-        public TEvtConstant Tint = new TEvtConstant(TQuantity.Time.DefUnit, 24, EvtConstantType.Interval);
+        public TEvtConstant Tint = new TEvtConstant(TQuantity.Time.DefUnit, 24, EvtConstantType.Tint);
 
         [Description("Number of gate state changes.")]
         public TEvtConstant Nevt = new TEvtConstant(TQuantity.None.DefUnit, 1, EvtConstantType.Nevt);

@@ -10,10 +10,10 @@ namespace Sysatro.Edsim.ModObj
     public class TRecovery : BTool
     {
         [Description("Concentration in attached compartment.")]
-        public TVariable C = new TVariable("C", ExtLocation.Internal);
+        public TVariable C = new TVariable("C", ExtLocation.Source);
 
         [Description("Patient body weight.")]
-        public TVariable Bw = new TVariable("Bw", ExtLocation.Internal, true);
+        public TVariable Bw = new TVariable("Bw", ExtLocation.Source, true);
 
         [Description("In Vivo Incremental Recovery.")]
         public TVariable IVR = new TVariable(true);

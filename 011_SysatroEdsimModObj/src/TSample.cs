@@ -113,10 +113,10 @@ namespace Sysatro.Edsim.ModObj
             if (!Model.Observations.Any(obs => obs.Variable == Vobs))
             {
                 var lastevent = Model.Events.LastOrDefault(evt =>
-                    evt.Type == EventType.Input || evt.Type == EventType.Output);
+                    evt.Type == EventType.On || evt.Type == EventType.RunOn);
                 foreach (var evt in Model.Events)
                 {
-                    if (evt.Type != EventType.Input && evt.Type != EventType.Output)
+                    if (evt.Type != EventType.On && evt.Type != EventType.RunOn)
                         continue;
                     var toff = Tobs.Value;
                     // If the sample time lies beyond the dosing interval, sample at the dose
@@ -147,9 +147,9 @@ namespace Sysatro.Edsim.ModObj
         public override void Output(OutType outtype, TDifVariable difvar)
         {
             TEvent evt = null;
-            if (outtype == OutType.Event || outtype == OutType.Logevt)
+            if (outtype == OutType.PreOn)
                 evt = Model.Events[Model.EventIndex];
-            else if (outtype == OutType.Update || outtype == OutType.Logtime)
+            else if ((outtype == OutType.PostOn || outtype == OutType.Norm) && Model.EventIndex > 0)
                 evt = Model.Events[Model.EventIndex - 1];
             var input = (evt != null) ? evt.Object as TInput : default(TInput);
             // Non-logical & evaluates both sides; events not raised by a TInput are ignored.
@@ -160,15 +160,15 @@ namespace Sysatro.Edsim.ModObj
             var nsim = TimeUtils.DiscreteTime(Sys.Tsim.Value);
             switch (outtype)
             {
-                case OutType.Event:
+                case OutType.PreOn:
                     idos += 1;
                     // Drop samples already passed, so the head is the next sample at or after this
                     // event.
                     while (qobs.Count > 0 && qobs.Peek().Time < nsim)
                         qobs.Dequeue();
                     break;
-                case OutType.Update:
-                    // Update follows the dose event, so this event's start becomes the reference
+                case OutType.PostOn:
+                    // PostOn follows the dose event, so this event's start becomes the reference
                     // for times after dose.
                     tdos = evt.Tnul;
                     break;
@@ -176,7 +176,7 @@ namespace Sysatro.Edsim.ModObj
             if (Ndos.Value > 0)
             {
                 // New minimum for past dose
-                if (outtype == OutType.Event && idos == Ndos.Value + 1)
+                if (outtype == OutType.PreOn && idos == Ndos.Value + 1)
                 {
                     // Needed because the later filter returns for every event whose dose number
                     // differs from Ndos.
@@ -193,18 +193,7 @@ namespace Sysatro.Edsim.ModObj
 
             switch (outtype)
             {
-                case OutType.Init:
-                case OutType.Stop:
-                case OutType.End:
-                case OutType.Logevt:
-                    return;
-                case OutType.Diff:
-                case OutType.Integ:
-                    // Don't track this variable;
-                    if (difvar.Object != M.Object)
-                        return;
-                    break;
-                case OutType.Logtime:
+                case OutType.Norm:
                     // Don't track this variable;
                     if (input?.Ay.Object != M.Object)
                         return;
@@ -213,21 +202,19 @@ namespace Sysatro.Edsim.ModObj
 
             switch (outtype)
             {
-                case OutType.Event:
+                case OutType.PreOn:
                     Vevt.Value = M.Value;
                     break;
-                case OutType.Update:
+                case OutType.PostOn:
                     // Reset extremes to the value at dose time so each dose starts a fresh range.
                     Min.Value = Max.Value =  Vevt.Value;
                     break;
             }
             switch (outtype)
             {
-                case OutType.Event:
-                case OutType.Update:
-                case OutType.Logtime:
-                case OutType.Diff:
-                case OutType.Integ:
+                case OutType.PreOn:
+                case OutType.PostOn:
+                case OutType.Norm:
                     // Times of extremes are relative to the current dose start.
                     if (M.Value < Min.Value)
                     {
@@ -244,12 +231,10 @@ namespace Sysatro.Edsim.ModObj
 
             switch (outtype)
             {
-                case OutType.Event:
-                case OutType.Update:
-                case OutType.Logtime:
-                case OutType.Diff:
-                case OutType.Integ:
-                case OutType.Sample:
+                case OutType.PreOn:
+                case OutType.PostOn:
+                case OutType.Norm:
+                case OutType.Obs:
                     // New observation
                     if (qobs.Count > 0 && qobs.Peek().Time == nsim)
                         Vobs.Value = M.Value;

@@ -140,10 +140,10 @@ namespace Sysatro.Edsim.ModObj
         /// <summary>
         /// Preview monitored events.
         /// </summary>
-        /// <param name="pre">Current event.</param>
-        /// <param name="evt">Preview event.</param>
-        public override void Event(bool pre, TEvent evt)
+        /// <param name="pre">Before or after the event being executed.</param>
+        public override void Event(bool pre)
         {
+            TEvent evt = Model.Events[Model.EventIndex];
             // Only input events count as doses.
             if (!(evt.Object is TInput))
                 return;
@@ -152,7 +152,7 @@ namespace Sysatro.Edsim.ModObj
             if (Events.Count > 0 && evt.Object != this)
                 return;
 
-            if (evt.Type != EventType.Input && evt.Type != EventType.Output)
+            if (evt.Type != EventType.On && evt.Type != EventType.RunOn)
                 return;
 
             // The event delay shifts the reference time; for example, delay 0.5 with Tobs 2

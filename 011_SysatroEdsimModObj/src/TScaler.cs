@@ -8,7 +8,7 @@ namespace Sysatro.Edsim.ModObj
     public class TScaler : TTool
     {
         [Description("Patient variable (default Bw).")]
-        public TVariable PV = new TVariable("Bw", ExtLocation.External);
+        public TVariable PV = new TVariable("Bw", ExtLocation.Target);
         [Description("Scaled variable (usually amount).")]
         public TVariable A = new TVariable(true);
 

@@ -27,7 +27,7 @@ namespace Sysatro.Edsim.ModObj
       // The effect may fall below zero (an inhibitory model), so the lower bound mirrors the upper
       // one.
       E.MinValue = -E.MaxValue;
-      E.Weighting = NumLib.Fitting.EWeighting.None;
+      E.Weighting = NumLib.Fitting.EWeighting.OLSA;
     }
 
     #region Implementation TObject

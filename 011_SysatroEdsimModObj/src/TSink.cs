@@ -14,10 +14,10 @@ namespace Sysatro.Edsim.ModObj
         public TOptConstant Mode = new TOptConstant();
 
         [Description("Amount in connected source compartment.")]
-        public TDifVariable Ax = new TDifVariable("A", ExtLocation.External, true);
+        public TDifVariable Ax = new TDifVariable("A", ExtLocation.Source, true);
 
         [Description("Volume of connected source compartment.")]
-        public TParameter Vx = new TParameter("V", ExtLocation.External, true, null);
+        public TParameter Vx = new TParameter("V", ExtLocation.Source, true, null);
 
         [Description(" Forward fractional rate constant.")]
         public TParameter kxy = new TParameter(TQuantity.FRate.DefUnit, 0.1);
@@ -108,7 +108,7 @@ namespace Sysatro.Edsim.ModObj
         public XSink()
         {
             // The rate constant is read from another object, so several sinks share one kxy.
-            kxy = new TParameter("kxy", ExtLocation.External, true);
+            kxy = new TParameter("kxy", ExtLocation.Source, true);
         }
     }
 }

@@ -6,7 +6,7 @@ namespace Sysatro.Edsim.ModObj {
   public class TSubtraction : TTool {
 
     [Description("Monitored variable to be substracted (in interactant object).")]
-    public TVariable M2 = new TVariable("C", ExtLocation.InObj, false, true);
+    public TVariable M2 = new TVariable("C", ExtLocation.Source, false, true);
 
     [Description("The difference of the monitored variables.")]
     public TVariable SUB = new TVariable(TQuantity.None.DefUnit, 0, true);

@@ -15,7 +15,7 @@ namespace Sysatro.Edsim.ModObj
         /// Gate state (0 = off, 1 = on (default).
         /// </summary>
         [DescriptionAttribute("Gate state (0 = off, 1 = on (default).")]
-        public TEvtConstant Eval = new TEvtConstant(TQuantity.None.DefUnit, 1, EvtConstantType.Val);
+        public TEvtConstant Eval = new TEvtConstant(TQuantity.None.DefUnit, 1, EvtConstantType.Eval);
 
         /// <summary>
         /// Start time.

@@ -11,13 +11,13 @@ namespace Sysatro.Edsim.ModObj
       [Description("Operational mode.")]
       public TOptConstant Mode = new TOptConstant();
       [Description("Amount in source compartment.")]
-      public TDifVariable Ax = new TDifVariable("A", ExtLocation.NoLoc, true);
+      public TDifVariable Ax = new TDifVariable("A", ExtLocation.Source, true);
       [Description("Amount in destination compartment.")]
-      public TDifVariable Ay = new TDifVariable("A", ExtLocation.Loc1, true);
+      public TDifVariable Ay = new TDifVariable("A", ExtLocation.Target, true);
       [Description("Volume connected compartment.")]
-      public TParameter Vx = new TParameter("V", ExtLocation.NoLoc, true);
+      public TParameter Vx = new TParameter("V", ExtLocation.Source, true);
       [Description("Volume of peripheral compartment.")]
-      public TParameter Vy = new TParameter("V", ExtLocation.Loc1, true);
+      public TParameter Vy = new TParameter("V", ExtLocation.Target, true);
       [Description(" Forward fractional rate constant.")]
       public TParameter kxy = new TParameter(TQuantity.FRate.DefUnit, 0.1, false);
       [Description("Transport clearance.")]
@@ -102,7 +102,7 @@ namespace Sysatro.Edsim.ModObj
          : base()
       {
          // The rate constant is taken from a shared symbol kxy rather than set per instance.
-         kxy = new TParameter("kxy", ExtLocation.NoLoc, true);
+         kxy = new TParameter("kxy", ExtLocation.Source, true);
       }
    }
 
@@ -129,11 +129,11 @@ namespace Sysatro.Edsim.ModObj
       }
 
       [Description("Source transport rate.")]
-      public TVariable R = new TVariable("R", ExtLocation.NoLoc, true);
+      public TVariable R = new TVariable("R", ExtLocation.Source, true);
       [Description("Amount in target compartment.")]
-      public TDifVariable Ay = new TDifVariable("A", ExtLocation.Loc1, true, false);
+      public TDifVariable Ay = new TDifVariable("A", ExtLocation.Target, true, false);
       [Description("Amount in auxilliairy target compartment.")]
-      public TDifVariable AAy = new TDifVariable("A", ExtLocation.Loc1, true, true);
+      public TDifVariable AAy = new TDifVariable("A", ExtLocation.Target, true, true);
       [Description("Amount received.")]
       public TDifVariable A = new TDifVariable(TQuantity.Amount.DefUnit, 0, false);
       [Description("Split fraction.")]

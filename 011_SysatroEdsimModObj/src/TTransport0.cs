@@ -9,9 +9,9 @@ namespace Sysatro.Edsim.ModObj
    public class TTransport0 : BTransfer
    {
       [Description("Amount in source compartment.")]
-      public TDifVariable Ax = new TDifVariable("A", ExtLocation.NoLoc, true);
+      public TDifVariable Ax = new TDifVariable("A", ExtLocation.Source, true);
       [Description("Amount in destination compartment.")]
-      public TDifVariable Ay = new TDifVariable("A", ExtLocation.Loc1, true);
+      public TDifVariable Ay = new TDifVariable("A", ExtLocation.Target, true);
       [Description("Zero order elimination rate.")]
       public TParameter v = new TParameter(TQuantity.Rate.DefUnit, 1, false);
       [Description("Transport rate.")]

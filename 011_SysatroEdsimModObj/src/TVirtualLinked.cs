@@ -38,7 +38,7 @@ public class TVirtual : BCompartment
 /// <summary>
 /// Virtual compartment whose concentration follows the source concentration with first-order lag k.
 /// </summary>
-[Direction(EDirection.ThreeB)]
+[Direction(EDirection.Causal)]
 [Description("Virtual linked compartment object.")]
 [Target(typeof(TLink), typeof(BEffect), typeof(BTool), typeof(TVirtualLinked), typeof(TVirtualElim))]
 [Source(typeof(TCompartment), typeof(TVirtual), typeof(BTool))]
@@ -99,7 +99,7 @@ public class TVirtualLinked : TVirtual
 /// </summary>
 [MaxInOut(1, 0)]
 [Description("Peripheral compartment object.")]
-[Direction(EDirection.ThreeB)]
+[Direction(EDirection.BiDirectional)]
 [Source(typeof(TCompartment))]
 [Target(typeof(BTransfer), typeof(BOutput), typeof(BTool), typeof(BEffect), typeof(TPeripheral), typeof(TSink))]
 public class TPeripheral : TSink

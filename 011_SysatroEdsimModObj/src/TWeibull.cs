@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Forms;
 using Sysatro.Edsim.ModLib;
 using Sysatro.Edsim.ModSim;
 using Sysatro.Edsim.NumLib;

@@ -66,41 +66,41 @@ namespace Sysatro.Edsim.ModObj
       {
         // With N transit compartments there are N+1 first order steps sharing one rate constant,
         // so k = (N+1)/MTT; e.g. Ncomp 3 and MTT 2 give k = 2.
-        kxy.value = (Ncomp.value+1)/MTT.value;
-        CL.value = kxy.value*Vx.value;
-        txy.value = ln2/kxy.value;
+        kxy.Value = (Ncomp.Value+1)/MTT.Value;
+        CL.Value = kxy.Value*Vx.Value;
+        txy.Value = ln2/kxy.Value;
       }
       else
       {
         // When MTT is not the input, it is derived back from k by the same (N+1) relation.
-        MTT.value = (Ncomp.value+1)/kxy.value;
+        MTT.Value = (Ncomp.Value+1)/kxy.Value;
       }
 
       // The source outflow uses the same k as each transit step.
-      R.value = kxy.value*Ax.value;
+      R.Value = kxy.Value*Ax.Value;
 
-      A.value = 0.0;
+      A.Value = 0.0;
       for (int i=0; i < N; i++)
       {
-        A.value += AA[i].value;
-        RT[i].value = kxy.value*AA[i].value;
+        A.Value += AA[i].Value;
+        RT[i].Value = kxy.Value*AA[i].Value;
       }
     }
 
     public override void CalcDiff()
     {
-      Ax.Delta   -= R.value;
+      Ax.Delta   -= R.Value;
       // Material leaves the source into the first transit compartment, then passes down the chain
       // at rate RT[i] = k*AA[i].
-      AA[0].Delta  += R.value;
+      AA[0].Delta  += R.Value;
       for (int i=0; i < N-1; i++)
       {
-        AA[i].Delta   -= RT[i].value;
-        AA[i+1].Delta  += RT[i].value;
+        AA[i].Delta   -= RT[i].Value;
+        AA[i+1].Delta  += RT[i].Value;
       }
-      AA[N-1].Delta  -= RT[N-1].value;
+      AA[N-1].Delta  -= RT[N-1].Value;
       // Only the last compartment's outflow reaches the target, scaled by the molar ratio.
-      Ay.Delta       += RT[N-1].value*MWR;
+      Ay.Delta       += RT[N-1].Value*MWR;
     }
   }
 
@@ -112,7 +112,7 @@ namespace Sysatro.Edsim.ModObj
 		[Description("Source elimination rate.")]
 		public TVariable R=new TVariable("R",ExtLocation.Source,true);
 		[Description("Metabolite amount.")]
-		public TDifVariable Ay=new TDifVariable("A",ExtLocation.Dest,true);
+		public TDifVariable Ay=new TDifVariable("A",ExtLocation.Target,true);
 		[Description("Fraction metabolized.")]
 		public TParameter fm=new TParameter(TQuantity.None.DefUnit,1.0);
 
@@ -130,14 +130,14 @@ namespace Sysatro.Edsim.ModObj
 		{
       // Only the fraction fm of the source elimination rate appears as metabolite; the rest is not
       // routed here.
-      Ay.Delta += R.value*fm.value*MWR;
+      Ay.Delta += R.Value*fm.Value*MWR;
 		}
   }
 
   [Description("Transfer class describing bidirectional first order concentration gradient driven transport using rate constant k as parameter.")]
   [Source(typeof(TCompartment),typeof(TVirtual),typeof(BTool))]
   [Target(typeof(TVirtual))]
-  [Direction(EDirection.Bidirectional)]
+  [Direction(EDirection.BiDirectional)]
   public class TLink : BTransfer
   {
     [Description("Operational mode.")]
@@ -145,7 +145,7 @@ namespace Sysatro.Edsim.ModObj
     [Description("Concentration in source compartment.")]
     public TVariable Cx=new TVariable("C",ExtLocation.Source,true);
     [Description("Concentration in destination compartment.")]
-    public TDifVariable Cy=new TDifVariable("C",ExtLocation.Dest,true);
+    public TDifVariable Cy=new TDifVariable("C",ExtLocation.Target,true);
     [Description("Equilibrium rate constant.")]
     public TParameter k=new TParameter(TQuantity.FRate.DefUnit,0.1);
     [Description("Half-Life.")]
@@ -173,15 +173,15 @@ namespace Sysatro.Edsim.ModObj
     public override void CalcNorm()
     {
       // Whichever parameter is editable in the current mode drives the other, using th = ln2/k.
-      if (!k.ReadOnly) th.value = TLink.ln2/k.value;
-      else if (!th.ReadOnly) k.value = TLink.ln2/th.value;
+      if (!k.ReadOnly) th.Value = TLink.ln2/k.Value;
+      else if (!th.ReadOnly) k.Value = TLink.ln2/th.Value;
     }
 
     public override void CalcDiff()
     {
       // Only the destination concentration moves toward the source; the source is not depleted by
       // this link.
-      Cy.Delta += k.value*(Cx.value-Cy.value);
+      Cy.Delta += k.Value*(Cx.Value-Cy.Value);
     }
   }
 
@@ -192,30 +192,30 @@ namespace Sysatro.Edsim.ModObj
     public override void PreStep()
     {
       // The rate is rebuilt each step: cleared here, then summed over active doses in EventRun.
-      R.value = 0.0;
+      R.Value = 0.0;
     }
 
     public override void CalcNorm()
     {
       // Clamps the absorption depot at zero so numerical overshoot cannot drive the amount
       // negative.
-      if (A.value < 0)
+      if (A.Value < 0)
       {
-        A.value = 0.0;
+        A.Value = 0.0;
       }
     }
 
     public override void CalcDiff()
     {
-      A.Delta   -= R.value;
-	    Ay.Delta  += R.value*MWR;
+      A.Delta   -= R.Value;
+	    Ay.Delta  += R.Value*MWR;
     }
 
     public override void EventRun()
     {
       // First order absorption rate k*F*Dose*exp(-k*t), with t measured from dose time plus lag
       // t0.
-      R.value += k.value*F.value*Dose.value*Math.Exp(-k.value*(Sys.Tsim.value-Tnul.value-t0.value));
+      R.Value += k.Value*F.Value*Dose.Value*Math.Exp(-k.Value*(Sys.Tsim.Value-Tnul.Value-t0.Value));
     }
 
   }
@@ -228,21 +228,21 @@ namespace Sysatro.Edsim.ModObj
 
     public override void CalcDiff()
     {
-      Ay.Delta += R.value*MWR;
+      Ay.Delta += R.Value*MWR;
     }
 
     public override void EventOn()
     {
       // A zero duration is treated as a bolus added straight to the target; otherwise the constant
       // rate Dose/Tdur is added while the infusion runs.
-      if (Tdur.value > 0) R.value += Dose.value/Tdur.value; else Ay.value += Dose.value*MWR;
+      if (Tdur.Value > 0) R.Value += Dose.Value/Tdur.Value; else Ay.Value += Dose.Value*MWR;
     }
 
     public override void EventOff()
     {
       // Subtracts exactly what EventOn added, so overlapping infusions stack and unwind
       // independently.
-      if (Tdur.value > 0) R.value -= Dose.value/Tdur.value;
+      if (Tdur.Value > 0) R.Value -= Dose.Value/Tdur.Value;
     }
   }
 
@@ -255,22 +255,22 @@ namespace Sysatro.Edsim.ModObj
 
     public override void PreStep()
     {
-      R.value = 0.0;
+      R.Value = 0.0;
     }
 
     public override void CalcDiff()
     {
-      Ay.Delta += R.value*MWR;
+      Ay.Delta += R.Value*MWR;
     }
 
     public override void EventRun()
     {
-      if (Tdur.value > 0) R.value += Dose.value/Tdur.value;
+      if (Tdur.Value > 0) R.Value += Dose.Value/Tdur.Value;
     }
 
     public override void EventOn()
     {
-      if (Tdur.value == 0) Ay.value += Dose.value*MWR;
+      if (Tdur.Value == 0) Ay.Value += Dose.Value*MWR;
     }
   }
 
@@ -279,7 +279,7 @@ namespace Sysatro.Edsim.ModObj
   {
     public override void EventOn()
     {
-      Ay.value = Ay.value + Dose.value*MWR;
+      Ay.Value = Ay.Value + Dose.Value*MWR;
     }
   }
 }

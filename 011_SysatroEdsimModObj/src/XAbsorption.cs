@@ -13,7 +13,7 @@ namespace Sysatro.Edsim.ModObj
       : base()
     {
       // Replaces the own rate with a global one, so every input of this class shares a single k.
-      k = new TParameter("k", ExtLocation.Global);
+      k = new TParameter("k", ExtLocation.Source);
     }
 
     #region Implementation TObject

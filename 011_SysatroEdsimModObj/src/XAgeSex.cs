@@ -9,10 +9,10 @@ namespace Sysatro.Edsim.ModObj
     public class XAgeSex : XCovariate
     {
         [Description("Patient age.")]
-        public TVariable Age = new TVariable("Age", ExtLocation.Internal, true);
+        public TVariable Age = new TVariable("Age", ExtLocation.Source, true);
 
         [Description("Gender.")]
-        public TOptConstant Sex = new TOptConstant("Sex", ExtLocation.Internal, true);
+        public TOptConstant Sex = new TOptConstant("Sex", ExtLocation.Source, true);
 
         [Description("Aging threshold.")]
         public TParameter AgeTH = new TParameter(TQuantity.Age.DefUnit, PatLib.Patient.Standard.Age);

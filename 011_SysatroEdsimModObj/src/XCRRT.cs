@@ -19,10 +19,10 @@ namespace Sysatro.Edsim.ModObj
         {
             // Hematocrit and the three flows are replaced by references to the master's values, so
             // the master alone sets them.
-            Ht = new TIntVariable("Ht", ExtLocation.Ext, true);
-            Quf = new TIntVariable("Quf", ExtLocation.Ext, true);
-            Qrep = new TIntVariable("Qrep", ExtLocation.Ext, true);
-            Qd = new TIntVariable("Qd", ExtLocation.Ext, true);
+            Ht = new TIntVariable("Ht", ExtLocation.Source, true);
+            Quf = new TIntVariable("Quf", ExtLocation.Source, true);
+            Qrep = new TIntVariable("Qrep", ExtLocation.Source, true);
+            Qd = new TIntVariable("Qd", ExtLocation.Source, true);
             // The external names are redirected to the master's own names for mode and unbound
             // fraction.
             PKModex.ExtName = "PKModex";

@@ -7,11 +7,11 @@ namespace Sysatro.Edsim.ModObj
 {
     [Description("Covariate base class.")]
     [Target(typeof(XCovariate))]
-    [Direction(EDirection.DataTool)]
+    [Direction(EDirection.None)]
     [NoInstance()]
     [Source(typeof(BPatient), typeof(XCovariate))]
     [MaxInOut(0, 0)]
-    public abstract class XCovariate : BTool
+    public abstract class XCovariate : BTool, ICovariate
     {
         [Description("Covariate factor.")]
         public TVariable CoFactor = new TVariable(TQuantity.None.DefUnit, 1, true);

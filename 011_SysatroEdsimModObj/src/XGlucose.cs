@@ -10,7 +10,7 @@ namespace Sysatro.Edsim.ModObj
 [Description("Insuline compartment (glucose minimal model).")]
 [Target(typeof(BOutput), typeof(BTransfer), typeof(BTool))]
 [Source(typeof(XInsulin), typeof(BInput), typeof(BTransfer))]
-[Direction(EDirection.Two, typeof(XInsulin))]
+[Direction(EDirection.UniDirectional, typeof(XInsulin))]
 public class XGlucose : TCompartment
 {
     public TVariable    Ex  = new TVariable("Ex", ExtLocation.Source, true, null);

@@ -8,7 +8,7 @@ namespace Sysatro.Edsim.ModObj
 [Description("Insuline compartment (insulin minimal model).")]
 [Target(typeof(XGlucose), typeof(BOutput), typeof(BTransfer), typeof(BTool))]
 [Source(typeof(BInput), typeof(BTransfer))]
-[Direction(EDirection.One, typeof(TCompartment))]
+[Direction(EDirection.UniDirectional, typeof(TCompartment))]
 public class XInsulin : TCompLinked
 {
     [Description("Glucose concentration in target compartment.")]

@@ -12,7 +12,7 @@ namespace Sysatro.Edsim.ModObj
     public class XMatSigPma : XCovariate
     {
         [Description("Postnatal (chronological) age.")]
-        public TVariable Pna = new TVariable("Age", ExtLocation.Internal, true);
+        public TVariable Pna = new TVariable("Age", ExtLocation.Source, true);
 
         [Description("Post menstrual age.")]
         public TVariable Pma = new TVariable(TQuantity.Age.DefUnit, 0, true);

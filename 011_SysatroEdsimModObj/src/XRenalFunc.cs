@@ -115,7 +115,7 @@ namespace Sysatro.Edsim.ModObj
                 // inserted and the list is re-sorted so it comes first.
                 if (Cref.Observations[0].Tobs != 0) // Use baseline ccreatinine observation
                 {
-                    Cref.AddObservation(0, refCcr0, update: true);
+                    Cref.AddObservation(0, refCcr0, userUnit: true);
                     Cref.Observations.Sort();
                 }
             }
@@ -161,7 +161,7 @@ namespace Sysatro.Edsim.ModObj
                 }
 
                 // Each creatinine observation gives one factor observation at the same time.
-                Factor.AddObservation(tobs, k, update: false);
+                Factor.AddObservation(tobs, k, userUnit: false);
             }
 
             // Starting values are taken from the series at time zero so the first step uses the
@@ -188,7 +188,7 @@ namespace Sysatro.Edsim.ModObj
             // days; ages below the current age give negative times.
             double tobs = (time - Age.Value) * 365 * 24; // Age to difference in hours
             double tref = cref * 0.11312; // Convert mg/dL to uM using standard molecular weight of 113.12
-            return Cref.AddObservation(tobs, tref, update: false);
+            return Cref.AddObservation(tobs, tref, userUnit: false);
         }
 
         private double[,] RefValues()

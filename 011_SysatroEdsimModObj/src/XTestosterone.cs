@@ -9,7 +9,7 @@ namespace Sysatro.Edsim.ModObj
   public class XTestosterone : BEffect, IMonitor, ICovariate
   {
     [Description("Concentration of GnRH in attached compartment.")]
-    public TVariable C = new TVariable("Cu", ExtLocation.SOURCE);
+    public TVariable C = new TVariable("Cu", ExtLocation.Source);
     [Description("Testosterone concentration (the effect).")]
     public TDifVariable E = new TDifVariable(TQuantity.Conc.Units["ng/mL"], 0, false);
     [Description("Testosterone baseline concentration.")]

@@ -8,7 +8,7 @@ namespace Sysatro.Edsim.ModObj {
     [Source(typeof(IAmountVolume))]
     [Target(typeof(TCompartment))]
     [MaxInOut(1, 0)]
-    [Direction(EDirection.Cx_)]
+    [Direction(EDirection.BiDirectional)]
     public class PDiffusion : BTransfer, IOutput, IInput {
         [Description("Amount in source compartment.")]
         public TDifVariable Ax = new TDifVariable("A");
@@ -120,7 +120,7 @@ namespace Sysatro.Edsim.ModObj {
             Ay.Delta += +R.Value;
         }
 
-        public virtual double Rate(TObject obj) {
+        public override double Rate(TObject obj) {
             return R.Value;
         }
     }

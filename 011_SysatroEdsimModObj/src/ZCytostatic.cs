@@ -11,9 +11,9 @@ namespace Sysatro.Edsim.ModObj
     [Description("Effect.")]
     public TVariable E = new TVariable(TQuantity.None.DefUnit, 1, false);
     [Description("Concentration in drug source compartment.")]
-    public TVariable C = new TVariable("Cu", ExtLocation.SOURCE);
+    public TVariable C = new TVariable("Cu", ExtLocation.Source);
     [Description("Growth inhibition in target object.")]
-    public TVariable Ig = new TVariable("Ig", ExtLocation.TARGET, true);
+    public TVariable Ig = new TVariable("Ig", ExtLocation.Target, true);
     [Description("Maximum inhibitory effect.")]
     public TParameter Imax = new TParameter(TQuantity.Fraction.DefUnit, 1.0, false);
     [Description(" Concentration of drug inhibiting 50% of Imax.")]

@@ -14,7 +14,7 @@ namespace Sysatro.Edsim.ModObj
         /// Tumor size in source compartment.
         /// </summary> 
         [Description("Tumor size in source compartment.")]
-        public TDifVariable Rx = new TDifVariable("R", ExtLocation.Ext, true);
+        public TDifVariable Rx = new TDifVariable("R", ExtLocation.Source, true);
 
         /// <summary>
         /// Fractional elimination rate constant.

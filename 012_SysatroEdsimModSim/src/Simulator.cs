@@ -315,6 +315,7 @@ namespace Sysatro.Edsim.ModSim
 
         public bool SimOutput(OutType outType)
         {
+            Model.Output(outType, null);
             if (OutputEvent != null)
             {
                 // In sensitivity modes the model values are refreshed before each output so

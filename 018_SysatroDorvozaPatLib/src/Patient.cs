@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
-using Sysatro.Dorvoza.MatLib;
+using Sysatro.Edsim.MatLib;
 
-namespace Sysatro.Dorvoza.PatLib
+namespace Sysatro.Edsim.PatLib
 {
     public class Patient
     {

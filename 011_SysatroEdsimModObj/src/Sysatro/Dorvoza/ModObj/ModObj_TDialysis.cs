@@ -1,8 +1,8 @@
 using System.Runtime.InteropServices;
-using Sysatro.Dorvoza.ModLib;
-using Sysatro.Dorvoza.NumLib;
+using Sysatro.Edsim.ModLib;
+using Sysatro.Edsim.NumLib;
 
-namespace Sysatro.Dorvoza.ModObj {
+namespace Sysatro.Edsim.ModObj {
     //
     // Batch controlled peritoneal dialysis elimination output class.
     //
@@ -10,7 +10,7 @@ namespace Sysatro.Dorvoza.ModObj {
     public class TPeriDialysis : TDialysis {
 
         [Description("Bag volume.")]
-        public TEvtConstant Volume = new TEvtConstant(TQuantity.Volume.DefUnit, 1, EvtConstantType.TrapezoidB); //evaluate [L]
+        public TEvtConstant Volume = new TEvtConstant(TQuantity.Volume.DefUnit, 1, EvtConstantType.Eval); //evaluate [L]
 
         [Description("Optional dose.")]
         public TConstant Dose = new TConstant(TQuantity.Amount.DefUnit, 0, false); //[mmol]
@@ -45,8 +45,8 @@ namespace Sysatro.Dorvoza.ModObj {
         }
 
         /// <summary>
-        /// Two-way exchange: R = CL/Vx*Ax - CL/V*A. For example, CL 0.1 L/min, Vx 10 L, V 2 L, Ax
-        /// 50 mmol and A 5 mmol give R = 0.5 - 0.25 = 0.25 mmol/min.
+        /// Two-way exchange: R = CL/Vx*Ax - CL/V*Ae. For example, CL 0.1 L/min, Vx 10 L, V 2 L, Ax
+        /// 50 mmol and Ae 5 mmol give R = 0.5 - 0.25 = 0.25 mmol/min.
         /// </summary>
         public override void CalcNorm() {
             // V is zero while no bag is in, so the division by V is skipped and the transport rate
@@ -54,7 +54,7 @@ namespace Sysatro.Dorvoza.ModObj {
             if (V.Value != 0) {
                 kxy.Value = CL.Value / Vx.Value;
                 kyx.Value = CL.Value / V.Value;
-                R.Value = kxy.Value * Ax.Value - kyx.Value * A.Value;
+                R.Value = kxy.Value * Ax.Value - kyx.Value * Ae.Value;
             }
             else {
                 R.Value = 0;
@@ -66,7 +66,7 @@ namespace Sysatro.Dorvoza.ModObj {
         /// distribution volume.
         /// </summary>
         public override void EventOn() {
-            A.Value = Dose.Value;
+            Ae.Value = Dose.Value;
             V.Value += Volume.Value;
         }
 
@@ -75,7 +75,7 @@ namespace Sysatro.Dorvoza.ModObj {
         /// to zero when only one bag was in.
         /// </summary>
         public override void EventOff() {
-            A.Value = 0;
+            Ae.Value = 0;
             V.Value -= Volume.Value;
         }
 
@@ -89,10 +89,10 @@ namespace Sysatro.Dorvoza.ModObj {
     public class TPeriDialysisP : TPeriDialysis {
 
         [Description("Volume of source compartment.")]
-        public TSymbol Vxcr = new TSymbol("V", ExtLocation.Local, true, true);
+        public TSymbol Vxcr = new TSymbol("V", ExtLocation.Source, true, true);
 
         [Description("Amount in Source compartment.")]
-        public TDifVariable Axcr = new TDifVariable("A", ExtLocation.Local, true, true);
+        public TDifVariable Axcr = new TDifVariable("A", ExtLocation.Source, true, true);
 
         [Description("Amount eliminated.")]
         public TDifVariable Acr = new TDifVariable(TQuantity.Amount.DefUnit, 0, false);
@@ -127,7 +127,7 @@ namespace Sysatro.Dorvoza.ModObj {
             base.CopySubstance(Ax.Object, obj);
             base.CopySubstance(Axcr.Object, objcr);
 
-            A.Object = obj;
+            Ae.Object = obj;
             Acr.Object = objcr;
 
             // The eliminated amount of the second substance is shown in mmol and its rate in
@@ -192,7 +192,7 @@ namespace Sysatro.Dorvoza.ModObj {
     public class THemoDialysis : TDialysis {
 
         [Description("Dialysis flow.")]
-        public TEvtConstant Flow = new TEvtConstant(TQuantity.Flow.DefUnit, 1, EvtConstantType.TrapezoidB); //[L/min]
+        public TEvtConstant Flow = new TEvtConstant(TQuantity.Flow.DefUnit, 1, EvtConstantType.Eval); //[L/min]
 
         [Description("Extraction ratio.")]
         public TParameter Eec = new TParameter(TQuantity.None.DefUnit, 1, false);
@@ -252,10 +252,10 @@ namespace Sysatro.Dorvoza.ModObj {
     public class THemoDialysisP : THemoDialysis {
 
         [Description("Volume of source compartment.")]
-        public TSymbol Vxcr = new TSymbol("V", ExtLocation.Local, true, true);
+        public TSymbol Vxcr = new TSymbol("V", ExtLocation.Source, true, true);
 
         [Description("Amount in Source compartment.")]
-        public TDifVariable Axcr = new TDifVariable("A", ExtLocation.Local, true, true);
+        public TDifVariable Axcr = new TDifVariable("A", ExtLocation.Source, true, true);
 
         [Description("Amount eliminated.")]
         public TDifVariable Acr = new TDifVariable(TQuantity.Amount.DefUnit, 0, false);
@@ -286,7 +286,7 @@ namespace Sysatro.Dorvoza.ModObj {
             base.CopySubstance(Ax.Object, obj);
             base.CopySubstance(Axcr.Object, objcr);
 
-            A.Object = obj;
+            Ae.Object = obj;
             Acr.Object = objcr;
 
             Acr.Unit = new TUnit(TQuantity.Amount.Units["mmol"]);
@@ -337,4 +337,4 @@ namespace Sysatro.Dorvoza.ModObj {
 
     } //THemoDialysisP
 
-} //Sysatro.Dorvoza.ModObj
+} //Sysatro.Edsim.ModObj

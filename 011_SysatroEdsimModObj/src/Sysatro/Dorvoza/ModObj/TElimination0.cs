@@ -1,7 +1,7 @@
-using Sysatro.Dorvoza.ModLib;
-using Sysatro.Dorvoza.NumLib;
+using Sysatro.Edsim.ModLib;
+using Sysatro.Edsim.NumLib;
 
-namespace Sysatro.Dorvoza.ModObj {
+namespace Sysatro.Edsim.ModObj {
     // 
     // Generic elimination output class (0-order).
     //
@@ -37,4 +37,4 @@ namespace Sysatro.Dorvoza.ModObj {
 
     } //TElimination0
 
-} //Sysatro.Dorvoza.ModObj
+} //Sysatro.Edsim.ModObj

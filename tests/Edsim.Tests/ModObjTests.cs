@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Sysatro.Edsim.ModLib;
+using Sysatro.Edsim.ModObj;
+using Sysatro.Edsim.ModSim;
+using Xunit;
+
+namespace Edsim.Tests {
+
+   // Models made of the object library's classes, as the program joins them.
+   public class ModObjTests {
+
+      static readonly Dictionary<string, string[]> Groups = new Dictionary<string, string[]> {
+         { "Inputs", new[] { "QAbsDT", "TAbsorption", "TAbsorption0", "TAbsorptionN", "TAbsorptionXP", "TCarrier", "TGamma", "TGaussian", "TInfusion", "TInjection", "TLogDose", "TWeibull", "XAbsorption", "ZGrowth" } },
+         { "Compartments", new[] { "QResponse", "TBody", "TCompartment", "TPeripheral", "TPortal", "TSink", "TTissue", "TVirtual", "TVirtualLinked", "XGlucose", "XInsulin", "XInsulinEx", "XSink", "ZTumor" } },
+         { "Effects", new[] { "TAntagonism", "TKillAdaptive", "TKillMic", "TKillStatic", "TLinear", "TResponse", "TSigmoid", "TSigmoidN", "TSynergism", "XTestosterone", "ZCytostatic", "ZCytostaticD", "ZFeedback" } },
+         { "Patients", new[] { "TPatient", "TPatientEx", "TSpecies" } },
+      };
+
+      [Fact]
+      public void EveryOfferedClassConstructsAndInventoryListsItsGroup() {
+         foreach (Type t in Inventory.Objects) {
+            var obj = (TObject)Activator.CreateInstance(t);
+            Assert.NotNull(Inventory.TypeList(obj));
+         }
+         foreach (var g in Groups) {
+            var listed = ((List<Type>)typeof(Inventory).GetProperty(g.Key).GetValue(null)).Select(t => t.Name).ToArray();
+            Assert.Equal(g.Value, listed);
+         }
+         Assert.Contains(typeof(TPolyExp), Inventory.Tools);
+         Assert.Contains(typeof(TEliminationXP), Inventory.Outputs);
+         Assert.DoesNotContain(typeof(TInput), Inventory.Inputs);
+      }
+
+      // Dose 100 at 0 and 12 h into V = 1 with k = 0.1
+      internal static TModel OneCompartment(TObject input, out TCompartment c) {
+         var m = new TModel();
+         m.AddObject("I", input);
+         c = (TCompartment)m.AddObject("C01", new TCompartment());
+         m.AddObject("E", new TElimination());
+         m.Link("I", "C01");
+         m.Link("C01", "E");
+         input.AddEvent(100, 0, 0, 12, 2);
+         m.Build();
+         return m;
+      }
+
+      static List<double[]> Run(TModel m, TVariable v, SimMode mode = SimMode.Standard, Action<Simulator> setup = null) {
+         var sim = new Simulator();
+         sim.Build(m);
+         sim.Settings.Xend = 24;
+         sim.Settings.Xres = 24;
+         setup?.Invoke(sim);
+         var rows = new List<double[]>();
+         sim.OutputEvent += (long i, OutType t, ref bool abort) => rows.Add(new[] { m.Sys.Tsim.Value, v.Value, (double)t });
+         sim.Run(mode);
+         return rows;
+      }
+
+      static double At(List<double[]> rows, double t) => rows.Last(r => Math.Abs(r[0] - t) < 1e-6)[1];
+
+      [Fact]
+      public void InjectionIntoACompartmentFollowsTheAnalyticCurve() {
+         var m = OneCompartment(new TInjection(), out var c);
+         var rows = Run(m, c.C);
+         Assert.Equal(100 * Math.Exp(-1.0), At(rows, 10), 3);
+         Assert.Equal(100 * Math.Exp(-1.2) + 100, rows.Max(r => r[1]), 3);
+         Assert.Equal(100 * Math.Exp(-2.4) + 100 * Math.Exp(-1.2), At(rows, 24), 3);
+      }
+
+      [Fact]
+      public void OralDoseWithFirstOrderAbsorptionFollowsTheBatemanCurve() {
+         var abs = new TAbsorption();
+         var m = OneCompartment(abs, out var c);
+         abs.k.Value = 1;
+         var rows = Run(m, c.C);
+         double ka = 1, k = 0.1;
+         Func<double, double> bateman = t => 100 * ka / (ka - k) * (Math.Exp(-k * t) - Math.Exp(-ka * t));
+         Assert.Equal(bateman(5), At(rows, 5), 3);
+         Assert.Equal(bateman(20) + bateman(8), At(rows, 20), 3);
+      }
+   }
+}
