@@ -13,7 +13,7 @@ namespace Edsim.Tests {
 
       static readonly Dictionary<string, string[]> Groups = new Dictionary<string, string[]> {
          { "Inputs", new[] { "QAbsDT", "TAbsorption", "TAbsorption0", "TAbsorptionN", "TAbsorptionXP", "TCarrier", "TGamma", "TGaussian", "TInfusion", "TInjection", "TLogDose", "TWeibull", "XAbsorption", "ZGrowth" } },
-         { "Compartments", new[] { "QResponse", "TBody", "TCompartment", "TPeripheral", "TPortal", "TSink", "TTissue", "TVirtual", "TVirtualLinked", "XGlucose", "XInsulin", "XInsulinEx", "XSink", "ZTumor" } },
+         { "Compartments", new[] { "QResponse", "TBody", "TCompartment", "TLiver", "TPeripheral", "TPortal", "TSink", "TTissue", "TVirtual", "TVirtualLinked", "XGlucose", "XInsulin", "XInsulinEx", "XSink", "ZTumor" } },
          { "Effects", new[] { "TAntagonism", "TKillAdaptive", "TKillMic", "TKillStatic", "TLinear", "TResponse", "TSigmoid", "TSigmoidN", "TSynergism", "XTestosterone", "ZCytostatic", "ZCytostaticD", "ZFeedback" } },
          { "Patients", new[] { "TPatient", "TPatientEx", "TSpecies" } },
       };
@@ -79,6 +79,66 @@ namespace Edsim.Tests {
          Func<double, double> bateman = t => 100 * ka / (ka - k) * (Math.Exp(-k * t) - Math.Exp(-ka * t));
          Assert.Equal(bateman(5), At(rows, 5), 3);
          Assert.Equal(bateman(20) + bateman(8), At(rows, 20), 3);
+      }
+
+      [Fact]
+      public void DeviationSensitivityAndConfidenceModesGiveTheirBands() {
+         var m = OneCompartment(new TInjection(), out var c);
+         var k = m.FindObject<TElimination>("E").k;
+         c.C.Sd0 = 0.5; c.C.Sd1 = 0.1;
+         k.Fitted = true;
+         k.UnitSdev = 0.01;
+         double sd = 0, dCdk = 0, lo = 0, up = 0;
+         foreach (SimMode mode in new[] { SimMode.Deviation, SimMode.Derivative, SimMode.Confidence }) {
+            Run(m, c.C, mode, sim => sim.OutputEvent += (long i, OutType t, ref bool abort) => {
+               if (Math.Abs(m.Sys.Tsim.Value - 10) > 1e-6) return;
+               if (mode == SimMode.Deviation) sd = c.C.AuxVars[0].Value;
+               if (mode == SimMode.Derivative) dCdk = c.C.AuxVars[0].Value;
+               if (mode == SimMode.Confidence) { lo = c.C.AuxVars[0].Value; up = c.C.AuxVars[1].Value; }
+            });
+         }
+         double c10 = 100 * Math.Exp(-1.0);
+         Assert.Equal(0.5 + 0.1 * c10, sd, 3);
+         // dC/dk = −t·C
+         Assert.Equal(-10 * c10, dCdk, 1);
+         // no observations: one degree of freedom, t(0.975, 1) = 12.706; C is log-distributed
+         double dy = 12.706 * 10 * c10 * 0.01;
+         Assert.Equal(c10 * Math.Exp(-dy / c10), lo, 2);
+         Assert.Equal(c10 * Math.Exp(dy / c10), up, 1);
+      }
+
+      [Fact]
+      public void ProfilingSamplesPeakAndTroughOfEachDose() {
+         var input = new TInjection();
+         var m = OneCompartment(input, out var c);
+         var rows = Run(m, c.C, SimMode.Standard, sim => {
+            sim.Settings.Preset = Preset.Profiling;
+            sim.Settings.Profile = new Profile { EventObject = input, ProfileVar = c.C };
+         });
+         var obs = rows.Where(r => (OutType)(int)r[2] == OutType.Obs).ToList();
+         Assert.Equal(new[] { 0.5, 11.5, 12.5, 23.5 }, obs.Select(r => Math.Round(r[0], 6)).ToArray());
+         Assert.Equal(100 * Math.Exp(-0.05), obs[0][1], 3);
+         Assert.Equal(100 * Math.Exp(-1.15), obs[1][1], 3);
+         Assert.Equal((100 * Math.Exp(-1.2) + 100) * Math.Exp(-0.05), obs[2][1], 2);
+      }
+
+      [Fact]
+      public void SampleToolFiresOnTheSimulatorsOutput() {
+         var m = new TModel();
+         var input = (TInjection)m.AddObject("I", new TInjection());
+         var c = (TCompartment)m.AddObject("C01", new TCompartment());
+         m.AddObject("E", new TElimination());
+         var s = (TSample)m.AddObject("S", new TSample());
+         m.Link("I", "C01");
+         m.Link("C01", "E");
+         m.Link("C01", "S");
+         input.AddEvent(100, 0, 0, 12, 2);
+         s.Tobs.Value = 2;
+         m.Build();
+         Run(m, c.C);
+         // sampled 2 h after the second dose; the highest value is the second peak
+         Assert.Equal((100 * Math.Exp(-1.2) + 100) * Math.Exp(-0.2), s.Vobs.Value, 3);
+         Assert.Equal(100 * Math.Exp(-1.2) + 100, s.Max.Value, 3);
       }
    }
 }
