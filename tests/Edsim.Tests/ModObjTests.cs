@@ -140,5 +140,29 @@ namespace Edsim.Tests {
          Assert.Equal((100 * Math.Exp(-1.2) + 100) * Math.Exp(-0.2), s.Vobs.Value, 3);
          Assert.Equal(100 * Math.Exp(-1.2) + 100, s.Max.Value, 3);
       }
+
+      [Fact]
+      public void ClosedFormToolsMatchTheCompartmentModel() {
+         var m = new TModel();
+         var input = (TInjection)m.AddObject("I", new TInjection());
+         var c = (TCompartment)m.AddObject("C01", new TCompartment());
+         m.AddObject("E", new TElimination());
+         var pk = (TPolyMon)m.AddObject("PK", new TPolyMon());
+         m.Link("I", "C01");
+         m.Link("C01", "E");
+         input.AddEvent(100, 0, 0, 12, 2);
+         m.Build();
+         Assert.Equal(1, pk.Status.Value);
+         Assert.Equal(0.1, pk.CL.Value, 9);
+         Assert.Equal(Math.Log(2) / 0.1, pk.Thalf[0].Value, 6);
+
+         var p = new TModel();
+         var poly = (TPolyExp)p.AddObject("Default", new TPolyExp());
+         poly.AddEvent(100, 0, 0, 12, 2);
+         p.Build();
+         var rows = Run(p, poly.C);
+         Assert.Equal(100 * Math.Exp(-1.0), At(rows, 10), 6);
+         Assert.Equal(100 * Math.Exp(-2.4) + 100 * Math.Exp(-1.2), At(rows, 24), 6);
+      }
    }
 }
