@@ -111,7 +111,7 @@ namespace Sysatro.Edsim.ModFit
 			for (int i = 0; i < Npar; i++)
 				((TParameter)fitter.Parameters[i]).UnitValue = Pest[i];
 
-			simulator.Run(SimMode.Fitting, false);
+			simulator.Run(SimMode.Standard, false);
 
 			for (int i = 0; i < Nobs; i++)
 				Yest[i] = fitter.Observations[i].Vpred;

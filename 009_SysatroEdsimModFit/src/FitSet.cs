@@ -1,3 +1,5 @@
+using Sysatro.Edsim.NumLib.Fitting;
+
 namespace Sysatro.Edsim.ModFit
 {
 	public enum FitMethod
@@ -17,6 +19,8 @@ namespace Sysatro.Edsim.ModFit
 		public int MaxIter { get; set; }
 		public int OutIter { get; set; }
 		public double PFactor { get; set; }
+		public EGradient Mode { get; set; }
+		public EGradient Mods { get; set; }
 
 		public FitSet()
 		{

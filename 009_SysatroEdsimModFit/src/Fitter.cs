@@ -68,6 +68,7 @@ namespace Sysatro.Edsim.ModFit
 			Algo.Epsilon = Settings.Stop;
 			// Zero MaxIter means no iteration limit.
 			Algo.Itmax = (Settings.MaxIter == 0) ? int.MaxValue : Settings.MaxIter;
+			if (Algo is Marquardt) ((Marquardt)Algo).PFactor = Settings.PFactor;
 
 			// The algorithm output is hooked only when someone listens, and Output then throttles
 			// it to every OutIter iterations.

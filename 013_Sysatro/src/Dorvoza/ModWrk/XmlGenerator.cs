@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
-using Sysatro.Dorvoza.FileLib;
-using Sysatro.Dorvoza.ModFit;
-using Sysatro.Dorvoza.ModLib;
-using Sysatro.Dorvoza.ModSim;
-using Sysatro.Dorvoza.NumLib;
+using Sysatro.Edsim.FileLib;
+using Sysatro.Edsim.ModFit;
+using Sysatro.Edsim.ModLib;
+using Sysatro.Edsim.ModSim;
+using Sysatro.Edsim.NumLib;
 
-namespace Sysatro.Dorvoza.ModWrk
+namespace Sysatro.Edsim.ModWrk
 {
     public class XmlGenerator : Generator
     {

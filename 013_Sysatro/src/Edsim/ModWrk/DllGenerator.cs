@@ -105,7 +105,7 @@ namespace Sysatro.Edsim.ModWrk
             parms.IncludeDebugInformation = false;
             // The output is always named ModObj.dll inside the folder. ModObj is therefore left
             // out of the user references, so the library does not reference itself.
-            parms.OutputAssembly = file + "\\ModObj.dll";
+            parms.OutputAssembly = Path.Combine(file, "ModObj.dll");
             parms.WarningLevel = 4;
             parms.CompilerOptions = "/optimize";
 
@@ -203,7 +203,7 @@ namespace Sysatro.Edsim.ModWrk
         {
             // An empty path leaves the names as they are for the compiler to resolve. Otherwise
             // names are resolved under the base directory, and ".dll" is added to each name.
-            if (dir != "") dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dir) + "\\";
+            if (dir != "") dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dir) + Path.DirectorySeparatorChar;
 
             foreach (string asm in assemblies)
             {
@@ -213,7 +213,7 @@ namespace Sysatro.Edsim.ModWrk
 
         private void AddEmbeddedResource(CompilerParameters parms, string[] resources, string dir)
         {
-            if (dir != "") dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dir) + "\\";
+            if (dir != "") dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dir) + Path.DirectorySeparatorChar;
 
             foreach (string asm in resources)
             {

@@ -55,6 +55,9 @@ namespace Sysatro.Edsim.ModWrk
             // create separate application domain
             AppDomainSetup setup = new AppDomainSetup();
             setup.ApplicationName = appName;
+            // The new domain finds the program's libraries in the program folder (Mono leaves the
+            // base unset otherwise).
+            setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
             appDomain = AppDomain.CreateDomain(appName, null, setup);
 
             // construct model object

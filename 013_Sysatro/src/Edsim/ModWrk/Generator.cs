@@ -265,6 +265,7 @@ namespace Sysatro.Edsim.ModWrk
             Append(0, "using Sysatro.Edsim.ModSim;");
             Append(0, "using Sysatro.Edsim.ModFit;");
             Append(0, "using Sysatro.Edsim.ModWrk;");
+            Append(0, "using Sysatro.Edsim.NumLib.Fitting;");
             Append(0, "");
             Append(0, "namespace Sysatro.Edsim.Model");
             Append(0, "{");
@@ -541,9 +542,9 @@ namespace Sysatro.Edsim.ModWrk
                 }
             }
 
-            // Trims the end of the buffer that the event blocks leave behind. This runs even when
-            // no events were written.
-            Remove(2);
+            // Trims the blank line that the event blocks leave behind. This runs even when no events
+            // were written.
+            Remove(Environment.NewLine.Length);
         }
 
         private void GeneratePlotSettings()

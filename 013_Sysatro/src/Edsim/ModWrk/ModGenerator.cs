@@ -591,6 +591,9 @@ namespace Sysatro.Edsim.ModWrk
         case "EWeighting":
           objval = Enum.Parse(typeof(EWeighting), propvalue);
           break;
+        case "EGradient":
+          objval = Enum.Parse(typeof(EGradient), propvalue);
+          break;
         default:
           // Any other type name is taken as a reference to a model object or symbol, resolved by
           // name.
@@ -600,7 +603,7 @@ namespace Sysatro.Edsim.ModWrk
 
       // Set property value 
 
-      obj.SetMember(propname, objval);
+      ReflectionHelper.SetMember(obj, propname, objval);
     }
 
     // Reference a model object

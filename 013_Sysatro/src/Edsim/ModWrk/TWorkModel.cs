@@ -32,7 +32,7 @@ namespace Sysatro.Edsim.ModWrk
 
     // Run simulation
 
-    public void Run(SimMode mode = SimMode.Normal)
+    public void Run(SimMode mode = SimMode.Standard)
     {
       // Bayes is copied from the fitter settings before every run, so changes to those settings
       // take effect on the next Run or Fit.
@@ -61,8 +61,8 @@ namespace Sysatro.Edsim.ModWrk
       // Subclasses' InitSim and InitFit run here on every Build, but an existing simulator and
       // fitter are kept.
       CreateSimfit();
-      // Build always replaces AppXML, discarding any application data already loaded.
-      AppXML = new Dictionary<string, string>();
+      // Application data already loaded is kept.
+      if (AppXML == null) AppXML = new Dictionary<string, string>();
     }
     
     // Rebuild model (keeps the objects created)
@@ -143,12 +143,18 @@ namespace Sysatro.Edsim.ModWrk
       return GetXML(GetType().Name);
     }
 
+    public string GetXML(bool reset)
+    {
+      return GetXML(GetType().Name, reset);
+    }
+
     // Generate model XML with user output
 
-    public string GetXML(string className)
+    public string GetXML(string className, bool reset = true)
     {
-      // Reset runs before export, so the model's current state is reset by this call.
-      Reset();
+      // Unless told otherwise, Reset runs before export, so the model's current state is reset by
+      // this call.
+      if (reset) Reset();
 
       XmlGenerator gen = new XmlGenerator(this, className);
       gen.Generate();
