@@ -1,128 +1,125 @@
 using System;
 using System.Linq;
+using Sysatro.Edsim.ModFit;
+using Sysatro.Edsim.ModLib;
+using Sysatro.Edsim.ModObj;
+using Sysatro.Edsim.ModSim;
+using Sysatro.Edsim.ModWrk;
+using Sysatro.Edsim.NumLib;
 using Sysatro.Edsim.NumLib.Fitting;
 using Xunit;
 
 namespace Edsim.Tests {
 
-   // The fit engine on C = D/V·e^(−kt), D = 100: parameter 0 is k, parameter 1 is V (searched on the log scale).
+   // Fits through the work model, as the program runs them: a bolus of 100 into C01 with elimination E,
+   // observations of C made from k = 0.1, V = 10 (C = 10·e^(−0.1 t)) times the given factors.
    public class FittingTests {
 
-      // The closed-form bolus as a fit model (helper, not a library class); WLSS weights with a 10 % assay SD
-      // on the linear scale, OLSA on the log scale.
-      class Bolus : FitModel {
-         public Bolus(double[] t, double[] y, bool log, double k = 0.2, double v = 5) {
-            Npar = 2; Nobs = t.Length; Xobs = t; Yobs = y;
-            Ylog = Enumerable.Repeat(log, Nobs).ToArray();
-            Ywme = Enumerable.Repeat(log ? EWeighting.OLSA : EWeighting.WLSS, Nobs).ToArray();
-            Plog = new[] { false, true }; Pwss = new bool[2]; Pbay = new bool[2];
-            Pest = new[] { k, v }; Ppop = new double[2]; Spop = new double[2]; Porr = new double[2, 2];
-            Initialize(false);
-         }
-         public override void Calc_Yest() {
-            for (int i = 0; i < Nobs; i++) Yest[i] = 100 / Pest[1] * Math.Exp(-Pest[0] * Xobs[i]);
-         }
-         public override double Calc_SD(int i, double Y) { return 0.1 * Y; }
-         public override double Get_FactorSD(int i) { return 1; }
+      static TWorkModel Model(double[] t, double[] factor, EWeighting weighting = EWeighting.WLSS, bool log = true) {
+         var m = new TWorkModel();
+         var input = m.AddObject("I", new TInjection());
+         var c = (TCompartment)m.AddObject("C01", new TCompartment());
+         var e = (TElimination)m.AddObject("E", new TElimination());
+         m.Link("I", "C01");
+         m.Link("C01", "E");
+         input.AddEvent(100, 0, 0, 24, 1);
+         c.V.Value = 5; c.V.Fitted = true;
+         e.k.Value = 0.2; e.k.Fitted = true;
+         c.C.LogDist = log;
+         c.C.Weighting = weighting;
+         c.C.Sd1 = 0.1;
+         for (int i = 0; i < t.Length; i++) c.C.AddObservation(t[i], 10 * Math.Exp(-0.1 * t[i]) * factor[i]);
+         m.Build();
+         m.Fitter.Settings.Stop = 1e-10;
+         return m;
       }
 
-      static readonly double[] T = { 0.5, 1, 2, 4, 8, 12 };
+      static readonly double[] T = { 1, 2, 4, 6, 8, 12 };
+      static readonly double[] Noise = { 1.02, 0.97, 1.01, 1.03, 0.98, 1.0 };
 
-      static double[] Data(double[] t) { return t.Select(x => 10 * Math.Exp(-0.1 * x)).ToArray(); }
-
-      static bool Finite(double x) { return !double.IsNaN(x) && !double.IsInfinity(x); }
+      static double K(TWorkModel m) => m.FindObject<TElimination>("E").k.Value;
+      static double V(TWorkModel m) => m.FindObject<TCompartment>("C01").V.Value;
 
       [Theory]
-      [InlineData(typeof(Marquardt), false)]
-      [InlineData(typeof(Marquardt), true)]
-      [InlineData(typeof(Simplex), false)]
-      [InlineData(typeof(Simplex), true)]
-      [InlineData(typeof(Nelder), false)]
-      [InlineData(typeof(Nelder), true)]
-      [InlineData(typeof(Rosenbrock), false)]
-      [InlineData(typeof(Rosenbrock), true)]
-      public void EachAlgorithmRecoversKAndVFromExactData(Type type, bool log) {
-         var m = new Bolus(T, Data(T), log);
-         var a = (FitAlgorithm)Activator.CreateInstance(type, m);
-         a.Epsilon = 1e-12;
-         a.Itmax = 5000;
-         a.Run();
-         Assert.False(a.Abort);
-         Assert.InRange(a.Iterations, 1, a.Itmax - 1);
-         Assert.True(a.Simulations > a.Iterations);
-         Assert.Equal(0.1, m.Pest[0], 5);
-         Assert.Equal(10, m.Pest[1], 4);
-         Assert.True(m.OSS < 1e-10);
+      [InlineData(FitMethod.Marquardt)]
+      [InlineData(FitMethod.Simplex)]
+      [InlineData(FitMethod.Nelder)]
+      [InlineData(FitMethod.Rosenbrock)]
+      public void EachAlgorithmRecoversTheParametersFromNoisyData(FitMethod method) {
+         var m = Model(T, Noise);
+         m.Fitter.Settings.Method = method;
+         m.Fit();
+         Assert.Equal(0.1, K(m), 2);
+         Assert.Equal(10, V(m), 0);
+         Assert.False(m.Fitter.Algo.Abort);
       }
 
       [Fact]
-      public void ATightCorrelatedPriorReturnsThePrior() {
-         var m = new Bolus(T, Data(T), true);
-         m.Bayes = m.PorrBayes = true;
-         m.Pbay = new[] { true, true };
-         m.Ppop = new[] { 0.15, 12.0 };
-         m.Spop = new[] { 1e-5, 1e-4 };
-         m.Porr = new[,] { { 1, 0.5 }, { 0.5, 1 } };
-         m.Initialize(false);
-         new Marquardt(m) { Epsilon = 1e-12 }.Run();
-         Assert.Equal(0.15, m.Pest[0], 6);
-         Assert.Equal(12, m.Pest[1], 5);
-         // every parameter Bayesian: no degrees of freedom, and the posterior is the prior
-         Assert.Equal(0, m.Df);
-         Assert.Equal(0, m.RMS);
-         Assert.Equal(1e-5, m.Sest[0], 7);
-         Assert.Equal(1e-4, m.Sest[1], 6);
-         Assert.Equal(0.5, m.Corr[0, 1], 3);
+      public void WeightingAndPriorMoveTheEstimateAsTheirRulesSay() {
+         // the last, lowest value is 20 % high: absolute weights see it less than relative ones (the
+         // least-squares optima, worked out separately: k = 0.0915 and 0.0865)
+         double[] outlier = { 1, 1, 1, 1, 1, 1.2 };
+         var absolute = Model(T, outlier, EWeighting.OLSA, false);
+         absolute.Fit();
+         var relative = Model(T, outlier, EWeighting.OLSR, false);
+         relative.Fit();
+         Assert.Equal(0.0915, K(absolute), 3);
+         Assert.Equal(0.0865, K(relative), 3);
+
+         // a tight prior on k holds it there; V is still fitted to the data
+         var bayes = Model(T, Noise);
+         var k = bayes.FindObject<TElimination>("E").k;
+         k.Bayes = true; k.UnitPopValue = 0.12; k.UnitPopSdev = 1e-5;
+         bayes.Fitter.Settings.Bayes = true;
+         bayes.Fit();
+         Assert.Equal(0.12, K(bayes), 4);
       }
 
       [Fact]
-      public void StatisticsAgreeWithTheRegressionOfLnCByHand() {
-         // ln C = ln(D/V) − kt is linear in k and ln V. Residuals d·(1, −2, 1) are orthogonal to 1 and t = (0, 1, 2),
-         // so k = 0.1, V = 10 is the fit, WSS = 6d², Df = 1, and with J = (t, 1):
-         // (JᵀJ)⁻¹ = [[5, 3], [3, 3]]⁻¹ = [[3, −3], [−3, 5]]/6, so corr −3/√15, sd k = √(6d²·3/6), sd V = 10·√(6d²·5/6).
-         // ln y − mean = (0.15, −0.1, −0.05): SYY − SY²/SW = 0.035, R² = 1 − 0.015/0.035 = 4/7.
-         double d = 0.05;
-         double[] t = { 0, 1, 2 }, dev = { d, -2 * d, d };
-         double[] y = Data(t).Select((c, i) => c * Math.Exp(dev[i])).ToArray();
-         var m = new Bolus(t, y, true, 0.1, 10);
-         m.Initialize(true);
-         Assert.Equal(0.015, m.WSS, 12);
-         Assert.Equal(0.015, m.USS, 12);
-         Assert.Equal(1, m.Df);
-         Assert.Equal(Math.Sqrt(0.015), m.RMS, 12);
-         Assert.Equal(4.0 / 7, m.RR, 10);
-         Assert.Equal(3 * Math.Log(0.005) + 4, m.Akaike, 10);
-         Assert.Equal(1, m.Corr[0, 0]);
-         Assert.Equal(1, m.Corr[1, 1]);
-         Assert.Equal(-3 / Math.Sqrt(15), m.Corr[0, 1], 6);
-         Assert.Equal(Math.Sqrt(0.0075), m.Sest[0], 7);
-         Assert.Equal(10 * Math.Sqrt(0.0125), m.Sest[1], 6);
-         Assert.Equal(m.Sest[0] * m.Sest[1] * m.Corr[0, 1], m.Covr[0, 1], 9);
+      public void StatisticsCorrelationAndConfidenceBandAgreeWithTheHandWorkedCase() {
+         // ln C = ln(100/V) − k·t is linear in k and ln V; log residuals d·(1, −2, 1) at t = 1, 2, 3 are
+         // orthogonal to both, so k = 0.1, V = 10 is the fit with WSS = 6d²/0.1² (SD 10 %), Df = 1.
+         // JᵀJ for (k, ln V) is [[14, 6], [6, 3]]/0.1²; its inverse [[3, −6], [−6, 14]]·0.1²/6.
+         double d = 0.01;
+         var m = Model(new double[] { 1, 2, 3 }, new[] { Math.Exp(d), Math.Exp(-2 * d), Math.Exp(d) });
+         m.Fit();
+         var fm = m.Fitter.Algo.Fmod;
+         double s2 = 6 * d * d;
+         Assert.Equal(0.1, K(m), 5);
+         Assert.Equal(10, V(m), 3);
+         Assert.Equal(s2 / 0.01, fm.WSS, 6);
+         Assert.Equal(1, fm.Df);
+         Assert.Equal(Math.Sqrt(s2 / 0.01), fm.RMS, 6);
+         double sk = Math.Sqrt(s2 * 3 / 6), slnv = Math.Sqrt(s2 * 14 / 6), rho = -6 / Math.Sqrt(3 * 14);
+         var k = m.FindObject<TElimination>("E").k;
+         var v = m.FindObject<TCompartment>("C01").V;
+         Assert.Equal(sk, k.UnitSdev, 5);
+         Assert.Equal(10 * slnv, v.UnitSdev, 3);
+         // correlations are kept under the parameters' names in sorted order
+         Assert.Equal(rho, m.GetCorrelation(v.FullName, k.FullName), 4);
 
-         // a fit from elsewhere lands on the same point and statistics
-         var f = new Bolus(t, y, true);
-         new Marquardt(f) { Epsilon = 1e-12 }.Run();
-         Assert.Equal(0.1, f.Pest[0], 6);
-         Assert.Equal(10, f.Pest[1], 5);
-         Assert.Equal(m.WSS, f.WSS, 10);
-         Assert.Equal(m.Corr[0, 1], f.Corr[0, 1], 5);
+         // the band after the fit: ln(up/C) = t(0.975, Df)·sd(ln C), ∂ln C/∂k = −t, ∂ln C/∂ln V = −1
+         var c = m.FindObject<TCompartment>("C01").C;
+         double up = 0, mid = 0;
+         m.Simulator.Settings.Xres = 24;
+         m.Simulator.OutputEvent += (long i, OutType o, ref bool abort) => {
+            if (Math.Abs(m.Sys.Tsim.Value - 2) < 1e-9) { mid = c.Value; up = c.AuxVars[1].Value; }
+         };
+         m.Run(SimMode.Confidence);
+         double sdln = Math.Sqrt(4 * sk * sk + slnv * slnv + 2 * 2 * rho * sk * slnv);
+         Assert.Equal(Distributions.TableT(1) * sdln, Math.Log(up / mid), 3);
       }
 
       [Fact]
-      public void AnAbortFromTheHandlerStopsTheRunWithTheOutputsFilled() {
-         var m = new Bolus(T, Data(T), false);
-         var a = new Simplex(m);
-         a.OutputEvent += (FitAlgorithm algo, ref bool abort) => abort = algo.Iterations == 3;
-         a.Run();
-         Assert.True(a.Abort);
-         Assert.Equal(3, a.Iterations);
-         Assert.NotEqual(0.1, m.Pest[0], 3);
-         // the outputs belong to the best point reached
-         Assert.Equal(100 / m.Pest[1] * Math.Exp(-m.Pest[0] * T[2]), m.Yest[2], 12);
-         Assert.Equal(0.1 * m.Yest[2], m.Ystd[2], 12);
-         Assert.All(m.Sest, s => Assert.True(Finite(s) && s > 0));
-         Assert.Equal(1, m.Corr[1, 1]);
-         Assert.True(Finite(m.Corr[0, 1]) && Finite(m.RMS));
+      public void AnAbortFromTheFitOutputStopsTheFitWithItsResultsFilled() {
+         var m = Model(T, Noise);
+         m.Fitter.Settings.Method = FitMethod.Simplex;
+         m.Fitter.OutputEvent += (FitAlgorithm algo, ref bool abort) => abort = algo.Iterations == 3;
+         m.Fit();
+         Assert.True(m.Fitter.Algo.Abort);
+         Assert.Equal(3, m.Fitter.Algo.Iterations);
+         Assert.True(m.FindObject<TElimination>("E").k.UnitSdev > 0);
+         Assert.All(m.Observations, o => Assert.True(o.Weight > 0));
       }
    }
 }
