@@ -10,7 +10,6 @@ using Sysatro.Edsim.XmlLib;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection.Metadata;
 
 namespace DatMan
 {
@@ -215,8 +214,8 @@ namespace DatMan
         }
         private static double TotalDose(TWorkModel model)
         {
-            // Only programmed single and multiple doses on inputs count toward the total dose.
-            return model.Events.Where(evt => evt.Object is TInput && (evt.Type == EventType.SingleProg || evt.Type == EventType.MultipleProg))
+            // Only dose starts of inputs count toward the total dose.
+            return model.Events.Where(evt => evt.Object is TInput && (evt.Type == EventType.On || evt.Type == EventType.RunOn))
                 .Sum(evt => evt.Eval);
         }
         /// <summary>

@@ -66,7 +66,7 @@ public class Excel
             ws = pk.Workbook.Worksheets.Add(name);
 
         if (ws != null && select)
-            _ = ws.Select();
+            ws.Select();
 
         if (landscape)
             ws.PrinterSettings.Orientation = eOrientation.Landscape;
@@ -86,7 +86,7 @@ public class Excel
 
     public static void Fit(ExcelRange cells)
     {
-        _ = cells.AutoFitColumns();
+        cells.AutoFitColumns();
     }
 
     public void Filter(String address)
@@ -126,7 +126,7 @@ public class Excel
             if (format.Contains('I'))
                 ws.Cells[row, col].Style.Font.Italic = true;
 
-            if (format.StartsWith('0'))
+            if (format.StartsWith("0"))
                 ws.Cells[row, col].Style.Numberformat.Format = format;
         }
     }
@@ -270,7 +270,9 @@ public class Excel
 
     public void Show()
     {
-        _ = new Process { StartInfo = new ProcessStartInfo { FileName = file, UseShellExecute = true } }.Start();
+        // Without a program that opens the report (no desktop) the saved report is left as it is.
+        try { _ = new Process { StartInfo = new ProcessStartInfo { FileName = file, UseShellExecute = true } }.Start(); }
+        catch (System.ComponentModel.Win32Exception) { }
     }
 
     private void Kill()

@@ -1,4 +1,3 @@
-using DatLib;
 using System.Globalization;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -161,7 +160,15 @@ namespace DatMan
       // of 81.
       var sb = new StringBuilder(wantedLength + 1);
 
-      PathCompactPathEx(sb, longPathName, wantedLength + 1, 0);
+      try
+      {
+        PathCompactPathEx(sb, longPathName, wantedLength + 1, 0);
+      }
+      // Without shlwapi (Mono) the path is shown as it is.
+      catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
+      {
+        return longPathName;
+      }
 
       return sb.ToString();
     }

@@ -158,7 +158,7 @@ namespace DatMan
       Directory.CreateDirectory(folder);
       // Data starts at row 4, and rows is only the divisor for progress. The loop ends at the
       // first empty ID cell.
-      int row = 4, rows = report.WS.Dimension.Rows - 4;
+      int row = 4, rows = report.WS.Dimension.Rows - 3;
       for (int col = report.Column(report.Address("ModelID")); report.WS.Cells[row, col].Value != null; row++)
       {
         // Rows hidden by the Excel filter are skipped, so only visible entries are exported.
@@ -219,7 +219,7 @@ namespace DatMan
       string folder = Path.Combine(Path.GetDirectoryName(report.XLFile), Path.GetFileNameWithoutExtension(report.XLFile));
       if (Directory.Exists(folder)) Directory.Delete(folder, true);
       Directory.CreateDirectory(folder);
-      int row = 4, rows = report.WS.Dimension.Rows - 4;
+      int row = 4, rows = report.WS.Dimension.Rows - 3;
       for (int col = report.Column(report.Address("CaseID")); report.WS.Cells[row, col].Value != null; row++)
       {
         if (!report.WS.Row(row).Hidden)

@@ -22,7 +22,6 @@ namespace DatMan
       Application.EnableVisualStyles();
       // Uses GDI+ text rendering as the default for controls that support both renderers.
       Application.SetCompatibleTextRenderingDefault(false);
-      Application.SetHighDpiMode(HighDpiMode.SystemAware);
     }
   }
 

@@ -13,14 +13,14 @@ namespace Sysatro.Edsim.MatLib
             return scale*Math.Round(d/scale, digits);
         }
 
-        public static T Convert<T>(object value, object nulval, T defval)
+        public static T Convert<T>(this object value, object nulval, T defval)
         {
             // Object == compares references, so boxed value types never match a separately boxed
             // nulval. A mismatched type throws on the cast.
             return value == nulval ? defval : (T) value;
         }
 
-        public static T Convert<T>(object value)
+        public static T Convert<T>(this object value)
         {
             return value is T ? (T) value : default(T);
         }

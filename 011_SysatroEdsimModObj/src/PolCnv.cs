@@ -149,5 +149,20 @@ namespace Sysatro.Edsim.ModObj {
             catch {
             }
         }
+
+        /// <summary>
+        /// What clearance and volume of compartment n (the first compartment whose name ends in n)
+        /// depend on: the scaler and covariate symbols of the parameters of the outputs leaving it
+        /// (cls) and of its own volume (vds), by full name, comma separated.
+        /// </summary>
+        public static void Dependencies(TModel model, out string cls, out string vds, int n) {
+            cls = vds = "";
+            var comp = model.Objects.Values.FirstOrDefault(obj => obj is TCompartment && obj.Name.EndsWith(n.ToString())) as TCompartment;
+            if (comp == null) return;
+            Func<IEnumerable<TParameter>, string> deps = parms => string.Join(", ", parms
+                .SelectMany(p => new TSymbol[] { p.ScalerSymbol, p.CovarSymbol }).Where(s => s != null).Select(s => s.FullName).Distinct());
+            cls = deps(model.Links.Where(lnk => lnk.source == comp && lnk.target is BOutput).SelectMany(lnk => lnk.target.Symbols.Values.OfType<TParameter>()));
+            vds = deps(new[] { comp.V });
+        }
     }
 }

@@ -1,5 +1,7 @@
+using System;
 using Sysatro.Edsim.ModLib;
 using Sysatro.Edsim.PatLib;
+using Sysatro.Edsim.PolExp;
 
 namespace Sysatro.Edsim.ModObj
 {
@@ -27,9 +29,17 @@ namespace Sysatro.Edsim.ModObj
         [Description("Preferred dosing interval time.")]
         public TConstant Tint = new TConstant(TQuantity.Time.DefUnit, 12);
 
+        [Description("Loading dose target.")]
+        public TOptConstant LTarget = new TOptConstant(TQuantity.None.DefUnit, (int)ELTarget.AUTO);
+
+        [Description("Maintenance dose target.")]
+        public TOptConstant MTarget = new TOptConstant(TQuantity.None.DefUnit, (int)EMTarget.AVE_AUTO);
+
         public TReference()
             : base()
         {
+            foreach (ELTarget t in Enum.GetValues(typeof(ELTarget))) LTarget.AddOption((int)t, t.ToString());
+            foreach (EMTarget t in Enum.GetValues(typeof(EMTarget))) MTarget.AddOption((int)t, t.ToString());
             // data is observed
             Min.Observed = Max.Observed = true;
             // colors

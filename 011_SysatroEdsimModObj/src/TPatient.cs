@@ -78,6 +78,7 @@ namespace Sysatro.Edsim.ModObj
       StopIT     = new TConstant(TQuantity.None.DefUnit, 1e-6, false);
       HistSize   = new TConstant(TQuantity.None.DefUnit, 1000.0, false);
       Fcor       = new TTabVariable(TQuantity.None.DefUnit, 1.0, true);
+      Term       = new TConstant(TQuantity.Age.DefUnit, 40.0 / 52, false);
 
       Age        = new TTabVariable(TQuantity.Age.DefUnit, PatLib.Patient.Standard.Age, false);
       Bw         = new TTabVariable(TQuantity.Weight.DefUnit, PatLib.Patient.Standard.Bw, false);
@@ -88,6 +89,8 @@ namespace Sysatro.Edsim.ModObj
       RF         = new TTabVariable(TQuantity.None.DefUnit, PatLib.Patient.Standard.LF, false);
       LF         = new TTabVariable(TQuantity.None.DefUnit, PatLib.Patient.Standard.LF, false);
       VF         = new TTabVariable(TQuantity.None.DefUnit, PatLib.Patient.Standard.VF, false);
+      Ccy        = new TTabVariable(TQuantity.Conc.DefUnit, 0.8, false);
+      CO         = new TTabVariable(TQuantity.Flow.DefUnit, 0.0, false);
       PcrN        = new TTabVariable(TQuantity.Rate.DefUnit, PatLib.Patient.Standard.Pcr, true);
       CLcrN        = new TTabVariable(TQuantity.Flow.DefUnit, PatLib.Patient.Standard.CLcr, true);
       CLcr        = new TTabVariable(TQuantity.Flow.DefUnit, PatLib.Patient.Standard.CLcr * PatLib.Patient.Standard.Bsa, true);
@@ -188,6 +191,8 @@ namespace Sysatro.Edsim.ModObj
     public TConstant         HistSize;            
     [Description("Creatinine clearance/production correction factor.")]
     public TIntVariable      Fcor;                
+    [Description("Gestational age at birth (term).")]
+    public TConstant         Term;
                            
     // To be written (only for observations)
     [Description("Age.")]
@@ -208,6 +213,10 @@ namespace Sysatro.Edsim.ModObj
     public TTabVariable      LF;                  
     [Description("Volume factor.")]
     public TTabVariable      VF;                  
+    [Description("Observed cystatin C levels.")]
+    public TTabVariable      Ccy;
+    [Description("Cardiac output.")]
+    public TTabVariable      CO;
     [Description("Normalized creatinine production rate.")]
     public TTabVariable      PcrN;                  
     [Description("Normalized creatinine clearance.")]

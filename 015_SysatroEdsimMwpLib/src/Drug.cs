@@ -39,9 +39,9 @@ namespace Sysatro.Edsim.MwpLib
 		public double Tinf;
 		public double Tdur;
 		/// <summary>
-		/// Set here and again in the constructor; both assignments give PLASMA.
+		/// Set here and again in the constructor; both assignments give AUTO.
 		/// </summary>
-		public ELTarget LTarget = ELTarget.PLASMA;
+		public ELTarget LTarget = ELTarget.AUTO;
 		public double pSS = 99;
 		public EMTarget MTarget;
 		public double Ttop = 0.5; // Additional time for solving hypotensive events
@@ -92,8 +92,8 @@ namespace Sysatro.Edsim.MwpLib
 			Tinf = 0.5;
 			Tdur = 0;
 			Roa = "IV";
-			LTarget = ELTarget.PLASMA;
-			MTarget = EMTarget.AMTSS; // default AMTSS
+			LTarget = ELTarget.AUTO;
+			MTarget = EMTarget.AVE_AUTO; // default
 			AlloExp = 0.75;
 		}
 

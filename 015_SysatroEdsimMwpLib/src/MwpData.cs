@@ -19,6 +19,14 @@ namespace Sysatro.Edsim.MwpLib
 			Patient = null;
 		}
 
+		/// <summary>
+		/// Brings model data of an older MwPharm into the form this version reads; the data written
+		/// by this version need nothing.
+		/// </summary>
+		public void UpgradeModel (Sysatro.Edsim.ModWrk.TWorkModel model)
+		{
+		}
+
 		public static string Date2String (ref DateTime date, string format)
 		{
 			// Convert empty (unassigned) date to empty string

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 
 using Sysatro.Edsim.PolExp;
+using Sysatro.Edsim.ModLib;
+using Sysatro.Edsim.ModWrk;
 
 namespace Sysatro.Edsim.MwpLib
 {
@@ -96,6 +98,22 @@ namespace Sysatro.Edsim.MwpLib
 		public String _LastMod {
 			get { return MwpData.Date2String (ref LastMod, "yyyy-MM-dd"); }
 			set { LastMod = MwpData.String2Date (value); }
+		}
+
+		/// <summary>
+		/// Dose and observation times are kept as clock hours after the history start; across a
+		/// change of daylight saving time the hours that really pass differ from them by the shift,
+		/// which is put right here.
+		/// </summary>
+		public void FixSequenceDST (TWorkModel model)
+		{
+			Func<double, double> elapsed = t => (Hsd.AddHours(t).ToUniversalTime() - Hsd.ToUniversalTime()).TotalHours;
+			foreach (TObject obj in model.Objects.Values)
+				foreach (TEvent evt in obj.Events)
+					evt.Tnul = elapsed(evt.Tnul);
+			foreach (TVariable var in model.Variables.Values)
+				foreach (TObservation obs in var.Observations)
+					obs.Tobs = elapsed(obs.Tobs);
 		}
 	}
 

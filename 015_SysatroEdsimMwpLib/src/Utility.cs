@@ -66,7 +66,7 @@ namespace Sysatro.Edsim.MwpLib
                 // check fails.
                 foreach (TObject o in model.Objects.Values.Where(o => o.hasEvents))
                     foreach (TEvtConstant e in o.EvtConstants.Values.Where(e => e.Quantity.Name == TQuantity.Time.Name))
-                        if ( e.Unit.Factor != 1.0 && e.ConType != EvtConstantType.Accumulative) 
+                        if ( e.Unit.Factor != 1.0 && e.ConType != EvtConstantType.Tnul) 
                             sberr.AppendLine($"ERROR : Non-standard time unit ({e.Unit.Name}) in constant [{e.FullName}]. Must be set to hours");
             }
 
