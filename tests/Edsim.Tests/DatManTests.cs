@@ -113,5 +113,18 @@ namespace Edsim.Tests {
          Assert.DoesNotContain("Ready!", status);
          Assert.Contains(status, s => s.Length > 0 && s != "Executing query ...");
       }
+
+      [Fact]
+      public void TheChosenDataSourceIsKeptForTheNextStart() {
+         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", TempDir());
+         using (var first = new DatMan.Main()) {
+            first.Show();
+            first.Controls.Find("uiDataSource", true)[0].Text = "dsn=MwPharm";
+         }
+         using (var next = new DatMan.Main()) {
+            next.Show();
+            Assert.Equal("dsn=MwPharm", next.Controls.Find("uiDataSource", true)[0].Text);
+         }
+      }
    }
 }
