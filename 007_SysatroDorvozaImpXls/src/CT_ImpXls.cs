@@ -1,6 +1,6 @@
 using System;
 
-namespace Sysatro.Dorvoza.ImpXls
+namespace Sysatro.Edsim.ImpXls
 {
   /// <summary>
   /// progress callback for UI

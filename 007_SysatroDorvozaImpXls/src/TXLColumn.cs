@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System;
-using Sysatro.Dorvoza.MatLib;
-using Sysatro.Dorvoza.ModLib;
+using Sysatro.Edsim.MatLib;
+using Sysatro.Edsim.ModLib;
 using SpreadsheetGear;
 
-namespace Sysatro.Dorvoza.ImpXls
+namespace Sysatro.Edsim.ImpXls
 {
   public class TXLColumn
   {

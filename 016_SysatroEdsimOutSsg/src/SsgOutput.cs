@@ -114,7 +114,7 @@ namespace Sysatro.Edsim.OutSsg
         // --------------------------
         // Run
         // --------------------------
-        public void Run(SimMode mode = SimMode.SMODE_NORMAL, bool beginUpdate = true)
+        public void Run(SimMode mode = SimMode.Standard, bool beginUpdate = true)
             {
             // This handler is added again on every call and is never removed, so repeated calls on
             // the same instance attach it more than once.

@@ -50,14 +50,14 @@ namespace Sysatro.Edsim.PluLib
                 cell.Font.Color = color2;
         }
 
-        public static bool GetCheckBox(IRange cell)
+        public static bool GetCheckBox(this IRange cell)
         {
             if (cell.Value == null) return false;
             // Only the first character is tested, and an empty string value would throw here.
             return cell.Value.ToString()[0] == 254;
         }
 
-        public static int GetColorPicker(IRange cell)
+        public static int GetColorPicker(this IRange cell)
         {
             // The colour is read back from the font colour, so the cell value only marks white
             // versus coloured.
@@ -231,7 +231,15 @@ namespace Sysatro.Edsim.PluLib
             range.Validation.ShowError = false;
         }
 
-        public static void AddListbox(IRange range, List<string> items, string addr = "")
+        /// <summary>
+        /// The four scaler formats of a parameter (TParameter.ScalerFormat 0..3) as list entries.
+        /// </summary>
+        public const string ScalerFormatSingle = "0", ScalerFormatMultiLin = "1", ScalerFormatMultiLog = "2", ScalerFormatPoly = "3";
+
+        /// <summary>
+        /// Callers may pass a fourth argument (true or null); it changes nothing here.
+        /// </summary>
+        public static void AddListbox(this IRange range, List<string> items, string addr = "", bool? blank = null)
         {
             var wrkbook= range.Worksheet.Workbook;
             var sep = wrkbook.WorkbookSet.Culture.TextInfo.ListSeparator;
@@ -274,7 +282,7 @@ namespace Sysatro.Edsim.PluLib
             return items[i];
         }
 
-        public static void ReadVector<T>(IRange area, List<T> data)
+        public static void ReadVector<T>(this IRange area, List<T> data)
         {
             // Cells are read column by column, top to bottom, skipping empty cells, so data can be
             // shorter than the area.
@@ -292,7 +300,7 @@ namespace Sysatro.Edsim.PluLib
             }
         }
 
-        public static void WriteVector<T>(IRange area, List<T> data)
+        public static void WriteVector<T>(this IRange area, List<T> data)
         {
             int k = 0;
             // area (eg p41 t64) has (eg 23) rows x (eg 3) cols

@@ -1,7 +1,7 @@
 using SpreadsheetGear;
 using System.Runtime.CompilerServices;
 
-namespace Sysatro.Dorvoza.PluLib
+namespace Sysatro.Edsim.PluLib
 {
     public static class SheetEx
     {
