@@ -25,6 +25,11 @@ namespace Sysatro.Edsim.MatLib
             return value is T ? (T) value : default(T);
         }
 
+        public static T Convert<T>(this object value, T defValue)
+        {
+            return value is T ? (T) value : defValue;
+        }
+
         public static void Swap<T>(ref T a, ref T b)
         {
             T temp = b;

@@ -76,6 +76,8 @@ namespace Sysatro.Edsim.ModLib {
         
         public bool FixedSubstance { get; set; }
         public bool NoPop { get; set; }
+        public bool ForceMolar { get; set; }
+        public bool HideSchedule { get; set; }
         #endregion         
         
 		#region Ctor

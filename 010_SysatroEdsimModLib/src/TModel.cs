@@ -585,7 +585,7 @@ public class TModel : MarshalByRefObject {
         Objects = newObjects;
     }
 
-    private void Validate() {
+    public void Validate() {
         // Unresolved externals fall back first to the object's LinkObject, then to the first
         // BPatient found (name null, alt true); AutoResolve returns at once if either is null.
         if (AutoReLink() > 0) {

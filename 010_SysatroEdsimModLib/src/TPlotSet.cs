@@ -19,5 +19,21 @@ namespace Sysatro.Edsim.ModLib
 
         public bool Ygrid { get; set; }
 
+        /// <summary>
+        /// Font sizes of the axis titles.
+        /// </summary>
+        public double Xfont { get; set; } = 10;
+
+        public double Yfont { get; set; } = 10;
+
+        /// <summary>
+        /// Confidence band: its range in percent, and the brightness and line weight it is drawn with.
+        /// </summary>
+        public double CIRange { get; set; } = 95;
+
+        public double CIBrightness { get; set; } = 0.8;
+
+        public double CIWeight { get; set; } = 1.5;
+
     }
 }

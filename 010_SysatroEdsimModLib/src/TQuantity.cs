@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Sysatro.Edsim.ModLib
 {
@@ -53,6 +54,14 @@ namespace Sysatro.Edsim.ModLib
 		/// Dictionary of units
 		/// </summary>
 		public Dictionary<string,TUnit> Units { get; private set; }
+
+		/// <summary>
+		/// The quantity this one is measured in: Amount for those that have molar units.
+		/// </summary>
+		public TQuantity BaseQuantity
+		{
+			get { return Units.Values.Any(unit => unit.IsMolar) ? Amount : this; }
+		}
 
 		/// <summary>
 		/// Static constructor for commmon quantities

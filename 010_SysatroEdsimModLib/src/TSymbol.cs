@@ -53,6 +53,7 @@ namespace Sysatro.Edsim.ModLib
         public string Label { get; set; } = "";
         public string Alias { get; set; } = "";
         public bool Hidden { get; set; }
+        public bool ForceNonMolar { get; set; }
 
         public virtual bool ReadOnly { get; set; }
         bool logDist;

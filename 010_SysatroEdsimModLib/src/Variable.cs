@@ -20,6 +20,7 @@ namespace Sysatro.Edsim.ModLib
         public bool Observed { get; set; }
         public bool Fitted { get; set; }
         public bool Interval { get; set; }
+        public IErrorModel ErrorModel { get; set; }
         public bool Covar { get; set; }
 
         /// <summary>

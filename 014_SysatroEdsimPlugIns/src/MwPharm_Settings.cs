@@ -95,13 +95,13 @@ partial class MwPharm {
         xmlDoc.Load(path);
         theme = XmlTools.DeSerialize<Theme>(xmlDoc.OuterXml);
     // Default styles
-        theme.SetStyles(wsSimulation, null, StyleType.SimDefault);
+        theme.SetStyles(wsSimulation, null, StyleType.Range);
     // Chart styles    
-        theme.SetStyles(wsSimulation, "chtSim", StyleType.SimChart);
-        theme.SetStyles(wsFitting, "chtFit", StyleType.SimChart);
-        theme.SetStyles(wsStatus, "chtStatus", StyleType.StaChart, true);
-        theme.SetStyles(wsDosing, "chtLine", StyleType.SimChart);
-        theme.SetStyles(wsDosing, "chtBar", StyleType.StaChart);
+        theme.SetStyles(wsSimulation, "chtSim", StyleType.Chart);
+        theme.SetStyles(wsFitting, "chtFit", StyleType.Chart);
+        theme.SetStyles(wsStatus, "chtStatus", StyleType.Diagram, true);
+        theme.SetStyles(wsDosing, "chtLine", StyleType.Chart);
+        theme.SetStyles(wsDosing, "chtBar", StyleType.Diagram);
         chtBar.Axes[SpreadsheetGear.Charts.AxisType.Category].HasMajorGridlines = false;
         chtBar.Axes[SpreadsheetGear.Charts.AxisType.Value].HasMajorGridlines = false;
     }

@@ -527,6 +527,12 @@ namespace Sysatro.Edsim.OutSsg
         // --------------------------
         // PostFit
         // --------------------------
+        public void PostFit(IWorksheet sheet)
+            {
+            fitSheet = sheet;
+            PostFit();
+            }
+
         public void PostFit()
             {
             int c = 0;
@@ -1062,6 +1068,37 @@ namespace Sysatro.Edsim.OutSsg
                     }
                 txt += "\r\n";
                 }
+
+            FileExt.WriteFile(file, txt);
+            }
+
+        //-------------------------
+        // Store R script of the chart's cell series
+        //-------------------------
+        public void StoreR(string file)
+            {
+            var inv = System.Globalization.CultureInfo.InvariantCulture;
+            string Vector(ISeries s, bool xs) => "c(" + string.Join(", ", ((object[,])outSheet.Range[(xs ? s.XValues : s.Values).ToString().Split('!')[1]].Cells.Value)
+                .Cast<object>().Select(v => v is double d ? d.ToString("R", inv) : "NA")) + ")";
+            string Quote(string t) => "\"" + t.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+
+            List<ISeries> series = new List<ISeries>();
+            foreach (ISeries s in chart.SeriesCollection) if (s.XValues.ToString().Contains("!")) series.Add(s);
+
+            string txt = "# " + model.Name + ": chart series written by Edsim\r\n";
+            for (int i = 0; i < series.Count; i++)
+                {
+                txt += "x" + (i + 1) + " <- " + Vector(series[i], true) + "\r\n";
+                txt += "y" + (i + 1) + " <- " + Vector(series[i], false) + "\r\n";
+                }
+            string cols = string.Join(", ", series.Select(s => Quote("#" + (s.Format.Line.ForeColor.RGB.ToArgb() & 0xffffff).ToString("X6"))));
+            txt += "cols <- c(" + cols + ")\r\n";
+            txt += "plot(NULL, xlim = range(" + string.Join(", ", series.Select((s, i) => "x" + (i + 1))) + ", na.rm = TRUE), ylim = range("
+                + string.Join(", ", series.Select((s, i) => "y" + (i + 1))) + ", na.rm = TRUE), xlab = "
+                + Quote(model.PlotSet.Xvar.FullName + " (" + model.PlotSet.Xvar.Unit.Name + ")") + ", ylab = \"\")\r\n";
+            for (int i = 0; i < series.Count; i++)
+                txt += (series[i].MarkerStyle == MarkerStyle.None ? "lines" : "points") + "(x" + (i + 1) + ", y" + (i + 1) + ", col = cols[" + (i + 1) + "])\r\n";
+            txt += "legend(\"topright\", legend = c(" + string.Join(", ", series.Select(s => Quote(s.Name))) + "), col = cols, lty = 1)\r\n";
 
             FileExt.WriteFile(file, txt);
             }

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
 
-namespace Sysatro.Dorvoza.TheLib
+namespace Sysatro.Edsim.TheLib
 {
     /// <summary>
     /// Chart theme plus one colour per series, matched back to series by name.

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 
-namespace Sysatro.Dorvoza.TheLib
+namespace Sysatro.Edsim.TheLib
 {
     /// <summary>
     /// Diagram theme plus per-point fill colour and transparency for a single series.

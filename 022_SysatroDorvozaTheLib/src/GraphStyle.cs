@@ -2,7 +2,7 @@ using SpreadsheetGear;
 using SpreadsheetGear.Charts;
 using System.Xml.Serialization;
 
-namespace Sysatro.Dorvoza.TheLib
+namespace Sysatro.Edsim.TheLib
 {
     /// <summary>
     /// Chart-wide colours shared by series charts and point diagrams: axes, chart and plot area

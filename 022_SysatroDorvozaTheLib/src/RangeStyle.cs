@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Serialization;
 
-namespace Sysatro.Dorvoza.TheLib
+namespace Sysatro.Edsim.TheLib
 {
     /// <summary>
     /// One named cell style's font and fill, captured from a workbook style or range and written

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
 
-namespace Sysatro.Dorvoza.TheLib
+namespace Sysatro.Edsim.TheLib
 {
     /// <summary>
     /// Root XML element of a saved theme: chart, diagram and cell styles together.
@@ -60,7 +60,7 @@ namespace Sysatro.Dorvoza.TheLib
                 }
             }
         }
-        public void SetStyles(IWorksheet ws, string name, StyleType type, Boolean data)
+        public void SetStyles(IWorksheet ws, string name, StyleType type, Boolean data = false)
         {
             if (type == StyleType.Chart)
             {

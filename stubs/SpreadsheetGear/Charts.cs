@@ -133,8 +133,8 @@ namespace SpreadsheetGear.Charts
     public class ITickLabels { internal readonly FontData font = new FontData(); public IFont Font => new IFont(() => font, a => a(font)); }
     public class IGridlines { public IChartFormat Format { get; } = new IChartFormat(() => unchecked((int)0xFFD9D9D9)); }
     public class ILegend { public IChartFormat Format { get; } = new IChartFormat(() => unchecked((int)0xFF000000)); public LegendPosition Position { get; set; } }
-    public class IChartArea { public IChartFormat Format { get; } = new IChartFormat(() => unchecked((int)0xFFFFFFFF)); }
-    public class IPlotArea { public IChartFormat Format { get; } = new IChartFormat(() => unchecked((int)0xFFFFFFFF)); }
+    public class IChartArea { public IChartFormat Format { get; } = new IChartFormat(() => unchecked((int)0xFF868686), () => unchecked((int)0xFFFFFFFF)); }
+    public class IPlotArea { public IChartFormat Format { get; } = new IChartFormat(() => unchecked((int)0xFF868686), () => unchecked((int)0xFFFFFFFF)); }
 
     public class ISeriesCollection : IEnumerable
     {
@@ -165,7 +165,8 @@ namespace SpreadsheetGear.Charts
             this.chart = chart;
             values = new SeriesData(chart);
             xvalues = new SeriesData(chart);
-            Format = new IChartFormat(() => Palette[Math.Max(0, chart.SeriesCollection.list.IndexOf(this)) % Palette.Length] | unchecked((int)0xFF000000));
+            int automatic = Palette[chart.SeriesCollection.list.Count % Palette.Length] | unchecked((int)0xFF000000);   // by its place when added
+            Format = new IChartFormat(() => automatic);
         }
 
         /// <summary>Set to an IRange or a literal such as "={1,2,3}"; read back as "=Sheet!$A$2:$A$99" or the literal.</summary>
@@ -277,7 +278,7 @@ namespace SpreadsheetGear.Charts
 
     public class IChartFormat
     {
-        internal IChartFormat(Func<int> automatic) { Line = new ILineFormat(automatic); Fill = new IFillFormat(automatic); }
+        internal IChartFormat(Func<int> automatic, Func<int> automaticFill = null) { Line = new ILineFormat(automatic); Fill = new IFillFormat(automaticFill ?? automatic); }
         public ILineFormat Line { get; }
         public IFillFormat Fill { get; }
     }

@@ -187,6 +187,10 @@ namespace SpreadsheetGear
                         var v = cell.VAlign ?? VAlign.Bottom;
                         format.LineAlignment = v == VAlign.Top ? StringAlignment.Near : v == VAlign.Center ? StringAlignment.Center : StringAlignment.Far;
                         if (!cell.Wrap) format.FormatFlags |= StringFormatFlags.NoWrap;
+                        // a General number that does not fit its column shows fewer digits
+                        if (ws.ValueAt(r, c) is double d && NumberFormats.TypeOf(ws.FormatAt(r, c)) == NumberFormatType.General)
+                            for (int digits = 9; digits > 1 && g.MeasureString(text, font).Width > rect.Width - 2; digits--)
+                                text = d.ToString("G" + digits, ws.Workbook.WorkbookSet.Culture);
                         g.DrawString(text, font, brush, RectangleF.Inflate(rect, -2, -1), format);
                     }
                 }

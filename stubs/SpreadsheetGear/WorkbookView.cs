@@ -366,19 +366,20 @@ namespace SpreadsheetGear.Windows.Forms
         }
 
         /// <summary>Ends an edit: commits the (possibly rewritten) entry, checked against the cell's validation, or cancels it.</summary>
-        void StopEdit(bool commit)
+        bool StopEdit(bool commit)
         {
-            if (!editing) return;
+            if (!editing) return true;
             editing = false;
             editor.Hide();
             var cell = ActiveCell;
-            if (!commit || cell == null) { CellCancelEdit?.Invoke(this, new CellCancelEditEventArgs()); return; }
+            if (!commit || cell == null) { CellCancelEdit?.Invoke(this, new CellCancelEditEventArgs()); return true; }
             var e = new CellEndEditEventArgs(editor.Text);
             CellEndEdit?.Invoke(this, e);
-            Commit(cell, e.Entry);
+            return Commit(cell, e.Entry);
         }
 
-        void Commit(IRange cell, string entry)
+        /// <summary>Writes an entry; one that its validation rejects (with ShowError) is undone and false returned.</summary>
+        bool Commit(IRange cell, string entry)
         {
             var ws = cell.ws;
             var stored = ws.Cell(cell.Row, cell.Column, false)?.Copy();
@@ -392,10 +393,11 @@ namespace SpreadsheetGear.Windows.Forms
                 if (stored == null) ws.cells.Remove(IWorksheet.Key(cell.Row, cell.Column));
                 else { stored.Comment = ws.cells[IWorksheet.Key(cell.Row, cell.Column)].Comment; ws.cells[IWorksheet.Key(cell.Row, cell.Column)] = stored; }
                 Invalidate();
-                return;
+                return false;
             }
             RangeChanged?.Invoke(this, new RangeChangedEventArgs(cell));
             Invalidate();
+            return true;
         }
 
         void OnEditorKey(object sender, KeyEventArgs e)
@@ -404,10 +406,10 @@ namespace SpreadsheetGear.Windows.Forms
             switch (e.KeyCode)
             {
                 case Keys.Escape: StopEdit(false); Focus(); break;
-                case Keys.Enter: StopEdit(true); Focus(); MoveTo(ws.activeRow + (e.Shift ? -1 : 1), ws.activeColumn, false); break;
-                case Keys.Tab: StopEdit(true); Focus(); MoveTo(ws.activeRow, ws.activeColumn + (e.Shift ? -1 : 1), false); break;
-                case Keys.Up: StopEdit(true); Focus(); MoveTo(ws.activeRow - 1, ws.activeColumn, false); break;
-                case Keys.Down: StopEdit(true); Focus(); MoveTo(ws.activeRow + 1, ws.activeColumn, false); break;
+                case Keys.Enter: if (StopEdit(true)) MoveTo(ws.activeRow + (e.Shift ? -1 : 1), ws.activeColumn, false); Focus(); break;
+                case Keys.Tab: if (StopEdit(true)) MoveTo(ws.activeRow, ws.activeColumn + (e.Shift ? -1 : 1), false); Focus(); break;
+                case Keys.Up: if (StopEdit(true)) MoveTo(ws.activeRow - 1, ws.activeColumn, false); Focus(); break;
+                case Keys.Down: if (StopEdit(true)) MoveTo(ws.activeRow + 1, ws.activeColumn, false); Focus(); break;
                 default: return;
             }
             e.Handled = e.SuppressKeyPress = true;

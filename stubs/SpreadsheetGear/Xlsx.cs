@@ -86,20 +86,25 @@ namespace SpreadsheetGear
 
                 foreach (var (xs, sheet) in sheets)
                 {
-                    if (xs is ExcelChartsheet xc) ReadChart(xc.Chart.ChartXml, ((IChartSheet)sheet).Chart, first);
-                    else ReadDrawings(xs, (IWorksheet)sheet);
+                    // EPPlus 4.5 cannot open an XY chart without series: such a chart stays empty
+                    try
+                    {
+                        if (xs is ExcelChartsheet xc) ReadChart(xc.Chart.ChartXml, ((IChartSheet)sheet).Chart, first);
+                        else ReadDrawings(xs, (IWorksheet)sheet);
+                    }
+                    catch (ArgumentOutOfRangeException) { }
                 }
 
-                int tab = xb.View.ActiveTab;
-                if (tab >= 0 && tab < xb.Worksheets.Count)
-                    book.active = book.Sheets[Real(xb.Worksheets[tab + (xb.Worksheets.Count > 0 && package.Compatibility.IsWorksheets1Based ? 1 : 0)].Name)];
+                var tabs = xb.Worksheets.ToList();
+                if (xb.View.ActiveTab >= 0 && xb.View.ActiveTab < tabs.Count) book.active = book.Sheets[Real(tabs[xb.View.ActiveTab].Name)];
+                book.dirty = book.sheets.OfType<IWorksheet>().Any(ws => ws.cells.Values.Any(c => c.Formula != null && c.Value == null));
                 return book;
             }
         }
 
         static void AddName(Dictionary<string, IName> names, string name, IWorksheet ws, string address)
         {
-            var range = ws.Resolve(address);
+            var range = ws.Resolve(string.Join(",", address.Split(',').Select(a => a.Substring(a.LastIndexOf('!') + 1))));
             if (range != null) names[name] = new IName(name, range.ws, range.areas);
         }
 
@@ -500,8 +505,7 @@ namespace SpreadsheetGear
             }
             axis(x.XAxis, chart.Axes[AxisType.Category, AxisGroup.Primary]);
             axis(x.YAxis, chart.Axes[AxisType.Value, AxisGroup.Primary]);
-            x.Legend.Remove();
-            if (chart.HasLegend) x.Legend.Position = eLegendPosition.Right;
+            if (!chart.HasLegend) x.Legend.Remove();
         }
     }
 }

@@ -98,7 +98,7 @@ namespace Sysatro.Edsim.ModWrk
 
     // Create simulator and fitter
 
-    private void CreateSimfit()
+    public void CreateSimfit()
     {
       // Set model simulator
 
