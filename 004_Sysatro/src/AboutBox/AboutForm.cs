@@ -80,11 +80,13 @@ namespace AboutBox
 
             // This branch comes last so that custom-edition branding overrides the title and
             // product name set above.
-            if (Launcher.ProgramStarter.IsCustomEdition)
+            if (Sysatro.Edsim.Program.MWPHARM)
             {
                 this.Text = AssemblyLoader.ReadBootstrapText(108);
                 labelProductName.Text = AssemblyLoader.ReadBootstrapText(130);
-                pictureBox.Image = new Bitmap(Launcher.ProgramStarter.GetFilePath(AssemblyLoader.ReadBootstrapText(152)));
+                // The edition's picture is a file beside the program, shown only when it is there.
+                string picture = System.IO.Path.Combine(Application.StartupPath, AssemblyLoader.ReadBootstrapText(152));
+                if (System.IO.File.Exists(picture)) pictureBox.Image = new Bitmap(picture);
             }
         }
 

@@ -15,7 +15,7 @@ namespace Licensing
 		{
 			SyncRoot = new object();
 			ConfigLock = new object();
-			licenseTable = new SortedList();
+			RegisteredCategories = new SortedList();
 			CachedStatus = new SortedList();
 			licenseChecked = false;
 			trialExpired = false;

@@ -251,6 +251,8 @@ namespace Licensing { // license manager
 		internal class ISigner       {
 			internal ulong SerialNumber;
 
+			internal int ElapsedDays;
+
 			internal int ProductVersion;
 
 			/// <summary>
@@ -465,6 +467,7 @@ namespace Licensing { // license manager
 		}
 
 		internal class FieldKeys {
+		    internal static string ElapsedDaysToken, DayLimitToken, UsedLaunchesToken, LaunchesLeftToken;
 		    internal static string LookupKey01;
 		    internal static string LookupKey02;
 		    internal static string LookupKey03;

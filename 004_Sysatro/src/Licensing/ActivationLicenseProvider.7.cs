@@ -535,6 +535,33 @@ namespace Licensing
                 // a size that is not a multiple of 8 is truncated.
                 keySize = keySizeInBits / 8;
             }
+
+            public override RSAParameters ExportParameters(bool includePrivateParameters)
+            {
+                var p = new RSAParameters { Modulus = modulus.Bytes, Exponent = publicExponent.Bytes };
+                if (includePrivateParameters)
+                {
+                    p.D = privateExponent.Bytes; p.P = primeP.Bytes; p.Q = primeQ.Bytes;
+                    p.DP = dpExponent.Bytes; p.DQ = dqExponent.Bytes; p.InverseQ = crtCoefficient.Bytes;
+                }
+                return p;
+            }
+
+            public override void ImportParameters(RSAParameters p)
+            {
+                modulus = new LargeInteger(p.Modulus); publicExponent = new LargeInteger(p.Exponent);
+                privateExponent = new LargeInteger(p.D); primeP = new LargeInteger(p.P); primeQ = new LargeInteger(p.Q);
+                dpExponent = new LargeInteger(p.DP); dqExponent = new LargeInteger(p.DQ); crtCoefficient = new LargeInteger(p.InverseQ);
+            }
+
+            /// <summary>
+            /// A part of the key: its big-endian bytes.
+            /// </summary>
+            private struct LargeInteger
+            {
+                public readonly byte[] Bytes;
+                public LargeInteger(byte[] bytes) { Bytes = bytes; }
+            }
         }
     }
 }

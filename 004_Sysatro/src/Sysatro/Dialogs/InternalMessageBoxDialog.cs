@@ -977,9 +977,9 @@ namespace Sysatro.Dialogs
             {
                SaveText += AdditionalInformation;
             }
-            // The file is written by SaveAs.Save, which receives the chosen path and the assembled
+            // The file is written by FileExport.FileExporter.WriteFile, which receives the chosen path and the assembled
             // text.
-            SaveAs.Save(sfdSaveMessage.FileName, SaveText);
+            FileExport.FileExporter.WriteFile(sfdSaveMessage.FileName, SaveText);
             Cursor.Current = Cursors.Default;
          }
       }

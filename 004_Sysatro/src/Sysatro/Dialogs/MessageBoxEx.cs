@@ -4,23 +4,23 @@ using System.Windows.Forms;
 namespace Sysatro.Dialogs
 {
     /// <summary>
-    /// This is a static front over ErrorDialog2 that follows the overload shapes of
+    /// This is a static front over InternalMessageBoxDialog that follows the overload shapes of
     /// MessageBox.Show. Every method runs the same steps in the same order: build a fresh dialog,
     /// show it modally, copy its DialogResult into a local, dispose the form, and return the copy.
     /// A new instance per call means no state from one message reaches the next. Each overload
     /// exists twice, once without an owner and once with an IWin32Window owner. A new parameter has
-    /// to be added to both members of a pair and needs a matching ErrorDialog2 constructor.
+    /// to be added to both members of a pair and needs a matching InternalMessageBoxDialog constructor.
     /// </summary>
     public static class MessageBoxEx
     {
         /// <summary>
         /// Only text is given; the caption, buttons, icon and default button are left to the
-        /// ErrorDialog2 constructor taking one string.
+        /// InternalMessageBoxDialog constructor taking one string.
         /// </summary>
         public static DialogResult Show(string text)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text);
             // ShowDialog blocks this call until the dialog closes. With no owner given, Windows
             // Forms uses the currently active window as the owner. It throws
             // InvalidOperationException when the process is not user-interactive, so these helpers
@@ -45,7 +45,7 @@ namespace Sysatro.Dialogs
         public static DialogResult Show(IWin32Window owner, string text)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text);
             // The owner window stays below the dialog while the dialog is open. Apart from this
             // argument, the method matches the overload above, and the two must be kept in step.
             messageBoxEx.ShowDialog(owner);
@@ -56,7 +56,7 @@ namespace Sysatro.Dialogs
         public static DialogResult Show(string text, string caption)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -65,7 +65,7 @@ namespace Sysatro.Dialogs
         public static DialogResult Show(IWin32Window owner, string text, string caption)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -74,7 +74,7 @@ namespace Sysatro.Dialogs
         public static DialogResult Show(string text, string caption, MessageBoxButtons buttons)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, buttons);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, buttons);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -83,7 +83,7 @@ namespace Sysatro.Dialogs
         public static DialogResult Show(IWin32Window owner, string text, string caption, MessageBoxButtons buttons)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, buttons);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, buttons);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -97,7 +97,7 @@ namespace Sysatro.Dialogs
         public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, ExtendedMessageBoxIcon icon)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, buttons, icon);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, buttons, icon);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -106,7 +106,7 @@ namespace Sysatro.Dialogs
         public static DialogResult Show(IWin32Window owner, string text, string caption, MessageBoxButtons buttons, ExtendedMessageBoxIcon icon)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, buttons, icon);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, buttons, icon);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -119,7 +119,7 @@ namespace Sysatro.Dialogs
             // check that the number is a defined ExtendedMessageBoxIcon member, so the icon handed
             // on is whichever ExtendedMessageBoxIcon member has the same underlying value. If no
             // member has that value, the dialog receives an undefined value.
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, buttons, (ExtendedMessageBoxIcon)icon);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, buttons, (ExtendedMessageBoxIcon)icon);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -128,7 +128,7 @@ namespace Sysatro.Dialogs
         public static DialogResult Show(IWin32Window owner, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, buttons, (ExtendedMessageBoxIcon)icon);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, buttons, (ExtendedMessageBoxIcon)icon);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -136,12 +136,12 @@ namespace Sysatro.Dialogs
         }
         /// <summary>
         /// This is the longest plain-message form. The shorter Show overloads leave the omitted
-        /// values to whichever ErrorDialog2 constructor their argument list selects.
+        /// values to whichever InternalMessageBoxDialog constructor their argument list selects.
         /// </summary>
         public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, ExtendedMessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, buttons, icon, defaultButton);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, buttons, icon, defaultButton);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -150,7 +150,7 @@ namespace Sysatro.Dialogs
         public static DialogResult Show(IWin32Window owner, string text, string caption, MessageBoxButtons buttons, ExtendedMessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, buttons, icon, defaultButton);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, buttons, icon, defaultButton);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -159,7 +159,7 @@ namespace Sysatro.Dialogs
         public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, buttons, (ExtendedMessageBoxIcon)icon, defaultButton);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, buttons, (ExtendedMessageBoxIcon)icon, defaultButton);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -168,7 +168,7 @@ namespace Sysatro.Dialogs
         public static DialogResult Show(IWin32Window owner, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, buttons, (ExtendedMessageBoxIcon)icon, defaultButton);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, buttons, (ExtendedMessageBoxIcon)icon, defaultButton);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -176,15 +176,15 @@ namespace Sysatro.Dialogs
         }
         /// <summary>
         /// No text or caption of its own is passed. What is taken from error, and what happens when
-        /// error is null, is decided by the ErrorDialog2 constructor.
+        /// error is null, is decided by the InternalMessageBoxDialog constructor.
         /// </summary>
         public static DialogResult ShowException(Exception error)
         {
             DialogResult result = DialogResult.None;
-            // error is typed Exception here, so overload resolution picks the ErrorDialog2
+            // error is typed Exception here, so overload resolution picks the InternalMessageBoxDialog
             // constructor for Exception even when the object at run time is a SqlException. Only
             // the ShowSqlException methods reach constructors chosen by the SqlException type.
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(error);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(error);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -197,7 +197,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(IWin32Window owner, Exception error)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(error);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(error);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -211,7 +211,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(string text, Exception error)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, error);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, error);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -220,7 +220,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(IWin32Window owner, string text, Exception error)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, error);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, error);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -229,7 +229,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(string text, string caption, Exception error)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, error);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, error);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -238,7 +238,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(IWin32Window owner, string text, string caption, Exception error)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, error);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, error);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -247,7 +247,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(string text, string caption, Exception error, MessageBoxButtons buttons)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, error, buttons);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, error, buttons);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -256,7 +256,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(IWin32Window owner, string text, string caption, Exception error, MessageBoxButtons buttons)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, error, buttons);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, error, buttons);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -265,7 +265,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(string text, string caption, Exception error, MessageBoxButtons buttons, ExtendedMessageBoxIcon icon)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, error, buttons, icon);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, error, buttons, icon);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -274,7 +274,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(IWin32Window owner, string text, string caption, Exception error, MessageBoxButtons buttons, ExtendedMessageBoxIcon icon)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, error, buttons, icon);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, error, buttons, icon);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -285,7 +285,7 @@ namespace Sysatro.Dialogs
             DialogResult result = DialogResult.None;
             // Same cast as in Show: the MessageBoxIcon number is reused unchanged as an
             // ExtendedMessageBoxIcon value.
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, error, buttons, (ExtendedMessageBoxIcon)icon);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, error, buttons, (ExtendedMessageBoxIcon)icon);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -294,7 +294,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(IWin32Window owner, string text, string caption, Exception error, MessageBoxButtons buttons, MessageBoxIcon icon)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, error, buttons, (ExtendedMessageBoxIcon)icon);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, error, buttons, (ExtendedMessageBoxIcon)icon);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -303,7 +303,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(string text, string caption, Exception error, MessageBoxButtons buttons, ExtendedMessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, error, buttons, icon, defaultButton);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, error, buttons, icon, defaultButton);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -312,7 +312,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(IWin32Window owner, string text, string caption, Exception error, MessageBoxButtons buttons, ExtendedMessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, error, buttons, icon, defaultButton);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, error, buttons, icon, defaultButton);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -321,7 +321,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(string text, string caption, Exception error, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, error, buttons, (ExtendedMessageBoxIcon)icon, defaultButton);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, error, buttons, (ExtendedMessageBoxIcon)icon, defaultButton);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -330,7 +330,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(IWin32Window owner, string text, string caption, Exception error, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, error, buttons, (ExtendedMessageBoxIcon)icon, defaultButton);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, error, buttons, (ExtendedMessageBoxIcon)icon, defaultButton);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -339,14 +339,14 @@ namespace Sysatro.Dialogs
         /// <summary>
         /// Here the only string is named caption and no text is passed. In ShowException(string
         /// text, Exception error) the lone string is named text. The argument list decides which
-        /// ErrorDialog2 constructor receives the string and under which name. Adding buttons and an
+        /// InternalMessageBoxDialog constructor receives the string and under which name. Adding buttons and an
         /// icon to an existing two-argument call therefore moves the string from the text position
         /// to the caption position.
         /// </summary>
         public static DialogResult ShowException(string caption, Exception error, MessageBoxButtons buttons, ExtendedMessageBoxIcon icon)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(caption, error, buttons, icon);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(caption, error, buttons, icon);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -355,7 +355,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(IWin32Window owner, string caption, Exception error, MessageBoxButtons buttons, ExtendedMessageBoxIcon icon)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(caption, error, buttons, icon);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(caption, error, buttons, icon);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -364,7 +364,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(string caption, Exception error, MessageBoxButtons buttons, MessageBoxIcon icon)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(caption, error, buttons, (ExtendedMessageBoxIcon)icon);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(caption, error, buttons, (ExtendedMessageBoxIcon)icon);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -373,7 +373,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(IWin32Window owner, string caption, Exception error, MessageBoxButtons buttons, MessageBoxIcon icon)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(caption, error, buttons, (ExtendedMessageBoxIcon)icon);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(caption, error, buttons, (ExtendedMessageBoxIcon)icon);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -382,7 +382,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(string caption, Exception error, MessageBoxButtons buttons, ExtendedMessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(caption, error, buttons, icon, defaultButton);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(caption, error, buttons, icon, defaultButton);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -391,7 +391,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(IWin32Window owner, string caption, Exception error, MessageBoxButtons buttons, ExtendedMessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(caption, error, buttons, icon, defaultButton);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(caption, error, buttons, icon, defaultButton);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -400,7 +400,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(string caption, Exception error, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(caption, error, buttons, (ExtendedMessageBoxIcon)icon, defaultButton);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(caption, error, buttons, (ExtendedMessageBoxIcon)icon, defaultButton);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -409,7 +409,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowException(IWin32Window owner, string caption, Exception error, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(caption, error, buttons, (ExtendedMessageBoxIcon)icon, defaultButton);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(caption, error, buttons, (ExtendedMessageBoxIcon)icon, defaultButton);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -425,9 +425,9 @@ namespace Sysatro.Dialogs
         {
             DialogResult result = DialogResult.None;
             // sqlError's static type is SqlException, so overload resolution chooses the most
-            // specific ErrorDialog2 constructor available for it. ShowException, whose parameter
+            // specific InternalMessageBoxDialog constructor available for it. ShowException, whose parameter
             // is typed Exception, cannot make that choice.
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(sqlError);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(sqlError);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -440,7 +440,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(IWin32Window owner, System.Data.SqlClient.SqlException sqlError)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(sqlError);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(sqlError);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -449,7 +449,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(string text, System.Data.SqlClient.SqlException sqlError)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, sqlError);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, sqlError);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -458,7 +458,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(IWin32Window owner, string text, System.Data.SqlClient.SqlException sqlError)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, sqlError);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, sqlError);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -467,7 +467,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(string text, string caption, System.Data.SqlClient.SqlException sqlError)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, sqlError);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, sqlError);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -476,7 +476,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(IWin32Window owner, string text, string caption, System.Data.SqlClient.SqlException sqlError)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, sqlError);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, sqlError);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -485,7 +485,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(string text, string caption, System.Data.SqlClient.SqlException sqlError, MessageBoxButtons buttons)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, sqlError, buttons);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, sqlError, buttons);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -494,7 +494,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(IWin32Window owner, string text, string caption, System.Data.SqlClient.SqlException sqlError, MessageBoxButtons buttons)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, sqlError, buttons);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, sqlError, buttons);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -503,7 +503,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(string text, string caption, System.Data.SqlClient.SqlException sqlError, MessageBoxButtons buttons, ExtendedMessageBoxIcon icon)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, sqlError, buttons, icon);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, sqlError, buttons, icon);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -512,7 +512,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(IWin32Window owner, string text, string caption, System.Data.SqlClient.SqlException sqlError, MessageBoxButtons buttons, ExtendedMessageBoxIcon icon)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, sqlError, buttons, icon);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, sqlError, buttons, icon);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -523,7 +523,7 @@ namespace Sysatro.Dialogs
             DialogResult result = DialogResult.None;
             // Same cast as in Show: the MessageBoxIcon number is reused unchanged as an
             // ExtendedMessageBoxIcon value.
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, sqlError, buttons, (ExtendedMessageBoxIcon)icon);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, sqlError, buttons, (ExtendedMessageBoxIcon)icon);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -532,7 +532,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(IWin32Window owner, string text, string caption, System.Data.SqlClient.SqlException sqlError, MessageBoxButtons buttons, MessageBoxIcon icon)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, sqlError, buttons, (ExtendedMessageBoxIcon)icon);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, sqlError, buttons, (ExtendedMessageBoxIcon)icon);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -541,7 +541,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(string text, string caption, System.Data.SqlClient.SqlException sqlError, MessageBoxButtons buttons, ExtendedMessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, sqlError, buttons, icon, defaultButton);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, sqlError, buttons, icon, defaultButton);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -550,7 +550,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(IWin32Window owner, string text, string caption, System.Data.SqlClient.SqlException sqlError, MessageBoxButtons buttons, ExtendedMessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, sqlError, buttons, icon, defaultButton);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, sqlError, buttons, icon, defaultButton);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -559,7 +559,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(string text, string caption, System.Data.SqlClient.SqlException sqlError, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, sqlError, buttons, (ExtendedMessageBoxIcon)icon, defaultButton);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, sqlError, buttons, (ExtendedMessageBoxIcon)icon, defaultButton);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -568,7 +568,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(IWin32Window owner, string text, string caption, System.Data.SqlClient.SqlException sqlError, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(text, caption, sqlError, buttons, (ExtendedMessageBoxIcon)icon, defaultButton);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(text, caption, sqlError, buttons, (ExtendedMessageBoxIcon)icon, defaultButton);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -582,7 +582,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(string caption, System.Data.SqlClient.SqlException sqlError, MessageBoxButtons buttons, ExtendedMessageBoxIcon icon)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(caption, sqlError, buttons, icon);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(caption, sqlError, buttons, icon);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -591,7 +591,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(IWin32Window owner, string caption, System.Data.SqlClient.SqlException sqlError, MessageBoxButtons buttons, ExtendedMessageBoxIcon icon)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(caption, sqlError, buttons, icon);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(caption, sqlError, buttons, icon);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -600,7 +600,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(string caption, System.Data.SqlClient.SqlException sqlError, MessageBoxButtons buttons, MessageBoxIcon icon)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(caption, sqlError, buttons, (ExtendedMessageBoxIcon)icon);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(caption, sqlError, buttons, (ExtendedMessageBoxIcon)icon);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -609,7 +609,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(IWin32Window owner, string caption, System.Data.SqlClient.SqlException sqlError, MessageBoxButtons buttons, MessageBoxIcon icon)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(caption, sqlError, buttons, (ExtendedMessageBoxIcon)icon);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(caption, sqlError, buttons, (ExtendedMessageBoxIcon)icon);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -618,7 +618,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(string caption, System.Data.SqlClient.SqlException sqlError, MessageBoxButtons buttons, ExtendedMessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(caption, sqlError, buttons, icon, defaultButton);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(caption, sqlError, buttons, icon, defaultButton);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -627,7 +627,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(IWin32Window owner, string caption, System.Data.SqlClient.SqlException sqlError, MessageBoxButtons buttons, ExtendedMessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(caption, sqlError, buttons, icon, defaultButton);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(caption, sqlError, buttons, icon, defaultButton);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -636,7 +636,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(string caption, System.Data.SqlClient.SqlException sqlError, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(caption, sqlError, buttons, (ExtendedMessageBoxIcon)icon, defaultButton);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(caption, sqlError, buttons, (ExtendedMessageBoxIcon)icon, defaultButton);
             messageBoxEx.ShowDialog();
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();
@@ -645,7 +645,7 @@ namespace Sysatro.Dialogs
         public static DialogResult ShowSqlException(IWin32Window owner, string caption, System.Data.SqlClient.SqlException sqlError, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
             DialogResult result = DialogResult.None;
-            MessageDialogs.ErrorDialog2 messageBoxEx = new MessageDialogs.ErrorDialog2(caption, sqlError, buttons, (ExtendedMessageBoxIcon)icon, defaultButton);
+            InternalMessageBoxDialog messageBoxEx = new InternalMessageBoxDialog(caption, sqlError, buttons, (ExtendedMessageBoxIcon)icon, defaultButton);
             messageBoxEx.ShowDialog(owner);
             result = messageBoxEx.DialogResult;
             messageBoxEx.Dispose();

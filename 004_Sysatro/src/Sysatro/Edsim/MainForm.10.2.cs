@@ -117,13 +117,13 @@ namespace Sysatro.Edsim
             // population means compares only against the default, so yellow never appears.
             if (!popMean)
             {
-              if (!CompareValues(symbol.UnitValue, symbol.UnitPopValue)) ws1.Range["FirstSymbol"].Offset(i, 1 + j * 2).Interior.Color = SpreadsheetGear.Colors.Yellow;              
-              else if (!CompareValues(symbol.UnitValue, symbol.UnitVdef)) ws1.Range["FirstSymbol"].Offset(i, 1 + j * 2).Interior.Color = SpreadsheetGear.Colors.LightBlue;
+              if (!FormulaEquals(symbol.UnitValue, symbol.UnitPopValue)) ws1.Range["FirstSymbol"].Offset(i, 1 + j * 2).Interior.Color = SpreadsheetGear.Colors.Yellow;              
+              else if (!FormulaEquals(symbol.UnitValue, symbol.UnitVdef)) ws1.Range["FirstSymbol"].Offset(i, 1 + j * 2).Interior.Color = SpreadsheetGear.Colors.LightBlue;
               else ws1.Range["FirstSymbol"].Offset(i, 1 + j * 2).Interior.Color = SpreadsheetGear.Colors.LightGreen;
             }
             else
             {
-              if (!CompareValues(symbol.PopValue, symbol.Vdef)) ws1.Range["FirstSymbol"].Offset(i, 1 + j * 2).Interior.Color = SpreadsheetGear.Colors.LightBlue;
+              if (!FormulaEquals(symbol.PopValue, symbol.Vdef)) ws1.Range["FirstSymbol"].Offset(i, 1 + j * 2).Interior.Color = SpreadsheetGear.Colors.LightBlue;
               else ws1.Range["FirstSymbol"].Offset(i, 1 + j * 2).Interior.Color = SpreadsheetGear.Colors.LightGreen;
             }
           }
@@ -183,7 +183,7 @@ namespace Sysatro.Edsim
           }
 
           // Constants compare the raw Value with Vdef, not the unit-converted values.
-          if (!CompareValues(symbol.Value, symbol.Vdef)) ws2.Range["FirstSymbol"].Offset(i, 1).Interior.Color = SpreadsheetGear.Colors.LightBlue;
+          if (!FormulaEquals(symbol.Value, symbol.Vdef)) ws2.Range["FirstSymbol"].Offset(i, 1).Interior.Color = SpreadsheetGear.Colors.LightBlue;
           else ws2.Range["FirstSymbol"].Offset(i, 1).Interior.Color = SpreadsheetGear.Colors.LightGreen;
 
           i++;
@@ -196,7 +196,7 @@ namespace Sysatro.Edsim
     {
       if (obj == null) return;
 
-      PopulateOptionSymbolSheet(obj);
+      PopulateOptionalSymbolSheet(obj);
 
       SpreadsheetGear.IWorksheet ws3 = this.workbookView.ActiveWorkbook.Worksheets["Object3"];
       bool pc = ws3.ProtectContents;
@@ -225,7 +225,7 @@ namespace Sysatro.Edsim
 
           PluLib.SpecialCells.AddListbox(ws3.Range["FirstSymbol"].Offset(i, 1), constant.Options);
 
-          if (!CompareValues(symbol.Value, symbol.Vdef)) ws3.Range["FirstSymbol"].Offset(i, 1).Interior.Color = SpreadsheetGear.Colors.LightBlue;
+          if (!FormulaEquals(symbol.Value, symbol.Vdef)) ws3.Range["FirstSymbol"].Offset(i, 1).Interior.Color = SpreadsheetGear.Colors.LightBlue;
           else ws3.Range["FirstSymbol"].Offset(i, 1).Interior.Color = SpreadsheetGear.Colors.LightGreen;
 
           i++;

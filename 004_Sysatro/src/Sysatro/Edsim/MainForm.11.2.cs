@@ -299,7 +299,7 @@ namespace Sysatro.Edsim
             double val = MathExt.Convert<double>(Obs.Cells[row, col].Value, null, 0.0);
             // Observations are matched by time, so a time already present is not added again; a
             // standard deviation column only updates existing observations.
-            TObservation obs = Var.Observations.Find(obs2 => (obs2.Unit == Tobs));
+            TObservation obs = Var.Observations.Find(obs2 => (obs2.Tobs == Tobs));
 
             if (obs == null)
             {
@@ -318,7 +318,7 @@ namespace Sysatro.Edsim
           }
         }
 
-        if (Var.Weighting == EWeighting.SdevDirect || Var.Weighting == EWeighting.SdevIndirect)
+        if (Var.Weighting == EWeighting.WLSD || Var.Weighting == EWeighting.WLSS)
         {
           double d = Var.UnitSd0 + Var.UnitSd1 + Var.UnitSd2 + Var.UnitSd3;
           int iObs = Var.Observations.Count;
@@ -326,7 +326,7 @@ namespace Sysatro.Edsim
           // Standard deviation weighting falls back to proportional when no fixed deviation terms
           // are set and either there are no observations or some lack a positive standard
           // deviation.
-          if ((d == 0) && ((iObs == 0) || (iObs != iSdv))) Var.Weighting = EWeighting.Proportional;
+          if ((d == 0) && ((iObs == 0) || (iObs != iSdv))) Var.Weighting = EWeighting.OLSR;
         }
       }
     }

@@ -12,8 +12,6 @@ using MindFusion.Diagramming.WinForms;
 using ActiproSoftware.SyntaxEditor;
 using ActiproSoftware.SyntaxEditor.Addons.CSharp;
 using ActiproSoftware.SyntaxEditor.Addons.DotNet.Dom;
-using CefSharp;
-using CefSharp.WinForms;
 using Sysatro.Dialogs;
 using Sysatro.Edsim.FileLib;
 using Sysatro.Edsim.ModWrk;
@@ -23,7 +21,6 @@ using Sysatro.Edsim.ModLib;
 using Sysatro.Edsim.OutSsg;
 using Sysatro.Edsim.PluLib;
 using Edsim.Properties;
-using Bootstrap;
 using Color = System.Drawing.Color;
 using Image = System.Drawing.Image;
 
@@ -306,9 +303,9 @@ public partial class MainForm : Form
       SemanticParserService.Start();
 
       // set cache path
-      projectResolver      .CachePath = Launcher.GetUserDataFilePath();
+      projectResolver      .CachePath = Program.SyntaxEditorCachePath;
       // Both resolvers use the same cache path.
-      SecondProjectResolver.CachePath = Launcher.GetUserDataFilePath();
+      SecondProjectResolver.CachePath = Program.SyntaxEditorCachePath;
 
       projectResolver      .AddAllAssembliesInAppDomainAsExternalReferences();
       SecondProjectResolver.AddAllAssembliesInAppDomainAsExternalReferences();

@@ -34,7 +34,7 @@ namespace Sysatro.Edsim
             if (StringLookup.IsSet(584)) return;
             string kk = StringLookup.Get(16184);
             LicenseManager.AddLicense(kk);
-            AddDiagramShapes();
+            AddStandardShapes();
             SetBackgroundColor(global::Edsim.Properties.Settings.Default.DesktopColor);
             diagram.Tag = false;
             diagram.NodeEffects.Clear();
@@ -333,7 +333,7 @@ namespace Sysatro.Edsim
                 TObject o0 = (TObject)sn0.Tag;
                 string fileName = "";
                 string initialDirectory = Application.StartupPath + StringLookup.Get(16674);
-                if (!IUSkeinauN.Checked)
+                if (!chartAuxButton.Checked)
                 {
                     if (FileBox.OpenFile(ref fileName, initialDirectory, StringLookup.Get(16696), StringLookup.Get(16706)))
                     {
@@ -347,7 +347,7 @@ namespace Sysatro.Edsim
                         sn0.ImageAlign = MindFusion.Drawing.ImageAlign.Fit;
                         sn0.Transparent = true;
                         sn0.Shape = Shape.FromId(StringLookup.Get(16802));
-                        IUSkeinauN.Checked = true;
+                        chartAuxButton.Checked = true;
                     }
                     else
                     {
@@ -356,7 +356,7 @@ namespace Sysatro.Edsim
                         if (sn0.Image != null) sn0.Shape = (Shape)sn0.Image.Tag;
                         sn0.Image = null;
                         sn0.Transparent = false;
-                        IUSkeinauN.Checked = false;
+                        chartAuxButton.Checked = false;
                     }
                 }
                 else
@@ -364,7 +364,7 @@ namespace Sysatro.Edsim
                     if (sn0.Image != null) sn0.Shape = (Shape)sn0.Image.Tag;
                     sn0.Image = null;
                     sn0.Transparent = false;
-                    IUSkeinauN.Checked = false;
+                    chartAuxButton.Checked = false;
                 }
                 UpdateNodeLabel(sn0, false);
             }

@@ -1,10 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
-using Launcher;
 using Sysatro.Dialogs;
 
 using SpreadsheetGear;
@@ -153,22 +153,22 @@ namespace Sysatro.Edsim
         /// Initializes the MainForm object
         /// </summary>
         /// 
-        private void OnFormLoad(object a, EventArgs e)
+        private void OnMainFormLoad(object a, EventArgs e)
         {
-            // Set before LoadUnitsFromXml so unit values are parsed with '.' as the decimal
+            // Set before LoadUnitDefinitions so unit values are parsed with '.' as the decimal
             // separator whatever the machine's regional settings.
             System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
 
-            LoadUnitsFromXml();
+            LoadUnitDefinitions();
 
             // -------------
             // Determines the culture and settings used for number string parsing
-            Culture = workbookView.ActiveWorkbookSet.Culture;
+            culture = workbookView.ActiveWorkbookSet.Culture;
             // Float accepts leading and trailing white space, a leading sign, a decimal point and
             // an exponent, but no thousands separators.
             numberStyles = System.Globalization.NumberStyles.Float; // NumberStyles.Float 
 
-            if (!ProgramStarter.RunInBackground)
+            if (!Program.NOLOGO)
             {
                 // -------------
                 splashScreen = Sysatro.Dialogs.SplashScreen.Current;                
@@ -179,17 +179,17 @@ namespace Sysatro.Edsim
             }
 
             // ---
-            if (ProgramStarter.GetModelPath() != null)
+            if (Program.FileEDX != null)
             {
-                OpenModelFile(ProgramStarter.GetModelPath(), null, true);
+                OpenModelFile(Program.FileEDX, null, true);
             }
 
             // ---
-            if (ProgramStarter.ShowLicenseInfo)
+            if (Program.MWPHARM)
             {
-                ActivateTabSection("{Help}");
+                EnableTabs("{Help}");
                 debugMenuItem.Text = Release.PROGRAMNAME + @" "; 
-                mainTabs.SelectedTab = mainTabs.TabPages["helpTab"];
+                mainTabs.SelectedTab = helpTab;
                 this.Text = @"Windows: Input, output and exports";
             }  
 
@@ -218,7 +218,7 @@ namespace Sysatro.Edsim
         /// Actions preceding closing of the main form.
         /// </summary>
 
-        private void MainFormClosing(object a, FormClosingEventArgs e)
+        private void OnMainFormClosing(object a, FormClosingEventArgs e)
         {
             if (!Protection.MustBlock)
             {
@@ -236,7 +236,7 @@ namespace Sysatro.Edsim
         /// Commits the edited cell with [Alt]+[Return] when [Return] is pressed
         /// on the "Linked data" worksheet.
         /// </summary>
-        private void OnWorksheetKeyDown(object a, KeyEventArgs e)
+        private void OnSheetKeyDown(object a, KeyEventArgs e)
         {
             if
             (
@@ -257,7 +257,26 @@ namespace Sysatro.Edsim
 
         // ================================================================
 
-        private void OnInsertMenuItemClick(object a, EventArgs e)
+        /// <summary>
+        /// Refreshes the menu states before the main menu opens.
+        /// </summary>
+        private void OnActiveControlChanged(object a, EventArgs e)
+        {
+            UpdateMenuState(false);
+        }
+
+        /// <summary>
+        /// The symbol and ruler buttons toggle on each click.
+        /// </summary>
+        private void OnToggleButtonClick(object a, EventArgs e)
+        {
+            var button = (ToolStripButton)a;
+            button.Checked = !button.Checked;
+        }
+
+        // ================================================================
+
+        private void OnMacroMenuClick(object a, EventArgs e)
         {
             // -------------                                   
             // Get the name of the menu item that triggered the event
@@ -296,15 +315,15 @@ namespace Sysatro.Edsim
 
             // -------------                                   
             // Have the case execute the method e.g. Graphics_Straight()
-            if (name.StartsWith("TM_"))
+            if (name.StartsWith("tsObject_"))
             {
-                // "TM_" items insert an object named by the rest of the name instead of running a
-                // form method.
-                InsertObject(name.Remove(0, 3), tag, toolTipText);
+                // The object menu's items insert an object named by the rest of the name instead
+                // of running a form method.
+                InsertMacroObject(name.Remove(0, 9), tag, toolTipText);
             }
             else
             {
-                // Any item not prefixed "TM_" still loses its first three characters, so names
+                // Any other item still loses its first three characters, so names
                 // need a three-character prefix; "MI_Graphics_Straight" calls Graphics_Straight().
                 // Names shorter than three characters throw ArgumentOutOfRangeException here,
                 // outside Process's catch.
@@ -350,10 +369,9 @@ namespace Sysatro.Edsim
                 // -------------                                   
                 // Look up the public method of the main form with the given name
                 Type tt = this.GetType(); 
-                // GetMethod(string) only finds public instance or static methods, and throws
-                // AmbiguousMatchException when the name is overloaded; the catch below logs both
-                // cases.
-                MethodInfo dynamicMethodCall = tt.GetMethod(sender);
+                // Only public methods without parameters are commands, so an overloaded name
+                // (ModelRun) finds its parameterless form.
+                MethodInfo dynamicMethodCall = tt.GetMethod(sender, Type.EmptyTypes);
 
                 // -------------                                   
                 // Check if such a method can be found
@@ -389,7 +407,7 @@ namespace Sysatro.Edsim
             {
                 // Runs on success and on failure, so menus reflect whatever the command changed
                 // even if it threw partway through.
-                UpdateMenuStates(false);
+                UpdateMenuState(false);
             }
         }
 
@@ -412,7 +430,7 @@ namespace Sysatro.Edsim
             bool hasSS = HasText(codeEditor.Document.Text);
             // Tab and menu availability is derived from editor contents each call, so it follows
             // edits without separate flags.
-            bool hasFittingData = HasText(reportEditor.Document.Text);
+            bool hasFittingData = HasText(SecondSyntaxEditor.Document.Text);
 
             // -------------
             // Update the mediator
@@ -430,138 +448,47 @@ namespace Sysatro.Edsim
 
             // -------------
             // Updates the main form
-            UpdateMenuStates(false);
+            UpdateMenuState(false);
         }
-
-        /// <summary>
-        /// Updates states of the main form controls, e.g. the
-        /// enable state, according to changed between open/closed
-        /// models, selection of a tab, etc.
-        /// </summary>
-        /// <param name="IsLocked">True means all controls locked</param>
-        private void UpdateMenuStates(bool IsLocked = false)
-        {
-            // -------------                                 
-            // Updates mediator configuration
-            bool hasCode = HasText(codeEditor.Document.Text);
-            bool hasFittingData = HasText(reportEditor.Document.Text);
-            bool hasNodes = diagram.Nodes.Count > 0;
-
-            // Only the selected tab is compared; each flag below is true for one tab at a time.
-            bool istabISem = mainTabs.SelectedTab == macroTab;
-            bool isTabSett = mainTabs.SelectedTab == editorTab;
-            bool isGeneral = mainTabs.SelectedTab == modelTab;
-            bool istabSpec = mainTabs.SelectedTab == resultsTab;
-            // Only checked on the results tab, so chartView's active sheet is not consulted
-            // elsewhere.
-            bool isCellSpc = istabSpec && chartView.ActiveSheet.Name == "Transfer funcs.";
-
-            bool isNodeSel = diagram.ActiveItem is DiagramNode;
-
-            bool hasWrld = hasNodes || hasCode;
-            // Fitting data counts as an open document only on the editor tab; nodes or code count
-            // on any tab.
-            bool hasOpen = hasWrld || (isTabSett && hasFittingData);
-
-            // A locked form disables the whole tab control; items below that do not include
-            // !IsLocked keep their own state even while locked.
-            mainTabs.Enabled = !IsLocked;
-            guiState.MenuState("{Diagramming}", !IsLocked, false);
-            guiState.MenuState("{Single cell analysis}", isGeneral && !IsLocked, false);
-            guiState.MenuState("{Simulator}", istabISem && !IsLocked, false);
-            guiState.MenuState("{Settings}", isTabSett && !IsLocked, false);
-            guiState.MenuState("{Import}", !IsLocked, false);
-            guiState.MenuState("{Export}", !IsLocked, false);
-            guiState.MenuState("{Printing}", !IsLocked, false);
-            guiState.MenuState("{Monitor cell}", hasNodes && !IsLocked, false);
-            guiState.MenuState("{Play pathway model}", false, false);
-            guiState.MenuState("{{Lambda-Lambda}}", hasCode && !IsLocked, false);
-            guiState.MenuState("{{edsim++}}", hasFittingData && !IsLocked, false);
-            guiState.MenuState("{{edrun++}}", hasNodes && !IsLocked, false);
-            guiState.MenuState("{{fit++}}", hasCode && !IsLocked, false);
-            guiState.MenuState("{{Code editor}}", hasFittingData && !IsLocked, false);
-            guiState.MenuState("{File name}", hasNodes && !IsLocked, false);
-            guiState.MenuState("{cells, Status window}", hasCode && !IsLocked, false);
-            guiState.MenuState("{Parameter windows}", hasFittingData && !IsLocked, false);
-            guiState.MenuState("{Set initial values}", !IsLocked, false);
-            // Enabled only when a debugger is attached to the process.
-            guiState.MenuState("{Toggle Debugger.Break/NoBreak}", Debugger.IsAttached, true);
-            guiState.MenuState("{Scaled}", hasNodes, false);
-            guiState.MenuState("{Fixed}", hasNodes, false);
-            guiState.MenuState("{Log fixed}", hasNodes, false);
-            guiState.MenuState("{Auto scaled}", hasNodes, false);
-            guiState.MenuState("{Log auto scaled}", hasCode, false);
-            guiState.MenuState("{Phase plane}", hasCode, false);
-            guiState.MenuState("{Translation to edsim++}", hasCode, false);
-            guiState.MenuState("{Menu item 27}", hasCode, false);
-            guiState.MenuState("{Menu item 28}", hasFittingData, false);
-            guiState.MenuState("{Menu item 29}", true, false);
-            guiState.MenuState("{General panel}", (isGeneral || istabSpec) && !IsLocked, false);
-            guiState.MenuState("{Blank page}", hasOpen && !IsLocked, false);
-            guiState.MenuState("{Menu item 32}", hasWrld && !IsLocked, false);
-            guiState.MenuState("{Menu item 33}", hasWrld && !IsLocked, false);
-            guiState.MenuState("{Menu item 34}", isGeneral && !IsLocked, false);
-            guiState.MenuState("{Menu item 35}", isGeneral && !IsLocked, false);
-            guiState.MenuState("{Menu item 36}", isGeneral && !IsLocked, false);
-            guiState.MenuState("{Menu item 37}", isGeneral && !IsLocked, false);
-            guiState.MenuState("{Menu item 38}", isGeneral && !IsLocked, false);
-            guiState.MenuState("{Menu item 39}", isGeneral && !IsLocked, false);
-            guiState.MenuState("{Menu item 40}", isNodeSel && isGeneral && !IsLocked, false);
-            guiState.MenuState("{Menu item 41}", isNodeSel && isGeneral && !IsLocked, false);
-            guiState.MenuState("{Menu item 42}", isNodeSel && isGeneral && !IsLocked, false);
-            guiState.MenuState("{Copy}", isNodeSel && isGeneral && !IsLocked, false);
-            guiState.MenuState("{Paste}", isNodeSel && isGeneral && !IsLocked, false);
-            guiState.MenuState("{Paste to new column}", isNodeSel && isGeneral && !IsLocked, false);
-            guiState.MenuState("{Cut}", isGeneral && !IsLocked, true);
-            guiState.MenuState("{Delete column}", (isGeneral || istabISem || isTabSett) && !IsLocked, true);
-            guiState.MenuState("{Go to}", isCellSpc && !IsLocked, true);
-            guiState.MenuState("{Search}", isCellSpc && !IsLocked, true);
-            guiState.MenuState("{Find next}", isCellSpc && !IsLocked, false);
-
-            // While locked, toolstrips and the caption keep their previous state.
-            if (!IsLocked)
-            {
-                // -------------
-                // Update the toolstrips
-                if (mainTabs.SelectedTab == modelTab)
-                {
-                    UpdateToggleIcon(ChartSplit, BayesToolButton );
-                }
-                else if (mainTabs.SelectedTab == macroTab)
-                {
-                    UpdateToggleIcon(codeSplitContainer, BayesToolButton );
-                }
-                else if (mainTabs.SelectedTab == editorTab)
-                {
-                    UpdateToggleIcon(objectSplit, BayesToolButton );
-                }
-
-                // -------------
-                // Update the specification tool strip
-                if (!isCellSpc)
-                {
-                    ToggleSplitPanel(resultsSplitContainer, rerunButton, true );
-                }
-
-                if (!isCellSpc)
-                {
-                    ToggleSplitPanel(detailsSplitContainer, exportButton, true );
-                }
-
-                // -------------
-                // Update the caption
-                guiState.SetCaption( modelPath, hasNodes, currentFilePath, hasCode, documentPath, hasFittingData, ProgramStarter.ShowLicenseInfo );
-            }
-
-            // Forces an immediate repaint so enable changes show before the caller continues.
-            this.Refresh();
-        }
-
 
         // ================================================================
 
-        public void HelpTest()
+        /// <summary>
+        /// A model from a file: a C# script is compiled and its model created from the assembly;
+        /// any other file is read as an XML model. Compile errors go to the log, and give no model.
+        /// </summary>
+        private Sysatro.Edsim.ModWrk.TWorkModel CreateModelFromScript(string file, bool noGraph)
         {
+            if (Path.GetExtension(file).ToLower() != ConstLib.FileExt.Csh) return OpenModelFile(file, noGraph);
+            string errors;
+            if (Sysatro.Edsim.ModWrk.TWorkModel.CompileCSH(file, out errors))
+                return Sysatro.Edsim.ModWrk.TWorkModel.CreateFromDLL(Path.ChangeExtension(file, ConstLib.FileExt.Dll));
+            logger.Out(errors);
+            return null;
+        }
+
+        /// <summary>
+        /// Full names of the model's symbols.
+        /// </summary>
+        private System.Collections.Generic.List<string> AllSymbols()
+        {
+            return new System.Collections.Generic.List<string>(modelInfo.Model.Symbols.Values.Select(symbol => symbol.FullName));
+        }
+
+        /// <summary>
+        /// Redraws the mini charts of the diagram when they are shown.
+        /// </summary>
+        private void DoDiagramImages(ShapeNode shape)
+        {
+            if (miniChartsButton.Checked) RefreshChartImages();
+        }
+
+        /// <summary>
+        /// Print preview of the results.
+        /// </summary>
+        private void PrintReport()
+        {
+            FilePrintResults();
         }
     }
 }

@@ -176,7 +176,7 @@ firstSymbolButton.Tag  = parameters[0].Name;
                 shapeTypeBox.Tag = null;                 // reset
 
                 ShapeNode n   = (ShapeNode)e.Node;
-                IUSkeinauN.Checked = n.Image != null;
+                chartAuxButton.Checked = n.Image != null;
             ApplyObjectChanges(o);
             ShowObject(o);
             guiState.MenuState("DiagramFirstRun"  , true , false);
@@ -224,7 +224,7 @@ firstSymbolButton.Tag  = parameters[0].Name;
                 guiState.MenuState("DiagramExportSheet" ,   false, false);
                 guiState.MenuState("DiagramRunModel"    ,   false, false);
                 guiState.MenuState("DiagramEditSequelae",   false, false);
-   IUSkeinauN.Checked = false;
+   chartAuxButton.Checked = false;
                 firstSymbolButton.Visible = secondSymbolButton.Visible = false;
   firstSymbolButton.Checked = secondSymbolButton.Checked = false;
 
@@ -306,7 +306,7 @@ firstSymbolButton.Tag  = parameters[0].Name;
         /// <summary>
         /// Refuse a link that reverses an existing one or joins incompatible objects.
         /// </summary>
-        private void OnLinkValidating(object sender, LinkValidationEventArgs e)
+        private void OnLinkCreating(object sender, LinkValidationEventArgs e)
         {
             if (e.Origin.Tag != null && e.Destination.Tag != null) {
                 TObject o = (TObject) e.Origin.Tag;
@@ -348,7 +348,7 @@ firstSymbolButton.Tag  = parameters[0].Name;
         }
 
 
-        private void EnableLinkMenu(object sender, LinkEventArgs e)
+        private void OnLinkSelected(object sender, LinkEventArgs e)
         {
             guiState.MenuState("DiagramExportCsv", true, false);
         }

@@ -251,47 +251,47 @@ namespace Sysatro.Edsim {
 				TObject destination=(TObject)link.Destination.Tag;
 				TObject origin=(TObject)link.Origin.Tag;
 				EDirection direction = destination.Direction;
-				if(direction==EDirection.BidirectionalDouble
-					||((origin as BTransfer)!=null &&  origin.Direction==EDirection.InputDouble)||(origin as BEffect)!=null
+				if(direction==EDirection.Source
+					||((origin as BTransfer)!=null &&  origin.Direction==EDirection.BiDirectional)||(origin as BEffect)!=null
 						) { //Ur kun for flowobjekt/transfer
 					if(origin.SourceType==null)direction=origin.Direction;	//Transfer, effect osv
 				}
 				
 				if(destination.SourceType!=null) {
-					if (!destination.SourceType.IsAssignableFrom(origin.GetType())) direction = EDirection.Inactive;
+					if (!destination.SourceType.IsAssignableFrom(origin.GetType())) direction = EDirection.UniDirectional;
 					// SourceInt must equal origin.Interactant for the link to stay active; a
 					// mismatch in either direction makes it Inactive.
-					if (destination.SourceInt == !origin.Interactant) direction = EDirection.Inactive;
+					if (destination.SourceInt == !origin.Interactant) direction = EDirection.UniDirectional;
 				}
 				// BidirectionalDouble has no case in the switch, so it is mapped to Inactive here
 				// rather than leaving the previous arrow shapes in place.
-				if (direction == EDirection.BidirectionalDouble) direction = EDirection.Inactive;
+				if (direction == EDirection.Source) direction = EDirection.UniDirectional;
 				switch (direction) {
-					case EDirection.Inactive:
+					case EDirection.UniDirectional:
 						link.BaseShape = MindFusion.Diagramming.ArrowHeads.None;
 						link.HeadShape = MindFusion.Diagramming.ArrowHeads.Triangle;
 						link.Pen = null;
 						break;
-					case EDirection.InputDouble:
+					case EDirection.BiDirectional:
 						link.BaseShape = MindFusion.Diagramming.ArrowHeads.Triangle;
 						link.HeadShape = MindFusion.Diagramming.ArrowHeads.Triangle;
 						link.Pen = null;
 						break;
-					case EDirection.OnlyInput:
+					case EDirection.None:
 						link.BaseShape = MindFusion.Diagramming.ArrowHeads.None;
 						link.HeadShape = MindFusion.Diagramming.ArrowHeads.None;
 						link.Pen = new MindFusion.Drawing.Pen(Color.Black);
 						link.Pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Custom;
 						link.Pen.DashPattern = new float[] { 8, 2 };
 						break;
-					case EDirection.OnlyOuput:
+					case EDirection.Causal:
 						link.BaseShape = MindFusion.Diagramming.ArrowHeads.None;
 						link.HeadShape = MindFusion.Diagramming.ArrowHeads.Arrow;
 						link.Pen = new MindFusion.Drawing.Pen(Color.Black);
 						link.Pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Custom;
 						link.Pen.DashPattern = new float[] { 8, 2 };
 						break;
-					case EDirection.Bidirectional:
+					case EDirection.Interactive:
 						link.BaseShape = MindFusion.Diagramming.ArrowHeads.Arrow;
 						link.HeadShape = MindFusion.Diagramming.ArrowHeads.Arrow;
 						link.Pen = new MindFusion.Drawing.Pen(Color.Black);

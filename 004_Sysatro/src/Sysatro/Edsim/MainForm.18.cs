@@ -116,11 +116,11 @@ public partial class MainForm
                 // Both panels are forced collapsed (true) whenever the sheet-only view is not
                 // active, so the chart and auxiliary trays never stay open on other tabs.
                 if (!sheetOnly)
-                    ToggleSplitPanel(cKf5TcSVIT, auxToggleButton, true);
+                    ToggleSplitPanel(chartMainSplitter, auxToggleButton, true);
 
                 // Apply changed caption text.
 
-                guiState.SetCaption(captionTitle, hasDiagram, captionMacroText, models, ojY8w2CZEF, code, Bootstrap.Launcher.UseAlternateSplash);
+                guiState.SetCaption(captionTitle, hasDiagram, captionMacroText, models, iObjectMacroPath, code, Program.MWPHARM);
             }
 
             // Refresh.
@@ -570,7 +570,7 @@ public partial class MainForm
     // HTML clicks.
     //
 
-    private void HomeLinkClicked(object sender, System.EventArgs e)
+    private void OnHelpTabEnter(object sender, System.EventArgs e)
     {
         System.Uri u = new(Localization.StringLookup.iCLF7NRJcZ(20434));
 

@@ -2771,6 +2771,28 @@ namespace Sysatro.Edsim
         private System.Windows.Forms.ToolStripMenuItem addToolItem;
         private System.Windows.Forms.ToolStripMenuItem addEffectItem;
         private System.Windows.Forms.ToolStripMenuItem addPatientItem;
+        private System.Windows.Forms.WebBrowser helpBrowser;
+        private System.Windows.Forms.SplitContainer diagramSplit, mainSplitter, codeSplitter, editorSplitter, chartSplitter;
+        private System.Windows.Forms.RichTextBox errorTextBox, codeNotesBox, secondNotesBox;
+        private System.Windows.Forms.TabPage documentTab, chartTab;
+        private ActiproSoftware.SyntaxEditor.SyntaxEditor SecondSyntaxEditor;
+        private SpreadsheetGear.Windows.Forms.WorkbookView chartWorkbookView;
+        private System.Windows.Forms.Label plotRangeLabel, plotXLabel;
+        private System.Windows.Forms.ComboBox plotXComboBox;
+        private System.Windows.Forms.HScrollBar plotScrollBar;
+        private System.Windows.Forms.GroupBox resultGroup, parameterGroup;
+        private System.Windows.Forms.ToolStripMenuItem fileMenu, openMenuItem;
+        private System.Windows.Forms.ToolStripSeparator debugSeparator;
+        private System.Windows.Forms.OpenFileDialog openDialog;
+        private System.Windows.Forms.SaveFileDialog saveDialog;
+        private System.Windows.Forms.ToolStripButton miniChartsButton, covariateButton, BayesButton, backButton, workbookToggleButton,
+            auxToggleButton, firstSymbolButton, secondSymbolButton, rulerToggleButton;
+        private System.Windows.Forms.ToolStripTextBox nameBox;
+        private System.Windows.Forms.ToolStripComboBox shapeTypeBox;
+        private System.Windows.Forms.StatusStrip statusStrip;
+        private System.Windows.Forms.ToolStripStatusLabel modeStatusLabel, StatusLabel;
+        private System.Windows.Forms.ContextMenuStrip gridContextMenu, addMenu;
+        private System.Windows.Forms.Timer StatusTimer;
 
         #endregion
     }

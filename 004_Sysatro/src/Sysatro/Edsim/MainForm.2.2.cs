@@ -303,7 +303,7 @@ public void OpenModelFile(string file="", MergeProc mergeproc=null, bool nodialo
         {
             case ".wrkx":
                 captionTitle = file;
-                mt = LoadModelXml(file,false);
+                mt = OpenModelFile(file,false);
                 // The XML work format passes true, so the merge callback lays out the result
                 // itself. Other formats pass false and call LayoutModel here.
                 if (mergeproc!=null) mt = mergeproc(mt,true);
@@ -391,7 +391,7 @@ public void FileSaveAsModel()
         string modelName = Path.GetFileNameWithoutExtension(inFile);
         // After the dialog returns, filter holds the chosen extension rather than the filter
         // string. Generated C# needs the model name to be a valid class name.
-        if (filter == ".cs" && !modelName.IsValidIdentifier())
+        if (filter == ".cs" && !ModLib.ReflectionHelper.IsValidIdentifier(modelName))
         {
             // If the model name contains spaces we shouldn't proceed further.
             string message = String.Format("Model name ({0}) can not be valid DLL Name, It should only contain alphanumeric characters" +
@@ -482,7 +482,7 @@ public void FileRewrite()
                 logger.Out(inFile);
                 // Every work file found below the chosen folder, including subfolders, is loaded
                 // and saved back in place.
-                modelInfo.Model = LoadModelXml(inFile,true);
+                modelInfo.Model = OpenModelFile(inFile,true);
                 modelInfo.ExtractPlotSettings();
                 modelInfo.ExtractSimFitSettings();
                 modelInfo.ExtractReportSettings();
@@ -502,19 +502,19 @@ public void FileRewrite()
 public void FileBatchSim()
 {
     // Holding the left Shift key when the command starts passes true as the third batch flag.
-    ModelBatch(true,false,Keyboard.IsKeyDown(Keys.LShiftKey));
+    BatchConvert(true,false,Keyboard.IsKeyDown(Keys.LShiftKey));
 }
 
 /// Batch fit
 public void FileBatchFit()
 {
-    ModelBatch(false,true,Keyboard.IsKeyDown(Keys.LShiftKey));
+    BatchConvert(false,true,Keyboard.IsKeyDown(Keys.LShiftKey));
 }
 
 /// Batch simulation and fit
 public void FileBatchSimFit()
 {
-    ModelBatch(true,true,Keyboard.IsKeyDown(Keys.LShiftKey));
+    BatchConvert(true,true,Keyboard.IsKeyDown(Keys.LShiftKey));
 }
 
 /// \brief Display model print preview
@@ -566,7 +566,7 @@ public bool ModelBuild(bool read=true)
     {
         // A build failure shows as a logged exception and a false result. Callers rely on false to
         // stop before using the model.
-        ProcessModel(ProcessMode.Build,SimMode.Norm,read,false);
+        ProcessModel(ProcessMode.Build,SimMode.Standard,read,false);
         ToggleSplitPanel(mainSplitter,BayesButton,true);
         return true;
     }
@@ -589,25 +589,25 @@ public void ModelRun()
 /// Normal simulation mode
 public void ModelRunNorm()
 {
-    ModelRun(SimMode.Norm,true,false);
+    ModelRun(SimMode.Standard,true,false);
 }
 
 /// Standard deviation mode
 public void ModelRunSdev()
 {
-    ModelRun(SimMode.Sdev,true,false);
+    ModelRun(SimMode.Deviation,true,false);
 }
 
 /// Sensitivity study
 public void ModelRunSens()
 {
-    ModelRun(SimMode.Sens,true,false);
+    ModelRun(SimMode.Derivative,true,false);
 }
 
 /// Confidence calculation
 public void ModelRunConf()
 {
-    ModelRun(SimMode.Conf,true,false);
+    ModelRun(SimMode.Confidence,true,false);
 }
 
 /// Population parameter mode
@@ -618,7 +618,7 @@ public void ModelRunPop()
         // Swap the population parameters in, run without rebuilding, then swap them back. If the
         // run throws, the swap back is skipped.
         modelInfo.Model.SwapPopParm(false);
-        ModelRun(SimMode.Norm,false,false);
+        ModelRun(SimMode.Standard,false,false);
         modelInfo.Model.SwapPopParm(true);
     }
 }

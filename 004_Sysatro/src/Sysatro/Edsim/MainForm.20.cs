@@ -304,16 +304,31 @@ namespace Sysatro.Edsim
         // ---------------------------------------------------------
         // Key state
         // ---------------------------------------------------------
+        [Flags]
+        private enum KeyStateFlags { None = 0, Down = 1, Toggled = 2 }
+
         private static KeyStateFlags GetKeyStates(Keys vKey, bool async = true)
         {
             KeyStateFlags kstate = 0;
 
             short retVal;
 
-            if (async)
-                retVal = GetAsyncKeyState((int)vKey);
-            else
-                retVal = GetKeyState((int)vKey);
+            try
+            {
+                if (async)
+                    retVal = GetAsyncKeyState((int)vKey);
+                else
+                    retVal = GetKeyState((int)vKey);
+            }
+            // Without user32 (Mono) the modifier keys are read from Windows Forms; other keys read
+            // as up.
+            catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
+            {
+                Keys mod = vKey == Keys.ShiftKey || vKey == Keys.LShiftKey || vKey == Keys.RShiftKey ? Keys.Shift
+                    : vKey == Keys.ControlKey || vKey == Keys.LControlKey || vKey == Keys.RControlKey ? Keys.Control
+                    : vKey == Keys.Menu || vKey == Keys.LMenu || vKey == Keys.RMenu ? Keys.Alt : Keys.None;
+                return mod != Keys.None && (Control.ModifierKeys & mod) == mod ? KeyStateFlags.Down : KeyStateFlags.None;
+            }
 
             // The high bit of the returned short means the key is down at the time of the call,
             // and the low bit means a toggle key such as Caps Lock is on. With GetAsyncKeyState
@@ -351,6 +366,24 @@ namespace Sysatro.Edsim
         private Dictionary<string, ToolStripItem> menuItems;
         private Dictionary<string, ToolStripItem> contextItems;
         private Dictionary<string, ToolStripItem> toolItems;
+
+        public GuiState(Form form, TabControl tabControl, MenuStrip menu, ContextMenuStrip[] contextMenus, ToolStrip tools)
+        {
+            this.form = form;
+            this.tabControl = tabControl;
+            tabs = new Dictionary<string, TabPage>();
+            menuItems = new Dictionary<string, ToolStripItem>();
+            contextItems = new Dictionary<string, ToolStripItem>();
+            toolItems = new Dictionary<string, ToolStripItem>();
+            EnumerateTabs(tabControl, tabs);
+            // Page names are hidden strings that no TabState call can name, so every page is
+            // visible.
+            foreach (TabPage page in tabs.Values) page.Tag = true;
+            AddItems(menu.Items, menuItems);
+            foreach (ContextMenuStrip contextMenu in contextMenus) AddItems(contextMenu.Items, contextItems);
+            AddItems(tools.Items, toolItems);
+            tabControl.Selected += new TabSelectHandler { tabControl = tabControl }.OnTabSelected;
+        }
 
         #region - Public methods --------------------------------------------
 
@@ -512,7 +545,7 @@ namespace Sysatro.Edsim
             }
 
             // Update the tab control and its contents
-            tabControl.SelectedTab.SelectNextControl(tabControl.SelectedTab, true, false, true, false);
+            if (tabControl.SelectedTab != null) tabControl.SelectedTab.SelectNextControl(tabControl.SelectedTab, true, false, true, false);
 
             tabControl.Visible = true;
         }

@@ -8,7 +8,6 @@ using Sysatro.Edsim.ModLib;
 using Sysatro.Edsim.ModWrk;
 using Sysatro.Edsim.ModFit;
 using Sysatro.Edsim.ModSim;
-using SeriesSelection;
 
 namespace Sysatro.Edsim
 {
@@ -51,7 +50,7 @@ namespace Sysatro.Edsim
                 {
                     SpreadsheetGear.Charts.IChart chart =
                         ((SpreadsheetGear.IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart1"]).Chart;
-                    Series = SeriesPickerForm.ShowSeriesPicker(chart, out FullName, out UnitN);
+                    Series = SeriesForm.SelectSeries(chart, out FullName, out UnitN);
                 }
 
                 // Save
@@ -123,21 +122,21 @@ namespace Sysatro.Edsim
         #region Slider functions
         private void InitSliderControls()
         {
-            spc1.Panel2Collapsed = true;
-            UpdateToggleButton(spc1, auxToggleButton);
+            chartMainSplitter.Panel2Collapsed = true;
+            UpdateToggleButton(chartMainSplitter, auxToggleButton);
 
-            comboBoxes    = new ComboBox[] { cmSlider1, cmSlider2, cmSlider3, cmSlider4, cmSlider5 };
-            inputBoxes    = new TextBox[] { tbSlider1Def, tbSlider2Def, tbSlider3Def, tbSlider4Def, tbSlider5Def };
-            valueBoxes    = new TextBox[] { tbSlider1Min, tbSlider2Min, tbSlider3Min, tbSlider4Min, tbSlider5Min };
-            labelBoxes    = new TextBox[] { tbSlider1Max, tbSlider2Max, tbSlider3Max, tbSlider4Max, tbSlider5Max };
-            checkBoxes    = new CheckBox[] { cbSlider1Log, cbSlider2Log, cbSlider3Log, cbSlider4Log, cbSlider5Log };
-            trackBars     = new TrackBar[] { tbSlider1, tbSlider2, tbSlider3, tbSlider4, tbSlider5 };
-            captionLabels = new Label[] { lbSlider1, lbSlider2, lbSlider3, lbSlider4, lbSlider5 };
-            unitLabels    = new Label[] { lbIMname1, lbIMname2, lbIMname3, lbIMname4, lbIMname5 };
-            numericBoxes  = new NumericUpDown[] { nuSlider1, nuSlider2, nuSlider3, nuSlider4, nuSlider5 };
-            choiceCombos  = new ComboBox[] { OutputSymbol1, OutputSymbol2, OutputSymbol3, OutputSymbol4, OutputSymbol5 };
-            formulaBoxes  = new TextBox[] { ImDisplay1, ImDisplay2, ImDisplay3, ImDisplay4, ImDisplay5 };
-            hintLabels    = new Label[] { lbImUnit1, lbImUnit2, lbImUnit3, lbImUnit4, lbImUnit5 };
+            comboBoxes    = new ComboBox[] { sliderSymbolBox1, sliderSymbolBox2, sliderSymbolBox3, sliderSymbolBox4, sliderSymbolBox5 };
+            inputBoxes    = new TextBox[] { valueBox1, valueBox2, valueBox3, valueBox4, valueBox5 };
+            valueBoxes    = new TextBox[] { minBox1, minBox2, minBox3, minBox4, minBox5 };
+            labelBoxes    = new TextBox[] { maxBox1, maxBox2, maxBox3, maxBox4, maxBox5 };
+            checkBoxes    = new CheckBox[] { logCheckBox1, logCheckBox2, logCheckBox3, logCheckBox4, logCheckBox5 };
+            trackBars     = new TrackBar[] { sliderTrack1, sliderTrack2, sliderTrack3, sliderTrack4, sliderTrack5 };
+            captionLabels = new Label[] { paramUnitLabel1, paramUnitLabel2, paramUnitLabel3, paramUnitLabel4, paramUnitLabel5 };
+            unitLabels    = new Label[] { eventLabel1, eventLabel2, eventLabel3, eventLabel4, eventLabel5 };
+            numericBoxes  = new NumericUpDown[] { eventUpDown1, eventUpDown2, eventUpDown3, eventUpDown4, eventUpDown5 };
+            choiceCombos  = new ComboBox[] { resultSymbolBox1, resultSymbolBox2, resultSymbolBox3, resultSymbolBox4, resultSymbolBox5 };
+            formulaBoxes  = new TextBox[] { resultValueBox1, resultValueBox2, resultValueBox3, resultValueBox4, resultValueBox5 };
+            hintLabels    = new Label[] { resultUnitLabel1, resultUnitLabel2, resultUnitLabel3, resultUnitLabel4, resultUnitLabel5 };
 
             // The Tag of each control holds its row index, which the shared event handlers read
             // back to find the row.
@@ -165,11 +164,11 @@ namespace Sysatro.Edsim
         public void ShowSliders()
         {
             // A non-null Tag on the split container blocks toggling.
-            if (spc1.Tag != null) return;
-            ToggleSplitPanel(spc1, auxToggleButton, null);
+            if (chartMainSplitter.Tag != null) return;
+            ToggleSplitPanel(chartMainSplitter, auxToggleButton, null);
 
             // The model is only re-run when the panel is now open.
-            if (!spc1.Panel2Collapsed)
+            if (!chartMainSplitter.Panel2Collapsed)
             {
                 ModelRun();
             }
@@ -225,7 +224,7 @@ namespace Sysatro.Edsim
         }
 
         // Slider log scale handler
-        private void OnSliderLogChanged(object sender, EventArgs e)
+        private void OnLogCheckChanged(object sender, EventArgs e)
         {
             ApplySliders(true);
             RefreshSliders();
@@ -316,7 +315,7 @@ namespace Sysatro.Edsim
             {
                 RebindControlProperty(comboBoxes[i], "SelectedIndexChanged", this.OnSliderSymbolChanged, "Text", "");
                 RebindControlProperty(numericBoxes[i], "ValueChanged", this.OnSliderEventChanged, "Value", decimal.One);
-                RebindControlProperty(checkBoxes[i], "CheckedChanged", this.OnSliderLogChanged, "Checked", false);
+                RebindControlProperty(checkBoxes[i], "CheckedChanged", this.OnLogCheckChanged, "Checked", false);
                 RebindControlProperty(trackBars[i], "ValueChanged", this.OnSliderTrackScroll, "Value", 0);
 
                 // Clears and disables all five rows. RefreshSliders then enables only the rows
@@ -415,7 +414,7 @@ namespace Sysatro.Edsim
                 // Change values without triggering the event handlers
                 RebindControlProperty(comboBoxes[i], "SelectedIndexChanged", this.OnSliderSymbolChanged, "Text", slider.Symbol.FullName);
                 RebindControlProperty(numericBoxes[i], "ValueChanged", this.OnSliderEventChanged, "Value", (decimal)(slider.Evt + 1));
-                RebindControlProperty(checkBoxes[i], "CheckedChanged", this.OnSliderLogChanged, "Checked", slider.Log);
+                RebindControlProperty(checkBoxes[i], "CheckedChanged", this.OnLogCheckChanged, "Checked", slider.Log);
                 RebindControlProperty(trackBars[i], "ValueChanged", this.OnSliderTrackScroll, "Value", slider.Percent);
 
                 inputBoxes[i].Text = MathExt.Round(slider.Value, 10).ToString(culture);
@@ -522,7 +521,7 @@ namespace Sysatro.Edsim
             if (active) mainTabs.SelectedTab = modelTab;
             modelInfo.Object = null;
             modelInfo.Model = new TWorkModel();
-            modelInfo.Sys = new TSystem();
+            modelInfo.SystemInfo = new TSystem();
             modelInfo.PlotSet = new TPlotSet();
             modelInfo.ReportSet = new TReportSet();
             modelInfo.FitSet = new FitSet();

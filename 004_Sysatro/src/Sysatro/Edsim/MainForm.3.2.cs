@@ -54,7 +54,7 @@ namespace Sysatro.Edsim
             finally
             {
                 progressBar.Update(0);
-                cKf5TcSVIT.Tag = null;
+                chartMainSplitter.Tag = null;
             }
         }
 
@@ -102,7 +102,7 @@ namespace Sysatro.Edsim
             }
         }
 
-        public void ProcessModel(ProcessMode pmode, SimMode smode = SimMode.Eventos, bool read = true, bool noReset = false)
+        public void ProcessModel(ProcessMode pmode, SimMode smode = SimMode.Standard, bool read = true, bool noReset = false)
         {
             // isDirty is true only while fitting. OnSimOutput then leaves abt untouched, and
             // Escape during a fit is handled through Fit_OutputEvent and the fitter's own abort
@@ -165,7 +165,7 @@ namespace Sysatro.Edsim
                         // the abort check, so a partial fit still updates them.
                         modelInfo.Corr.Clear();
                         foreach (var kvp in modelInfo.Model.Corr)
-                            modelInfo.SetCorrelation(kvp.Key.Item1, kvp.Key.Item2, kvp.Value.Value, false, false);
+                            modelInfo.SetCorrelation(kvp.Key.Item1, kvp.Key.Item2, kvp.Value, false, false);
 
                         if (aborted || fitAborted)
                         {
@@ -306,7 +306,7 @@ namespace Sysatro.Edsim
 
             foreach (var cci in modelInfo.Model.Variables.Values.Where(@var => @var.Observed && @var.Observations.Count > 0))
             {
-                if (cci.Weighting == EWeighting.Propor || cci.Weighting == EWeighting.Combined)
+                if (cci.Weighting == EWeighting.WLSD || cci.Weighting == EWeighting.WLSS)
                 {
                     // A valid error model counts as one extra unit of SD. The error is raised only
                     // if there is no SD source here and some observation lacks its own SD.
@@ -326,7 +326,7 @@ namespace Sysatro.Edsim
                     {
                         throw new Exception(string.Format("Observed variable '{0}' has no proportional error.", cci.FullName));
                     }
-                    else if (cci.Weighting == EWeighting.Absolut)
+                    else if (cci.Weighting == EWeighting.OLSR)
                     {
                         foreach (var obs in cci.Observations)
                         {

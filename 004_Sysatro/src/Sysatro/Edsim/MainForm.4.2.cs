@@ -184,7 +184,7 @@ namespace Sysatro.Edsim
       {
         try
         {
-          Process.Start(path);
+          System.Diagnostics.Process.Start(path);
         }
         catch { }
       }
@@ -284,7 +284,7 @@ namespace Sysatro.Edsim
       {
         try
         {
-          Process.Start(path);
+          System.Diagnostics.Process.Start(path);
         }
         catch { }
       }
@@ -454,7 +454,7 @@ namespace Sysatro.Edsim
 
           if (this.modelInfo.Model != null)
           {
-            this.ModelRun(ModSim.SimMode.StaticState, true, true);
+            this.ModelRun(ModSim.SimMode.Standard, true, true);
 
             // save reference values //
 
@@ -798,17 +798,17 @@ namespace Sysatro.Edsim
 
     public void MacroBuild()
     {
-      this.ProcessMacro(ProcessMode.Build);
+      this.CodeBuild(ProcessMode.Build);
     }
 
     public void MacroRun()
     {
-      this.ProcessMacro(ProcessMode.Run);
+      this.CodeBuild(ProcessMode.Run);
     }
 
     public void MacroFit()
     {
-      this.ProcessMacro(ProcessMode.Fit);
+      this.CodeBuild(ProcessMode.Fit);
     }
 
     public void MacroModel()

@@ -8,7 +8,6 @@ using System.Xml;
 using ActiproSoftware.SyntaxEditor;
 using SpreadsheetGear;
 using SpreadsheetGear.Charts;
-using Bootstrap;
 using Sysatro.Dialogs;
 using Sysatro.Edsim.PluLib;
 using Sysatro.Edsim.OutSsg;
@@ -46,7 +45,7 @@ namespace Sysatro.Edsim
                     String tAssyPath;
                     if (TWorkModel.CompileCSH(captionMacroText, out tAssyPath))
                     {
-                        if (aMode != ProcessMode.None)
+                        if (aMode != ProcessMode.Build)
                         {
                             try
                             {
@@ -90,7 +89,7 @@ namespace Sysatro.Edsim
             // Handlers are attached before SmartXend and the run, so no output is missed. A fresh
             // model object is created on each run, so earlier subscriptions do not pile up on it.
             modelInfo.Model.Simulator.OutputEvent += new SimOutput(OnSimOutput);
-            modelInfo.Model.Fitter.OutputEvent += new FitOutput(FitOutput);
+            modelInfo.Model.Fitter.OutputEvent += new FitOutput(Fit_OutputEvent);
 
             modelInfo.Model.Simulator.SmartXend();
 
@@ -118,7 +117,7 @@ namespace Sysatro.Edsim
 
                 UpdateMenuState(false);
 
-                tsSet.Tag = "0";
+                chartMainSplitter.Panel2.Tag = "0";
             }
         }
 
@@ -255,7 +254,7 @@ namespace Sysatro.Edsim
 
         public void ObjectRestoreLibrary()
         {
-            Launcher.ApplyPendingUpdate();
+            Program.RestoreLibrary();
             PromptRestart();
         }
 
@@ -310,7 +309,7 @@ namespace Sysatro.Edsim
             AddInventoryMenu("Tools", Inventory.Tools, "Tools");
             AddInventoryMenu("Patients", Inventory.Patients, "Patient");
 
-            tsObjectMenu.DropDownItems.Insert(0, recentFilesMenu);
+            macroMenu.DropDownItems.Insert(0, recentFilesMenu);
         }
 
         void AddInventoryMenu(String aCat, List<Type> aList, String aBack)
@@ -380,19 +379,19 @@ namespace Sysatro.Edsim
             }
             // The parameter panel is resized only when the track bars would still be taller than
             // 150 pixels. This keeps the controls from shrinking past use on small windows.
-            if (fromResize && tsSet.Height - trackBars[0].Top - 180 > 150)
+            if (fromResize && chartMainSplitter.Panel2.Height - trackBars[0].Top - 180 > 150)
             {
-                parameterGroup.Height = tsSet.Height - parameterGroup.Top - 10;
-                sdScroll.Top = parameterGroup.Height - 35;
+                parameterGroup.Height = chartMainSplitter.Panel2.Height - parameterGroup.Top - 10;
+                minCaption.Top = parameterGroup.Height - 35;
                 foreach (TextBox tText in valueBoxes) tText.Top = parameterGroup.Height - 38;
-                foreach (TrackBar tTrack in trackBars) tTrack.Height = tsSet.Height - tTrack.Top - 180;
+                foreach (TrackBar tTrack in trackBars) tTrack.Height = chartMainSplitter.Panel2.Height - tTrack.Top - 180;
             }
             // Plug-ins are not rescaled while the input workbook has focus. Their factor also
             // includes the launcher's scale and is clamped to 0.1–4 again.
             if (plugManager != null && !workbookView.ContainsFocus)
             {
                 s = (EdsimSettings.Default.ScalePlugIns) ? scaleFactor : 1;
-                s = Math.Min(Math.Max(s * Launcher.ScaleFactor, 0.1), 4);
+                s = Math.Min(Math.Max(s * Program.ZOOM, 0.1), 4);
                 plugManager.Resize(s);
             }
         }
@@ -517,7 +516,7 @@ namespace Sysatro.Edsim
                     // startup folder fails the prefix check and nothing is launched.
                     String tFile = Path.GetFullPath(Application.StartupPath + tSplit[1]);
                     if (tFile.StartsWith(tBase, StringComparison.OrdinalIgnoreCase))
-                        Process.Start(tFile);
+                        System.Diagnostics.Process.Start(tFile);
                 }
                 catch { }
             }

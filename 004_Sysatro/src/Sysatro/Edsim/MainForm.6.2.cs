@@ -3,7 +3,7 @@ using System.IO;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using SpreadsheetGear;
-using SpreadsheetGear.Commands.CommandRange;
+using static SpreadsheetGear.Commands.CommandRange;
 using SpreadsheetGear.Windows.Forms;
 using Sysatro.Edsim.PluLib;
 
@@ -541,7 +541,7 @@ namespace Sysatro.Edsim
                 // A freshly loaded file is marked unmodified so it is not reported as having
                 // unsaved changes.
                 SecondSyntaxEditor.Document.Modified = false;
-                ojY8w2CZEF = Path.ChangeExtension(path, ".cs");
+                iObjectMacroPath = Path.ChangeExtension(path, ".cs");
                 UpdateTabStates();
                 mainTabs.SelectedTab = documentTab;
               }

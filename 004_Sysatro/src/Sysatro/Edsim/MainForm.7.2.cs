@@ -214,7 +214,7 @@ namespace Sysatro.Edsim
                         break;
 
                     case "Units":
-                        FillUnitSheet(a);
+                        PrintTableOutput(a);
                         break;
 
                     case "States":
@@ -355,7 +355,7 @@ namespace Sysatro.Edsim
                 PopulateFullSymbolSheet(null);
                 PopulateSymbolSheetWithComments(null);
                 PopulateReducedSymbolSheet(null);
-                PopulateLinkSheet(null);
+                PopulateOptionalSymbolSheet(null);
                 PopulateExtFixSymbolSheet(null);
             }
             finally

@@ -24,37 +24,77 @@ namespace Sysatro.Edsim
 	//
 	public partial class MainForm : Form
 	{
+		public MainForm()
+		{
+			InitializeComponent();
 
-		private Sysatro.Edsim.OutSsg.SsgOutput output;
+			modelInfo = ModelInfo.Instance;
+
+			// Each tab logs into its own pane: model, macro script, object source.
+			logger = new Logger(errorTextBox);
+			compileLog = new Logger(codeNotesBox);
+			objectLogger = new Logger(secondNotesBox);
+
+			progressBar = new ProBar(modeStatusLabel, 30);
+
+			guiState = new GuiState(this, mainTabs, mainMenu, new[] { gridContextMenu, addMenu }, mainToolStrip);
+
+			culture = workbookView.ActiveWorkbookSet.Culture;
+			scaleFactor = 1;
+			// The size the window is scaled against.
+			minValue = mainTabs.ClientSize.Width;
+			maxValue = mainTabs.ClientSize.Height;
+
+			keyboard = Program.TABLET ? new VirtualKeyboard(this) : null;
+
+			projectResolver = new DotNetProjectResolver();
+			SecondProjectResolver = new DotNetProjectResolver();
+
+			InitializeSyntaxEditors();
+			InitializeWorkbook();
+			InitSliderControls();
+			CollapseChartPanel();
+			ApplyStartupSettings();
+			BuildObjectMenu();
+			InitializePlugins();
+
+			recentFiles = MruList.Load(Path.Combine(Path.GetDirectoryName(Program.SyntaxEditorCachePath), "Edsim.mru"), fileMenuItem4);
+			recentFiles.Click += OnRecentFileClick;
+
+			ResetModel(false);
+		}
+
+
+		private Sysatro.Edsim.OutSsg.SsgOutput ssgOutput;
 
 		/// <summary>
 		/// These arrays start empty rather than null, so loops and Length checks see zero elements
 		/// and raise no NullReferenceException before any controls are put in them.
 		/// </summary>
-		private ComboBox[] VariableCombos = new ComboBox[0];
-		private TextBox[] textBoxes = new TextBox[0];
-		private TextBox[] valueTextBoxes = new TextBox[0];
-		private TextBox[] inputTextBoxes = new TextBox[0];
+		private ComboBox[] comboBoxes = new ComboBox[0];
+		private TextBox[] inputBoxes = new TextBox[0];
+		private TextBox[] valueBoxes = new TextBox[0];
+		private TextBox[] labelBoxes = new TextBox[0];
 		private CheckBox[] checkBoxes = new CheckBox[0];
 		/// <summary>
 		/// TrackBar positions are whole numbers between Minimum and Maximum. A fractional value has
 		/// to be mapped onto that integer scale and back, and anything finer than one step is lost.
 		/// </summary>
 		private TrackBar[] trackBars = new TrackBar[0];
-		private Label[] labels = new Label[0];
+		private Label[] captionLabels = new Label[0];
 		private Label[] unitLabels = new Label[0];
 		/// <summary>
 		/// NumericUpDown.Value is a decimal held between Minimum and Maximum. Assigning a value
 		/// outside that range in code throws ArgumentOutOfRangeException rather than clamping.
 		/// </summary>
-		private NumericUpDown[] numericUpDowns = new NumericUpDown[0];
-		private ComboBox[] OutputCombos = new ComboBox[0];
-		private TextBox[] OutputValueBoxes = new TextBox[0];
-		private Label[] OutputUnitLabels = new Label[0];
+		private NumericUpDown[] numericBoxes = new NumericUpDown[0];
+		private ComboBox[] choiceCombos = new ComboBox[0];
+		private TextBox[] formulaBoxes = new TextBox[0];
+		private Label[] hintLabels = new Label[0];
 		/// <summary>
 		/// Every element of a new bool array is false.
 		/// </summary>
-		private bool[] flags = new bool[0];
+		private bool[] enabledFlags = new bool[0];
 		private Sysatro.Edsim.PluLib.PlugMan plugManager;
 		/// <summary>
 		/// This is 0.0 until assigned. Dividing by it before then gives Infinity or NaN, not an
@@ -77,7 +117,7 @@ namespace Sysatro.Edsim
 		// Syntax editor dom resolvers
 		//
 		private DotNetProjectResolver projectResolver;
-		private DotNetProjectResolver secondSourceResolver;
+		private DotNetProjectResolver SecondProjectResolver;
 
 		private ProBar progressBar;
 
@@ -91,34 +131,53 @@ namespace Sysatro.Edsim
 		/// ToolStrip, which take ToolStripMenuItem like the field below.
 		/// </summary>
 		private MenuItem extraMenuItem;
-		private ToolStripMenuItem toolStripMenuItem;
+		private ToolStripMenuItem recentFilesMenu;
 
 		/// <summary>
-		/// minimumValue and maximumValue both start at 0.0, so the range has zero width until they
+		/// minValue and maxValue both start at 0.0, so the range has zero width until they
 		/// are set. Nothing in these fields keeps the minimum at or below the maximum.
 		/// </summary>
-		private double minimumValue;
-		private double maximumValue;
+		private double minValue;
+		private double maxValue;
 
 		//
 		// Controllers
 		//
 		private ModelInfo modelInfo;
 		private Logger logger;
-		private Logger errorLogger;
-		private Logger traceLogger;
+		private Logger compileLog;
+		private Logger objectLogger;
 
 
 		//
 		// File names
 		//
-		private string modelPath;
+		private string captionTitle;
 		/// <summary>
-		/// modelPath, documentPath and currentFilePath are null until assigned. Path.Combine throws
+		/// captionTitle, iObjectMacroPath and currentFilePath are null until assigned. Path.Combine throws
 		/// ArgumentNullException when given a null part.
 		/// </summary>
-		private string documentPath;
+		private string iObjectMacroPath;
 		private string currentFilePath;
+		private string captionMacroText;
+
+		//
+		// Run state: the Escape watcher thread sets cancelRequested
+		//
+		private volatile bool cancelRequested;
+		private volatile bool isDirty;
+
+		//
+		// Merging: the host's application data kept aside, and the object a meta model replaces
+		//
+		private Dictionary<string, string> savedAppXml;
+		private TObject mergeTargetObject;
+
+		// Log prefix when Bayes is switched off for a zero population value or SD
+		private const string SgfConstraint = "Bayes switched off (zero population value or SD): ";
+
+		// Shape of a mini-chart node
+		private const string SSH_STRING_1 = "Rectangle";
 
 
 		//
@@ -132,7 +191,7 @@ namespace Sysatro.Edsim
 		//
 		//  Decimal point in current culture
 		//
-		private CultureInfo Culture = CultureInfo.CurrentCulture;
+		private CultureInfo culture = CultureInfo.CurrentCulture;
 
 
 
@@ -145,7 +204,7 @@ namespace Sysatro.Edsim
 		//
 		// Virtual keyboard support
 		//
-		private VirtualKeyboard virtualKeyboard;
+		private VirtualKeyboard keyboard;
 
 
 		//
@@ -167,7 +226,6 @@ namespace Sysatro.Edsim
 		private ToolStripStatusLabel statusLabel;
 		private ToolStripButton newButton;
 		private ToolStripButton openButton;
-		private ToolStripButton saveButton;
 		private ToolStripButton printButton;
 		private ToolStripSeparator separator1;
 		private ToolStripButton undoButton;
@@ -222,7 +280,6 @@ namespace Sysatro.Edsim
 		private ShapeToolBar shapeToolBar;
 		private ToolStripSeparator separator12;
 		private ToolStripButton cutButton;
-		private ToolStripButton copyButton;
 		private ToolStripButton pasteButton;
 		private ToolStripSeparator separator13;
 		private ToolStripButton imageButton;
@@ -320,7 +377,6 @@ namespace Sysatro.Edsim
 		private Label maximumLabel;
 		private Label defaultLabel;
 		private CheckBox enabledCheckBox;
-		private Label nameLabel;
 		private Label typeLabel;
 		private TextBox descriptionTextBox;
 		private TextBox unitsTextBox;

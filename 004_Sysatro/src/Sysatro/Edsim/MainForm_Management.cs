@@ -7,6 +7,7 @@ using Sysatro.Edsim.PluLib;
 using Sysatro.Edsim.ModSim;
 using Sysatro.Edsim.ModObj;
 using Sysatro.Edsim.ModWrk;
+using Sysatro.Edsim.NumLib.Fitting;
 
 namespace Sysatro.Edsim {
 
@@ -134,7 +135,7 @@ namespace Sysatro.Edsim {
                 //Unit
                 WS.Range["g6"].Offset(j, 3).Value = V.Unit.Name;
                 //Observed Status
-                WS.Range["g6"].Offset(j, 13).Value = Enum.GetName(typeof(TVarValidation), V.Weighting);
+                WS.Range["g6"].Offset(j, 13).Value = Enum.GetName(typeof(EWeighting), V.Weighting);
                 //Oservation Sdev
                 WS.Range["g6"].Offset(j, 15).Value = V.UnitSd0;
                 //Oservation Median
@@ -163,7 +164,7 @@ namespace Sysatro.Edsim {
                 // LogDist
                 SpecialCells.AddCheckBox(WS.Range["g6"].Offset(j, 11), V.LogDist,true);
                 //Weighting validation
-                SpecialCells.AddListbox(WS.Range["g6"].Offset(j, 13), new List<string>(Enum.GetNames(typeof(TVarValidation))), "", null);
+                SpecialCells.AddListbox(WS.Range["g6"].Offset(j, 13), new List<string>(Enum.GetNames(typeof(EWeighting))), "", null);
                 //Min&Max validation
                 SpecialCells.AddNumeric(WS.Range["g6"].Offset(j, 1), V.LogDist, V.UnitMinValue, V.UnitMaxValue);
                 //Unit validation
@@ -196,13 +197,13 @@ namespace Sysatro.Edsim {
                         // Yellow means the value differs from the population value. Light blue
                         // means it differs only from the default. Light green means it matches
                         // both.
-                        if (!aNearlyEqual(V.Value, V.PopValue)) WS.Range["g6"].Offset(j, 1).Interior.Color = SpreadsheetGear.Colors.Yellow;
-                        else if (!aNearlyEqual(V.Value, V.Vdef)) WS.Range["g6"].Offset(j, 1).Interior.Color = SpreadsheetGear.Colors.LightBlue;
+                        if (!FormulaEquals(V.Value, V.PopValue)) WS.Range["g6"].Offset(j, 1).Interior.Color = SpreadsheetGear.Colors.Yellow;
+                        else if (!FormulaEquals(V.Value, V.Vdef)) WS.Range["g6"].Offset(j, 1).Interior.Color = SpreadsheetGear.Colors.LightBlue;
                         else WS.Range["g6"].Offset(j, 1).Interior.Color = SpreadsheetGear.Colors.LightGreen;
                     }
                     else {
                         //set the values to the proper colors
-                        if (!aNearlyEqual(V.PopValue, V.Vdef)) WS.Range["g6"].Offset(j, 1).Interior.Color = SpreadsheetGear.Colors.LightBlue;
+                        if (!FormulaEquals(V.PopValue, V.Vdef)) WS.Range["g6"].Offset(j, 1).Interior.Color = SpreadsheetGear.Colors.LightBlue;
                         else WS.Range["g6"].Offset(j, 1).Interior.Color = SpreadsheetGear.Colors.LightGreen;
                     }
                 }

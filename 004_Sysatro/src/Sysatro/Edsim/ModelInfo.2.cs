@@ -288,7 +288,7 @@ namespace Sysatro.Edsim
                 Model.SetCorrelation(pair.Key.Item1, pair.Key.Item2, pair.Value.Value);
 
             foreach (KeyValuePair<Tuple<string, string>, TCorrelation> pair in Porr)
-                Model.SetCorrelation(pair.Key.Item1, pair.Key.Item2, pair.Value.Value, true, pair.Value.Fitted);
+                Model.SetCorrelation(pair.Key.Item1, pair.Key.Item2, pair.Value.Value, true);
         }
 
         public void ExtractSimFitSettings()
@@ -333,11 +333,11 @@ namespace Sysatro.Edsim
             Porr.Clear();
 
             // sync Corr and Porr with correlation
-            foreach (KeyValuePair<Tuple<string, string>, TCorrelation> pair in Model.Corr)
-                SetCorrelation(pair.Key.Item1, pair.Key.Item2, pair.Value.Value);
+            foreach (KeyValuePair<Tuple<string, string>, double> pair in Model.Corr)
+                SetCorrelation(pair.Key.Item1, pair.Key.Item2, pair.Value);
 
-            foreach (KeyValuePair<Tuple<string, string>, TCorrelation> pair in Model.Porr)
-                SetCorrelation(pair.Key.Item1, pair.Key.Item2, pair.Value.Value, true, pair.Value.Fitted);
+            foreach (KeyValuePair<Tuple<string, string>, double> pair in Model.Porr)
+                SetCorrelation(pair.Key.Item1, pair.Key.Item2, pair.Value, true);
         }
 
         public void Validate()

@@ -10,7 +10,7 @@ namespace Sysatro.Edsim
     /// Dialog that lists a chart's plain series with check boxes and returns the checked ones
     /// together with the prefix and postfix text.
     /// </summary>
-    class SeriesForm : Form
+    public class SeriesForm : Form
     {
 
         /// <summary>
