@@ -1224,7 +1224,9 @@ namespace Sysatro.Dialogs
          // 
          // imlActionIcons
          // 
-         this.imlActionIcons.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imlActionIcons.ImageStream")));
+         // The icons are blank placeholders, added by key (an image list stream needs serialized data).
+         foreach (string key in new[] { "CopyHS.png", "CopyHS_grey.png", "saveHS.png", "saveHS_grey.png", "NextPageHS.png", "NextPageHS_grey.png", "PreviousPageHS.png", "PreviousPageHS_grey.png" })
+            this.imlActionIcons.Images.Add(key, new System.Drawing.Bitmap(16, 16));
          this.imlActionIcons.TransparentColor = System.Drawing.Color.Transparent;
          this.imlActionIcons.Images.SetKeyName(0, "CopyHS.png");
          this.imlActionIcons.Images.SetKeyName(1, "CopyHS_grey.png");

@@ -325,7 +325,7 @@ namespace Sysatro.Edsim
 			
 			try
 			{
-				IChart chart = ((IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Graph"]).Chart;
+				IChart chart = ((IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart"]).Chart;
 
 				foreach (DiagramNode node in diagram.Nodes)
 				{
@@ -361,7 +361,7 @@ namespace Sysatro.Edsim
 
 			try
 			{
-				IChart chart = ((IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Graph"]).Chart;
+				IChart chart = ((IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart"]).Chart;
 				foreach (DiagramNode node in diagram.Nodes)
 				{
 					var sNode = (ShapeNode)node;

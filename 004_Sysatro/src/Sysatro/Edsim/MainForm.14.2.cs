@@ -45,7 +45,7 @@ public partial class MainForm : Form
    }
 
    /// <summary>
-   /// Reads the chart on the sheet named "Full Chart 1". An axis the chart does not have comes back
+   /// Reads the chart on the sheet named "Chart". An axis the chart does not have comes back
    /// as null, and every caller must check for that.
    /// </summary>
    private void GetPlotAxes(out IChart chart, out IAxis axisX, out IAxis axisY1, out IAxis axisY2)
@@ -54,7 +54,7 @@ public partial class MainForm : Form
       axisX = null;
       axisY1 = null;
       axisY2 = null;
-      chart = ((IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Full Chart 1"]).Chart;
+      chart = ((IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart"]).Chart;
       if (chart.HasAxis [AxisType.Category, AxisGroup.Primary])  axisX  = chart.Axes[AxisType.Category, AxisGroup.Primary];
       if (chart.HasAxis [AxisType.Value, AxisGroup.Primary])     axisY1 = chart.Axes[AxisType.Value,    AxisGroup.Primary];
       if (chart.HasAxis [AxisType.Value, AxisGroup.Secondary])   axisY2 = chart.Axes[AxisType.Value,    AxisGroup.Secondary];

@@ -31,7 +31,6 @@ namespace Sysatro.Edsim
         /// </summary>
         private void ApplyStartupSettings()
         {
-            if (StringLookup.IsSet(584)) return;
             string kk = StringLookup.Get(16184);
             LicenseManager.AddLicense(kk);
             AddStandardShapes();
@@ -98,6 +97,7 @@ namespace Sysatro.Edsim
             {
                 // adding custom sub-menu with model types
                 var group = (ToolStripMenuItem)gridContextMenu.Items[StringLookup.Get(16600)];
+                if (group == null) return;
                 // The sub-menu is cleared first so that repeated rebuilds do not stack duplicate
                 // items.
                 group.DropDownItems.Clear();
@@ -161,7 +161,6 @@ namespace Sysatro.Edsim
         }
         public void ResetPop()
         {
-            if (StringLookup.IsSet(596)) return;
             mainTabs.SelectedTab = modelTab;
             ToggleSplitPanel(diagramSplit, backButton, true);
             diagram.Selection.Clear();
@@ -179,7 +178,6 @@ namespace Sysatro.Edsim
         }
         private void RefreshParameterLabels(string shadowType)
         {
-            if (StringLookup.IsSet(600)) return;
             ShapeNode shape = (ShapeNode)diagram.ActiveItem;
             if (shape == null) return;
             if (!(shape.Tag is TObject)) return;
@@ -241,7 +239,6 @@ namespace Sysatro.Edsim
 
         public void DuplicateItem()
         {
-            if (StringLookup.IsSet(604)) return;
             var t0 = diagram.Selection.Nodes;
             string newName;
             string prefix = "";
@@ -403,7 +400,6 @@ namespace Sysatro.Edsim
         /// </summary>
         private void OnNameChanged(object sender, EventArgs e)
         {
-            if (StringLookup.IsSet(616)) return;
             // The change is ignored when the sender has the property named by lookup 16830, which
             // keeps these handlers from running while the ribbon is being filled in code.
             if (ReflectionHelper.GetProperty(sender, StringLookup.Get(16830)) != null) return;
@@ -432,7 +428,6 @@ namespace Sysatro.Edsim
         /// </summary>
         private void OnShapeTypeChanged(object sender, EventArgs e)
         {
-            if (StringLookup.IsSet(620)) return;
             if (ReflectionHelper.GetProperty(sender, StringLookup.Get(16830)) != null) return;
             // activeItem can be NULL since toolstripbox is separate from diagram
             if (diagram.ActiveItem == null) return;

@@ -358,8 +358,6 @@ public partial class MainForm
 
     private void HandleError(string message, System.Exception exception)
     {
-        if (Localization.StringLookup.sQfF0mVKXS(740))
-            return;
 
         // The error goes to the log of the current tab. On any other tab nothing is logged.
         if (mainTabs.SelectedTab == modelTab)
@@ -442,8 +440,6 @@ public partial class MainForm
     {
         // Callers such as UpdateMenuState do not check this guard. When it returns true, neither
         // the panel state nor the button changes.
-        if (Localization.StringLookup.sQfF0mVKXS(752))
-            return;
 
         // Switch visibility of log panel.
 
@@ -469,8 +465,6 @@ public partial class MainForm
 
     private void UpdateToggleButton(SplitContainer splitter, ToolStripButton button)
     {
-        if (Localization.StringLookup.sQfF0mVKXS(756))
-            return;
 
         if (splitter.Panel2Collapsed)
         {

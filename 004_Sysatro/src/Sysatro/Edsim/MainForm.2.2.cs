@@ -302,6 +302,7 @@ public void OpenModelFile(string file="", MergeProc mergeproc=null, bool nodialo
         switch (Path.GetExtension(file).ToLower())
         {
             case ".wrkx":
+            case ".edx":
                 captionTitle = file;
                 mt = OpenModelFile(file,false);
                 // The XML work format passes true, so the merge callback lays out the result

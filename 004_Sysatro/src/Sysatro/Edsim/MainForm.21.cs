@@ -26,7 +26,7 @@ namespace Sysatro.Edsim
             // The chart is re-read from the "Chart1" sheet after the dialog closes. That sheet
             // must exist, or the indexer fails.
             SpreadsheetGear.Charts.IChart chart2 =
-                ((SpreadsheetGear.IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart1"]).Chart;
+                ((SpreadsheetGear.IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart"]).Chart;
         }
 
         public void ChartStore()
@@ -49,7 +49,7 @@ namespace Sysatro.Edsim
                 if ((lwTmp == ".ecx") || (lwTmp == ".csv"))
                 {
                     SpreadsheetGear.Charts.IChart chart =
-                        ((SpreadsheetGear.IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart1"]).Chart;
+                        ((SpreadsheetGear.IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart"]).Chart;
                     Series = SeriesForm.SelectSeries(chart, out FullName, out UnitN);
                 }
 
@@ -85,7 +85,7 @@ namespace Sysatro.Edsim
         public void ChartCopyBitmap()
         {
             SpreadsheetGear.Charts.IChart chart =
-                ((SpreadsheetGear.IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart1"]).Chart;
+                ((SpreadsheetGear.IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart"]).Chart;
 
             SpreadsheetGear.Drawing.Image image = new SpreadsheetGear.Drawing.Image(chart);
             System.Drawing.Bitmap bitmap = image.GetBitmap();
@@ -103,7 +103,7 @@ namespace Sysatro.Edsim
             // is put on the clipboard.
             string tempFile = Path.GetTempFileName();
             SpreadsheetGear.Charts.IChart chart = 
-                ((SpreadsheetGear.IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart1"]).Chart;
+                ((SpreadsheetGear.IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart"]).Chart;
             SpreadsheetGear.Drawing.Image image = new SpreadsheetGear.Drawing.Image(chart);
             ClipboardMetafileHelper.CreateMetafile(image, tempFile);
             System.Drawing.Imaging.Metafile metafile = new System.Drawing.Imaging.Metafile(tempFile);

@@ -530,8 +530,10 @@ namespace Sysatro.Edsim
 
         private TWorkModel LoadModelFromXml(XmlDocument doc, bool noGraph = false)
         {
-            var xmlSim = doc.SelectSingleNode("Edsim.Root/Edsim.Model");
-            var xmld = doc.SelectSingleNode("Edsim.Root/ObjectModel/Objects/Diagram.Surface");
+            // The model comes first under the root and the diagram is the element Diagram, as
+            // CreateModelXml writes them (model files with the root Edsim hold them alike).
+            var xmlSim = doc.DocumentElement.FirstChild;
+            var xmld = doc.DocumentElement.SelectSingleNode("Diagram");
 
             doc = new XmlDocument();
             // The diagram surface is imported into a document of its own, so LoadFromXml sees it

@@ -470,7 +470,7 @@ namespace Sysatro.Edsim
                 String tPlotter = tSplit[1];
                 String tCommand = tSplit[2];
 
-                IChart tChart = ((IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["ChartSheet"]).Chart;
+                IChart tChart = ((IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart"]).Chart;
                 List<ISeries> tSeries = new List<ISeries>();
                 // Only series drawn without markers are stored. Series that carry markers are left
                 // out of the ECX store.

@@ -17,7 +17,6 @@ namespace Sysatro.Edsim
         /// </summary>
         private void PopulateFullSymbolSheet(TObject a = null)
         {
-            if (Localization.StringLookup.GetFlag(380)) return;
             IWorksheet worksheet = workbookView.ActiveWorkbook.Worksheets[Localization.StringLookup.GetString(12774)];
             // Protection is switched off for the rewrite and restored to its earlier state at the
             // end, so an unprotected sheet stays unprotected.
@@ -74,7 +73,6 @@ namespace Sysatro.Edsim
         /// </summary>
         private void PopulateSymbolSheetWithComments(TObject a = null)
         {
-            if (Localization.StringLookup.GetFlag(384)) return;
             IWorksheet worksheet = workbookView.ActiveWorkbook.Worksheets[Localization.StringLookup.GetString(12784)];
             bool protectContents = worksheet.ProtectContents;
             worksheet.ProtectContents = false;
@@ -161,7 +159,6 @@ namespace Sysatro.Edsim
         /// </summary>
         private void PopulateOptionalSymbolSheet(TObject a = null)
         {
-            if (Localization.StringLookup.GetFlag(392)) return;
             IWorksheet worksheet = workbookView.ActiveWorkbook.Worksheets[Localization.StringLookup.GetString(12804)];
             bool protectContents = worksheet.ProtectContents;
             worksheet.ProtectContents = false;
@@ -229,7 +226,6 @@ namespace Sysatro.Edsim
         /// </summary>
         private void WriteAnalysisSettings()
         {
-            if (Localization.StringLookup.GetFlag(400)) return;
             // The input sheet is cleared first, so values from a previous model are not left
             // beside the new ones.
             ClearInputSheet();

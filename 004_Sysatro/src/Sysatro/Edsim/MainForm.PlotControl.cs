@@ -15,8 +15,8 @@ namespace  Sysatro.Edsim {
       plotXComboBox.Enabled = plotScrollBar.Enabled = false;
     }
     void RefreshPlotXAxis() {
-      IChart chart = ((IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart1"]).Chart;
-      RebindControlProperty(plotXComboBox, "Time", UpdateScrollRange, "NextTo", "Bottom");
+      IChart chart = ((IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart"]).Chart;
+      RebindControlProperty(plotXComboBox, "SelectedValueChanged", UpdateScrollRange, "Text", "Bottom");
       if ((modelInfo.PlotSet.Xvar == null || modelInfo.PlotSet.Xvar.Name == "#Date") && chart.SeriesCollection.Count > 0) {
         plotXComboBox.Items.Clear();
         if (modelInfo.PlotSet.Xvar == null || modelInfo.PlotSet.Xvar.Unit.Factor == 1) plotXComboBox.Items.AddRange(new object[] { "Bottom", "1hr", "2hr", "4hr", "8hr", "12hr", "D", "W", "2W", "1M", "3M", "6M", "1Y" });
@@ -67,8 +67,8 @@ namespace  Sysatro.Edsim {
       }
     }
     IAxis ReadAxisRange(out double minXScale, out double maxXScale) {
-      IWorksheet sheet = chartWorkbookView.ActiveWorkbook.Worksheets["Chart1"];
-      IChart chart = ((IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart1"]).Chart;
+      IWorksheet sheet = chartWorkbookView.ActiveWorkbook.Worksheets["Sim"];
+      IChart chart = ((IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart"]).Chart;
       IAxis XAxis = chart.Axes[AxisType.Category];
 
       ISeries chart1series = chart.SeriesCollection[0];
@@ -81,8 +81,8 @@ namespace  Sysatro.Edsim {
       return XAxis;
     }
     void ApplyAxisScroll(double minXScale, double maxXScale) {
-      IWorksheet sheet = chartWorkbookView.ActiveWorkbook.Worksheets["Chart1"];
-      IChart chart = ((IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart1"]).Chart;
+      IWorksheet sheet = chartWorkbookView.ActiveWorkbook.Worksheets["Sim"];
+      IChart chart = ((IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart"]).Chart;
       IAxis XAxis = chart.Axes[AxisType.Category];
       ISeries chart1series = chart.SeriesCollection[0];
       // Scroll position maps onto the series' X span in ten-thousandths: at Value 2500 with data
