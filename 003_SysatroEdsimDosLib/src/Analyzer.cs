@@ -23,8 +23,8 @@ namespace Sysatro.Edsim.DosLib
 
         public EMTarget MTarget;            // sets method to minmax or average
 
-        public ELTarget LTarget = ELTarget.ltSearch;  // sets method to optimize error
-        public EMTarget STarget = EMTarget.mtPeak;    // sets assesment target
+        public ELTarget LTarget = ELTarget.OPTIMAL;  // sets method to optimize error
+        public EMTarget STarget = EMTarget.AVE_MAX;    // sets assesment target
 
         protected TEvent evtLoad;           // identifies the target load event 
         protected TEvent evtDose;           // identifies the target maintenance event 
@@ -122,7 +122,7 @@ namespace Sysatro.Edsim.DosLib
             evtLoad = evtDose = null;           // these are the active events
             SevtLoad = SevtDose = null;         // these are the stored events
 
-            if (MyReg.User.Ndos == 1 && MyReg.MTarget != Sysatro.Edsim.PolExp.EMTarget.mtAve)
+            if (MyReg.User.Ndos == 1 && MyReg.MTarget != Sysatro.Edsim.PolExp.EMTarget.AVE)
             {
                 if (Input.Events.Count > 0)
                 {
@@ -184,7 +184,7 @@ namespace Sysatro.Edsim.DosLib
             
             switch(MyReg.MTarget)
             {
-                case EMTarget.mtAve:
+                case EMTarget.AVE:
                     {
                         // The work is done on a fresh analyzer built from the same regimen, so
                         // this instance's model is never simulated; only the resulting events are
@@ -294,7 +294,7 @@ namespace Sysatro.Edsim.DosLib
             // Cleared here and set by an output handler when the level is crossed; the return
             // value reports that flag.
             level = false;
-            Model.Simulator.Run(SimMode.Fast, restore);
+            Model.Simulator.Run(SimMode.Standard, restore);
             return level;
         }
         /// <summary>Calculates dose in preset amounts</summary>
@@ -336,7 +336,7 @@ namespace Sysatro.Edsim.DosLib
             // declares and initializes all variables and objects
             double x1 = evtLoad.Eval, x2 = 0, x3 = 0, yp = 0;
 
-            Model.Simulator.Settings.Preset.DetectPeak = PeakDetect.Variable;
+            Model.Simulator.Settings.Preset.DetectPeak = PeakDetect.Approx;
             for (int i = 0; i < ITmax; i++)
             {
                 evtLoad.Eval = x1;
@@ -375,7 +375,7 @@ namespace Sysatro.Edsim.DosLib
             // declares and initializes all variables and objects
             double x1 = evtLoad.Eval, x2 = 0, x3 = 0, yp = 0, dtmax = MyReg.User.Ndos * MyReg.User.Tint;
 
-            Model.Simulator.Settings.Preset.DetectPeak = PeakDetect.Variable;
+            Model.Simulator.Settings.Preset.DetectPeak = PeakDetect.Approx;
             for (int i = 0; i < ITmax; i++)
             {
                 evtLoad.Eval = x1;
@@ -438,7 +438,7 @@ namespace Sysatro.Edsim.DosLib
             if (MyVar.Value > Vmax)
                 Vmax = MyVar.Value;
             // The average is taken only from integration outputs.
-            if (outtype == OutType.Integrate && MyAve.Value > Vave)
+            if (outtype == OutType.PreOn && MyAve.Value > Vave)
             {
                 Vave = MyAve.Value;
             }
@@ -453,8 +453,8 @@ namespace Sysatro.Edsim.DosLib
         private void Init(Regimen reg)
         {
             // if a new target is requested but the model has run before without resetting, we need to set this again
-            MTarget = EMTarget.mtAve;
-            STarget = EMTarget.mtAve;
+            MTarget = EMTarget.AVE;
+            STarget = EMTarget.AVE;
             Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.None;
 
             // set the level variable to the target for faster execution
@@ -509,9 +509,9 @@ namespace Sysatro.Edsim.DosLib
         {
             PrepareModel(TintOutput, false);
             Model.StoreState(true);                     // 05 DEC 2015
-            // Runs until the level rises through Vave, within one maximum interval; if it is never
+            // Runs until the level falls through Vave, within one maximum interval; if it is never
             // crossed the stored state is restored.
-            Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.IncreasingLevel;
+            Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.Down;
             level = false;
             RunSim(Tinsert + MyReg.TintMax, true);
             if (!level) Model.RestoreState();
@@ -530,7 +530,7 @@ namespace Sysatro.Edsim.DosLib
             // declares and initializes all variables and objects
             double x1 = evtLoad.Eval, yp = 0;
 
-            Model.Simulator.Settings.Preset.DetectPeak = PeakDetect.SteadyState;
+            Model.Simulator.Settings.Preset.DetectPeak = PeakDetect.Exact;
             for (int i = 0; i < ITmax; i++)
             {
                 evtLoad.Eval = x1;
@@ -551,9 +551,9 @@ namespace Sysatro.Edsim.DosLib
         }
         private void TintOutput(long index, OutType outtype, ref bool abort)
         {
-            if (outtype == OutType.Level2)
+            if (outtype == OutType.Down)
             {
-                // Level2 output means the level was crossed, so the run stops there and the
+                // A Down output means the level was crossed, so the run stops there and the
                 // crossing is recorded.
                 abort = true;
                 level = true;
@@ -568,8 +568,8 @@ namespace Sysatro.Edsim.DosLib
         }
         private void Init(Regimen reg)
         {
-            MTarget = EMTarget.mtLevel;
-            STarget = EMTarget.mtLevel;
+            MTarget = EMTarget.AVE_MIN;
+            STarget = EMTarget.AVE_MIN;
             Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.None;
 
             // set the level variable to the target for faster execution
@@ -610,7 +610,7 @@ namespace Sysatro.Edsim.DosLib
             PrepareModel(TintOutput, false);
             Model.StoreState(true);                     // 05 DEC 2015
 
-            Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.IncreasingLevel;
+            Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.Down;
             level = false;
             
             double Tsim = Model.Sys.Tsim.Value;
@@ -638,7 +638,7 @@ namespace Sysatro.Edsim.DosLib
         }
         private void TintOutput(long index, OutType outtype, ref bool abort)
         {
-            if (outtype == OutType.Level2)
+            if (outtype == OutType.Down)
             {
                 abort = true;
                 level = true;

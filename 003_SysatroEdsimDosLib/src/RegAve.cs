@@ -37,7 +37,7 @@
     #region Methods
 
     private void Init() {
-      MTarget = STarget = EMTarget.AveVar;
+      MTarget = STarget = EMTarget.AVE;
     }
 
     /// <summary>
@@ -46,8 +46,8 @@
     /// </summary>
     public override bool CalcReg() {
       Preset p = Model.Simulator.Settings.Preset;
-      Model.Simulator.Settings.Preset.DetectPeak = PeakDetect.Off;
-      Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.Off;
+      Model.Simulator.Settings.Preset.DetectPeak = PeakDetect.None;
+      Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.None;
       try {
         // Order matters: CalcTinf uses the Rate from CalcRate, and CalcLoad uses Rate and Tdur
         // from both.
@@ -64,8 +64,8 @@
 
     public override bool CalcProf(double tpeak = 0.5, double ttrough = 0.0) {
       Preset p = Model.Simulator.Settings.Preset;
-      Model.Simulator.Settings.Preset.DetectPeak = PeakDetect.Off;
-      Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.Off;
+      Model.Simulator.Settings.Preset.DetectPeak = PeakDetect.None;
+      Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.None;
       try {
         PrepareModel(RateSimOutput);
         // Steady-state run: the loading bolus at time zero, then Nmax hourly pieces at Dose/Tdur,
@@ -228,21 +228,18 @@
 
       switch (outtype) {
 
-        case OutType.Setup:
+        case OutType.Min:
           break;
 
-        case OutType.InfOn:
-          // Compares with the level stored at the previous InfOff. The relative change is divided
-          // by Vave, so the first InfOn, where Vave is still 0, divides by zero.
+        case OutType.PreOn:
+          // Compares with the level stored at the previous PostOn. The relative change is divided
+          // by Vave, so the first PreOn, where Vave is still 0, divides by zero.
           if (Math.Abs(MyVar.Value - Vave)/Vave < Eps/10.0)
             abort = true;
           break;
 
-        case OutType.InfOff:
+        case OutType.PostOn:
           Vave = MyVar.Value;
-          break;
-
-        case OutType.End:
           break;
       }
     }
@@ -267,21 +264,17 @@
 
       switch (outtype) {
 
-        case OutType.Setup:
+        case OutType.Min:
           break;
 
-        case OutType.InfOn:
+        case OutType.PreOn:
           break;
 
-        case OutType.InfOff:
-          // Stops at the end of the first piece once anything is measurable, so Vmax reflects the
-          // bolus plus the start of the infusion.
+        case OutType.PostOn:
+          // Stops after the first dose once anything is measurable, so Vmax is the level right
+          // after the loading bolus.
           if (MyVar.Value > 0.0)
             abort = true;
-          break;
-
-        case OutType.End:
-          abort = true;
           break;
       }
     }

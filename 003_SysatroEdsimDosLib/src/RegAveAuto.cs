@@ -28,7 +28,7 @@
         #endregion CTORS
 
         private void Init() {
-            MTarget = EMTarget.AveAuto;
+            MTarget = EMTarget.AVE_AUTO;
         }
         #region Methods
 

@@ -32,7 +32,7 @@
         #region Methods
 
         private void Init() {
-            MTarget = STarget = EMTarget.AveInt;
+            MTarget = STarget = EMTarget.AVE_INT;
         }
         public override bool CalcReg() {
             InitRegimen(false);
@@ -42,7 +42,7 @@
             CalcLoad();
             CalcNdos();
 
-            // With an automatic load target, a positive Verr means the level overshot the target,
+            // With the optimal load target, a positive Verr means the level overshot the target,
             // so the load is recomputed and the doses are counted again.
             if (Verr > 0) {
                 ReCalcLoadVave();
@@ -159,7 +159,7 @@
 
           Ndos = Idos;
 
-          if (LTarget == ELTarget.Auto && Math.Abs(VTave - Vtop)/VTave > Eps) {
+          if (LTarget == ELTarget.OPTIMAL && Math.Abs(VTave - Vtop)/VTave > Eps) {
             Verr = Vtop - VTave;
 
           }
@@ -188,12 +188,12 @@
 
           switch (outtype) {
 
-            case OutType.Setup:
+            case OutType.Min:
               if (Idos == 2)
                 abort = true;
               break;
 
-            case OutType.InfOn:
+            case OutType.PreOn:
               Vave = MyAve.Value;
               // With no lag time, the run is stopped at the start of the second dose, so Vave
               // covers a single interval.
@@ -201,11 +201,8 @@
                 abort = true;
               break;
 
-            case OutType.InfOff:
+            case OutType.PostOn:
               Idos++;
-              break;
-
-            case OutType.End:
               break;
           }
         }
@@ -220,11 +217,11 @@
 
           switch (outtype) {
 
-            case OutType.Setup:
+            case OutType.Min:
               Vmin = MyVar.Value;
               break;
 
-            case OutType.InfOn:
+            case OutType.PreOn:
               Vmin = MyVar.Value;
               Vave = MyAve.Value;
               if (Vave > Vtop)
@@ -236,11 +233,8 @@
               Vmax = 0.0;
               break;
 
-            case OutType.InfOff:
+            case OutType.PostOn:
               Idos++;
-              break;
-
-            case OutType.End:
               break;
           }
         }

@@ -33,8 +33,8 @@
 
         #region Methods
         private void Init() {
-            MTarget = STarget = EMTarget.AveMax;
-            Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.Off;
+            MTarget = STarget = EMTarget.AVE_MAX;
+            Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.None;
             Model.Sys.LevelVariable = MyAve;
         }
         public override bool CalcReg() {
@@ -169,7 +169,7 @@
           // point gives the interval directly.
           MyAve.Level = VTave;
 
-          Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.On;
+          Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.Both;
 
           // Trial intervals start 10% above the current one.
           double testt = Tint, tores = Vave;
@@ -217,7 +217,7 @@
           // came closest to VTave.
           Tint = testt;
 
-          Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.Off;
+          Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.None;
 
           return Tint;
         }
@@ -265,14 +265,14 @@
               break;
           }
           test = dose;
-          // Min keeps the first fitted dose, Max takes the fitted load, and Auto takes the smaller
-          // of the two.
+          // MAX keeps the first fitted dose (its peak meets VTmax), MIN takes the load fitted to
+          // the average, and the others take the smaller of the two.
           switch (LTarget) {
-            case ELTarget.Min:
+            case ELTarget.MAX:
               Load = input;
               break;
 
-            case ELTarget.Max:
+            case ELTarget.MIN:
               Load = test;
               break;
 
@@ -296,7 +296,7 @@
 
           // Verr is positive when the observed peak overshoots VTmax, which triggers
           // ReCalcLoadVmax in CalcReg.
-          if (LTarget == ELTarget.Auto && Math.Abs(VTmax - Vtop)/VTmax > Eps) {
+          if (LTarget == ELTarget.OPTIMAL && Math.Abs(VTmax - Vtop)/VTmax > Eps) {
             Verr = Vtop - VTmax;
           }
 
@@ -323,22 +323,22 @@
 
           switch (outtype) {
 
-            case OutType.Setup:
+            case OutType.Min:
               break;
 
-            case OutType.InfOn:
+            case OutType.PreOn:
               Vave = MyAve.Value;
               if (Idos == 1)
                 abort = true;
               break;
 
-            case OutType.InfOff:
+            case OutType.PostOn:
               Idos++;
               break;
 
             // Signals that the average reached the level target, which CalcTint reads through
             // RunSim.
-            case OutType.Level:
+            case OutType.Down:
               abort = true;
               level = true;
               break;
@@ -353,25 +353,21 @@
 
           switch (outtype) {
 
-            case OutType.Setup:
+            case OutType.Min:
               return;
 
-            case OutType.InfOff:
+            case OutType.PostOn:
               if (MyVar.Value > 0.0)
                 abort = true;
               return;
 
-            case OutType.Peak:
-              break;
-
-            case OutType.End:
+            case OutType.Max:
               break;
 
             default:
               return;
           }
-          // Reached only on a peak or at the end of the run, so Tmax is the time of the first
-          // peak.
+          // Reached only on a peak, so Tmax is the time of the first peak.
           Tmax = Model.Sys.Tsim.Value;
           abort = true;
         }
@@ -388,11 +384,11 @@
 
           switch (outtype) {
 
-            case OutType.Setup:
+            case OutType.Min:
               Vmin = MyVar.Value;
               break;
 
-            case OutType.InfOn:
+            case OutType.PreOn:
               Vmin = MyVar.Value;
               Vave = MyAve.Value;
               if (Idos > 1 && Math.Abs(Vmax - VTmax)/VTmax < (100.0 - pSS)/100.0)
@@ -400,11 +396,8 @@
               Vmax = 0.0;
               break;
 
-            case OutType.InfOff:
+            case OutType.PostOn:
               Idos++;
-              break;
-
-            case OutType.End:
               break;
           }
         }

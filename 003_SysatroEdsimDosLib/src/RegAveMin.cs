@@ -27,9 +27,9 @@ namespace Sysatro.Edsim.DosLib
 		}
 		private void Init()
 		{
-			MTarget = Sysatro.Edsim.PolExp.EMTarget.etaAve;
-			STarget = Sysatro.Edsim.PolExp.EMTarget.etaAve;
-			Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.ndtTimeBased;
+			MTarget = Sysatro.Edsim.PolExp.EMTarget.AVE_MIN;
+			STarget = Sysatro.Edsim.PolExp.EMTarget.AVE_MIN;
+			Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.None;
 			Model.Sys.LevelVariable = MyVar;
 			// The level threshold is the minimum target, so a level output means the trough has
 			// reached VTmin.
@@ -52,7 +52,7 @@ namespace Sysatro.Edsim.DosLib
 			StoreIrregular();
 			CalcLoad();
 			CalcNdos();
-			// Verr is set only by CalcNdos when the load target is eltAve and the peak running
+			// Verr is set only by CalcNdos when the load target is OPTIMAL and the peak running
 			// average misses VTave by more than Eps.
 			if (Verr > 0.0)
 			{
@@ -187,7 +187,7 @@ namespace Sysatro.Edsim.DosLib
 		private double CalcTint()
 		{
 			// Perform the 'summed furthest error' or 'best threshold jump result' iteration of the drug dose interval.
-			Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.ndtNodeBased;
+			Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.Both;
 			double tint_min = Tint, v_min = Vmin;
 			double t0 = Tint, t1 = Vmin;
 			Tint = 1.10 * t0;        // Makes sure the first itration takes a little larger Tint to find out about the drug dynamics.
@@ -231,7 +231,7 @@ namespace Sysatro.Edsim.DosLib
 					break;
 			}
 			Tint = tint_min;
-			Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.ndtTimeBased;
+			Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.None;
 			return Tint;
 		}
 		private double CalcLoad()
@@ -246,19 +246,19 @@ namespace Sysatro.Edsim.DosLib
 			switch (LTarget)
 			{
 				default:
-				case PolExp.ELTarget.eltSafe:
+				case PolExp.ELTarget.AUTO:
 					{
 						// The safe choice takes the smaller of the loads that meet the average
 						// target and the minimum target.
 						Load = Math.Min(load_min, load_max);
 						break;
 					}
-				case PolExp.ELTarget.eltMax:
+				case PolExp.ELTarget.MAX:
 					{
 						Load = load_max;
 						break;
 					}
-				case PolExp.ELTarget.eltMin:
+				case PolExp.ELTarget.MIN:
 					{
 						Load = load_min;
 						break;
@@ -343,7 +343,7 @@ namespace Sysatro.Edsim.DosLib
 			// Ndos becomes the number of dose events simulated before the run stopped at steady
 			// state.
 			Ndos = Idos;
-			if (LTarget == PolExp.ELTarget.eltAve && Math.Abs(VTave - Vtop) / VTave > Eps)
+			if (LTarget == PolExp.ELTarget.OPTIMAL && Math.Abs(VTave - Vtop) / VTave > Eps)
 				Verr = Vtop - VTave;
 			ProfileN.Vmin = Vmin;
 			ProfileN.Vmax = Vmax;
@@ -368,20 +368,20 @@ namespace Sysatro.Edsim.DosLib
 			Vmin = MyVar.Value;
 			switch (outtype)
 			{
-				case OutType.ndtSimProg:         // Interval simulation output. Records Drug Maximum.
+				case OutType.PreOn:         // Interval simulation output. Records Drug Maximum.
 					Vave = MyAve.Value;
 					// Without a lag the first progress output after the first dose ends the run.
 					if (Idos == 1 && Tlag == 0.0)
 						abort = true;
 					break;
-				case OutType.ndtDrugEvent:       // The specific event point output. Counts the events Ndos.
+				case OutType.PostOn:       // The specific event point output. Counts the events Ndos.
 					Idos++;			// Counts the number of events simulated so far.
 					break;
-				case OutType.ndtThreshOut:       // The interval threshold output (maximum or minimum).
+				case OutType.Min:       // The interval threshold output (maximum or minimum).
 					if (Idos == 2)
 						abort = true;
 					break;
-				case OutType.ndtLevelOut:       // The variable level output (start or level arrived).
+				case OutType.Down:       // The variable level output (start or level arrived).
 					if (Tlag == 0.0)
 					{
 						abort = true;
@@ -399,14 +399,14 @@ namespace Sysatro.Edsim.DosLib
 			{
 				default:
 					break;
-				case OutType.ndtDrugEvent:       // The specific event point output. Counts the events Idos.
+				case OutType.PostOn:       // The specific event point output. Counts the events Idos.
 					if (MyVar.Value > 0.0)
 					{
 						abort = true;
 					}
 					break;
-				case OutType.ndtDosisOut:        // Additive drug dosing simulation output.
-				case OutType.ndtDrugOut:         // Drug event simulation output.
+				case OutType.Max:        // Additive drug dosing simulation output.
+				case OutType.PostOff:         // Drug event simulation output.
 					Tmax = Model.Sys.Tsim.Value;
 					abort = true;
 					break;
@@ -422,7 +422,7 @@ namespace Sysatro.Edsim.DosLib
 			}
 			switch (outtype)
 			{
-				case OutType.ndtThreshOut:       // The interval threshold output (start or level).
+				case OutType.Min:       // The interval threshold output (start or level).
 					if (Idos == 1)
 					{
 						Tlag = 0.0;
@@ -434,7 +434,7 @@ namespace Sysatro.Edsim.DosLib
 						abort = true;
 					}
 					break;
-				case OutType.ndtDrugEvent:       // The specific event point output. Counts the events Idos.
+				case OutType.PostOn:       // The specific event point output. Counts the events Idos.
 					Idos++;
 					break;
 			}
@@ -448,14 +448,14 @@ namespace Sysatro.Edsim.DosLib
 				Vmax = MyVar.Value;
 			switch (outtype)
 			{
-				case OutType.ndtThreshOut:       // The threshold output (maximum or minimum).
+				case OutType.Min:       // The threshold output (maximum or minimum).
 					Vmin = MyVar.Value;
 					// The run stops once the trough is within (100 - pSS)% of VTmin after more
 					// than two doses; pSS 95 allows a 5% deviation.
 					if (Idos > 2 && Math.Abs(Vmin - VTmin) / VTmin < (100.0 - pSS) / 100.0)
 						abort = true;
 					break;
-				case OutType.ndtSimProg:         // Interval simulation output. Records Drug Minimum.
+				case OutType.PreOn:         // Interval simulation output. Records Drug Minimum.
 					Vmin = MyVar.Value;
 					Vave = MyAve.Value;
 					if (Vave > Vtop)
@@ -463,10 +463,10 @@ namespace Sysatro.Edsim.DosLib
 					if (Idos > 1 && Tlag == 0.0 && Math.Abs(Vmin - VTmin) / VTmin < (100.0 - pSS) / 100.0)
 						abort = true;
 					// Vmax is reset at each progress output so it holds the peak of the latest
-					// interval only.
-					Vmax = 0.0;         // Reset the Vmax for startup calculation.
+					// interval only; not when the run stops here, as CalcReg checks that peak.
+					if (!abort) Vmax = 0.0;         // Reset the Vmax for startup calculation.
 					break;
-				case OutType.ndtDrugEvent:       // The specific event point output. Counts the events Idos.
+				case OutType.PostOn:       // The specific event point output. Counts the events Idos.
 					Idos++;
 					break;
 			}

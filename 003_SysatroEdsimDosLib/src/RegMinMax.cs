@@ -27,9 +27,9 @@ namespace Sysatro.Edsim.DosLib
 		}
 		private void Init()
 		{
-			MTarget = Sysatro.Edsim.PolExp.EMTarget.etmMinMax;
-			STarget = Sysatro.Edsim.PolExp.EMTarget.etmMinMax;
-			Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.ndtTimeBased;
+			MTarget = Sysatro.Edsim.PolExp.EMTarget.MIN_MAX;
+			STarget = Sysatro.Edsim.PolExp.EMTarget.MIN_MAX;
+			Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.None;
 			Model.Sys.LevelVariable = MyVar;
 			// The level threshold is the minimum target, so the level output marks the trough at
 			// VTmin.
@@ -176,7 +176,7 @@ namespace Sysatro.Edsim.DosLib
 		private double CalcTint()
 		{
 			// Perform the 'summed furthest error' or 'best threshold jump result' iteration of the drug dose interval.
-			Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.ndtNodeBased;
+			Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.Both;
 			double tint_min = Tint, v_min = Vmin;
 			double t0 = Tint, t1 = Vmin;
 			Tint = 1.10 * t0;        // Makes sure the first itration takes a little larger Tint to find out about the drug dynamics.
@@ -218,7 +218,7 @@ namespace Sysatro.Edsim.DosLib
 					break;
 			}
 			Tint = tint_min;
-			Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.ndtTimeBased;
+			Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.None;
 			return Tint;
 		}
 		private double CalcLoad()
@@ -258,19 +258,19 @@ namespace Sysatro.Edsim.DosLib
 			switch (LTarget)
 			{
 				default:
-				case PolExp.ELTarget.eltSafe:
+				case PolExp.ELTarget.AUTO:
 					{
 						// The safe choice is the smaller of the fitted load and the default
-						// first-event dose; eltMax uses the default unfitted.
+						// first-event dose; MAX uses the default unfitted.
 						Load = Math.Min(load, load_def);
 						break;
 					}
-				case PolExp.ELTarget.eltMax:
+				case PolExp.ELTarget.MAX:
 					{
 						Load = load_def;
 						break;
 					}
-				case PolExp.ELTarget.eltMin:
+				case PolExp.ELTarget.MIN:
 					{
 						Load = load;
 						break;
@@ -286,9 +286,9 @@ namespace Sysatro.Edsim.DosLib
 			Input.AddEvent(false, Dose, Tint, Tdur, Tint, Nmax - 1, 0.0);	// Drug regular event.
 			RunSim(Nmax * Tint, false);
 			Ndos = Idos;
-			// Verr is the excess of the highest level over VTmax and is set only for the eltAve
+			// Verr is the excess of the highest level over VTmax and is set only for the OPTIMAL
 			// load target.
-			if (LTarget == PolExp.ELTarget.eltAve && Math.Abs(VTmax - Vtop) / VTmax > Eps)
+			if (LTarget == PolExp.ELTarget.OPTIMAL && Math.Abs(VTmax - Vtop) / VTmax > Eps)
 				Verr = Vtop - VTmax;
 			ProfileN.Vmin = Vmin;
 			ProfileN.Vmax = Vmax;
@@ -312,18 +312,18 @@ namespace Sysatro.Edsim.DosLib
 			Vmin = MyVar.Value;
 			switch (outtype)
 			{
-				case OutType.ndtSimProg:         // Interval simulation output. Records Drug Maximum.
+				case OutType.PreOn:         // Interval simulation output. Records Drug Maximum.
 					if (Idos == 1 && Tlag == 0.0)
 						abort = true;
 					break;
-				case OutType.ndtDrugEvent:       // The specific event point output. Counts the events Ndos.
+				case OutType.PostOn:       // The specific event point output. Counts the events Ndos.
 					Idos++;			// Counts the number of events simulated so far.
 					break;
-				case OutType.ndtThreshOut:       // The interval threshold output (maximum or minimum).
+				case OutType.Min:       // The interval threshold output (maximum or minimum).
 					if (Idos == 2)
 						abort = true;
 					break;
-				case OutType.ndtLevelOut:       // The variable level output (start or level arrived).
+				case OutType.Down:       // The variable level output (start or level arrived).
 					if (Tlag == 0.0)
 					{
 						abort = true;
@@ -341,14 +341,14 @@ namespace Sysatro.Edsim.DosLib
 			{
 				default:
 					break;
-				case OutType.ndtDrugEvent:       // The specific event point output. Counts the events Idos.
+				case OutType.PostOn:       // The specific event point output. Counts the events Idos.
 					if (MyVar.Value > 0.0)
 					{
 						abort = true;
 					}
 					break;
-				case OutType.ndtDosisOut:        // Additive drug dosing simulation output.
-				case OutType.ndtDrugOut:         // Drug event simulation output.
+				case OutType.Max:        // Additive drug dosing simulation output.
+				case OutType.PostOff:         // Drug event simulation output.
 					Tmax = Model.Sys.Tsim.Value;
 					abort = true;
 					break;
@@ -364,7 +364,7 @@ namespace Sysatro.Edsim.DosLib
 			}
 			switch (outtype)
 			{
-				case OutType.ndtThreshOut:       // The interval threshold output (start or level).
+				case OutType.Min:       // The interval threshold output (start or level).
 					if (Idos == 1)
 					{
 						Tlag = 0.0;
@@ -376,7 +376,7 @@ namespace Sysatro.Edsim.DosLib
 						abort = true;
 					}
 					break;
-				case OutType.ndtDrugEvent:       // The specific event point output. Counts the events Idos.
+				case OutType.PostOn:       // The specific event point output. Counts the events Idos.
 					Idos++;
 					break;
 			}
@@ -394,21 +394,21 @@ namespace Sysatro.Edsim.DosLib
 				Vtop = MyVar.Value;
 			switch (outtype)
 			{
-				case OutType.ndtThreshOut:       // The threshold output (maximum or minimum).
+				case OutType.Min:       // The threshold output (maximum or minimum).
 					Vmin = MyVar.Value;
 					// The run stops once, after more than two doses, the trough lies within (100 -
 					// pSS)% of VTmin.
 					if (Idos > 2 && Math.Abs(Vmin - VTmin) / VTmin < (100.0 - pSS) / 100.0)
 						abort = true;
 					break;
-				case OutType.ndtSimProg:         // Interval simulation output. Records Drug Minimum.
+				case OutType.PreOn:         // Interval simulation output. Records Drug Minimum.
 					Vmin = MyVar.Value;
 					Vave = MyAve.Value;
 					if (Idos > 1 && Tlag == 0.0 && Math.Abs(Vmin - VTmin) / VTmin < (100.0 - pSS) / 100.0)
 						abort = true;
 					Vmax = 0.0;         // Reset the Vmax for startup calculation.
 					break;
-				case OutType.ndtDrugEvent:       // The specific event point output. Counts the events Idos.
+				case OutType.PostOn:       // The specific event point output. Counts the events Idos.
 					Idos++;
 					break;
 			}

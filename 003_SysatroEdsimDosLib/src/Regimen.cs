@@ -45,7 +45,7 @@ public class Regimen : Object
 	public TVariable	MyAve;
 
 	public PolyExp	Poly = null;
-	public EMTarget	MTarget = EMTarget.CminCmax;
+	public EMTarget	MTarget = EMTarget.MIN_MAX;
 	public bool		ForceDifferential = false;
 
 // CALCULATION PARAMETERS
@@ -57,8 +57,8 @@ public class Regimen : Object
 	public int		Omax   = 10;
 	public int		ITmax  = 5;
 	public int      TimeOut = 10000; // milliseconds
-	public ELTarget	LTarget= ELTarget.Minimum;
-	public EMTarget STarget= EMTarget.CaveCmin;
+	public ELTarget	LTarget= ELTarget.MIN;
+	public EMTarget STarget= EMTarget.AVE_MIN;
 
 // TARGETS
 
@@ -310,13 +310,13 @@ public class Regimen : Object
 
 			switch (MTarget)
 			{
-				case EMTarget.CminCmax:
+				case EMTarget.MIN_MAX:
 				default:					rcalc = new RegMinMax(this);	break;
-				case EMTarget.CaveCmax:		rcalc = new RegAveMax(this);	break;
-				case EMTarget.CaveCmin:		rcalc = new RegAveMin(this);	break;
-				case EMTarget.CaveAuto:		rcalc = new RegAveAuto(this);	break;
-				case EMTarget.CaveInt:		rcalc = new RegAveInt(this);	break;
-                case EMTarget.CaveInfInf:   rcalc = new RegAve(this);       break;
+				case EMTarget.AVE_MAX:		rcalc = new RegAveMax(this);	break;
+				case EMTarget.AVE_MIN:		rcalc = new RegAveMin(this);	break;
+				case EMTarget.AVE_AUTO:		rcalc = new RegAveAuto(this);	break;
+				case EMTarget.AVE_INT:		rcalc = new RegAveInt(this);	break;
+                case EMTarget.AVE:   rcalc = new RegAve(this);       break;
 			}
 
 			// calculate regimen
@@ -385,7 +385,7 @@ public class Regimen : Object
 				ProfileN = CnvProfile(Poly.ProfileN, Poly.Cb);
 				ProfileS = CnvProfile(Poly.ProfileS, Poly.Cb);
           }
-            else if (MTarget != EMTarget.CaveInfInf)
+            else if (MTarget != EMTarget.AVE)
             {
 
                 // For infusions the peak sample time is measured from the end of the infusion.
@@ -400,7 +400,8 @@ public class Regimen : Object
                     tdal = 0;
 
                 Model.Simulator.Settings.Preset.UseProfile = true;
-                Model.Simulator.Settings.Profile.Ttop = ttop;
+                // The simulator measures the peak sample from the end of each dose itself.
+                Model.Simulator.Settings.Profile.Ttop = ttop - Tdur;
                 Model.Simulator.Settings.Profile.Tdal = tdal;
 
                 ProfileN.Ttop = ProfileS.Ttop = ttop;
@@ -480,7 +481,7 @@ public class Regimen : Object
 
 	public virtual int CalcNdos()
 	{
-		if (MTarget == EMTarget.CaveInfInf)
+		if (MTarget == EMTarget.AVE)
 			return Ndos;
 
 		try
@@ -520,7 +521,7 @@ public class Regimen : Object
 
 	public virtual bool CalcPrac(double[] doses = null, double[] times = null, double ttop = 0.5, double tdal = 0.0)
 	{
-		if (MTarget == EMTarget.CaveInfInf)
+		if (MTarget == EMTarget.AVE)
 			return false;
 
 		try
@@ -655,7 +656,7 @@ public class Regimen : Object
 	{
 		Input.Events.Clear();
 
-		if (MTarget != EMTarget.CaveInfInf)
+		if (MTarget != EMTarget.AVE)
 		{
 			if (Ndos > 0)
 				Input.AddEvent(Load, 0.0, Tdur, Tint, 1, 0.0);
@@ -676,7 +677,7 @@ public class Regimen : Object
 			foreach (KeyValuePair<String, TObject> kvp in SModel.Objects.Where(obj => obj.Value is TInput))
 				kvp.Value.Events.Clear();
 
-		if (MTarget != EMTarget.CaveInfInf)
+		if (MTarget != EMTarget.AVE)
 		{
 			if (regular || Events == null)
 			{
@@ -690,10 +691,8 @@ public class Regimen : Object
 			{
 				foreach (TEvent evt in Events)
 				{
-					// This shifts the stored events themselves, so a repeated call with a nonzero
-					// Tnul shifts them again.
-					evt.Tnul = evt.Tnul + Tnul;
-					SInput.AddEvent(evt.Eval, evt.Tnul, evt.Tdur, evt.Tint, evt.Nevt, 0.0);
+					// Only the added copies are shifted, so a repeated call gives the same events.
+					SInput.AddEvent(evt.Eval, evt.Tnul + Tnul, evt.Tdur, evt.Tint, evt.Nevt, 0.0);
 				}
 			}
 		}
@@ -720,9 +719,9 @@ public class Regimen : Object
 			{
 				Tins = lastEvt.Tnul;
 
-				// For repeated bolus or constant events the duration is subtracted before an
-				// interval is added.
-				if (lastEvt.Type == EventType.Bolus || lastEvt.Type == EventType.Constant)
+				// For repeated doses the last event is a bolus (On) or an infusion's end (Off); the
+				// duration is subtracted before an interval is added.
+				if (lastEvt.Type == EventType.On || lastEvt.Type == EventType.Off)
 				{
 					if (lastEvt.Tint > 0)
 						Tins += -lastEvt.Tdur;
@@ -734,7 +733,7 @@ public class Regimen : Object
 					Tins += Math.Min(User.Tint, lastEvt.Tint);
 				else if (lastEvt.Tint > 0)
 					Tins += lastEvt.Tint;
-				else if (User.Tint > 0 && MTarget != EMTarget.CaveInfInf)
+				else if (User.Tint > 0 && MTarget != EMTarget.AVE)
 					Tins += User.Tint;
 				else
 					Tins += 8.0; // default to 8 hours
@@ -765,7 +764,7 @@ public class Regimen : Object
 
 	public bool MakePoly()
 	{
-		if (MTarget == EMTarget.CaveInfInf)
+		if (MTarget == EMTarget.AVE)
 			return false;
 
         // create polynomia expansion (only if available)
@@ -782,10 +781,10 @@ public class Regimen : Object
 		Poly.MTarget  = MTarget;
 
 		// The expansion works on concentrations above baseline, so Cb is subtracted from the
-		// limits and added back in CnvProfile.
+		// targets and added back in CnvProfile.
 		Poly.CminT = VTmin - Poly.Cb;
 		Poly.CmaxT = VTmax - Poly.Cb;
-		Poly.CaveT = VTave;
+		Poly.CaveT = VTave - Poly.Cb;
 		Poly.TintT = FTint;
 
 		Poly.LDose = Load;
@@ -835,16 +834,16 @@ public class Regimen : Object
 		// set roa
 
 		if (Input is TInjection || (Input is TInfusion && Tdur == 0.0))
-			Poly.Roa = Poly.LRoa = ERoa.Bolus;
-		else if (Input is TInfusion && MTarget == EMTarget.CaveInfInf)
+			Poly.Roa = Poly.LRoa = ERoa.IN;
+		else if (Input is TInfusion && MTarget == EMTarget.AVE)
 		{ 
 			Poly.Roa = (ERoa)(-2);
-			Poly.LRoa = ERoa.Bolus;
+			Poly.LRoa = ERoa.IN;
 		}
 		else if (Input is TInfusion && Tdur > 0.0)
-			Poly.Roa = Poly.LRoa = ERoa.Infusion;
+			Poly.Roa = Poly.LRoa = ERoa.IF;
 		else if (Input is TAbsorption && Tdur == 0.0)
-			Poly.Roa = Poly.LRoa = ERoa.Absorption;
+			Poly.Roa = Poly.LRoa = ERoa.EV;
 		else
 			return false;
 
@@ -937,7 +936,7 @@ public class Regimen : Object
 		Model.ExpandEvents();
 
 		level = false;
-        Model.Simulator.Run(SimMode.Direct, restore);
+        Model.Simulator.Run(SimMode.Standard, restore);
 
 		return level;
 	}
@@ -975,7 +974,7 @@ public class Regimen : Object
 		integrator.EventObject = Input;
 
 		Model.Link(MyVar.Object, integrator);
-		Model.Build(warnings: false);
+		Model.Build(false);
 
 		// get integrator variables
 
@@ -1089,7 +1088,7 @@ public class Regimen : Object
 		if (MyVar.Value > Vmax)
 			Vmax = MyVar.Value;
 
-		if (outtype == OutType.NormalEnd && MyAve.Value > Vave)
+		if (outtype == OutType.PreOn && MyAve.Value > Vave)
 			Vave = MyAve.Value;
 	}
 
@@ -1119,11 +1118,11 @@ public class Regimen : Object
 
 		switch (outtype)
 		{
-			case OutType.Tmax:
+			case OutType.Min:
 				Vmin = MyVar.Value;
 				Tmin = Model.Sys.Tsim.Value - (Idos - 1)*Tint;
 				break;
-			case OutType.NormalEnd:
+			case OutType.PreOn:
 				// Save the previous interval average before reading the new one, so the steady
 				// state test below compares consecutive intervals.
 				ProfileS.Vave  = Vave;
@@ -1186,7 +1185,7 @@ public class Regimen : Object
                 }
 	
 				break;
-			case OutType.NormalStart:
+			case OutType.PostOn:
 				Vmax = MyVar.Value;
 				Tmax = 0.0;
 
@@ -1195,8 +1194,8 @@ public class Regimen : Object
 
 				Idos += 1;
 				break;
-			case OutType.UserBreak:
-			case OutType.Interval:
+			case OutType.PostOff:
+			case OutType.Max:
 				if (Vmax < MyVar.Value || Vmax == 0)
 				{
 					Vmax = MyVar.Value;
@@ -1216,7 +1215,7 @@ public class Regimen : Object
 
 		switch (outtype)
 		{
-			case OutType.Tmax:
+			case OutType.Min:
 				Vmin = MyVar.Value;
 				// Dose counting stops once the trough is within (100 - pSS) percent of the steady
 				// state trough; with pSS = 99 that is a relative difference below 0.01. Troughs
@@ -1227,7 +1226,7 @@ public class Regimen : Object
 					return;
 				}
 				break;
-			case OutType.NormalEnd:
+			case OutType.PreOn:
 				Vmin = MyVar.Value;
 				// Interval end troughs are used only without absorption lag, since with a lag the
 				// interval end is not the trough.
@@ -1237,7 +1236,7 @@ public class Regimen : Object
 					return;
 				}
 				break;
-			case OutType.NormalStart:
+			case OutType.PostOn:
 				Idos += 1;
 				break;
 		}
