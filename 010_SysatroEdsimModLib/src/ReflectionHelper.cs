@@ -78,8 +78,9 @@ namespace Sysatro.Edsim.ModLib
 		public static bool IsOverride(TObject obj, string method, string basetype)
 		{
 			// Compares simple type names, not full names; GetMethod throws if the name is
-			// overloaded and returns null if it is not found.
-			return (obj.GetType().GetMethod(method).DeclaringType.Name != basetype);
+			// overloaded, and a class without a method of that name does not override it.
+			MethodInfo info = obj.GetType().GetMethod(method);
+			return info != null && info.DeclaringType.Name != basetype;
 		}
 
 		/// <summary>
