@@ -23,6 +23,7 @@ using Range = SpreadsheetGear.IRange;
 using Text = System.String;
 
 using MathExt = Sysatro.Edsim.MatLib.MathExt;
+using Profile = Sysatro.Edsim.DosLib.Profile;
 
 namespace Sysatro.Edsim.PlugIns
 {
@@ -376,7 +377,7 @@ namespace Sysatro.Edsim.PlugIns
     {
       // First update the regimen
       Gui2Model();
-      AnalyzeModel();
+      if (!AnalyzeModel()) return;
 
       // Store data in platform
       pman.SetData<MwpData>("MwPharm", mwp);
@@ -463,7 +464,7 @@ namespace Sysatro.Edsim.PlugIns
 
       // First update the regimen
       Gui2Model();
-      AnalyzeModel(NewInput);
+      if (!AnalyzeModel(NewInput)) return;
       Model2Gui();
 
       // Store data in platform
@@ -573,12 +574,12 @@ namespace Sysatro.Edsim.PlugIns
           input.Substance = new TSubstance(mwp.Drug.Name);
 
         // This solves an erroneous condition when an infusion becomes an input, by using the Tdur to store the Tinf and leaving the MTarget undefined
-        if (!(input is TInfusion) && mwp.Drug.MTarget == EMTarget.Single)
+        if (!(input is TInfusion) && mwp.Drug.MTarget == EMTarget.AVE)
           mwp.Drug.MTarget = (EMTarget)Enum.Parse(typeof(EMTarget), txtMTarget.Text, true);
 
         // New input, set the duration to the default
         if (newInput)
-          mwp.Drug.Tdur = (input is TInfusion) ? mwp.Drug.Tinf : input.Tdef.Value;
+          mwp.Drug.Tdur = (input is TInfusion) ? mwp.Drug.Tinf : 0.0;
         
         // Preload message for missing k
         if (input is TAbsorption)
@@ -664,7 +665,7 @@ namespace Sysatro.Edsim.PlugIns
       txtTinf.Value = mwp.Drug.Tinf;
       txtLTarget.Value = Enum.GetName(typeof(ELTarget), mwp.Drug.LTarget);
       // If we do not have a target then it is a single eval so we leave the drop down, otherwise we can update it
-      if (mwp.Drug.MTarget != EMTarget.Single)
+      if (mwp.Drug.MTarget != EMTarget.AVE)
         txtMTarget.Value = Enum.GetName(typeof(EMTarget), mwp.Drug.MTarget);
       txtpSST.Value = mwp.Drug.pSS;
       txtTtop.Value = mwp.Drug.Ttop;
@@ -684,7 +685,7 @@ namespace Sysatro.Edsim.PlugIns
       txtFTint.Value = robj.Tint.Value;
 
       // Alter profile frame depending on the target
-      chxSingle.Checked = (mwp.Drug.MTarget == EMTarget.Single);
+      chxSingle.Checked = (mwp.Drug.MTarget == EMTarget.AVE);
 
       // Make a local copy
       List<double> DU = new List<double>();
@@ -745,7 +746,7 @@ namespace Sysatro.Edsim.PlugIns
       // The Single checkbox overrides the drop-down. The stored target therefore reflects the
       // checkbox and not the list.
       if (chxSingle.Checked)
-        mwp.Drug.MTarget = EMTarget.Single;
+        mwp.Drug.MTarget = EMTarget.AVE;
 
       // Read the profile frame: alletjes
       List<double> DU = new List<double>();
@@ -1065,16 +1066,16 @@ namespace Sysatro.Edsim.PlugIns
       // Bold marks the quantities that the chosen target method uses as its limits.
       switch (reg.MTarget)
       {
-        case EMTarget.Max: UseMin = UseMax = true; break;
-        case EMTarget.Min: UseAve = UseMax = true; break;
-        case EMTarget.Ave: UseAve = UseMin = true; break;
-        case EMTarget.Tint: UseAve = UseFTint = true; break;
-        case EMTarget.Single: UseAve = true; break;
-        case EMTarget.Mixed:
+        case EMTarget.MIN_MAX: UseMin = UseMax = true; break;
+        case EMTarget.AVE_MAX: UseAve = UseMax = true; break;
+        case EMTarget.AVE_MIN: UseAve = UseMin = true; break;
+        case EMTarget.AVE_INT: UseAve = UseFTint = true; break;
+        case EMTarget.AVE: UseAve = true; break;
+        case EMTarget.AVE_AUTO:
           switch (reg.STarget)
           {
-            case EMTarget.Ave: UseAve = UseMin = true; break;
-            case EMTarget.Min: UseAve = UseMax = true; break;
+            case EMTarget.AVE_MIN: UseAve = UseMin = true; break;
+            case EMTarget.AVE_MAX: UseAve = UseMax = true; break;
           }
           break;
       }
@@ -1325,9 +1326,9 @@ namespace Sysatro.Edsim.PlugIns
       // Set the simulation mode
       Preset PresetBak = reg.Model.Simulator.Settings.Preset;
       reg.Model.Simulator.Settings.Preset = Preset.Standard;
-      reg.Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.Off;
+      reg.Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.None;
       if(chxSingle.Checked)
-        reg.Model.Simulator.Settings.Preset.DetectPeak = PeakDetect.Off;
+        reg.Model.Simulator.Settings.Preset.DetectPeak = PeakDetect.None;
 
       // Set the simulation time
       reg.Model.Simulator.Settings.Xend = tend;

@@ -27,10 +27,11 @@ namespace ActiproSoftware.SyntaxEditor.Addons.CSharp
 
 namespace ActiproSoftware.SyntaxEditor.Addons.DotNet.Dom
 {
-    /// <summary>Keeps its cache path; loads, caches and prunes nothing.</summary>
+    /// <summary>Makes its cache folder when given its path; loads, caches and prunes nothing.</summary>
     public class DotNetProjectResolver : ActiproSoftware.ComponentModel.DisposableObject
     {
-        public string CachePath { get; set; }
+        private string cachePath;
+        public string CachePath { get { return cachePath; } set { cachePath = value; System.IO.Directory.CreateDirectory(value); } }
         public void AddAllAssembliesInAppDomainAsExternalReferences() { }
         public void AddExternalReference(string path) { }
         public void PruneCache() { }

@@ -14,7 +14,7 @@ namespace Edsim.Tests {
    // DatMan on a database made for the purpose: models and cases of two drugs.
    public class DatManTests {
 
-      static string Model(string drug) {
+      internal static string Model(string drug) {
          var m = new TWorkModel();
          m.AddObject("P", new TPatient());
          var iv = m.AddObject("IV", new TInjection());
