@@ -476,7 +476,7 @@ namespace Sysatro.Edsim
             XmlNode dx = dia.DocumentElement;
 
             dia = new XmlDocument();
-            var root = dia.CreateElement("Edsim.Root");
+            var root = dia.CreateElement("Edsim");
             dia.AppendChild(root);
 
             dx = dia.ImportNode(dx, true);

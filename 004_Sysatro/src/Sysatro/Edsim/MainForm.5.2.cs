@@ -419,7 +419,7 @@ namespace Sysatro.Edsim
         }
 
         /// <summary>
-        /// Returns the "Settings" node of the rebuilt model as XML and hands the model back through
+        /// Returns the rebuilt model and its diagram as XML (Edsim/TWorkModel, Edsim/Diagram) and hands the model back through
         /// aModel. A failed build returns null and leaves aModel untouched.
         /// </summary>
         String HandlePlugBuild(ref TWorkModel aModel, Boolean aLoad)
@@ -436,7 +436,7 @@ namespace Sysatro.Edsim
                 aModel = modelInfo.Model;
 
                 XmlDocument tXML = CreateModelXml(null);
-                return tXML.SelectSingleNode("Settings").OuterXml;
+                return tXML.OuterXml;
             }
             else return null;
         }
