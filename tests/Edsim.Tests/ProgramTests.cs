@@ -10,8 +10,8 @@ namespace Edsim.Tests {
    // list and the log in its data folder show what it did.
    public class ProgramTests {
 
-      static string Start(string file, string shows) {
-         string data = Path.Combine(Path.GetTempPath(), "edsim-" + Guid.NewGuid().ToString("N"));
+      // Runs the program on the file until the data file named shows holds expect, or 90 s pass.
+      static string Start(string data, string file, string shows, string expect) {
          string exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "bin", "Edsim.exe"));
          var psi = new ProcessStartInfo("mono", "\"" + exe + "\" NOLOGO \"" + file + "\"") { UseShellExecute = false, WorkingDirectory = Path.GetDirectoryName(exe) };
          psi.EnvironmentVariables["XDG_DATA_HOME"] = data;
@@ -19,25 +19,36 @@ namespace Edsim.Tests {
          string found = Path.Combine(data, "Sysatro", shows);
          using (var p = Process.Start(psi)) {
             try {
-               for (int i = 0; i < 900 && !File.Exists(found); i++) Thread.Sleep(100);
-               Thread.Sleep(500);
+               for (int i = 0; i < 900 && !(File.Exists(found) && File.ReadAllText(found).Contains(expect)); i++) Thread.Sleep(100);
                return File.Exists(found) ? File.ReadAllText(found) : "";
             } finally { p.Kill(); }
          }
       }
 
+      static string Temp(string name) {
+         return Path.Combine(Path.GetTempPath(), "edsim-" + Guid.NewGuid().ToString("N") + name);
+      }
+
+      static string ModelFile() {
+         string edx = Temp(".edx");
+         File.WriteAllText(edx, "<Edsim>" + DatManTests.Model("Amikacin") + "<Diagram/></Edsim>");
+         return edx;
+      }
+
+      // The recent-files list records the opened model; once its file is gone, it drops out.
       [Fact]
       public void OpensTheModelFileGivenAtTheStart() {
-         string edx = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".edx");
-         File.WriteAllText(edx, "<Edsim>" + DatManTests.Model("Amikacin") + "<Diagram/></Edsim>");
-         Assert.Contains(edx, Start(edx, "Edsim.mru"));
+         string data = Temp(""), first = ModelFile(), second = ModelFile();
+         Assert.Contains(first, Start(data, first, "Edsim.mru", first));
+         File.Delete(first);
+         string mru = Start(data, second, "Edsim.mru", second);
+         Assert.Contains(second, mru);
+         Assert.DoesNotContain(first, mru);
       }
 
       [Fact]
-      public void ABrokenModelFileEndsInTheLog() {
-         string edx = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".edx");
-         File.WriteAllText(edx, "<Edsim><junk/></Edsim>");
-         Assert.Contains("Error", Start(edx, "Edsim.log"));
+      public void AModelFileThatDoesNotExistEndsInTheLog() {
+         Assert.Contains("Could not find file", Start(Temp(""), Temp(".edx"), "Edsim.log", "Could not find file"));
       }
    }
 }
