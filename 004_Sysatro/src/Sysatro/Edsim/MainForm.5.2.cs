@@ -341,14 +341,12 @@ namespace Sysatro.Edsim
         {
             plugManager = new PlugMan(mainTabs, keyboard);
 
-            // Handlers are attached after LoadPlugIns, so events raised during loading are not
-            // handled here.
-            plugManager.LoadPlugIns(null);
             plugManager.Load += new LoadEventHandler(HandlePlugLoad);
             plugManager.Build += new BuildEventHandler(HandlePlugBuild);
             plugManager.Comm += new CommEventHandler(HandlePlugComm);
             plugManager.Progress += new ProgressEventHandler(HandlePlugProgress);
             plugManager.Status += new StatusEventHandler(HandlePlugStatus);
+            plugManager.LoadPlugIns(null);
         }
 
         public void GuiScale(Boolean fromResize = false)
