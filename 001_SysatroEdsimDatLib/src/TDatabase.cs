@@ -20,7 +20,8 @@ namespace Sysatro.Edsim.DatLib {
     public string Error { get; private set; }
 
     /// <summary>
-    /// Text of the last statement.
+    /// Text of the last statement; after Store, the INSERT or UPDATE it ran (not the re-reading
+    /// SELECT), so that callers can tell an insert from an update.
     /// </summary>
     public string SQL { get; private set; }
 
@@ -70,23 +71,28 @@ namespace Sysatro.Edsim.DatLib {
       bool hasKey = key != null && key != DBNull.Value && !(key is ValueType && Convert.ToDouble(key) == 0);
       if (mode == EStoreMode.Auto)
         mode = hasKey && Select(table, new TRecord { { keyField, key } }) != null ? EStoreMode.Update : EStoreMode.Insert;
+      string stored;
       if (mode == EStoreMode.Update) {
         var fields = new TRecord();
         foreach (var f in rec.Where(f => !string.Equals(f.Key, keyField, StringComparison.OrdinalIgnoreCase))) fields[f.Key] = f.Value;
-        if (Execute(TSQL.UpdateSQL(table, fields, "WHERE " + keyField + " = ?"), fields.Values.Concat(new[] { key }).ToArray()) == null) return null;
+        stored = TSQL.UpdateSQL(table, fields, "WHERE " + keyField + " = ?");
+        if (Execute(stored, fields.Values.Concat(new[] { key }).ToArray()) == null) return null;
       }
       else {
         var fields = new TRecord();
         foreach (var f in rec.Where(f => hasKey || !string.Equals(f.Key, keyField, StringComparison.OrdinalIgnoreCase))) fields[f.Key] = f.Value;
+        stored = TSQL.InsertSQL(table, fields);
         // The new key is asked on the same connection that inserted the row.
         object id = Run(c => {
-          Command(c, TSQL.InsertSQL(table, fields), fields.Values.ToArray()).ExecuteNonQuery();
+          Command(c, stored, fields.Values.ToArray()).ExecuteNonQuery();
           return Command(c, "SELECT last_insert_rowid()", new object[0]).ExecuteScalar();
         });
         if (id == null) return null;
         if (!hasKey) key = id;
       }
-      return Select(table, new TRecord { { keyField, key } });
+      TRecord row = Select(table, new TRecord { { keyField, key } });
+      SQL = stored;
+      return row;
     }
 
     string Where(TRecord filter, string op) {

@@ -6,7 +6,6 @@ using System.Threading;
 
 using Sysatro.Dialogs;
 using Sysatro.Edsim;
-using Sysatro.Edsim.Dialogs;
 using Sysatro.Edsim.DosLib;
 using Sysatro.Edsim.ModLib;
 using Sysatro.Edsim.ModObj;
@@ -21,10 +20,6 @@ using Sysatro.Edsim.PatLib;
 using Sysatro.Edsim.TheLib;
 using Sysatro.Edsim.XmlLib;
 using Sysatro.Edsim.MatLib;
-using Sysatro.Edsim.Aggregates;
-using Sysatro.Edsim.OutAssess;
-using Sysatro.Edsim.MultiStrats;
-using Sysatro.Edsim.Dialogs.Browsers;
 
 using Sysatro.Edsim.OutSsg;
 using Brush = SpreadsheetGear.Drawing.Brush;
@@ -898,11 +893,11 @@ namespace Sysatro.Edsim.PlugIns
                 var inital = SpecialCells.GetCheckBox(txtSimINI.Offset(0, -2));
                 if (!mcarlo)
                 {
-                    sgAdapter.Run(SimMode.Normal);
+                    sgAdapter.Run(SimMode.Standard);
                 }
                 else
                 {
-                    sgAdapter.Run(SimMode.MonteCarlo);
+                    sgAdapter.Run(SimMode.Confidence);
                 }
                 // The order matters: Chart sets xMin and xMax, Index reads the series, and Track
                 // and SetPage then depend on both.

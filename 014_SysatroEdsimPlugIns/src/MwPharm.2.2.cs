@@ -67,7 +67,7 @@ namespace Sysatro.Edsim.PlugIns
         case "butHisExact": InsertDose(true); break;
         case "butHisUser" : InsertDose(false); break;
         case "butHisSim" : wsSimulation.Select(); break;
-        case "butHisStore": UpdatePatient(EStoreMode.Query, true); break;
+        case "butHisStore": UpdatePatient(EStoreMode.Auto, true); break;
         case "butHisReport": PrintReport(); break;
       }
     }
@@ -157,7 +157,7 @@ namespace Sysatro.Edsim.PlugIns
       // An infusion gets a single advice at the insertion time; any other regimen places its
       // maintenance note one dosing interval later, for example tins 12 h with Tint 8 h puts the
       // note at 20 h.
-      if (reg.User.STarget == EMTarget.Infusate) mwp.Patient.HisNotes.Add(new HisNote { Hid = hnd, Note = "Continuous infusion advice " + suf });
+      if (reg.User.STarget == EMTarget.AVE) mwp.Patient.HisNotes.Add(new HisNote { Hid = hnd, Note = "Continuous infusion advice " + suf });
       else mwp.Patient.HisNotes.Add(new HisNote { Hid = hnd.AddHours(reg.User.Tint), Note = "Maintenance regimen advice " + suf });
 
       WriteHistory(); // just to show in order
@@ -188,7 +188,7 @@ namespace Sysatro.Edsim.PlugIns
           dtime = mwp.Patient.Hsd;
       }
       if (dtime != new DateTime()) // from the Date
-        tins = Math.Max(0, mwp.Patient.Hsd.DateDiff(dtime));
+        tins = Math.Max(0, DateExt.DateDiff(mwp.Patient.Hsd, dtime, DateExt.EDateDiffUnit.Hours));
       return tins;
     }
 
@@ -274,7 +274,7 @@ namespace Sysatro.Edsim.PlugIns
         {
           var date = DateTime.FromOADate(((double)rngHisDate.Cells[i, 0].Value) 
                                        + ((double)rngHisTime.Cells[i, 0].Value));
-          var time = mwp.Patient.Hsd.DateDiff(date);
+          var time = DateExt.DateDiff(mwp.Patient.Hsd, date, DateExt.EDateDiffUnit.Hours);
           // Empty cells fall back to defaults: no route, dose 0, one event, and no interval or
           // duration.
           var roa = rngHisRoas.Cells[i, 0].Value.Convert<string>(null, "");

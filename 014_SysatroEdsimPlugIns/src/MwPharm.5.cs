@@ -10,6 +10,7 @@ using Sysatro.Edsim.DatLib;
 using Sysatro.Edsim.MwpLib;
 using Sysatro.Edsim.ModLib;
 using Sysatro.Edsim.PatLib;
+using Patient = Sysatro.Edsim.PatLib.Patient;
 using Sysatro.Edsim.XmlLib;
 using Sysatro.Edsim.PluLib;
 using Sysatro.Dialogs;
@@ -523,8 +524,8 @@ namespace Sysatro.Edsim.PlugIns {
             pat.RFunc = RFunc.First(dict => dict.Value == txtPatRFunc.Text).Key;
             pat.Calculate();
 
-            if (pat.RFunc == Patient.ERFunc.EncorafenibGFR) {
-                // For the EncorafenibGFR function the typed clearance field overrides the computed
+            if (pat.RFunc == Patient.ERFunc.USER) {
+                // For the user-defined function the typed clearance field overrides the computed
                 // CLcr. The field holds mL/min for the patient's size, so it is converted back to
                 // the model unit by * 60 / 1000 / Bsa. Example: 100 mL/min at Bsa 2.0 gives 100 *
                 // 60 / 1000 / 2.0 = 3.0. This must run after Calculate, since Bsa is only known

@@ -9,7 +9,6 @@ using Sysatro.Edsim.ModLib;
 using Sysatro.Edsim.ModWrk;
 using Sysatro.Edsim.OutSsg;
 using Sysatro.Edsim.PatLib;
-using Sysatro.Edsim.PlugIns.MwPharm;
 using Sysatro.Edsim.PluLib;
 using Sysatro.Edsim.TheLib;
 using Sysatro.Edsim.XmlLib;
@@ -41,11 +40,11 @@ namespace Sysatro.Edsim.PlugIns {
       int rfunc = (int)RFunc.Where(dict => dict.Value == txtPatRFunc.Text).First().Key;
 
       bw = MathExt.Convert<double>(txtPatBw.Value, null, pat.Bw);
-      bh = MathExt.Convert<double>(txtPatBh.Value, null, pat.Bh / 100.0);
+      bh = MathExt.Convert<double>(txtPatBh.Value, null, pat.Bh * 100.0);
       ccr = MathExt.Convert<double>(txtPatCcr1.Value, null, pat.Ccr1 / vol);
       ccr0 = MathExt.Convert<double>(txtPatCcr0.Value, null, pat.Ccr0 / vol);
       dt = MathExt.Convert<double>(txtPatDt.Value, null, pat.dt);
-      clcr = MathExt.Convert<double>(txtPatCLcr.Value, null, pat.CLcr);
+      clcr = MathExt.Convert<double>(txtPatCLcr.Value, null, pat.CLcr * 1000.0 / 60.0 * pat.Bsa);
       kchild = MathExt.Convert<double>(txtPatKChild.Value, null, pat.KChild);
 
       patREC = new TRecord() {
@@ -82,7 +81,7 @@ namespace Sysatro.Edsim.PlugIns {
             {"LastModified",patDoc}
           };
 
-      if(mode == EStoreMode.smINSERT_ONLY)
+      if(mode == EStoreMode.Insert)
         patREC.Remove("PatID");
       
       patREC = dbMwPharm.Store("Patient",patREC,"PatID",mode);
@@ -94,7 +93,7 @@ namespace Sysatro.Edsim.PlugIns {
         }
 
         if(ActiveState.caseREC != null) {
-          if(mode == EStoreMode.smUPDATE_ONLY) {
+          if(mode == EStoreMode.Update) {
             UpdateCase(ActiveState.caseID,false);
           }
           else {
@@ -104,7 +103,7 @@ namespace Sysatro.Edsim.PlugIns {
             patREC = dbMwPharm.Select("Casus",tmpREC);
             patREC.Remove("CaseID");
             patREC["RefPatID"] = ActiveState.patID;
-            patREC = dbMwPharm.Store("Casus",patREC,"CaseID",EStoreMode.smINSERT_ONLY);
+            patREC = dbMwPharm.Store("Casus",patREC,"CaseID",EStoreMode.Insert);
             if(patREC != null) {
               int caseID = MathExt.Convert<int>(patREC["CaseID"]);
               LoadCase(caseID,false);
@@ -186,10 +185,10 @@ namespace Sysatro.Edsim.PlugIns {
         txtPatDoc.Value = null;
       }
 
-      txtPatSex.Value = Sex[MathExt.Convert<Patient.ESex>(patREC["Sex"])];
-      txtPatRace.Value = Race[MathExt.Convert<Patient.ERace>(patREC["Race"])];
-      txtPatRFuncW.Value = RFuncW[MathExt.Convert<Patient.ERFuncW>(patREC["RFuncW"])];
-      txtPatRFunc.Value = RFunc[MathExt.Convert<Patient.ERFunc>(patREC["RFunc"],null,Patient.ERFunc.XUse)];
+      txtPatSex.Value = Sex[MathExt.Convert<Patient.ESex>(patREC["Sex"],null,Patient.ESex.MALE)];
+      txtPatRace.Value = Race[MathExt.Convert<Patient.ERace>(patREC["Race"],null,Patient.ERace.CAUCASIAN)];
+      txtPatRFuncW.Value = RFuncW[MathExt.Convert<Patient.ERFuncW>(patREC["RFuncW"],null,Patient.ERFuncW.LBM)];
+      txtPatRFunc.Value = RFunc[MathExt.Convert<Patient.ERFunc>(patREC["RFunc"],null,Patient.ERFunc.UNKNOWN)];
 
       SyncSex(txtPatSex);
       SyncCcr(txtPatCcr1);
@@ -217,14 +216,14 @@ namespace Sysatro.Edsim.PlugIns {
         {"PatID",ActiveState.patID},
         {"DefCaseID",caseID}
       };
-      dbMwPharm.Store("Patient",dict,null,EStoreMode.smUPDATE_ONLY);
+      dbMwPharm.Store("Patient",dict,null,EStoreMode.Update);
       ActiveState.patREC["DefCaseID"] = caseID;
     }
 
     double CalcAge() {
       DateTime borndate = DateTime.FromOADate((double)txtPatDob.Value);
       DateTime today = DateTime.FromOADate((double)txtPatDom.Value).Date;
-      double age = Patient.CalcAge(borndate,today,DateExt.EDateDiffUnit.dtSecond);
+      double age = Patient.CalcAge(borndate,today,DateExt.EDateDiffUnit.Years);
       if(!wsPatient.ProtectContents)
         txtPatAge.Value =  Patient.FormatAge(age);
       else {

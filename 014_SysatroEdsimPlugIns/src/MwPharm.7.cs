@@ -711,7 +711,7 @@ namespace Sysatro.Edsim.PlugIns
                                 filPatName.Value = val + "%";
                                 break;
                             case "txtPatDob":
-                                filPatDob.Value = val.ToISO();
+                                filPatDob.Value = DateExt.ToISO(val);
                                 break;
                             case "txtDrugName":
                                 filDrugName.Value = val + "%";

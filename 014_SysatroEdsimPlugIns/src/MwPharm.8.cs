@@ -4,18 +4,15 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using Sysatro.Edsim.DosLib;
-using Sysatro.Edsim.DosLib.Cmd;
 using Sysatro.Edsim.MatLib;
 using Sysatro.Edsim.ModLib;
 using Sysatro.Edsim.ModObj;
 using Sysatro.Edsim.ModSim;
 using Sysatro.Edsim.ModWrk;
 using Sysatro.Edsim.PatLib;
-using Sysatro.Edsim.PatLib.Faro;
 using Sysatro.Edsim.PluLib;
-using Sysatro.Edsim.PluLib.Charts;
-using Sysatro.Edsim.PluLib.Excel;
 using Sysatro.Edsim.PolExp;
+using Profile = Sysatro.Edsim.DosLib.Profile;
 
 namespace Sysatro.Edsim.PlugIns
 {
@@ -35,7 +32,7 @@ namespace Sysatro.Edsim.PlugIns
       txtTinf.Value = mwp.Drug.Tinf;
 
       txtLTarget.Value = Enum.GetName(typeof(ELTarget), mwp.Drug.LTarget);
-      if (mwp.Drug.MTarget != EMTarget.NONE)
+      if (mwp.Drug.MTarget != EMTarget.AVE)
         txtMTarget.Value = Enum.GetName(typeof(EMTarget), mwp.Drug.MTarget);
       txtpSST.Value = mwp.Drug.pSS;
 
@@ -59,7 +56,7 @@ namespace Sysatro.Edsim.PlugIns
       txtSimScaleX.Value = mwp.Drug.ScaleX;
       txtSimScaleY.Value = mwp.Drug.ScaleY;
 
-      chxSingle.Checked = (mwp.Drug.MTarget == EMTarget.NONE);
+      chxSingle.Checked = (mwp.Drug.MTarget == EMTarget.AVE);
 
       // Make lists of doses and times and write them to the sheet
       List<double> du = new List<double>();
@@ -125,7 +122,7 @@ namespace Sysatro.Edsim.PlugIns
 
       // The Single box overrides the parsed MTarget, so single mode always reads back as NONE.
       if (chxSingle.Checked)
-        mwp.Drug.MTarget = EMTarget.NONE;
+        mwp.Drug.MTarget = EMTarget.AVE;
 
       // Read doses in a List
       List<double> du = new List<double>();
@@ -373,16 +370,16 @@ namespace Sysatro.Edsim.PlugIns
       {
         // b1 to b4 mark which of Vmax, Vmin, Vave and Tint are targets and are shown bold. For
         // AUTO, the target actually chosen (STarget) decides.
-        case EMTarget.VMAX: b2 = b1 = true; break;
-        case EMTarget.VMEAN: b3 = b1 = true; break;
-        case EMTarget.VMIN: b3 = b2 = true; break;
-        case EMTarget.TINT: b3 = b4 = true; break;
-        case EMTarget.NONE: b3 = true; break;
-        case EMTarget.AUTO:
+        case EMTarget.MIN_MAX: b2 = b1 = true; break;
+        case EMTarget.AVE_MAX: b3 = b1 = true; break;
+        case EMTarget.AVE_MIN: b3 = b2 = true; break;
+        case EMTarget.AVE_INT: b3 = b4 = true; break;
+        case EMTarget.AVE: b3 = true; break;
+        case EMTarget.AVE_AUTO:
           switch (reg.STarget)
           {
-            case EMTarget.VMEAN: b3 = b1 = true; break;
-            case EMTarget.VMIN: b3 = b2 = true; break;
+            case EMTarget.AVE_MAX: b3 = b1 = true; break;
+            case EMTarget.AVE_MIN: b3 = b2 = true; break;
           }
           break;
       }
@@ -604,7 +601,7 @@ namespace Sysatro.Edsim.PlugIns
       // Store current settings first
       Preset preset = reg.Model.Simulator.Settings.Preset;
       reg.Model.Simulator.Settings.Preset = Preset.Standard;
-      reg.Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.Passed;
+      reg.Model.Simulator.Settings.Preset.DetectLevel = LevelDetect.None;
       if (chxSingle.Checked)
         reg.Model.Simulator.Settings.Preset.DetectPeak = PeakDetect.None;
 
@@ -631,7 +628,7 @@ namespace Sysatro.Edsim.PlugIns
       perc = 0;
       try
       {
-        reg.Model.Simulator.Run(SimMode.Normal, false);
+        reg.Model.Simulator.Run(SimMode.Standard, false);
       }
       finally
       {

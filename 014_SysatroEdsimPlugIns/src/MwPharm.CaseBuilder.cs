@@ -504,14 +504,16 @@ namespace Sysatro.Edsim.PlugIns
                 // replaces the active record with the full joined one.
                 ActiveState.caseREC = SearchState.caseREC = rec;
                 ActiveState.caseID = SearchState.caseID = MathExt.Convert<int>(rec["CaseID"], null, 0);
-                LoadCase(ActiveState.caseID);
 
+                // The message is given before LoadCase, which stores the patient's default case:
+                // it tells an insert from an update by the last statement the database ran.
                 if (warn)
                 {
                     DateTime date = DateExt.FromISO(rec["CaseDate"], true);
                     string when = string.Format(cult, "{0:d}", date);
                     DBUpdateInsertMessage("Casus", when, SearchState.modelREC["ModelName"]);
                 }
+                LoadCase(ActiveState.caseID);
             }
             else DBErrorMessage();
 

@@ -142,9 +142,9 @@ namespace Sysatro.Edsim.PlugIns
     {
     UpdateWindow(wsSimulation);
     ((TModel)model).ExpandEvents();
-    // Only dosed and infused events count as doses for navigation. ExpandEvents runs first, so
-    // this list is taken from the expanded event list.
-    onEvents = ((TModel)model).Events.Where(evt => evt.Type == EventType.Dosed || evt.Type == EventType.Infused).ToList();
+    // Only start events (doses and infusion starts) count as doses for navigation. ExpandEvents
+    // runs first, so this list is taken from the expanded event list.
+    onEvents = ((TModel)model).Events.Where(evt => evt.Type == EventType.On).ToList();
     // The check boxes sit two columns left of their text cells. Both start cleared on every
     // update, whatever state the user left them in.
     SpecialCells.SetCheckBox(false, txtSimCI.Offset(0,-2));

@@ -465,7 +465,7 @@ namespace Sysatro.Edsim.PlugIns
                 else
                     input.Substance = new TSubstance(mwp.Drug.Name);
                 // Monitoring target defaults to plasma for intravenous infusion
-                if (!(input is TInfusion) && mwp.Drug.MTarget == EMTarget.PLASMA)
+                if (!(input is TInfusion) && mwp.Drug.MTarget == EMTarget.AVE_AUTO)
                     mwp.Drug.MTarget = (EMTarget) Enum.Parse(typeof (EMTarget), txtMTarget.Text, true);
                 // Set default infusion time and duration
                 if (newInput)

@@ -41,8 +41,8 @@ partial class MwPharm {
         switch (shape.Name) {
             case "lstUser": SelectUser(); break;
             case "butUsrDelete": DeleteUser(); break;
-            case "butUsrUpdate": UpdateUser(EStoreMode.UPDATE); break;
-            case "butUsrInsert": UpdateUser(EStoreMode.INSERT); break;
+            case "butUsrUpdate": UpdateUser(EStoreMode.Update); break;
+            case "butUsrInsert": UpdateUser(EStoreMode.Insert); break;
         }
         UpdateUserGUI();
     }
@@ -70,7 +70,7 @@ partial class MwPharm {
     }
 
     private void UpdateUser(EStoreMode mode, Boolean warn = true) {
-        if (mode == EStoreMode.UPDATE && userID == 0) return;
+        if (mode == EStoreMode.Update && userID == 0) return;
         int iLevel = Math.Max(1, Array.IndexOf(Levels, txtUsrAccessLevel.Value));
         TRecord defRecord, record = new TRecord {
             {"UserID",         userID},
@@ -78,7 +78,7 @@ partial class MwPharm {
             {"UserName",       txtUsrUserName.Value},
             {"PassWord",       txtUsrPassWord.Value},
             {"AccessLevel",    iLevel}};
-        if (mode == EStoreMode.INSERT) record.Remove("UserID");
+        if (mode == EStoreMode.Insert) record.Remove("UserID");
         defRecord = dbMwPharm.Store("MwpUser", record, "UserID", mode);
         if (defRecord != null) {
             userID     = (int)defRecord["UserID"];

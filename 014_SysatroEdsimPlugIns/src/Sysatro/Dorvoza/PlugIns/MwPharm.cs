@@ -10,22 +10,23 @@ using System.Xml.XPath;
 using SpreadsheetGear;
 using SpreadsheetGear.Shapes;
 using Sysatro.Dialogs;
-using Sysatro.Dorvoza.DatLib;
-using Sysatro.Dorvoza.ModLib;
-using Sysatro.Dorvoza.ModWrk;
-using Sysatro.Dorvoza.ModObj;
-using Sysatro.Dorvoza.MatLib;
-using Sysatro.Dorvoza.MwpLib;
-using Sysatro.Dorvoza.PluLib;
-using Sysatro.Dorvoza.PatLib;
-using Sysatro.Dorvoza.DosLib;
-using Sysatro.Dorvoza.NumLib;
-using Sysatro.Dorvoza.ModFit;
-using Sysatro.Dorvoza.ModSim;
+using Sysatro.Edsim.DatLib;
+using Sysatro.Edsim.ModLib;
+using Sysatro.Edsim.ModWrk;
+using Sysatro.Edsim.ModObj;
+using Sysatro.Edsim.MatLib;
+using Sysatro.Edsim.MwpLib;
+using Sysatro.Edsim.PluLib;
+using Sysatro.Edsim.PatLib;
+using Patient = Sysatro.Edsim.PatLib.Patient;
+using Sysatro.Edsim.DosLib;
+using Sysatro.Edsim.NumLib;
+using Sysatro.Edsim.ModFit;
+using Sysatro.Edsim.ModSim;
 
 #endregion
 
-namespace Sysatro.Dorvoza.PlugIns {
+namespace Sysatro.Edsim.PlugIns {
 	public partial class MwPharm : PlugInGear {
 		private void UpdateRFuncList () {
 			double age = CalcAge ();
@@ -35,9 +36,9 @@ namespace Sysatro.Dorvoza.PlugIns {
 			if (age < 18) {
 				// Under 18 only the pediatric formula is offered. Ages 18 up to 20 fall through
 				// both branches and keep the full list, pediatric included.
-				d = RFunc.Where (pair => pair.Key == Patient.ERFunc.Pediatric).ToDictionary (dict => dict.Key, dict => dict.Value);
+				d = RFunc.Where (pair => pair.Key == Patient.ERFunc.SCHWARTZ).ToDictionary (dict => dict.Key, dict => dict.Value);
 			} else if (age >= 20) {
-				d = RFunc.Where (pair => pair.Key != Patient.ERFunc.Pediatric).ToDictionary (dict => dict.Key, dict => dict.Value);
+				d = RFunc.Where (pair => pair.Key != Patient.ERFunc.SCHWARTZ).ToDictionary (dict => dict.Key, dict => dict.Value);
 			}
 
 			SpecialCells.AddListbox (txtPatRFunc, d.Select (dict => dict.Value).ToList (), "");
@@ -62,7 +63,7 @@ namespace Sysatro.Dorvoza.PlugIns {
 			// leaves the cell holding a value from RFunc before this call.
 			var key = RFunc.First (dict => dict.Value == txtPatRFunc.Text).Key;
 
-			if (key == Patient.ERFunc.Mwpharm) {
+			if (key == Patient.ERFunc.USER) {
 				// formulae#1
 				FormatRange (rngPatCLcr, wbPlugin.Styles["mwpInput"], false);  // getrennte Eingabe enabled
 
@@ -81,7 +82,7 @@ namespace Sysatro.Dorvoza.PlugIns {
 					FormatRange (rngPatJ1Fields, wbPlugin.Styles["mwpInput"], false);
 				}
 
-				if (key == Patient.ERFunc.MayoClinic) {
+				if (key == Patient.ERFunc.JELLIFFE22) {
 					// two serum creatinine measuremants are required
 					labPatCcr1.Value = "Serum Creatinine 1";
 					FormatRange (rngPatJ2Labels, wbPlugin.Styles["mwpLabel"], true);
