@@ -449,7 +449,7 @@ namespace Sysatro.Edsim
             if (aEventArgs.Data != null) tText = aEventArgs.Data.ToString();
 
             // Plug-in commands arrive as one comma-separated string, such as
-            // "Store=,plotter,command" or "Create=,type,name,x,y". The fields after the keyword
+            // "Store=,plotter,command", "Create=,type,name,x,y" or "Start,\file". The fields after the keyword
             // are read by position, so a message with too few fields throws
             // IndexOutOfRangeException.
             String[] tSplit = tText.Split(new Char[] { ',' });
@@ -458,7 +458,7 @@ namespace Sysatro.Edsim
             {
                 if (modelInfo.Object != null) ShowObject(modelInfo.Object);
             }
-            else if (tText == "QueryRun")
+            else if (tText == "QueryRun" || tText == "Simulate")
             {
                 if (modelInfo.Object != null) ShowObject(modelInfo.Object);
                 ModelRunNorm();
@@ -492,15 +492,15 @@ namespace Sysatro.Edsim
 
                 ssgOutput.LoadECX(tPlotter, tAll);
             }
-            else if (tText.StartsWith("Enable="))
+            else if (tText.StartsWith("Enable=") || tText.StartsWith("Lock,"))
             {
                 EnableTabs(tSplit[1]);
             }
-            else if (tText.StartsWith("Disable="))
+            else if (tText.StartsWith("Disable=") || tText.StartsWith("UnLock,"))
             {
                 ResetTabs(tSplit[1]);
             }
-            else if (tText.StartsWith("Open="))
+            else if (tText.StartsWith("Open=") || tText.StartsWith("Start,"))
             {
                 try
                 {
