@@ -49,6 +49,8 @@ namespace Edsim.Tests {
                foreach (string f in Directory.GetFiles(src).Where(f => f.EndsWith(".dll") || f.EndsWith(".exe") || f.EndsWith(".cfg") || f.EndsWith(".sql")))
                   File.Copy(f, Path.Combine(Dir, Path.GetFileName(f)), true);
             Copy(Path.Combine(Bin, "PlugIns", "MwPharm"), Plug);
+            // the shipped settings: a start of the program from bin/ writes its own connection there
+            File.Copy(Path.Combine(Bin, "..", "014_SysatroEdsimPlugIns", "data", "MwPharm.xml"), Path.Combine(Plug, "MwPharm.xml"), true);
             Copy(Path.Combine(Bin, "Models", "EDX", "MwPharm"), Path.Combine(Dir, "Models", "EDX", "MwPharm"));
             // a fresh database from the shipped schema and seed
             string db = Path.Combine(Dir, "MwPharm.db3");
