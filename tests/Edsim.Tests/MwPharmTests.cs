@@ -46,8 +46,9 @@ namespace Edsim.Tests {
          public AppFolder() {
             Directory.CreateDirectory(Dir);
             foreach (string src in new[] { Bin, AppDomain.CurrentDomain.BaseDirectory })
-               foreach (string f in Directory.GetFiles(src).Where(f => f.EndsWith(".dll") || f.EndsWith(".exe") || f.EndsWith(".cfg") || f.EndsWith(".sql")))
+               foreach (string f in Directory.GetFiles(src).Where(f => !f.EndsWith(".pdb")))
                   File.Copy(f, Path.Combine(Dir, Path.GetFileName(f)), true);
+            Copy(Path.Combine(Bin, "Views"), Path.Combine(Dir, "Views"));
             Copy(Path.Combine(Bin, "PlugIns", "MwPharm"), Plug);
             // the shipped settings: a start of the program from bin/ writes its own connection there
             File.Copy(Path.Combine(Bin, "..", "014_SysatroEdsimPlugIns", "data", "MwPharm.xml"), Path.Combine(Plug, "MwPharm.xml"), true);
@@ -60,22 +61,24 @@ namespace Edsim.Tests {
                foreach (string s in sql.Split(';').Select(s => s.Trim()).Where(s => s.Length > 0 && !s.StartsWith("--")))
                   new OdbcCommand(s, c).ExecuteNonQuery();
             }
-            File.Copy(Path.Combine(Plug, "MwPharm.xml"), Path.Combine(Dir, "MwPharm.xml"));
+            File.Copy(Path.Combine(Plug, "MwPharm.xml"), Path.Combine(Dir, "MwPharm.xml"), true);
             const string host = @"using System; using System.IO; using System.Reflection;
                static class MwPharmHost {
                   [STAThread]
-                  static int Main(string[] a) {
+                  static void Main(string[] a) {
                      try {
                         var t = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ""Edsim.Tests.dll"")).GetType(a[0], true);
                         t.GetMethod(a[1]).Invoke(null, null);
                         Console.WriteLine(""JOB PASSED"");
-                        return 0;
                      }
-                     catch (TargetInvocationException e) { Console.WriteLine(e.InnerException); return 1; }
-                     catch (Exception e) { Console.WriteLine(e); return 2; }
+                     catch (TargetInvocationException e) { Console.WriteLine(e.InnerException); }
+                     catch (Exception e) { Console.WriteLine(e); }
+                     // a window the job opened may keep the process alive
+                     Console.Out.Flush();
+                     System.Diagnostics.Process.GetCurrentProcess().Kill();
                   }
                }";
-            var options = new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(Dir, "MwPharmHost.exe") };
+            var options = new CompilerParameters(new[] { "System.dll" }) { GenerateExecutable = true, OutputAssembly = Path.Combine(Dir, "MwPharmHost.exe") };
             var result = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(options, host);
             Assert.False(result.Errors.HasErrors, string.Join("\n", result.Errors.Cast<CompilerError>()));
          }
@@ -89,18 +92,19 @@ namespace Edsim.Tests {
             }
          }
 
-         /// <summary>Runs one job of MwPharmJobs on a fresh database and the shipped settings.</summary>
-         public void Run(string job) {
+         /// <summary>Runs one job of MwPharmJobs (or of the given class) on a fresh database and the shipped settings.</summary>
+         public void Run(string job, Type jobs = null) {
             File.Copy(Path.Combine(Dir, "MwPharm.db3"), Path.Combine(Plug, "MwPharm.db3"), true);
             File.Copy(Path.Combine(Dir, "MwPharm.xml"), Path.Combine(Plug, "MwPharm.xml"), true);
-            var info = new ProcessStartInfo("mono", $"\"{Path.Combine(Dir, "MwPharmHost.exe")}\" {typeof(MwPharmJobs).FullName} {job}") {
+            var info = new ProcessStartInfo("mono", $"\"{Path.Combine(Dir, "MwPharmHost.exe")}\" {(jobs ?? typeof(MwPharmJobs)).FullName} {job}") {
                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Dir };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             using (var p = Process.Start(info)) {
                var err = p.StandardError.ReadToEndAsync();
                string output = p.StandardOutput.ReadToEnd();
                if (!p.WaitForExit(300000)) { p.Kill(); Assert.True(false, job + " timed out:\n" + output); }
-               Assert.True(p.ExitCode == 0 && output.Contains("JOB PASSED"), job + " failed (" + p.ExitCode + "):\n" + output + err.Result);
+               // a window's thread may still be painting when the host ends, so the line decides, not the exit code
+               Assert.True(output.Contains("JOB PASSED"), job + " failed:\n" + output + err.Result);
             }
          }
 

@@ -1,14 +1,27 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
+using Sysatro.Edsim;
+using Sysatro.Edsim.ModObj;
+using Sysatro.Edsim.ModWrk;
 using Xunit;
 
 namespace Edsim.Tests {
 
    // Edsim.exe started as a user starts it, with a model file on its command line; the recent-files
    // list and the log in its data folder show what it did.
-   public class ProgramTests {
+   public class ProgramTests : IClassFixture<MwPharmTests.AppFolder> {
+
+      readonly MwPharmTests.AppFolder app;
+      public ProgramTests(MwPharmTests.AppFolder app) { this.app = app; }
+
+      [Fact] public void AnErrorInACommandGoesToTheLogAndTheWindowStays() => app.Run(nameof(WindowJobs.ErrorInACommand), typeof(WindowJobs));
+      [Fact] public void AboutShowsTheLicenceViewOfAnUnlicensedCopy() => app.Run(nameof(WindowJobs.About), typeof(WindowJobs));
+      [Fact] public void AFitWithNoObservationsEndsInTheCodesOwnError() => app.Run(nameof(WindowJobs.FitWithoutObservations), typeof(WindowJobs));
 
       // Runs the program on the file until the data file named shows holds expect, or 90 s pass.
       static string Start(string data, string file, string shows, string expect) {
@@ -50,5 +63,77 @@ namespace Edsim.Tests {
       public void AModelFileThatDoesNotExistEndsInTheLog() {
          Assert.Contains("Could not find file", Start(Temp(""), Temp(".edx"), "Edsim.log", "Could not find file"));
       }
+   }
+
+   /// <summary>Jobs on the main window that Program.Start created, each run by the host program in a folder laid out as bin/.</summary>
+   public static class WindowJobs {
+
+      static MainForm Window() {
+         Type program = typeof(MainForm).Assembly.GetType("Sysatro.Edsim.Program");
+         program.GetField("NOLOGO").SetValue(null, true);
+         var ui = new Thread(() => program.GetMethod("Start", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null)) { IsBackground = true };
+         ui.SetApartmentState(ApartmentState.STA);
+         ui.Start();
+         return Wait(() => Application.OpenForms.OfType<MainForm>().FirstOrDefault(f => f.Visible));
+      }
+
+      static T Wait<T>(Func<T> find) where T : class {
+         for (int i = 0; i < 600; i++) {
+            T found = null;
+            try { found = find(); } catch (InvalidOperationException) { }
+            if (found != null) return found;
+            Thread.Sleep(100);
+         }
+         throw new TimeoutException();
+      }
+
+      static T Ui<T>(Control c, Func<T> f) { return (T)c.Invoke(f); }
+
+      static T Field<T>(object o, string name) {
+         return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+      }
+
+      static string Log(MainForm form) {
+         var log = (RichTextBox)typeof(MainForm).GetField("errorTextBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+         return Ui(form, () => log.Text);
+      }
+
+      public static void ErrorInACommand() {
+         var form = Window();
+         Ui(form, () => typeof(MainForm).GetMethod("Process", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { "NoSuchCommand", "test" }));
+         Assert.Contains("NoSuchCommand is not implemented.", Log(form));
+         Assert.True(Ui(form, () => form.Visible));
+      }
+
+      public static void About() {
+         var form = Window();
+         form.BeginInvoke(new Action(form.HelpAbout));
+         Form about = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "AboutForm" && f.Visible));
+         string hardwareId = Ui(about, () => Field<Label>(about, "textBoxDescription").Text);
+         string licType = Ui(about, () => Field<Label>(about, "licType").Text);
+         about.Invoke(new Action(about.Close));
+         Assert.False(string.IsNullOrEmpty(hardwareId));
+         Assert.Equal(Protection.LicType, licType);
+         Assert.ThrowsAny<Exception>(() => LicenseCore.LicenseInstaller.InstallLicense("licence.lic"));
+      }
+
+      // The model drawn on the diagram, as the plug-ins' Create and Link messages draw it, with V fitted.
+      public static void FitWithoutObservations() {
+         var form = Window();
+         var create = typeof(MainForm).GetMethod("CreateObjectAt", BindingFlags.NonPublic | BindingFlags.Instance);
+         var link = typeof(MainForm).GetMethod("LinkNodes", BindingFlags.NonPublic | BindingFlags.Instance);
+         form.Invoke(new Action(() => {
+            create.Invoke(form, new object[] { "IV", "TInjection", 50f, 50f });
+            create.Invoke(form, new object[] { "C01", "TCompartment", 150f, 50f });
+            create.Invoke(form, new object[] { "E", "TElimination", 250f, 50f });
+            link.Invoke(form, new object[] { "IV", "C01" });
+            link.Invoke(form, new object[] { "C01", "E" });
+            var diagram = (MindFusion.Diagramming.Diagram)typeof(MainForm).GetField("diagram", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            ((TCompartment)diagram.FindNodeById("C01").Tag).V.Fitted = true;
+            form.ModelFit();
+         }));
+         Assert.Contains("There aren't any observations in the fitting data set.", Log(form));
+      }
+
    }
 }
