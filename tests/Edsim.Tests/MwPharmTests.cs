@@ -49,6 +49,8 @@ namespace Edsim.Tests {
                foreach (string f in Directory.GetFiles(src).Where(f => !f.EndsWith(".pdb")))
                   File.Copy(f, Path.Combine(Dir, Path.GetFileName(f)), true);
             Copy(Path.Combine(Bin, "Views"), Path.Combine(Dir, "Views"));
+            // the window reads its unit definitions under the running program's name
+            File.Copy(Path.Combine(Dir, "Edsim.unt.xml"), Path.Combine(Dir, "MwPharmHost.unt.xml"), true);
             Copy(Path.Combine(Bin, "PlugIns", "MwPharm"), Plug);
             // the shipped settings: a start of the program from bin/ writes its own connection there
             File.Copy(Path.Combine(Bin, "..", "014_SysatroEdsimPlugIns", "data", "MwPharm.xml"), Path.Combine(Plug, "MwPharm.xml"), true);

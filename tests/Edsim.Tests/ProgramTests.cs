@@ -21,6 +21,7 @@ namespace Edsim.Tests {
 
       [Fact] public void AnErrorInACommandGoesToTheLogAndTheWindowStays() => app.Run(nameof(WindowJobs.ErrorInACommand), typeof(WindowJobs));
       [Fact] public void AboutShowsTheLicenceViewOfAnUnlicensedCopy() => app.Run(nameof(WindowJobs.About), typeof(WindowJobs));
+      [Fact] public void ClosingAnUnlicensedCopyAsksFirstAndEndsOnOK() => app.Run(nameof(WindowJobs.Closing), typeof(WindowJobs));
       [Fact] public void AFitWithNoObservationsEndsInTheCodesOwnError() => app.Run(nameof(WindowJobs.FitWithoutObservations), typeof(WindowJobs));
 
       // Runs the program on the file until the data file named shows holds expect, or 90 s pass.
@@ -115,6 +116,19 @@ namespace Edsim.Tests {
          Assert.False(string.IsNullOrEmpty(hardwareId));
          Assert.Equal(Protection.LicType, licType);
          Assert.ThrowsAny<Exception>(() => LicenseCore.LicenseInstaller.InstallLicense("licence.lic"));
+      }
+
+      // The unlicensed copy's notice: Cancel keeps the window, OK lets it close.
+      public static void Closing() {
+         var form = Window();
+         foreach (var answer in new[] { DialogResult.Cancel, DialogResult.OK }) {
+            form.BeginInvoke(new Action(form.Close));
+            Form box = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "InternalMessageBoxDialog" && f.Visible));
+            Assert.Contains("license", Ui(box, () => Field<TextBox>(box, "txtMessage").Text));
+            box.Invoke(new Action(() => box.DialogResult = answer));
+            Thread.Sleep(1000);
+            Assert.Equal(answer == DialogResult.Cancel, !form.IsDisposed && form.IsHandleCreated && Ui(form, () => form.Visible));
+         }
       }
 
       // The model drawn on the diagram, as the plug-ins' Create and Link messages draw it, with V fitted.
