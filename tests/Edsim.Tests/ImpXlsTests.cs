@@ -15,21 +15,6 @@ namespace Edsim.Tests {
    // ImpXls: the case workbook that DatMan exports, read back into one model per patient.
    public class ImpXlsTests {
 
-      static string Model() {
-         var m = new TWorkModel();
-         m.AddObject("P", new TPatient());
-         var iv = m.AddObject("IV", new TInjection());
-         m.AddObject("C01", new TCompartment());
-         m.AddObject("E", new TElimination());
-         m.AddObject("R01", new TReference());
-         m.Link("IV", "C01");
-         m.Link("C01", "E");
-         m.Link("C01", "R01");
-         iv.AddEvent(100, 0, 0, 12, 2);
-         m.Build();
-         return m.GetXML();
-      }
-
       static string TempFile(string name) {
          string dir = Path.Combine(Path.GetTempPath(), "impxls-" + Guid.NewGuid().ToString("N"));
          Directory.CreateDirectory(dir);
@@ -75,7 +60,7 @@ namespace Edsim.Tests {
       [Fact]
       public void EachPatientBecomesAModelWithCovariatesDosesAndObservations() {
          var steps = new List<int>();
-         var models = ImportXls.Import(Workbook(), null, Model(), CultureInfo.InvariantCulture, (k, n, msg) => steps.Add(k * 10 + n));
+         var models = ImportXls.Import(Workbook(), null, DatManTests.Model("Amikacin"), CultureInfo.InvariantCulture, (k, n, msg) => steps.Add(k * 10 + n));
          Assert.Equal(new[] { "A1", "B2" }, models.Keys.ToArray());
          Assert.Equal(new[] { 12, 22 }, steps);
 
@@ -128,7 +113,7 @@ namespace Edsim.Tests {
       public void AFileThatIsNoCaseWorkbookEndsInItsError() {
          string junk = TempFile("junk.xlsx");
          File.WriteAllText(junk, "this is not a workbook");
-         var e = Assert.Throws<ImpXlsException>(() => ImportXls.Import(junk, null, Model(), CultureInfo.InvariantCulture, null));
+         var e = Assert.Throws<ImpXlsException>(() => ImportXls.Import(junk, null, DatManTests.Model("Amikacin"), CultureInfo.InvariantCulture, null));
          Assert.Contains(junk, e.Message);
 
          string other = TempFile("other.xlsx");
@@ -136,7 +121,7 @@ namespace Edsim.Tests {
             pk.Workbook.Worksheets.Add("Sheet1").Cells[1, 1].Value = "ID";
             pk.Save();
          }
-         Assert.Throws<ImpXlsException>(() => ImportXls.Import(other, null, Model(), CultureInfo.InvariantCulture, null));
+         Assert.Throws<ImpXlsException>(() => ImportXls.Import(other, null, DatManTests.Model("Amikacin"), CultureInfo.InvariantCulture, null));
 
          // a dose of an object the model does not hold
          string file = Workbook();
@@ -144,7 +129,7 @@ namespace Edsim.Tests {
             pk.Workbook.Worksheets["Data"].Cells[5, 4].Value = "po";
             pk.Save();
          }
-         e = Assert.Throws<ImpXlsException>(() => ImportXls.Import(file, null, Model(), CultureInfo.InvariantCulture, null));
+         e = Assert.Throws<ImpXlsException>(() => ImportXls.Import(file, null, DatManTests.Model("Amikacin"), CultureInfo.InvariantCulture, null));
          Assert.Contains("po", e.Message);
       }
    }

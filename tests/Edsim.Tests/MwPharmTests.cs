@@ -40,7 +40,7 @@ namespace Edsim.Tests {
       /// <summary>A folder laid out as bin/ (libraries, PlugIns/MwPharm, Models), with the job runner.</summary>
       public class AppFolder : IDisposable {
          public readonly string Dir = Path.Combine(Path.GetTempPath(), "mwpharm-" + Guid.NewGuid().ToString("N"));
-         static string Bin => Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "bin"));
+         internal static string Bin => Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "bin"));
          string Plug => Path.Combine(Dir, "PlugIns", "MwPharm");
 
          public AppFolder() {

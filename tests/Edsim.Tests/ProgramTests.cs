@@ -7,7 +7,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Sysatro.Edsim;
 using Sysatro.Edsim.ModObj;
-using Sysatro.Edsim.ModWrk;
 using Xunit;
 
 namespace Edsim.Tests {
@@ -26,7 +25,7 @@ namespace Edsim.Tests {
 
       // Runs the program on the file until the data file named shows holds expect, or 90 s pass.
       static string Start(string data, string file, string shows, string expect) {
-         string exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "bin", "Edsim.exe"));
+         string exe = Path.Combine(MwPharmTests.AppFolder.Bin, "Edsim.exe");
          var psi = new ProcessStartInfo("mono", "\"" + exe + "\" NOLOGO \"" + file + "\"") { UseShellExecute = false, WorkingDirectory = Path.GetDirectoryName(exe) };
          psi.EnvironmentVariables["XDG_DATA_HOME"] = data;
          psi.EnvironmentVariables["MONO_IOMAP"] = "all";
@@ -95,7 +94,7 @@ namespace Edsim.Tests {
       }
 
       static string Log(MainForm form) {
-         var log = (RichTextBox)typeof(MainForm).GetField("errorTextBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+         var log = Field<RichTextBox>(form, "errorTextBox");
          return Ui(form, () => log.Text);
       }
 
