@@ -13,7 +13,8 @@ namespace SpreadsheetGear.Charts
     public enum AxisType { Category, Value }
     public enum AxisGroup { Primary, Secondary }
     public enum ScaleType { Linear, Logarithmic }
-    public enum MarkerStyle { Automatic, Circle, Dash, None, Square }
+    // None first: the code compares a series' style with (MarkerStyle)0 to find the curves without markers.
+    public enum MarkerStyle { None, Automatic, Circle, Dash, Square }
     public enum ChartType { XYScatterLinesNoMarkers }
     public enum LegendPosition { Right }
     public enum AxisCrosses { Automatic, Minimum }

@@ -15,7 +15,7 @@ namespace Edsim.Tests {
    // observations of C made from k = 0.1, V = 10 (C = 10·e^(−0.1 t)) times the given factors.
    public class FittingTests {
 
-      static TWorkModel Model(double[] t, double[] factor, EWeighting weighting = EWeighting.WLSS, bool log = true) {
+      internal static TWorkModel Model(double[] t, double[] factor, EWeighting weighting = EWeighting.WLSS, bool log = true) {
          var m = new TWorkModel();
          var input = m.AddObject("I", new TInjection());
          var c = (TCompartment)m.AddObject("C01", new TCompartment());
@@ -34,8 +34,8 @@ namespace Edsim.Tests {
          return m;
       }
 
-      static readonly double[] T = { 1, 2, 4, 6, 8, 12 };
-      static readonly double[] Noise = { 1.02, 0.97, 1.01, 1.03, 0.98, 1.0 };
+      internal static readonly double[] T = { 1, 2, 4, 6, 8, 12 };
+      internal static readonly double[] Noise = { 1.02, 0.97, 1.01, 1.03, 0.98, 1.0 };
 
       static double K(TWorkModel m) => m.FindObject<TElimination>("E").k.Value;
       static double V(TWorkModel m) => m.FindObject<TCompartment>("C01").V.Value;

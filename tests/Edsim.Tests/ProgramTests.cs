@@ -66,7 +66,7 @@ namespace Edsim.Tests {
    }
 
    /// <summary>Jobs on the main window that Program.Start created, each run by the host program in a folder laid out as bin/.</summary>
-   public static class WindowJobs {
+   public static partial class WindowJobs {
 
       static MainForm Window() {
          Type program = typeof(MainForm).Assembly.GetType("Sysatro.Edsim.Program");
@@ -130,9 +130,8 @@ namespace Edsim.Tests {
          }
       }
 
-      // The model drawn on the diagram, as the plug-ins' Create and Link messages draw it, with V fitted.
-      public static void FitWithoutObservations() {
-         var form = Window();
+      // The model drawn on the diagram, as the plug-ins' Create and Link messages draw it.
+      static void DrawModel(MainForm form) {
          var create = typeof(MainForm).GetMethod("CreateObjectAt", BindingFlags.NonPublic | BindingFlags.Instance);
          var link = typeof(MainForm).GetMethod("LinkNodes", BindingFlags.NonPublic | BindingFlags.Instance);
          form.Invoke(new Action(() => {
@@ -141,8 +140,14 @@ namespace Edsim.Tests {
             create.Invoke(form, new object[] { "E", "TElimination", 250f, 50f });
             link.Invoke(form, new object[] { "IV", "C01" });
             link.Invoke(form, new object[] { "C01", "E" });
-            var diagram = (MindFusion.Diagramming.Diagram)typeof(MainForm).GetField("diagram", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-            ((TCompartment)diagram.FindNodeById("C01").Tag).V.Fitted = true;
+         }));
+      }
+
+      public static void FitWithoutObservations() {
+         var form = Window();
+         DrawModel(form);
+         form.Invoke(new Action(() => {
+            Object<TCompartment>(form, "C01").V.Fitted = true;
             form.ModelFit();
          }));
          Assert.Contains("There aren't any observations in the fitting data set.", Log(form));

@@ -145,36 +145,36 @@ namespace Sysatro.Edsim
     {
       if (Item == null) return;
 
-      IWorksheet sheet = workbookView.ActiveWorkbook.Worksheets["Plot_Pane1"];
-      if (!sheet.Range["C13"].Locked)
+      IWorksheet sheet = workbookView.ActiveWorkbook.Worksheets["Item"];
+      if (!sheet.Range["ItemSubstance"].Locked)
       {
         // A locked substance cell leaves the current substance untouched; otherwise an empty cell
         // resets it to the default.
         Item.Substance = new TSubstance("N/A", 1);
-        if (sheet.Range["C13"].Value != null)
+        if (sheet.Range["ItemSubstance"].Value != null)
         {
-          if (sheet.Range["C15"].Value != null)
+          if (sheet.Range["ItemMolWeight"].Value != null)
           {
-            Item.Substance = new TSubstance(sheet.Range["C13"].Value.ToString(), (double)sheet.Range["C15"].Value);
+            Item.Substance = new TSubstance(sheet.Range["ItemSubstance"].Value.ToString(), (double)sheet.Range["ItemMolWeight"].Value);
           }
           else
           {
-            Item.Substance = new TSubstance(sheet.Range["C13"].Value.ToString());
+            Item.Substance = new TSubstance(sheet.Range["ItemSubstance"].Value.ToString());
           }
         }
       }
       // Links are cleared before lookup so a name that matches nothing leaves no stale link.
       Item.LinkObject = null;
-      Item.LinkObject = FindObjectByName(sheet.Range["E5"].Value);
+      Item.LinkObject = FindObjectByName(sheet.Range["ItemLink"].Value);
       Item.EventObject = null;
-      if (!sheet.Range["C2"].Locked)
+      if (!sheet.Range["ItemMethod"].Locked)
       {
-        Item.EventObject = FindObjectByName(sheet.Range["C2"].Value);
+        Item.EventObject = FindObjectByName(sheet.Range["ItemMethod"].Value);
       }
-      Item.Interactant = PluLib.SpecialCells.GetCheckBox(sheet.Range["C15"]);
+      Item.Interactant = PluLib.SpecialCells.GetCheckBox(sheet.Range["ItemInteractant"]);
 
       Item.Notes = "";
-      object[,] n = ((object[,])sheet.Range["C6"].Value);
+      object[,] n = ((object[,])sheet.Range["ItemComments"].Value);
       for (int i = 0; i < n.Length; i++)
       {
         if (n[i, 0] != null) Item.Notes += n[i, 0].ToString();
@@ -184,18 +184,18 @@ namespace Sysatro.Edsim
       // no blank lines.
       Item.Notes = Item.Notes.TrimEnd(Environment.NewLine.ToCharArray());
 
-      if (!sheet.Range["C17"].Locked)
+      if (!sheet.Range["ItemPlaceholder"].Locked)
       {
-        IRange Evt = sheet.Range["C17"];
+        IRange Evt = sheet.Range["ItemPlaceholder"];
         // The event table stays locked for objects that have no events.
-        sheet.Range["C17"].Locked = !Item.hasEvents;
+        sheet.Range["ItemPlaceholder"].Locked = !Item.hasEvents;
         if (Item.hasEvents)
         {
           var k = 0;
           // Event constant units are read from the cells below the event object, one column per
           // constant in order.
           foreach (TSymbol constant in GetEventConstants(Item))
-            constant.Unit = ResolveUnit(constant.Unit, sheet.Range["C2"].Offset(1, k++).Value, null);
+            constant.Unit = ResolveUnit(constant.Unit, sheet.Range["ItemVariables"].Offset(1, k++).Value, null);
           // When only settings are loaded, event units are updated but the event list is left as
           // it is.
           if (!dataOnly) return;

@@ -400,9 +400,6 @@ namespace Sysatro.Edsim
         /// </summary>
         private void OnNameChanged(object sender, EventArgs e)
         {
-            // The change is ignored when the sender has the property named by lookup 16830, which
-            // keeps these handlers from running while the ribbon is being filled in code.
-            if (ReflectionHelper.GetProperty(sender, StringLookup.Get(16830)) != null) return;
             // activeItem can be NULL since toolstripbox is separate from diagram
             if (diagram.ActiveItem == null) return;
             if (diagram.ActiveItem.Tag == null) return;

@@ -193,7 +193,7 @@ firstSymbolButton.Tag  = parameters[0].Name;
             // Nodes that are compatible and not yet linked in either direction are outlined red as
             // link targets.
             if (e.Node.AllowOutgoingLinks) { var tnodes = from
-                tnode in diagram.Nodes where tnode != e.Node && tnode.AllowIncomingLinks select tnode;
+                tnode in diagram.Nodes where tnode.Tag is TObject && tnode != e.Node && tnode.AllowIncomingLinks select tnode;
                 foreach (DiagramNode tnode in tnodes) { var u =(TObject)tnode.Tag;
                     if (TModel.isCompatible(o, u)) {
                         if (n.OutgoingLinks.FirstOrDefault(p => (TObject)p.Destination.Tag == u) == null
@@ -446,7 +446,7 @@ firstSymbolButton.Tag  = parameters[0].Name;
             }
 
             if (node != null) {   if (node.AllowOutgoingLinks) { var tnodes = from
-                    tnode in diagram.Nodes where tnode != node && tnode.AllowIncomingLinks select tnode;
+                    tnode in diagram.Nodes where tnode.Tag is TObject && tnode != node && tnode.AllowIncomingLinks select tnode;
                     foreach (DiagramNode tnode in tnodes) {
                         var o = (TObject) node .Tag;
                         var u = (TObject) tnode.Tag;

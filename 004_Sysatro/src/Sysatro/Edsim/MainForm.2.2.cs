@@ -107,7 +107,7 @@ public void ModelCopyPicture()
         // a Metafile object.
         string outt = Path.GetTempFileName();
         ExportWmf(outt, true);
-        Metafile m = new Metafile(outt);
+        System.Drawing.Image m = System.Drawing.Image.FromFile(outt);
         ClipboardMetafileHelper.PutEnhMetafileOnClipboard(Handle, m);
     }
 

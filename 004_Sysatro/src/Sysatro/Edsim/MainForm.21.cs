@@ -23,7 +23,7 @@ namespace Sysatro.Edsim
 	                SpreadsheetGear.Windows.Forms.ChartExplorerCategoryFlags.All);
             chart.ShowDialog();
             
-            // The chart is re-read from the "Chart1" sheet after the dialog closes. That sheet
+            // The chart is re-read from the "Chart" sheet after the dialog closes. That sheet
             // must exist, or the indexer fails.
             SpreadsheetGear.Charts.IChart chart2 =
                 ((SpreadsheetGear.IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart"]).Chart;
@@ -106,7 +106,7 @@ namespace Sysatro.Edsim
                 ((SpreadsheetGear.IChartSheet)chartWorkbookView.ActiveWorkbook.Sheets["Chart"]).Chart;
             SpreadsheetGear.Drawing.Image image = new SpreadsheetGear.Drawing.Image(chart);
             ClipboardMetafileHelper.CreateMetafile(image, tempFile);
-            System.Drawing.Imaging.Metafile metafile = new System.Drawing.Imaging.Metafile(tempFile);
+            System.Drawing.Image metafile = System.Drawing.Image.FromFile(tempFile);
             ClipboardMetafileHelper.PutEnhMetafileOnClipboard(this.Handle, metafile);
         }
 
@@ -313,7 +313,7 @@ namespace Sysatro.Edsim
         {           
             for (int i = 0; i < 5; i++)
             {
-                RebindControlProperty(comboBoxes[i], "SelectedIndexChanged", this.OnSliderSymbolChanged, "Text", "");
+                RebindControlProperty(comboBoxes[i], "SelectedValueChanged", this.OnSliderSymbolChanged, "Text", "");
                 RebindControlProperty(numericBoxes[i], "ValueChanged", this.OnSliderEventChanged, "Value", decimal.One);
                 RebindControlProperty(checkBoxes[i], "CheckedChanged", this.OnLogCheckChanged, "Checked", false);
                 RebindControlProperty(trackBars[i], "ValueChanged", this.OnSliderTrackScroll, "Value", 0);
@@ -335,7 +335,7 @@ namespace Sysatro.Edsim
         {
             for (int i = 0; i < 5; i++)
             {
-                RebindControlProperty(choiceCombos[i], "SelectedIndexChanged", this.OnOutputSymbolChanged, "Text", "");
+                RebindControlProperty(choiceCombos[i], "SelectedValueChanged", this.OnOutputSymbolChanged, "Text", "");
                 formulaBoxes[i].Text = hintLabels[i].Text = "";
                 ToolTip tp = new ToolTip();
                 tp.SetToolTip(hintLabels[i], null);
@@ -412,7 +412,7 @@ namespace Sysatro.Edsim
                 numericBoxes[i].Maximum = Math.Max(1, slider.Symbol.Object.Events.Count);
 
                 // Change values without triggering the event handlers
-                RebindControlProperty(comboBoxes[i], "SelectedIndexChanged", this.OnSliderSymbolChanged, "Text", slider.Symbol.FullName);
+                RebindControlProperty(comboBoxes[i], "SelectedValueChanged", this.OnSliderSymbolChanged, "Text", slider.Symbol.FullName);
                 RebindControlProperty(numericBoxes[i], "ValueChanged", this.OnSliderEventChanged, "Value", (decimal)(slider.Evt + 1));
                 RebindControlProperty(checkBoxes[i], "CheckedChanged", this.OnLogCheckChanged, "Checked", slider.Log);
                 RebindControlProperty(trackBars[i], "ValueChanged", this.OnSliderTrackScroll, "Value", slider.Percent);
@@ -440,7 +440,7 @@ namespace Sysatro.Edsim
             foreach (TOutval output in modelInfo.ReportSet.Outputs)
             {
                 // Change value without triggering the event handler
-                RebindControlProperty(choiceCombos[i], "SelectedIndexChanged", this.OnOutputSymbolChanged, "Text", output.Symbol.FullName);
+                RebindControlProperty(choiceCombos[i], "SelectedValueChanged", this.OnOutputSymbolChanged, "Text", output.Symbol.FullName);
 
                 formulaBoxes[i].Text = MathExt.Round(output.Symbol.UnitValue, 10).ToString(culture);
                 hintLabels[i].Text = output.Symbol.Unit.Name;

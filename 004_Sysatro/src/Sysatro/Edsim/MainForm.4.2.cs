@@ -85,7 +85,7 @@ namespace Sysatro.Edsim
 
       try
       {
-        Metafile image = new Metafile(fMiFStream);
+        Image image = Image.FromStream(fMiFStream);
 
         // The bitmap size is the metafile size times imageScale, truncated to int; a 400 x 300
         // metafile at scale 1.5 gives a 600 x 450 bitmap. A scale that yields zero width or height
@@ -210,7 +210,7 @@ namespace Sysatro.Edsim
 
       try
       {
-        Metafile image = new Metafile(fMiFStream);
+        Image image = Image.FromStream(fMiFStream);
 
         double imgHeight = image.Height;
         double imgWidth = image.Width;

@@ -23,14 +23,15 @@ namespace Sysatro.Edsim
     public static class ClipboardMetafileHelper
     {
         /// <summary>
-        /// Records the image as an enhanced metafile; where GDI+ cannot record one (libgdiplus), the
-        /// file holds the image as a PNG.
+        /// Records the image as an enhanced metafile; where GDI+ cannot record one, or records one it
+        /// cannot read back (libgdiplus under Mono), the file holds the image as a PNG.
         /// </summary>
         public static void CreateMetafile(SpreadsheetGear.Drawing.Image image, string file)
         {
             using (Bitmap bitmap = image.GetBitmap())
             {
-                try
+                if (Type.GetType("Mono.Runtime") != null) bitmap.Save(file, ImageFormat.Png);
+                else try
                 {
                     using (var reference = Graphics.FromImage(bitmap))
                     {
@@ -48,7 +49,7 @@ namespace Sysatro.Edsim
             }
         }
 
-        public static bool PutEnhMetafileOnClipboard(IntPtr hwnd, Metafile metafile)
+        public static bool PutEnhMetafileOnClipboard(IntPtr hwnd, Image metafile)
         {
             Clipboard.SetImage(metafile);
             return true;

@@ -1,0 +1,269 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using MindFusion.Diagramming;
+using MindFusion.Diagramming.WinForms;
+using SpreadsheetGear;
+using Sysatro.Edsim;
+using Sysatro.Edsim.ModLib;
+using Sysatro.Edsim.ModObj;
+using Xunit;
+
+namespace Edsim.Tests {
+
+   // The main window's model jobs, each on the window that Program.Start opened, through the public
+   // command the menu dispatcher calls or the control events a user causes.
+   public class ModelJobsTests : IClassFixture<MwPharmTests.AppFolder> {
+
+      readonly MwPharmTests.AppFolder app;
+      public ModelJobsTests(MwPharmTests.AppFolder app) { this.app = app; }
+
+      [Fact] public void ModelFilesAreSavedOpenedMergedAndClosed() => app.Run(nameof(WindowJobs.ModelFiles), typeof(WindowJobs));
+      [Fact] public void TheDiagramMakesObjectsFromTheToolBarAndKeepsTheLinkRules() => app.Run(nameof(WindowJobs.DiagramEditing), typeof(WindowJobs));
+      [Fact] public void EachRunModeFillsTheChartWorkbookAndASliderRunsAgain() => app.Run(nameof(WindowJobs.RunModes), typeof(WindowJobs));
+      [Fact] public void AFitToTheModelsObservationsFindsItsParameters() => app.Run(nameof(WindowJobs.FitToObservations), typeof(WindowJobs));
+      [Fact] public void ChartsAreCopiedAndTheirCurvesStoredAndLoaded() => app.Run(nameof(WindowJobs.Charts), typeof(WindowJobs));
+      [Fact] public void ThePropertySheetsShowTheSelectedObjectAndRefuseABadNumber() => app.Run(nameof(WindowJobs.PropertySheets), typeof(WindowJobs));
+   }
+
+   public static partial class WindowJobs {
+
+      static void Call(Control c, string name, EventArgs e) {
+         c.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
+      }
+
+      // Answers the file dialog that the command opened with the path, as a user types it.
+      static void Answer(string path) {
+         Form box = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm" && f.Visible));
+         box.Invoke(new Action(() => {
+            var dialog = Field<FileDialog>(box, "owner");
+            Func<string, object> part = name => typeof(FileDialog).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
+            ((ComboBox)part("fileNameComboBox")).Text = path;
+            ((Button)part("openSaveButton")).PerformClick();
+         }));
+      }
+
+      static void Reply(DialogResult answer) {
+         Form box = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "InternalMessageBoxDialog" && f.Visible));
+         box.Invoke(new Action(() => box.DialogResult = answer));
+         Thread.Sleep(500);
+      }
+
+      static Diagram Diagram(MainForm form) => Field<Diagram>(form, "diagram");
+      static int Objects(MainForm form) => Ui(form, () => Diagram(form).Nodes.Count(n => n.Tag is TObject));
+      static T Object<T>(MainForm form, string name) where T : TObject => Ui(form, () => (T)Diagram(form).FindNodeById(name).Tag);
+      static string Temp(string name) => Path.Combine(Path.GetTempPath(), "edsim-" + Guid.NewGuid().ToString("N") + name);
+
+      // The model of the fitting tests (a dose of 100 into C01, six observations of C01.C), opened
+      // as a model file that the window lays out itself.
+      static MainForm WindowWithModel() {
+         var form = Window();
+         string file = Temp(".xml");
+         File.WriteAllText(file, FittingTests.Model(FittingTests.T, FittingTests.Noise).GetXML());
+         form.Invoke(new Action(() => form.OpenModelFile(file, null, true)));
+         return form;
+      }
+
+      static IWorkbook Results(MainForm form) => Field<SpreadsheetGear.Windows.Forms.WorkbookView>(form, "chartWorkbookView").ActiveWorkbook;
+
+      // The Sim sheet's row: its headers and the values at the row given.
+      static string[] Sim(MainForm form, int row) {
+         return Ui(form, () => {
+            IWorksheet sim = Results(form).Worksheets["Sim"];
+            return Enumerable.Range(0, sim.UsedRange.ColumnCount).Select(c => sim.Cells[row, c].Text).ToArray();
+         });
+      }
+
+      public static void ModelFiles() {
+         var form = Window();
+         DrawModel(form);
+         string file = Temp(".wrkx");
+         form.BeginInvoke(new Action(form.FileSaveAsModel));
+         Answer(file);
+         Thread.Sleep(500);
+         Assert.Contains("TCompartment", File.ReadAllText(file));
+         // a new model asks first: Cancel keeps the objects, OK clears them
+         form.BeginInvoke(new Action(form.FileNewModel));
+         Reply(DialogResult.Cancel);
+         Assert.Equal(3, Objects(form));
+         form.BeginInvoke(new Action(form.FileNewModel));
+         Reply(DialogResult.OK);
+         Assert.Equal(0, Objects(form));
+         form.BeginInvoke(new Action(form.FileOpenModel));
+         Answer(file);
+         Thread.Sleep(1000);
+         Assert.Equal(3, Objects(form));
+         form.BeginInvoke(new Action(form.FileMergeModel));
+         Answer(file);
+         Thread.Sleep(1000);
+         Assert.Equal(6, Objects(form));
+         form.Invoke(new Action(form.FileSaveModel));
+         form.BeginInvoke(new Action(form.FileCloseModel));
+         Reply(DialogResult.OK);
+         Assert.Equal(0, Objects(form));
+         form.Invoke(new Action(() => form.OpenModelFile(file, null, true)));
+         Assert.Equal(6, Objects(form));
+      }
+
+      // A shape dragged from the shape tool bar and dropped on the diagram at the point.
+      static DiagramNode Drop(MainForm form, int button, int x, int y) {
+         var bar = Field<ShapeToolBar>(form, "shapeToolBar");
+         var view = Field<DiagramView>(form, "diagramView");
+         return Ui(form, () => {
+            Type dragType = bar.GetType().Assembly.GetType("MindFusion.Diagramming.WinForms.ShapeDragData");
+            object data = Activator.CreateInstance(dragType, true);
+            dragType.GetField("ShapeId", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(data, bar.Buttons[button].Tag);
+            dragType.GetField("Size", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(data, bar.DefaultNodeSize);
+            var p = view.PointToScreen(new System.Drawing.Point(x, y));
+            Call(view, "OnDragDrop", new DragEventArgs(new DataObject(data), 0, p.X, p.Y, DragDropEffects.Copy, DragDropEffects.Copy));
+            return Diagram(form).Nodes.Last(n => n.Tag is TObject);
+         });
+      }
+
+      // The mouse pressed on one node, moved and released on the other; the number of links after.
+      static int Drag(MainForm form, DiagramNode from, DiagramNode to) {
+         var view = Field<DiagramView>(form, "diagramView");
+         return Ui(form, () => {
+            Func<DiagramNode, System.Drawing.Point> at = n => {
+               var r = n.GetBounds();
+               var origin = view.ClientToDoc(System.Drawing.Point.Empty);
+               var step = view.ClientToDoc(new System.Drawing.Point(100, 100));
+               return new System.Drawing.Point((int)((r.X + r.Width / 2 - origin.X) * 100 / (step.X - origin.X)), (int)((r.Y + r.Height / 2 - origin.Y) * 100 / (step.Y - origin.Y)));
+            };
+            System.Drawing.Point a = at(from), b = at(to);
+            Call(view, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, a.X, a.Y, 0));
+            Call(view, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, (a.X + b.X) / 2 + 5, (a.Y + b.Y) / 2 + 5, 0));
+            Call(view, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, b.X, b.Y, 0));
+            return Diagram(form).Links.Count;
+         });
+      }
+
+      public static void DiagramEditing() {
+         var form = Window();
+         // the tool bar's shapes carry hidden ids, so each becomes the default: the first a
+         // compartment, the others peripherals
+         var nodes = Enumerable.Range(0, 3).Select(i => Drop(form, i, 60 + 100 * i, 80)).ToList();
+         Assert.Equal(new[] { "TCompartment", "TPeripheral", "TPeripheral" }, nodes.Select(n => n.Tag.GetType().Name));
+         Assert.Equal(1, Drag(form, nodes[0], nodes[1]));
+         Assert.Equal(1, Drag(form, nodes[0], nodes[1]));   // no repeats
+         Assert.Equal(1, Drag(form, nodes[1], nodes[0]));   // nor the way back
+         Assert.Equal(1, Drag(form, nodes[2], nodes[2]));   // nor to itself
+         Assert.Equal(1, Drag(form, nodes[2], nodes[0]));   // a compartment takes no peripheral as its source
+         // selecting a node shows it and marks the nodes it may link to
+         form.Invoke(new Action(() => { Diagram(form).Selection.Clear(); nodes[0].Selected = true; }));
+         Assert.NotNull(Ui(form, () => nodes[2].Pen));
+         Assert.Equal(nodes[0].Id, Ui(form, () => Field<ToolStripTextBox>(form, "nameBox").Text));
+         // rename from the name box, as leaving it does
+         var nameBox = Field<ToolStripTextBox>(form, "nameBox");
+         form.Invoke(new Action(() => {
+            nameBox.Text = "Tissue";
+            typeof(MainForm).GetMethod("OnNameChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { nameBox, EventArgs.Empty });
+         }));
+         Assert.Equal("Tissue Tissue", Ui(form, () => nodes[0].Id + " " + ((TObject)nodes[0].Tag).Name));
+         form.Invoke(new Action(() => { Diagram(form).Selection.Clear(); nodes[1].Selected = true; form.DeleteItem(); }));
+         Assert.Equal(2, Objects(form));
+         Assert.Equal(0, Ui(form, () => Diagram(form).Links.Count));
+         form.Invoke(new Action(() => { form.LayoutDiagram(); form.ZoomIn(); form.ZoomFit(); form.ZoomNot(); }));
+         Assert.Equal(100f, Ui(form, () => Field<DiagramView>(form, "diagramView").ZoomFactor));
+         foreach (Action copy in new Action[] { form.ModelCopyBitmap, form.ModelCopyPicture }) {
+            form.Invoke(new Action(Clipboard.Clear));
+            form.Invoke(copy);
+            Assert.True(Ui(form, () => Clipboard.ContainsImage()));
+         }
+      }
+
+      public static void RunModes() {
+         var form = WindowWithModel();
+         // each mode writes the Sim sheet with the columns it adds to C01.C (row 50: t = 3.168 h)
+         var modes = new[] {
+            ("ModelRunNorm", "C01.C"), ("ModelRunSdev", "C01.C_sd"), ("ModelRunSens", "∆(C01.C)/∆(E.k)"),
+            ("ModelRunConf", "C01.C_up"), ("ModelRunPop", "C01.C") };
+         foreach (var (command, column) in modes) {
+            form.Invoke(new Action(() => typeof(MainForm).GetMethod(command, Type.EmptyTypes).Invoke(form, null)));
+            Assert.Contains(column, Sim(form, 0));
+         }
+         form.Invoke(new Action(form.ModelRunSens));
+         string[] head = Sim(form, 0), row = Sim(form, 50);
+         double t = double.Parse(row[2]), c = double.Parse(row[3]);
+         Assert.Equal(20 * Math.Exp(-0.2 * t), c, 2);                                         // C = 100 / 5 · e^(−0.2 t)
+         Assert.Equal(-t * c, double.Parse(row[Array.IndexOf(head, "∆(C01.C)/∆(E.k)")]), 2);   // ∂C/∂k = −t·C
+         // the slider panel: a parameter chosen and its track bar moved runs the model again
+         form.Invoke(new Action(form.ShowSliders));
+         var symbol = Field<ComboBox>(form, "sliderSymbolBox1");
+         var track = Field<TrackBar>(form, "sliderTrack1");
+         form.Invoke(new Action(() => symbol.SelectedItem = "E.k"));
+         Assert.Equal("0.2", Ui(form, () => Field<TextBox>(form, "valueBox1").Text));
+         form.Invoke(new Action(() => { track.Value = track.Maximum / 2; Call(track, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)); }));
+         double k = double.Parse(Ui(form, () => Field<TextBox>(form, "valueBox1").Text));
+         Assert.NotEqual(0.2, k);
+         Assert.Equal(20 * Math.Exp(-k * t), double.Parse(Sim(form, 50)[3]), 2);
+      }
+
+      public static void FitToObservations() {
+         var form = WindowWithModel();
+         form.Invoke(new Action(form.ModelFit));
+         Assert.Equal(0.1, Object<TElimination>(form, "E").k.Value, 2);
+         Assert.Equal(10, Object<TCompartment>(form, "C01").V.Value, 0);
+         IWorksheet fit = Results(form).Worksheets["Fit"];
+         Assert.Equal("6", Ui(form, () => fit.Range["Nobs"].Text));
+         Assert.Equal("Marquardt", Ui(form, () => fit.Range["Algo"].Text));
+         Assert.Equal("", Log(form));
+      }
+
+      public static void Charts() {
+         var form = WindowWithModel();
+         form.Invoke(new Action(form.ModelRunNorm));
+         foreach (Action copy in new Action[] { form.ChartCopyBitmap, form.ChartCopyPicture }) {
+            form.Invoke(new Action(Clipboard.Clear));
+            form.Invoke(copy);
+            Assert.True(Ui(form, () => Clipboard.ContainsImage()));
+         }
+         // the store dialog starts in ..\Docs beside the program
+         Directory.CreateDirectory(Path.Combine(Application.StartupPath, "..", "Docs"));
+         string curves = Temp(".ecx");
+         form.BeginInvoke(new Action(form.ChartStore));
+         Answer(curves);
+         Form pick = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "SeriesForm" && f.Visible));
+         var list = (ListView)pick.GetType().GetField("listSeries").GetValue(pick);
+         // the simulated curve is offered (checked), the observations are not
+         Assert.Equal(new[] { "C01.C (mg/L)" }, Ui(pick, () => list.CheckedItems.Cast<ListViewItem>().Select(i => i.Text).ToArray()));
+         pick.Invoke(new Action(() => Field<Button>(pick, "butOk").PerformClick()));
+         Thread.Sleep(1000);
+         Assert.Contains("C01.C (mg/L)", File.ReadAllText(curves));
+         var chart = ((IChartSheet)Results(form).Sheets["Chart"]).Chart;
+         int before = Ui(form, () => chart.SeriesCollection.Count);
+         form.BeginInvoke(new Action(form.ChartLoad));
+         Answer(curves);
+         Thread.Sleep(1000);
+         Assert.Equal(before + 1, Ui(form, () => chart.SeriesCollection.Count));
+      }
+
+      public static void PropertySheets() {
+         var form = WindowWithModel();
+         var view = Field<SpreadsheetGear.Windows.Forms.WorkbookView>(form, "workbookView");
+         IWorksheet item = Ui(form, () => view.ActiveWorkbook.Worksheets["Item"]);
+         form.Invoke(new Action(() => { view.ActiveWorkbook.Worksheets["Parameters"].Select(); Diagram(form).Selection.Clear(); Diagram(form).FindNodeById("I").Selected = true; }));
+         Assert.Equal("I", Ui(form, () => item.Range["ItemObject"].Text));
+         Assert.Equal("TInjection", Ui(form, () => item.Range["ItemClass"].Text));
+         // leaving the sheet reads the object back from it: its dose stays
+         form.Invoke(new Action(() => item.Select()));
+         Assert.Equal(100, Object<TInjection>(form, "I").Events[0].Eval);
+         // a word typed for the molar weight breaks the cell's rule: the status line and its message
+         // show it, the model keeps its dose
+         form.BeginInvoke(new Action(() => {
+            item.Range["ItemMolWeight"].Select();
+            view.BeginEdit();
+            Field<TextBox>(view, "editor").Text = "abc";
+            view.GetType().GetMethod("StopEdit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { true });
+         }));
+         Form box = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "InternalMessageBoxDialog" && f.Visible));
+         Assert.StartsWith("  #:   abc", Ui(box, () => Field<TextBox>(box, "txtMessage").Text));
+         Reply(DialogResult.OK);
+         Assert.StartsWith("  #:   abc", Ui(form, () => Field<ToolStripStatusLabel>(form, "StatusLabel").Text));
+         Assert.Equal(100, Object<TInjection>(form, "I").Events[0].Eval);
+      }
+   }
+}
