@@ -29,7 +29,7 @@ namespace Edsim.Tests {
       }
 
       // Two patients in the layout of DatMan's ExportXls: names in row 1, units in row 2.
-      static string Workbook() {
+      internal static string Workbook() {
          string file = TempFile("cases.xlsx");
          using (var pk = new ExcelPackage(new FileInfo(file))) {
             var ix = pk.Workbook.Worksheets.Add("Index");

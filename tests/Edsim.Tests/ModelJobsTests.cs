@@ -22,6 +22,7 @@ namespace Edsim.Tests {
       public ModelJobsTests(MwPharmTests.AppFolder app) { this.app = app; }
 
       [Fact] public void ModelFilesAreSavedOpenedMergedAndClosed() => app.Run(nameof(WindowJobs.ModelFiles), typeof(WindowJobs));
+      [Fact] public void PatientsOfAWorkbookEachBecomeAModelFile() => app.Run(nameof(WindowJobs.MergePatients), typeof(WindowJobs));
       [Fact] public void TheDiagramMakesObjectsFromTheToolBarAndKeepsTheLinkRules() => app.Run(nameof(WindowJobs.DiagramEditing), typeof(WindowJobs));
       [Fact] public void EachRunModeFillsTheChartWorkbookAndASliderRunsAgain() => app.Run(nameof(WindowJobs.RunModes), typeof(WindowJobs));
       [Fact] public void AFitToTheModelsObservationsFindsItsParameters() => app.Run(nameof(WindowJobs.FitToObservations), typeof(WindowJobs));
@@ -106,6 +107,23 @@ namespace Edsim.Tests {
          Assert.Equal(0, Objects(form));
          form.Invoke(new Action(() => form.OpenModelFile(file, null, true)));
          Assert.Equal(6, Objects(form));
+      }
+
+      // The cases workbook DatMan exports, merged into the model: one model file per patient, in a
+      // folder named after the workbook.
+      public static void MergePatients() {
+         var form = Window();
+         string file = Temp(".xml");
+         File.WriteAllText(file, DatManTests.Model("Amikacin"));
+         form.Invoke(new Action(() => form.OpenModelFile(file, null, true)));
+         string book = ImpXlsTests.Workbook();
+         form.BeginInvoke(new Action(form.FileMergePats));
+         Answer(book);
+         string folder = Path.ChangeExtension(book, null);
+         Wait(() => File.Exists(Path.Combine(folder, "B2.xml")) ? folder : null);
+         Thread.Sleep(500);
+         Assert.Contains("<Observation variable=\"C01.C\" time=\"11.5\" value=\"12.5\" />", File.ReadAllText(Path.Combine(folder, "A1.xml")));
+         Assert.Equal("", Log(form));
       }
 
       // A shape dragged from the shape tool bar and dropped on the diagram at the point.
@@ -239,6 +257,14 @@ namespace Edsim.Tests {
          Answer(curves);
          Thread.Sleep(1000);
          Assert.Equal(before + 1, Ui(form, () => chart.SeriesCollection.Count));
+         // mini charts: the observed compartment's node shows its curve, and loses it again
+         form.Invoke(new Action(form.MiniCharts));
+         Assert.NotNull(Ui(form, () => ((ShapeNode)Diagram(form).FindNodeById("C01")).Image));
+         form.Invoke(new Action(form.MiniCharts));
+         Assert.Null(Ui(form, () => ((ShapeNode)Diagram(form).FindNodeById("C01")).Image));
+         form.BeginInvoke(new Action(form.ChartEdit));
+         Form editor = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "ChartExplorer" && f.Visible));
+         editor.Invoke(new Action(editor.Close));
       }
 
       public static void PropertySheets() {

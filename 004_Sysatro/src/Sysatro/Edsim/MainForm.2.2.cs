@@ -160,6 +160,7 @@ public void FileMergePats()
                     // without its extension. The file name is taken from the model's Notes, for
                     // example C:\data\book.xls and Notes "A1" give C:\data\book\A1.xml.
                     string outFile = Path.ChangeExtension(inFile,null)+@"\"+m.Notes+".xml";
+                    Directory.CreateDirectory(Path.GetDirectoryName(outFile));
                     doc.Save(outFile);
                 }
                 StatusLabel.Text = "Import Successfull";
