@@ -229,6 +229,18 @@ namespace Edsim.Tests {
          Assert.Equal("6", Ui(form, () => fit.Range["Nobs"].Text));
          Assert.Equal("Marquardt", Ui(form, () => fit.Range["Algo"].Text));
          Assert.Equal("", Log(form));
+         // the correlation view: with the Units sheet shown, a selected object lists the fitted
+         // parameters with their estimates and the correlation between them
+         var view = Field<SpreadsheetGear.Windows.Forms.WorkbookView>(form, "workbookView");
+         IRange corner = Ui(form, () => {
+            view.ActiveWorkbook.Worksheets["Units"].Select();
+            Diagram(form).Selection.Clear();
+            Diagram(form).FindNodeById("C01").Selected = true;
+            return view.ActiveWorkbook.Worksheets["18 - Table_Output"].Range["g6"];
+         });
+         Assert.Equal(new[] { "C01.V", "E.k" }, Ui(form, () => new[] { corner.Offset(2, 0).Text, corner.Offset(3, 0).Text }));
+         Assert.Equal(Object<TElimination>(form, "E").k.Value, Ui(form, () => (double)corner.Offset(3, 1).Value), 8);
+         Assert.InRange(Ui(form, () => (double)corner.Offset(3, 5).Value), -1, -0.5);   // a larger volume goes with a slower elimination
       }
 
       public static void Charts() {
