@@ -28,6 +28,10 @@ namespace Edsim.Tests {
       [Fact] public void AFitToTheModelsObservationsFindsItsParameters() => app.Run(nameof(WindowJobs.FitToObservations), typeof(WindowJobs));
       [Fact] public void ChartsAreCopiedAndTheirCurvesStoredAndLoaded() => app.Run(nameof(WindowJobs.Charts), typeof(WindowJobs));
       [Fact] public void ThePropertySheetsShowTheSelectedObjectAndRefuseABadNumber() => app.Run(nameof(WindowJobs.PropertySheets), typeof(WindowJobs));
+      [Fact] public void AModelScriptIsWrittenSavedAndRunAndItsErrorsShown() => app.Run(nameof(WindowJobs.ModelScript), typeof(WindowJobs));
+      [Fact] public void ObjectSourcesAndTheObjectLibraryAreBuiltAndRestored() => app.Run(nameof(WindowJobs.ObjectLibrary), typeof(WindowJobs));
+      [Fact] public void BatchRunsCheckAFolderOfModelsAndRewriteSavesThemAgain() => app.Run(nameof(WindowJobs.BatchRuns), typeof(WindowJobs));
+      [Fact] public void TheModelIsExportedInEachFormatAndPrintPreviewed() => app.Run(nameof(WindowJobs.ExportAndPrint), typeof(WindowJobs));
    }
 
    public static partial class WindowJobs {

@@ -48,7 +48,7 @@ namespace Edsim.Tests {
             foreach (string src in new[] { Bin, AppDomain.CurrentDomain.BaseDirectory })
                foreach (string f in Directory.GetFiles(src).Where(f => !f.EndsWith(".pdb")))
                   File.Copy(f, Path.Combine(Dir, Path.GetFileName(f)), true);
-            foreach (string folder in new[] { "Views", "Templates", "Output" }) Copy(Path.Combine(Bin, folder), Path.Combine(Dir, folder));
+            foreach (string folder in new[] { "Views", "Templates", "Output", "Macros", "Objects", "Lib", "EdsimObjectLib.CPM" }) Copy(Path.Combine(Bin, folder), Path.Combine(Dir, folder));
             // the window reads its unit definitions under the running program's name
             File.Copy(Path.Combine(Dir, "Edsim.unt.xml"), Path.Combine(Dir, "MwPharmHost.unt.xml"), true);
             Copy(Path.Combine(Bin, "PlugIns", "MwPharm"), Plug);

@@ -555,7 +555,8 @@ public void ModelMacro()
     if (!ModelBuild()) return;
     // Apply the report settings before generating the C# source so that the macro reflects them.
     modelInfo.ApplyReportSettings();
-    codeEditor.Document.Text = modelInfo.Model.GetCSH();
+    // The class is named %Name%; saving the macro puts the file's name in its place.
+    codeEditor.Document.Text = modelInfo.Model.GetCSH("%Name%");
     UpdateTabStates();
     mainTabs.SelectedTab = macroTab;
 }

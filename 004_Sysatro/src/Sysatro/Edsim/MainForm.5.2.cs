@@ -241,7 +241,9 @@ namespace Sysatro.Edsim
         {
             objectLogger.Out("Base class library ...");
 
-            String tPath = Application.StartupPath + "\\EdsimObjectLib.CPM";
+            // The library's sources are in Objects, where the start's library update and the
+            // restore look for its ModObj.dll.
+            String tPath = Application.StartupPath + "\\Objects";
 
             String tAssyPath;
             Boolean tOK = TWorkModel.CompileCSH(tPath, out tAssyPath);
