@@ -39,6 +39,13 @@ namespace Edsim.Tests {
          Assert.Contains("class " + Path.GetFileNameWithoutExtension(file) + " : TWorkModel", File.ReadAllText(file));
          form.Invoke(new Action(form.MacroRun));
          Assert.Equal("10.61355835", Sim(form, 50)[3]);
+         // the script built into the diagram, and opened as a model file
+         foreach (Action build in new Action[] { form.MacroModel, () => form.OpenModelFile(file, null, true) }) {
+            form.BeginInvoke(new Action(form.FileNewModel));
+            Reply(DialogResult.OK);
+            form.Invoke(build);
+            Assert.Equal(3, Objects(form));
+         }
          // a script that does not compile shows the compiler's errors in the code log
          form.Invoke(new Action(() => Editor(form, "codeEditor").Document.Text = File.ReadAllText(file).Replace("C01.V.Fitted", "C01.W.Fitted")));
          form.Invoke(new Action(form.MacroBuild));

@@ -329,8 +329,9 @@ public void OpenModelFile(string file="", MergeProc mergeproc=null, bool nodialo
                     ToggleSplitPanel(mainSplitter,BayesButton,false);
                     return;
                 }
-                file = Path.ChangeExtension(file,".wrkx");
-                // A compiled C# build file continues through the binary load path.
+                file = Path.ChangeExtension(file,".dll");
+                // A compiled C# build file continues through the binary load path with the DLL the
+                // compile wrote beside it.
                 goto case ".wrk";
             case ".dll":
                 captionTitle = file;
