@@ -94,11 +94,12 @@ namespace Edsim.Tests {
             }
          }
 
-         /// <summary>Runs one job of MwPharmJobs (or of the given class) on a fresh database and the shipped settings.</summary>
-         public void Run(string job, Type jobs = null) {
+         /// <summary>Runs one job of MwPharmJobs (or of the given class) on a fresh database and the shipped settings;
+         /// the arguments follow on the host's command line, where Program.Main reads them.</summary>
+         public void Run(string job, Type jobs = null, string arguments = "") {
             File.Copy(Path.Combine(Dir, "MwPharm.db3"), Path.Combine(Plug, "MwPharm.db3"), true);
             File.Copy(Path.Combine(Dir, "MwPharm.xml"), Path.Combine(Plug, "MwPharm.xml"), true);
-            var info = new ProcessStartInfo("mono", $"\"{Path.Combine(Dir, "MwPharmHost.exe")}\" {(jobs ?? typeof(MwPharmJobs)).FullName} {job}") {
+            var info = new ProcessStartInfo("mono", $"\"{Path.Combine(Dir, "MwPharmHost.exe")}\" {(jobs ?? typeof(MwPharmJobs)).FullName} {job} {arguments}") {
                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Dir };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             using (var p = Process.Start(info)) {

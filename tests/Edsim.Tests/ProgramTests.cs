@@ -22,6 +22,10 @@ namespace Edsim.Tests {
       [Fact] public void AboutShowsTheLicenceViewOfAnUnlicensedCopy() => app.Run(nameof(WindowJobs.About), typeof(WindowJobs));
       [Fact] public void ClosingAnUnlicensedCopyAsksFirstAndEndsOnOK() => app.Run(nameof(WindowJobs.Closing), typeof(WindowJobs));
       [Fact] public void AFitWithNoObservationsEndsInTheCodesOwnError() => app.Run(nameof(WindowJobs.FitWithoutObservations), typeof(WindowJobs));
+      [Fact] public void TheSplashShowsUntilTheMainWindowIsUp() => app.Run(nameof(WindowJobs.StartWithSplash), typeof(WindowJobs));
+      [Fact] public void NologoSkipsTheSplashAndZoomScalesThePlugIns() => app.Run(nameof(WindowJobs.StartZoomed), typeof(WindowJobs), "NOLOGO zoom=1.5");
+      [Fact] public void AZoomThatIsNoNumberLeavesTheScaleAtOne() => app.Run(nameof(WindowJobs.StartUnzoomed), typeof(WindowJobs), "NOLOGO zoom=x");
+      [Fact] public void AFatalErrorAtTheStartShowsTheErrorDialogAndEnds() => app.Run(nameof(WindowJobs.FatalStart), typeof(WindowJobs), "NOLOGO");
 
       // Runs the program on the file until the data file named shows holds expect, or 90 s pass.
       static string Start(string data, string file, string shows, string expect) {
@@ -69,12 +73,62 @@ namespace Edsim.Tests {
    public static partial class WindowJobs {
 
       static MainForm Window() {
-         Type program = typeof(MainForm).Assembly.GetType("Sysatro.Edsim.Program");
-         program.GetField("NOLOGO").SetValue(null, true);
-         var ui = new Thread(() => program.GetMethod("Start", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null)) { IsBackground = true };
+         Program.GetField("NOLOGO").SetValue(null, true);
+         var ui = new Thread(() => Program.GetMethod("Start", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null)) { IsBackground = true };
          ui.SetApartmentState(ApartmentState.STA);
          ui.Start();
          return Wait(() => Application.OpenForms.OfType<MainForm>().FirstOrDefault(f => f.Visible));
+      }
+
+      // Program.Main, as the program starts, on the host's command line.
+      static Thread Main() {
+         var ui = new Thread(() => Program.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null)) { IsBackground = true };
+         ui.SetApartmentState(ApartmentState.STA);
+         ui.Start();
+         return ui;
+      }
+
+      static Type Program => typeof(MainForm).Assembly.GetType("Sysatro.Edsim.Program");
+
+      static double StartAndScale() {
+         Main();
+         var form = Wait(() => Application.OpenForms.OfType<MainForm>().FirstOrDefault(f => f.Visible));
+         Assert.Null(Program.GetField("splash", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+         var plugIns = Field<Sysatro.Edsim.PluLib.PlugMan>(form, "plugManager");
+         Wait(() => Ui(form, () => plugIns.Zoom) > 0 ? "" : null);
+         Assert.Equal((int)((double)Program.GetField("ZOOM").GetValue(null) * 100), Ui(form, () => plugIns.Zoom));
+         return (double)Program.GetField("ZOOM").GetValue(null);
+      }
+
+      // Started as a new user starts it: the splash, then the main window, and the splash goes.
+      public static void StartWithSplash() {
+         Main();
+         Form splash = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "SplashScreen" && f.Visible));
+         Wait(() => Application.OpenForms.OfType<MainForm>().FirstOrDefault(f => f.Visible));
+         Wait(() => splash.IsDisposed ? splash : null);
+      }
+
+      public static void StartZoomed() => Assert.Equal(1.5, StartAndScale());
+      public static void StartUnzoomed() => Assert.Equal(1, StartAndScale());
+
+      // A new object library with nowhere to go (no Lib folder) fails the start's library update
+      // twice: the error dialog, and no window.
+      public static void FatalStart() {
+         string lib = Path.Combine(Application.StartupPath, "Lib"), library = Path.Combine(Application.StartupPath, "Objects", "ModObj.dll");
+         Directory.Delete(lib, true);
+         File.Copy(Path.Combine(Application.StartupPath, "ModObj.dll"), library, true);
+         try {
+            Thread ui = Main();
+            Form box = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "InternalMessageBoxDialog" && f.Visible));
+            Assert.Contains("Lib", Ui(box, () => Field<TextBox>(box, "txtMessage").Text));
+            box.Invoke(new Action(() => box.DialogResult = DialogResult.OK));
+            Assert.True(ui.Join(10000));
+            Assert.Empty(Application.OpenForms.OfType<MainForm>());
+         } finally {
+            // the other jobs start from the same folder
+            File.Delete(library);
+            Directory.CreateDirectory(lib);
+         }
       }
 
       static T Wait<T>(Func<T> find) where T : class {

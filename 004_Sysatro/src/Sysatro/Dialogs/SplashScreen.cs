@@ -206,6 +206,9 @@ namespace Sysatro.Dialogs
         public void ShowSplashScreen()
         {
             stopwatch.Start();
+            // Mono's X11 driver can hang when a second thread creates windows: there the splash
+            // shows on the starting thread, whose message loop the main window then runs.
+            if (Type.GetType("Mono.Runtime") != null) { Show(); Application.DoEvents(); return; }
             splashThread = new Thread(new ThreadStart(RunSplashLoop));
             // A background thread does not keep the process alive after the main form closes.
             splashThread.IsBackground = true;
