@@ -198,11 +198,12 @@ namespace SpreadsheetGear
         public void Protect(string password) { this.password = password; ProtectContents = true; }
         public void Unprotect(string password) { ProtectContents = false; }
 
-        /// <summary>Makes the sheet active; a view showing the workbook raises its tab events as for a tab click.</summary>
+        /// <summary>Makes the sheet active; a view showing the workbook raises its tab events as for a tab
+        /// click, unless its updates are suspended (BeginUpdate), when the sheet changes quietly.</summary>
         public void Select()
         {
             var view = Workbook.WorkbookSet.view;
-            if (view != null && view.ActiveWorkbook == Workbook) view.SelectSheet(this);
+            if (view != null && view.ActiveWorkbook == Workbook && !view.Updating) view.SelectSheet(this);
             else Workbook.active = this;
         }
     }

@@ -69,6 +69,7 @@ namespace SpreadsheetGear.Windows.Forms
         readonly ListBox dropDown = new ListBox { Visible = false, IntegralHeight = true };
         readonly List<(Rectangle rect, ISheet sheet)> tabs = new List<(Rectangle, ISheet)>();
         int updates;
+        internal bool Updating => updates > 0;
         bool editing, dragging, syncing;
 
         public WorkbookView()

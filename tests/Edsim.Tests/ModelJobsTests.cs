@@ -85,7 +85,8 @@ namespace Edsim.Tests {
       public static void ModelFiles() {
          var form = Window();
          DrawModel(form);
-         string file = Temp(".wrkx");
+         // a folder of its own: the open dialog lists the folder of the model last saved
+         string file = Path.Combine(Directory.CreateDirectory(Temp("")).FullName, "Model.wrkx");
          form.BeginInvoke(new Action(form.FileSaveAsModel));
          Answer(file);
          Thread.Sleep(500);

@@ -36,6 +36,8 @@ namespace Edsim.Tests {
       [Fact] public void CaseIsCreatedOpenedAndStored() => app.Run(nameof(MwPharmJobs.Case));
       [Fact] public void SettingsAreSavedAndReadBack() => app.Run(nameof(MwPharmJobs.Settings));
       [Fact] public void AboutButtonsAskTheHostToOpenTheDocuments() => app.Run(nameof(MwPharmJobs.About));
+      [Fact] public void HistoryAdvicesDosesByTheTargetsAndTheSimulationShowsIt() => app.Run(nameof(MwPharmJobs.HistoryDosingAndSimulation));
+      [Fact] public void BayesianFittingNeedsAnErrorModelAndThenEstimates() => app.Run(nameof(MwPharmJobs.BayesianFitting));
 
       /// <summary>A folder laid out as bin/ (libraries, PlugIns/MwPharm, Models), with the job runner.</summary>
       public class AppFolder : IDisposable {
@@ -118,7 +120,7 @@ namespace Edsim.Tests {
    }
 
    /// <summary>The jobs, each run by MwPharmHost.exe in the application folder.</summary>
-   public static class MwPharmJobs {
+   public static partial class MwPharmJobs {
 
       public static string Connect(string db) => "Driver=SQLite3 ODBC Driver;Database=" + db + ";FKSupport=True;";
       static string Db => Path.Combine(Application.StartupPath, "PlugIns", "MwPharm", "MwPharm.db3");

@@ -1,0 +1,103 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using SpreadsheetGear;
+using Sysatro.Edsim.ModLib;
+using Xunit;
+
+namespace Edsim.Tests {
+
+   // The MwPharm plug-in's clinical jobs on an open case: history, simulation, dosing, fitting.
+   public static partial class MwPharmJobs {
+
+      // A case of the shipped Amikacin model with 500 mg iv at 8:00 and levels of 30 mg/L at 9:00
+      // and 6 mg/L at 20:00, entered on the History sheet as a user types them.
+      static Session OpenCourse() {
+         var s = new Session();
+         s.Login("admin", "admin");
+         s.InsertPatient("P-0001", "Jansen, Jan");
+         s.InsertDrugAndModel();
+         s.Type("txtCaseDesc", "first course");
+         s.Click("butCaseInsert");
+         double day = new DateTime(2026, 12, 1).ToOADate();
+         void Row(int r, double hour, string column, object value) {
+            s.Type(s.Cell("History ", "rngHisDate").Cells[r, 0].Address, day.ToString());
+            s.Type(s.Cell("History ", "rngHisTime").Cells[r, 0].Address, (hour / 24).ToString());
+            if (column == "rngHisRoas") {
+               s.Type(s.Cell("History ", column).Cells[r, 0].Address, "iv");
+               column = "rngHisEval";
+            }
+            s.Type(s.Cell("History ", column).Cells[r, 0].Address, value.ToString());
+         }
+         Row(0, 8, "rngHisRoas", 500);
+         Row(1, 9, "rngHisConc", 30);
+         Row(2, 20, "rngHisConc", 6);
+         s.Click("butHisSort");
+         return s;
+      }
+
+      static double Value(Session s, string symbol) => s.Model.FindSymbol<TSymbol>(symbol, true).UnitValue;
+      static double Number(IRange cell) => double.Parse(cell.Text);
+
+      public static void HistoryDosingAndSimulation() {
+         using (var s = OpenCourse()) {
+            // the history became the model's dose and observations, in hours from the first row
+            Assert.Equal(new[] { 500.0 }, s.Model.Objects["IV"].Events.Select(e => e.Eval));
+            Assert.Equal(new[] { 1.0, 12.0 }, s.Model.FindSymbol<TVariable>("C01.C", true).Observations.Select(o => o.UnitTobs));
+            double v = Value(s, "C01.V"), k = Value(s, "E.k");
+            // the simulation's cursor at the dose: 500 mg in V
+            s.Go("Simulation");
+            Assert.Equal(500 / v, Number(s.Cell("Simulation", "txtSimConc")), 2);
+            // the exact regimen for the targets 40..60 mg/L, worked out by hand for a bolus into
+            // one compartment: at steady state Cmax = D/V / (1 − e^(−k·τ)) and Cmin = Cmax·e^(−k·τ)
+            s.Go("Dosing");
+            double tau = Number(s.Cell("Dosing", "txtTint")), dose = Number(s.Cell("Dosing", "txtDose"));
+            double cmax = Number(s.Cell("Dosing", "txtMax")), cmin = Number(s.Cell("Dosing", "txtMin"));
+            Assert.Equal(60, cmax, 1);
+            Assert.InRange(cmin, 40, 60);
+            Assert.Equal(dose / v / (1 - Math.Exp(-k * tau)), cmax, 0);
+            Assert.Equal(cmax * Math.Exp(-k * tau), cmin, 0);
+            Assert.Equal(cmax * v, Number(s.Cell("Dosing", "txtLoad")), 0);
+            // the advice inserted into the history at 21:00: the loading dose tops the level left
+            // from the first dose up to Cmax, then the maintenance dose follows
+            s.Go("History ");
+            s.Pick(s.Cell("History ", "rngHisDate").Cells[3, 0].Address);
+            s.Click("butHisExact");
+            var doses = s.Model.Objects["IV"].Events.Select(e => e.Eval).ToArray();
+            Assert.Equal(3, doses.Length);
+            Assert.Equal((cmax - 500 / v * Math.Exp(-k * 13)) * v, doses[1], 0);
+            Assert.Equal(dose, doses[2], 1);
+            Assert.Equal("1064", s.Cell("History ", "rngHisEval").Cells[3, 0].Text);
+         }
+      }
+
+      public static void BayesianFitting() {
+         using (var s = OpenCourse()) {
+            // the course is looked at first: fitting straight from the history ends in NaN estimates
+            s.Go("Simulation");
+            s.Go("Fitting");
+            s.Click("chxFitFilter");   // all parameters, not only the fitted ones
+            IRange parms = s.Cell("Fitting", "tabFitParms");
+            int Row(string name) => Enumerable.Range(0, 12).First(r => parms.Cells[r, 0].Text == name);
+            s.Type(parms.Cells[Row("E.k"), 14].Address, "Non-Bayesian");
+            s.Type(parms.Cells[Row("C01.V"), 14].Address, "Non-Bayesian");
+            // weighted least squares needs the level's assay error first
+            s.Click("butFit");
+            Assert.Contains("WLS requires an assay error (polynomial or user) for variable C01.C.", s.Status);
+            // the universal error model (30 % on the parameters, 10 % on the level) allows a
+            // Bayesian fit of k and V
+            s.Answer(DialogResult.OK);
+            s.Click("butFitGenBayes");
+            Assert.Equal(0.03, double.Parse(parms.Cells[Row("E.k"), 6].Text), 6);
+            s.Type(parms.Cells[Row("E.k"), 14].Address, "Bayesian");
+            s.Type(parms.Cells[Row("C01.V"), 14].Address, "Bayesian");
+            s.Click("butFit");
+            Assert.True(Number(s.Cell("Fitting", "txtFitNitr")) > 0);
+            Assert.InRange(Number(s.Cell("Fitting", "txtFitR2")), 0.9, 1);
+            // the estimates move from the population values towards the levels' own (k = ln(30/6)/11)
+            Assert.InRange(Value(s, "E.k"), 0.1, 0.2);
+            Assert.Equal(Value(s, "E.k"), double.Parse(parms.Cells[Row("E.k"), 10].Text), 6);
+         }
+      }
+   }
+}
