@@ -7,7 +7,8 @@ using Xunit;
 
 namespace Edsim.Tests {
 
-   // The MwPharm plug-in's clinical jobs on an open case: history, simulation, dosing, fitting.
+   // The MwPharm plug-in's clinical jobs: the patient's status, and on an open case history,
+   // simulation, dosing and fitting.
    public static partial class MwPharmJobs {
 
       // A case of the shipped Amikacin model with 500 mg iv at 8:00 and levels of 30 mg/L at 9:00
@@ -48,6 +49,17 @@ namespace Edsim.Tests {
             // the simulation's cursor at the dose: 500 mg in V
             s.Go("Simulation");
             Assert.Equal(500 / v, Number(s.Cell("Simulation", "txtSimConc")), 2);
+            // the cursor typed to 1 h after the dose, then stepped 100 points on: the level follows
+            // the decline 500/V·e^(−k·t)
+            s.Type("txtSimSpan", "1");
+            Assert.Equal(500 / v * Math.Exp(-k), Number(s.Cell("Simulation", "txtSimConc")), 2);
+            s.Click("butSimR2");
+            double t = Number(s.Cell("Simulation", "txtSimSpan"));
+            Assert.True(t > 1);
+            Assert.Equal(500 / v * Math.Exp(-k * t), Number(s.Cell("Simulation", "txtSimConc")), 1);
+            int shapes = s.View.ActiveWorksheet.Shapes.Count;
+            s.Click("butSimText");   // an annotation on the plot
+            Assert.Equal(shapes + 1, s.View.ActiveWorksheet.Shapes.Count);
             // the exact regimen for the targets 40..60 mg/L, worked out by hand for a bolus into
             // one compartment: at steady state Cmax = D/V / (1 − e^(−k·τ)) and Cmin = Cmax·e^(−k·τ)
             s.Go("Dosing");
@@ -68,6 +80,28 @@ namespace Edsim.Tests {
             Assert.Equal((cmax - 500 / v * Math.Exp(-k * 13)) * v, doses[1], 0);
             Assert.Equal(dose, doses[2], 1);
             Assert.Equal("1064", s.Cell("History ", "rngHisEval").Cells[3, 0].Text);
+         }
+      }
+
+      // The patient's body measures and renal function as the Status sheet works them out.
+      public static void StatusMeasures() {
+         using (var s = new Session()) {
+            s.Login("admin", "admin");
+            s.InsertPatient("P-0001", "Jansen, Jan");
+            s.Go("Status");
+            s.Type("txtPatBw", "70");
+            s.Type("txtPatBh", "175");
+            s.Type("txtPatCcr1", "70");
+            double Read(string name) => Number(s.Cell("Status", name));
+            Assert.Equal(70 / (1.75 * 1.75), Read("txtPatBmi"), 2);
+            double bsa = 0.007184 * Math.Pow(70, 0.425) * Math.Pow(175, 0.725);   // Du Bois
+            Assert.Equal(bsa, Read("txtPatBsa"), 2);
+            // the clearance is the normalised one (per 1.73 m²) scaled to the patient's surface
+            double clcr = Read("txtPatCLcr");
+            Assert.Equal(Read("txtPatCLcrN") * bsa / 1.73, clcr, 1);
+            // a higher creatinine, a lower clearance
+            s.Type("txtPatCcr1", "80");
+            Assert.InRange(Read("txtPatCLcr"), clcr * 0.8, clcr * 0.9);
          }
       }
 
