@@ -57,6 +57,16 @@ namespace Edsim.Tests {
             double t = Number(s.Cell("Simulation", "txtSimSpan"));
             Assert.True(t > 1);
             Assert.Equal(500 / v * Math.Exp(-k * t), Number(s.Cell("Simulation", "txtSimConc")), 1);
+            // the case's curve saved (the picker offers the level's curve) and loaded again
+            string curves = System.IO.Path.Combine(Application.StartupPath, "Curves", "course.ecx");
+            s.Answer(DialogResult.OK, curves);
+            s.Click("butSimSave");
+            Assert.Contains("C01.C", System.IO.File.ReadAllText(curves));
+            var series = s.Shape("chtSim").Chart.SeriesCollection;
+            int count = series.Count;
+            s.Answer(DialogResult.OK, curves);
+            s.Click("butSimLoad");
+            Assert.Equal(count + 1, series.Count);
             int shapes = s.View.ActiveWorksheet.Shapes.Count;
             s.Click("butSimText");   // an annotation on the plot
             Assert.Equal(shapes + 1, s.View.ActiveWorksheet.Shapes.Count);

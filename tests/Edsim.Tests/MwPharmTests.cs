@@ -51,7 +51,7 @@ namespace Edsim.Tests {
             foreach (string src in new[] { Bin, AppDomain.CurrentDomain.BaseDirectory })
                foreach (string f in Directory.GetFiles(src).Where(f => !f.EndsWith(".pdb")))
                   File.Copy(f, Path.Combine(Dir, Path.GetFileName(f)), true);
-            foreach (string folder in new[] { "Views", "Templates", "Output", "Macros", "Objects", "Lib", "EdsimObjectLib.CPM" }) Copy(Path.Combine(Bin, folder), Path.Combine(Dir, folder));
+            foreach (string folder in new[] { "Views", "Templates", "Output", "Macros", "Objects", "Lib", "EdsimObjectLib.CPM", "Curves" }) Copy(Path.Combine(Bin, folder), Path.Combine(Dir, folder));
             // the window reads its unit definitions under the running program's name
             File.Copy(Path.Combine(Dir, "Edsim.unt.xml"), Path.Combine(Dir, "MwPharmHost.unt.xml"), true);
             Copy(Path.Combine(Bin, "PlugIns", "MwPharm"), Plug);
@@ -436,13 +436,13 @@ namespace Edsim.Tests {
             foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) {
                if (f == Form || !f.Visible || !f.Modal) continue;
                var buttons = All(f).OfType<Button>().ToList();
-               if (file != null) {
-                  // Mono's file dialog: the file name box, then Open
-                  var box = All(f).OfType<ComboBox>().FirstOrDefault(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle != ComboBoxStyle.DropDownList);
-                  if (box == null) continue;
+               // Mono's file dialog: the file name box, then Open (or Save); another dialog before it
+               // takes the reply
+               var box = All(f).OfType<ComboBox>().FirstOrDefault(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle != ComboBoxStyle.DropDownList);
+               if (file != null && box != null) {
                   box.Text = file;
                   file = null;
-                  buttons.First(b => b.Text.Replace("&", "") == "Open").PerformClick();
+                  buttons.First(b => b.Text.Replace("&", "") == "Open" || b.Text.Replace("&", "") == "Save").PerformClick();
                   return;
                }
                var button = buttons.FirstOrDefault(b => b.DialogResult == (reply ?? DialogResult.OK));
