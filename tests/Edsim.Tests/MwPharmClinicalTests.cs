@@ -59,6 +59,7 @@ namespace Edsim.Tests {
             Assert.Equal(500 / v * Math.Exp(-k * t), Number(s.Cell("Simulation", "txtSimConc")), 1);
             // the case's curve saved (the picker offers the level's curve) and loaded again
             string curves = System.IO.Path.Combine(Application.StartupPath, "Curves", "course.ecx");
+            System.IO.File.Delete(curves);   // an existing file would be asked about
             s.Answer(DialogResult.OK, curves);
             s.Click("butSimSave");
             Assert.Contains("C01.C", System.IO.File.ReadAllText(curves));
@@ -72,7 +73,19 @@ namespace Edsim.Tests {
             Assert.Equal(shapes + 1, s.View.ActiveWorksheet.Shapes.Count);
             // the exact regimen for the targets 40..60 mg/L, worked out by hand for a bolus into
             // one compartment: at steady state Cmax = D/V / (1 − e^(−k·τ)) and Cmin = Cmax·e^(−k·τ)
+            // practical regimens need the drug's dose units (mg) and time units (h), from Settings
+            s.Go("Settings");
+            double[] units = { 100, 250, 500, 6, 8, 12, 24 };
+            for (int i = 0; i < units.Length; i++)
+               s.Type(s.Cell("Settings", i < 3 ? "DoseUnits" : "TimeUnits").Cells[0, i < 3 ? i : i - 3].Address, units[i].ToString());
             s.Go("Dosing");
+            // each practical regimen (P1..P4, columns 2..5) is made of whole dose units and keeps
+            // the steady-state average D/(k·V·τ)
+            for (int p = 2; p < 6; p++) {
+               double d = Number(s.Cell("Dosing", "txtDose").Offset(0, 2 * p)), tp = Number(s.Cell("Dosing", "txtTint").Offset(0, 2 * p));
+               Assert.Equal(0, d % 50);
+               Assert.Equal(d / (k * v * tp), Number(s.Cell("Dosing", "txtAve").Offset(0, 2 * p)), 0);
+            }
             double tau = Number(s.Cell("Dosing", "txtTint")), dose = Number(s.Cell("Dosing", "txtDose"));
             double cmax = Number(s.Cell("Dosing", "txtMax")), cmin = Number(s.Cell("Dosing", "txtMin"));
             Assert.Equal(60, cmax, 1);
