@@ -45,6 +45,21 @@ namespace Edsim.Tests {
             // the history became the model's dose and observations, in hours from the first row
             Assert.Equal(new[] { 500.0 }, s.Model.Objects["IV"].Events.Select(e => e.Eval));
             Assert.Equal(new[] { 1.0, 12.0 }, s.Model.FindSymbol<TVariable>("C01.C", true).Observations.Select(o => o.UnitTobs));
+            // a fourth row typed, changed, then deleted with the Delete key (after the question)
+            IRange level = s.Cell("History ", "rngHisConc").Cells[3, 0];
+            s.Type(s.Cell("History ", "rngHisDate").Cells[3, 0].Address, s.Cell("History ", "rngHisDate").Cells[0, 0].Text);
+            s.Type(s.Cell("History ", "rngHisTime").Cells[3, 0].Address, (22 / 24.0).ToString());
+            s.Type(level.Address, "10");
+            s.Type(level.Address, "12");
+            s.Click("butHisSort");
+            Assert.Equal(12, s.Model.FindSymbol<TVariable>("C01.C", true).Observations.Last().Value);
+            s.Pick(level.Address);
+            s.Answer(DialogResult.OK);
+            s.View.GetType().GetMethod("OnKeyDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(s.View, new object[] { new KeyEventArgs(Keys.Delete) });
+            s.Click("butHisSort");
+            Assert.Equal(2, s.Model.FindSymbol<TVariable>("C01.C", true).Observations.Count);
+            Assert.Null(level.Value);
+            Assert.Null(s.Cell("History ", "rngHisTime").Cells[3, 0].Value);   // the whole row went
             double v = Value(s, "C01.V"), k = Value(s, "E.k");
             // the simulation's cursor at the dose: 500 mg in V
             s.Go("Simulation");
@@ -93,6 +108,13 @@ namespace Edsim.Tests {
             Assert.Equal(dose / v / (1 - Math.Exp(-k * tau)), cmax, 0);
             Assert.Equal(cmax * Math.Exp(-k * tau), cmin, 0);
             Assert.Equal(cmax * v, Number(s.Cell("Dosing", "txtLoad")), 0);
+            // a user regimen typed into its column: 500 mg every 6 h
+            s.Type(s.Cell("Dosing", "txtTint").Address, "6");
+            s.Type(s.Cell("Dosing", "txtDose").Address, "500");
+            // after the 1200 mg loading dose (60 mg/L) the next dose tops up what is left six hours on
+            double top = Number(s.Cell("Dosing", "txtLoad")) / v * Math.Exp(-k * 6) + 500 / v;
+            Assert.Equal(top, Number(s.Cell("Dosing", "txtMax")), 1);
+            Assert.Equal(top * Math.Exp(-k * 6), Number(s.Cell("Dosing", "txtMin")), 1);
             // the advice inserted into the history at 21:00: the loading dose tops the level left
             // from the first dose up to Cmax, then the maintenance dose follows
             s.Go("History ");
