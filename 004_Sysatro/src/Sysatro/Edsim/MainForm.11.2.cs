@@ -192,8 +192,8 @@ namespace Sysatro.Edsim
         if (Item.hasEvents)
         {
           var k = 0;
-          // Event constant units are read from the cells below the event object, one column per
-          // constant in order.
+          // Event constant units are read from the row below their names, one column per constant
+          // in order, where the object sheet writes them.
           foreach (TSymbol constant in GetEventConstants(Item))
             constant.Unit = ResolveUnit(constant.Unit, sheet.Range["ItemVariables"].Offset(1, k++).Value, null);
           // When only settings are loaded, event units are updated but the event list is left as
