@@ -150,6 +150,38 @@ namespace Edsim.Tests {
          }
       }
 
+      // An entry picked from the drop-down list of the named cell (Alt+Down, then a click).
+      static void Choose(Session s, string name, string item) {
+         s.Pick(name);
+         Type view = s.View.GetType();
+         view.GetMethod("ShowDropDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(s.View, null);
+         ((ListBox)view.GetField("dropDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(s.View)).SelectedItem = item;
+         view.GetMethod("PickFromList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(s.View, null);
+         Assert.Equal(item, s.View.ActiveWorksheet.Range[name].Text);
+      }
+
+      // The maintenance targets of the Settings sheet, each regimen worked out by hand for a bolus
+      // into one compartment at steady state: average D/(k·V·τ), Cmax − Cmin = D/V.
+      public static void DosingTargets() {
+         using (var s = OpenCourse()) {
+            double v = Value(s, "C01.V"), k = Value(s, "E.k");
+            double Read(string name) => Number(s.Cell("Dosing", name));
+            foreach (string target in new[] { "MIN_MAX", "AVE_MIN", "AVE_INT" }) {
+               s.Go("Settings");
+               Choose(s, "txtMTarget", target);
+               s.Go("Dosing");
+               double dose = Read("txtDose"), tau = Read("txtTint");
+               Assert.Equal(dose / v, Read("txtMax") - Read("txtMin"), 1);
+               switch (target) {
+                  case "MIN_MAX": Assert.Equal(40, Read("txtMin"), 2); Assert.Equal(60, Read("txtMax"), 2); break;
+                  case "AVE_MIN": Assert.Equal(40, Read("txtMin"), 2); Assert.Equal(50, Read("txtAve"), 2); break;
+                  case "AVE_INT": Assert.Equal(12, tau); Assert.Equal(50 * k * v * 12, dose, 1); break;
+               }
+               Assert.InRange(dose / (k * v * tau) / Read("txtAve"), 0.98, 1.02);   // τ is shown rounded
+            }
+         }
+      }
+
       public static void BayesianFitting() {
          using (var s = OpenCourse()) {
             // the course is looked at first: fitting straight from the history ends in NaN estimates

@@ -39,6 +39,7 @@ namespace Edsim.Tests {
       [Fact] public void HistoryAdvicesDosesByTheTargetsAndTheSimulationShowsIt() => app.Run(nameof(MwPharmJobs.HistoryDosingAndSimulation));
       [Fact] public void BayesianFittingNeedsAnErrorModelAndThenEstimates() => app.Run(nameof(MwPharmJobs.BayesianFitting));
       [Fact] public void StatusWorksOutBodyMeasuresAndRenalFunction() => app.Run(nameof(MwPharmJobs.StatusMeasures));
+      [Fact] public void EachMaintenanceTargetGivesTheRegimenWorkedOutByHand() => app.Run(nameof(MwPharmJobs.DosingTargets));
 
       /// <summary>A folder laid out as bin/ (libraries, PlugIns/MwPharm, Models), with the job runner.</summary>
       public class AppFolder : IDisposable {
