@@ -72,6 +72,18 @@ namespace Edsim.Tests {
             double t = Number(s.Cell("Simulation", "txtSimSpan"));
             Assert.True(t > 1);
             Assert.Equal(500 / v * Math.Exp(-k * t), Number(s.Cell("Simulation", "txtSimConc")), 1);
+            // pages of 8 hours, turned with the page button; a logarithmic scale of two decades
+            var chart = s.Shape("chtSim").Chart;
+            var time = chart.Axes[SpreadsheetGear.Charts.AxisType.Category];
+            Choose(s, "txtSimPage", "8 hours");
+            Assert.Equal(8, time.MaximumScale - time.MinimumScale);
+            double first = time.MinimumScale;
+            s.Click("butSimRP");
+            Assert.Equal(first + 8, time.MinimumScale);
+            Choose(s, "txtSimScaleY", "LOG-2");
+            var concentration = chart.Axes[SpreadsheetGear.Charts.AxisType.Value];
+            Assert.Equal(SpreadsheetGear.Charts.ScaleType.Logarithmic, concentration.ScaleType);
+            Assert.Equal(concentration.MaximumScale / 100, concentration.MinimumScale, 6);
             // the case's curve saved (the picker offers the level's curve) and loaded again
             string curves = System.IO.Path.Combine(Application.StartupPath, "Curves", "course.ecx");
             System.IO.File.Delete(curves);   // an existing file would be asked about
