@@ -37,6 +37,27 @@ namespace Edsim.Tests {
          return s;
       }
 
+      // The print preview that a report button opens, closed again: the sheet it prints.
+      static string Report(Session s, string button) {
+         string printed = null;
+         var watch = new Timer { Interval = 10 };
+         watch.Tick += (o, e) => {
+            var preview = Application.OpenForms.OfType<PrintPreviewDialog>().FirstOrDefault(f => f.Visible);
+            if (preview == null) return;
+            watch.Stop();
+            printed = s.View.ActiveSheet.Name;
+            preview.Close();
+         };
+         // the session's own answering of dialogs waits meanwhile
+         var answer = (Timer)typeof(Session).GetField("answer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(s);
+         answer.Stop();
+         watch.Start();
+         s.Click(button);
+         watch.Stop();
+         answer.Start();
+         return printed;
+      }
+
       static double Value(Session s, string symbol) => s.Model.FindSymbol<TSymbol>(symbol, true).UnitValue;
       static double Number(IRange cell) => double.Parse(cell.Text);
 
@@ -137,6 +158,11 @@ namespace Edsim.Tests {
             Assert.Equal((cmax - 500 / v * Math.Exp(-k * 13)) * v, doses[1], 0);
             Assert.Equal(dose, doses[2], 1);
             Assert.Equal("1064", s.Cell("History ", "rngHisEval").Cells[3, 0].Text);
+            // each sheet's report opens in a print preview
+            foreach (var (sheet, button) in new[] { ("History ", "butHisReport"), ("Simulation", "butSimReport"), ("Dosing", "butDoseReport") }) {
+               s.Go(sheet);
+               Assert.Equal(sheet, Report(s, button));
+            }
          }
       }
 
