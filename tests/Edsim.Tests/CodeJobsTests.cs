@@ -18,7 +18,7 @@ namespace Edsim.Tests {
 
       // Accepts the folder the folder dialog offers.
       static void AcceptFolder() {
-         Form box = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm" && f.Visible));
+         Form box = Shown("DialogForm");
          box.Invoke(new Action(() => {
             var dialog = Field<FolderBrowserDialog>(box, "owner");
             ((Button)typeof(FolderBrowserDialog).GetField("okButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).PerformClick();

@@ -42,7 +42,7 @@ namespace Edsim.Tests {
 
       // Answers the file dialog that the command opened with the path, as a user types it.
       static void Answer(string path) {
-         Form box = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm" && f.Visible));
+         Form box = Shown("DialogForm");
          box.Invoke(new Action(() => {
             var dialog = Field<FileDialog>(box, "owner");
             Func<string, object> part = name => typeof(FileDialog).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
@@ -52,7 +52,7 @@ namespace Edsim.Tests {
       }
 
       static void Reply(DialogResult answer) {
-         Form box = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "InternalMessageBoxDialog" && f.Visible));
+         Form box = Shown("InternalMessageBoxDialog");
          box.Invoke(new Action(() => box.DialogResult = answer));
          Thread.Sleep(500);
       }
@@ -261,7 +261,7 @@ namespace Edsim.Tests {
          string curves = Temp(".ecx");
          form.BeginInvoke(new Action(form.ChartStore));
          Answer(curves);
-         Form pick = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "SeriesForm" && f.Visible));
+         Form pick = Shown("SeriesForm");
          var list = (ListView)pick.GetType().GetField("listSeries").GetValue(pick);
          // the simulated curve is offered (checked), the observations are not
          Assert.Equal(new[] { "C01.C (mg/L)" }, Ui(pick, () => list.CheckedItems.Cast<ListViewItem>().Select(i => i.Text).ToArray()));
@@ -280,7 +280,7 @@ namespace Edsim.Tests {
          form.Invoke(new Action(form.MiniCharts));
          Assert.Null(Ui(form, () => ((ShapeNode)Diagram(form).FindNodeById("C01")).Image));
          form.BeginInvoke(new Action(form.ChartEdit));
-         Form editor = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "ChartExplorer" && f.Visible));
+         Form editor = Shown("ChartExplorer");
          editor.Invoke(new Action(editor.Close));
       }
 
@@ -302,7 +302,7 @@ namespace Edsim.Tests {
             Field<TextBox>(view, "editor").Text = "abc";
             view.GetType().GetMethod("StopEdit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { true });
          }));
-         Form box = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "InternalMessageBoxDialog" && f.Visible));
+         Form box = Shown("InternalMessageBoxDialog");
          Assert.StartsWith("  #:   abc", Ui(box, () => Field<TextBox>(box, "txtMessage").Text));
          Reply(DialogResult.OK);
          Assert.StartsWith("  #:   abc", Ui(form, () => Field<ToolStripStatusLabel>(form, "StatusLabel").Text));

@@ -15,11 +15,7 @@ namespace Edsim.Tests {
       // and 6 mg/L at 20:00, entered on the History sheet as a user types them.
       static Session OpenCourse() {
          var s = new Session();
-         s.Login("admin", "admin");
-         s.InsertPatient("P-0001", "Jansen, Jan");
-         s.InsertDrugAndModel();
-         s.Type("txtCaseDesc", "first course");
-         s.Click("butCaseInsert");
+         s.InsertCase();
          double day = new DateTime(2026, 12, 1).ToOADate();
          void Row(int r, double hour, string column, object value) {
             s.Type(s.Cell("History ", "rngHisDate").Cells[r, 0].Address, day.ToString());

@@ -264,11 +264,7 @@ namespace Edsim.Tests {
 
       public static void Case() {
          using (var s = new Session()) {
-            s.Login("admin", "admin");
-            s.InsertPatient("P-0001", "Jansen, Jan");
-            s.InsertDrugAndModel();
-            s.Type("txtCaseDesc", "first course");
-            s.Click("butCaseInsert");
+            s.InsertCase();
             // the case is open: its model is loaded and the work sheets are shown
             Assert.NotNull(s.Model);
             Assert.Contains("C01", s.Model.Objects.Keys);
@@ -539,6 +535,15 @@ namespace Edsim.Tests {
             Type("txtPatName", name);
             Click("butPatInsert");
             Assert.Contains($"Patient <{name} [{number}]> has been added to the database.", Status);
+         }
+
+         /// <summary>As the administrator: a patient, the drug and its model, and a case "first course" of them, opened.</summary>
+         public void InsertCase() {
+            Login("admin", "admin");
+            InsertPatient("P-0001", "Jansen, Jan");
+            InsertDrugAndModel();
+            Type("txtCaseDesc", "first course");
+            Click("butCaseInsert");
          }
 
          /// <summary>Case: a new drug, and its model from the shipped .edx file (Insert Model).</summary>

@@ -96,14 +96,15 @@ namespace Edsim.Tests {
          Assert.Null(Program.GetField("splash", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
          var plugIns = Field<Sysatro.Edsim.PluLib.PlugMan>(form, "plugManager");
          Wait(() => Ui(form, () => plugIns.Zoom) > 0 ? "" : null);
-         Assert.Equal((int)((double)Program.GetField("ZOOM").GetValue(null) * 100), Ui(form, () => plugIns.Zoom));
-         return (double)Program.GetField("ZOOM").GetValue(null);
+         double zoom = (double)Program.GetField("ZOOM").GetValue(null);
+         Assert.Equal((int)(zoom * 100), Ui(form, () => plugIns.Zoom));
+         return zoom;
       }
 
       // Started as a new user starts it: the splash, then the main window, and the splash goes.
       public static void StartWithSplash() {
          Main();
-         Form splash = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "SplashScreen" && f.Visible));
+         Form splash = Shown("SplashScreen");
          Wait(() => Application.OpenForms.OfType<MainForm>().FirstOrDefault(f => f.Visible));
          Wait(() => splash.IsDisposed ? splash : null);
       }
@@ -119,7 +120,7 @@ namespace Edsim.Tests {
          File.Copy(Path.Combine(Application.StartupPath, "ModObj.dll"), library, true);
          try {
             Thread ui = Main();
-            Form box = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "InternalMessageBoxDialog" && f.Visible));
+            Form box = Shown("InternalMessageBoxDialog");
             Assert.Contains("Lib", Ui(box, () => Field<TextBox>(box, "txtMessage").Text));
             box.Invoke(new Action(() => box.DialogResult = DialogResult.OK));
             Assert.True(ui.Join(10000));
@@ -130,6 +131,9 @@ namespace Edsim.Tests {
             Directory.CreateDirectory(lib);
          }
       }
+
+      // The visible form of the type named, once it shows.
+      static Form Shown(string type) => Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == type && f.Visible));
 
       static T Wait<T>(Func<T> find) where T : class {
          for (int i = 0; i < 600; i++) {
@@ -162,7 +166,7 @@ namespace Edsim.Tests {
       public static void About() {
          var form = Window();
          form.BeginInvoke(new Action(form.HelpAbout));
-         Form about = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "AboutForm" && f.Visible));
+         Form about = Shown("AboutForm");
          string hardwareId = Ui(about, () => Field<Label>(about, "textBoxDescription").Text);
          string licType = Ui(about, () => Field<Label>(about, "licType").Text);
          about.Invoke(new Action(about.Close));
@@ -176,7 +180,7 @@ namespace Edsim.Tests {
          var form = Window();
          foreach (var answer in new[] { DialogResult.Cancel, DialogResult.OK }) {
             form.BeginInvoke(new Action(form.Close));
-            Form box = Wait(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "InternalMessageBoxDialog" && f.Visible));
+            Form box = Shown("InternalMessageBoxDialog");
             Assert.Contains("license", Ui(box, () => Field<TextBox>(box, "txtMessage").Text));
             box.Invoke(new Action(() => box.DialogResult = answer));
             Thread.Sleep(1000);
