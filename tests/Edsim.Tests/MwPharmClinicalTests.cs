@@ -195,12 +195,13 @@ namespace Edsim.Tests {
       }
 
       // The maintenance targets of the Settings sheet, each regimen worked out by hand for a bolus
-      // into one compartment at steady state: average D/(k·V·τ), Cmax − Cmin = D/V.
+      // into one compartment at steady state: average D/(k·V·τ), Cmax − Cmin = D/V; then the
+      // continuous infusion.
       public static void DosingTargets() {
          using (var s = OpenCourse()) {
             double v = Value(s, "C01.V"), k = Value(s, "E.k");
             double Read(string name) => Number(s.Cell("Dosing", name));
-            foreach (string target in new[] { "MIN_MAX", "AVE_MIN", "AVE_INT" }) {
+            foreach (string target in new[] { "MIN_MAX", "AVE_MAX", "AVE_MIN", "AVE_INT", "AVE_AUTO" }) {
                s.Go("Settings");
                Choose(s, "txtMTarget", target);
                s.Go("Dosing");
@@ -208,11 +209,24 @@ namespace Edsim.Tests {
                Assert.Equal(dose / v, Read("txtMax") - Read("txtMin"), 1);
                switch (target) {
                   case "MIN_MAX": Assert.Equal(40, Read("txtMin"), 2); Assert.Equal(60, Read("txtMax"), 2); break;
+                  case "AVE_MAX": Assert.Equal(60, Read("txtMax"), 2); Assert.Equal(50, Read("txtAve"), 2); break;
                   case "AVE_MIN": Assert.Equal(40, Read("txtMin"), 2); Assert.Equal(50, Read("txtAve"), 2); break;
                   case "AVE_INT": Assert.Equal(12, tau); Assert.Equal(50 * k * v * 12, dose, 1); break;
+                  // the average on target, within both limits
+                  case "AVE_AUTO": Assert.InRange(Read("txtMin"), 39.99, Read("txtMax")); Assert.InRange(Read("txtMax"), 50, 60.01); break;
                }
                Assert.InRange(dose / (k * v * tau) / Read("txtAve"), 0.98, 1.02);   // τ is shown rounded
             }
+            // a continuous infusion into the model's infusion input: loading dose Cave·V, rate
+            // Cave·k·V, run until 99 % of the plateau, ln(100)/k
+            Choose(s, "txtInput", "IF");
+            s.Go("Settings");
+            Choose(s, "txtMTarget", "AVE");
+            s.Go("Dosing");
+            Assert.Equal(new[] { "Rate", "Tinf" }, new[] { s.Cell("Dosing", "txtDose").Offset(0, -2).Text, s.Cell("Dosing", "txtTint").Offset(0, -2).Text });
+            Assert.Equal(50 * v, Read("txtLoad"), 1);
+            Assert.Equal(50 * k * v, Read("txtDose"), 1);
+            Assert.InRange(Read("txtTint"), Math.Log(100) / k, Math.Log(100) / k + 0.5);
          }
       }
 
