@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using SpreadsheetGear;
+using Sysatro.Edsim;
 using Sysatro.Edsim.ModLib;
 using Xunit;
 
@@ -13,8 +14,8 @@ namespace Edsim.Tests {
 
       // A case of the shipped Amikacin model with 500 mg iv at 8:00 and levels of 30 mg/L at 9:00
       // and 6 mg/L at 20:00, entered on the History sheet as a user types them.
-      static Session OpenCourse() {
-         var s = new Session();
+      static Session OpenCourse(MainForm program = null) {
+         var s = new Session(program);
          s.InsertCase();
          double day = new DateTime(2026, 12, 1).ToOADate();
          void Row(int r, double hour, string column, object value) {
@@ -231,32 +232,47 @@ namespace Edsim.Tests {
       }
 
       public static void BayesianFitting() {
-         using (var s = OpenCourse()) {
-            // the course is looked at first: fitting straight from the history ends in NaN estimates
-            s.Go("Simulation");
-            s.Go("Fitting");
-            s.Click("chxFitFilter");   // all parameters, not only the fitted ones
-            IRange parms = s.Cell("Fitting", "tabFitParms");
-            int Row(string name) => Enumerable.Range(0, 12).First(r => parms.Cells[r, 0].Text == name);
-            s.Type(parms.Cells[Row("E.k"), 14].Address, "Non-Bayesian");
-            s.Type(parms.Cells[Row("C01.V"), 14].Address, "Non-Bayesian");
-            // weighted least squares needs the level's assay error first
-            s.Click("butFit");
-            Assert.Contains("WLS requires an assay error (polynomial or user) for variable C01.C.", s.Status);
-            // the universal error model (30 % on the parameters, 10 % on the level) allows a
-            // Bayesian fit of k and V
-            s.Answer(DialogResult.OK);
-            s.Click("butFitGenBayes");
-            Assert.Equal(0.03, double.Parse(parms.Cells[Row("E.k"), 6].Text), 6);
-            s.Type(parms.Cells[Row("E.k"), 14].Address, "Bayesian");
-            s.Type(parms.Cells[Row("C01.V"), 14].Address, "Bayesian");
-            s.Click("butFit");
-            Assert.True(Number(s.Cell("Fitting", "txtFitNitr")) > 0);
-            Assert.InRange(Number(s.Cell("Fitting", "txtFitR2")), 0.9, 1);
-            // the estimates move from the population values towards the levels' own (k = ln(30/6)/11)
-            Assert.InRange(Value(s, "E.k"), 0.1, 0.2);
-            Assert.Equal(Value(s, "E.k"), double.Parse(parms.Cells[Row("E.k"), 10].Text), 6);
-         }
+         using (var s = OpenCourse()) Fitting(s);
+      }
+
+      // The same in the program's own window, whose Load and Build (MainForm.HandlePlugLoad,
+      // HandlePlugBuild) build the model anew for the fit, carrying the chosen algorithm.
+      public static void FittingInTheProgram() {
+         MainForm form = WindowJobs.Window();
+         form.Invoke((Action)(() => { using (var s = OpenCourse(form)) Fitting(s); }));
+      }
+
+      static void Fitting(Session s) {
+         // the course is looked at first: fitting straight from the history ends in NaN estimates
+         s.Go("Simulation");
+         s.Go("Fitting");
+         s.Click("chxFitFilter");   // all parameters, not only the fitted ones
+         IRange parms = s.Cell("Fitting", "tabFitParms");
+         int Row(string name) => Enumerable.Range(0, 12).First(r => parms.Cells[r, 0].Text == name);
+         s.Type(parms.Cells[Row("E.k"), 14].Address, "Non-Bayesian");
+         s.Type(parms.Cells[Row("C01.V"), 14].Address, "Non-Bayesian");
+         // weighted least squares needs the level's assay error first
+         s.Click("butFit");
+         Assert.Contains("WLS requires an assay error (polynomial or user) for variable C01.C.", s.Status);
+         // the universal error model (30 % on the parameters, 10 % on the level) allows a
+         // Bayesian fit of k and V
+         s.Answer(DialogResult.OK);
+         s.Click("butFitGenBayes");
+         Assert.Equal(0.03, double.Parse(parms.Cells[Row("E.k"), 6].Text), 6);
+         // the algorithm chosen fits: two levels, two parameters, k = ln(30/6)/11, 30 = 500/V·e^(−k)
+         Choose(s, "txtFitAlgo", "Nelder-Mead");
+         s.Click("butFit");
+         Assert.Equal("Nelder", s.Model.Fitter.Algo.GetType().Name);
+         Assert.Equal(Math.Log(5) / 11, Value(s, "E.k"), 3);
+         Assert.Equal(500 * Math.Exp(-Math.Log(5) / 11) / 30, Value(s, "C01.V"), 1);
+         s.Type(parms.Cells[Row("E.k"), 14].Address, "Bayesian");
+         s.Type(parms.Cells[Row("C01.V"), 14].Address, "Bayesian");
+         s.Click("butFit");
+         Assert.True(Number(s.Cell("Fitting", "txtFitNitr")) > 0);
+         Assert.InRange(Number(s.Cell("Fitting", "txtFitR2")), 0.9, 1);
+         // the estimates move from the population values towards the levels' own (k = ln(30/6)/11)
+         Assert.InRange(Value(s, "E.k"), 0.1, 0.2);
+         Assert.Equal(Value(s, "E.k"), double.Parse(parms.Cells[Row("E.k"), 10].Text), 6);
       }
    }
 }

@@ -14,6 +14,7 @@ using SpreadsheetGear.Shapes;
 using SpreadsheetGear.Windows.Forms;
 using Sysatro.Edsim.DatLib;
 using Sysatro.Edsim.ModWrk;
+using Sysatro.Edsim;
 using Sysatro.Edsim.PluLib;
 using Xunit;
 
@@ -38,6 +39,7 @@ namespace Edsim.Tests {
       [Fact] public void AboutButtonsAskTheHostToOpenTheDocuments() => app.Run(nameof(MwPharmJobs.About));
       [Fact] public void HistoryAdvicesDosesByTheTargetsAndTheSimulationShowsIt() => app.Run(nameof(MwPharmJobs.HistoryDosingAndSimulation));
       [Fact] public void BayesianFittingNeedsAnErrorModelAndThenEstimates() => app.Run(nameof(MwPharmJobs.BayesianFitting));
+      [Fact] public void FittingRunsInTheProgramsWindowWithTheChosenAlgorithm() => app.Run(nameof(MwPharmJobs.FittingInTheProgram));
       [Fact] public void StatusWorksOutBodyMeasuresAndRenalFunction() => app.Run(nameof(MwPharmJobs.StatusMeasures));
       [Fact] public void EachMaintenanceTargetGivesTheRegimenWorkedOutByHand() => app.Run(nameof(MwPharmJobs.DosingTargets));
 
@@ -346,34 +348,48 @@ namespace Edsim.Tests {
       /// <summary>
       /// A window with the program's tab control and plug-in manager, answering the plug-in's Load
       /// and Build as the program does: the document &lt;Edsim&gt;&lt;TWorkModel/&gt;&lt;Diagram/&gt;&lt;/Edsim&gt;,
-      /// the model's application data shared with the manager.
+      /// the model's application data shared with the manager. Or the program's own window, which
+      /// answers them itself.
       /// </summary>
       sealed class Session : IDisposable {
-         public readonly Form Form = new Form { Text = "Edsim", ClientSize = new Size(1500, 1000) };
-         public readonly TabControl Tabs = new TabControl { Dock = DockStyle.Fill };
+         public readonly Form Form;
+         public readonly TabControl Tabs;
          public readonly PlugMan Man;
          public readonly TabPage Page;
          public readonly WorkbookView View;
          public readonly List<string> Status = new List<string>(), Comm = new List<string>();
-         public TWorkModel Model;
+         readonly MainForm program;
+         TWorkModel model;
+         public TWorkModel Model { get => program == null ? model : Sysatro.Edsim.ModelInfo.Instance.Model; set => model = value; }
          string diagram;
          readonly Timer answer = new Timer { Interval = 100 };
          DialogResult? reply;
          string file;
 
-         public Session() {
-            Form.Controls.Add(Tabs);
-            Tabs.TabPages.Add(new TabPage("Model") { Name = "tabModel" });
-            Man = new PlugMan(Tabs, null);
-            Man.Load += Load;
-            Man.Build += Build;
+         public Session(MainForm program = null) {
+            this.program = program;
+            if (program == null) {
+               Form = new Form { Text = "Edsim", ClientSize = new Size(1500, 1000) };
+               Tabs = new TabControl { Dock = DockStyle.Fill };
+               Form.Controls.Add(Tabs);
+               Tabs.TabPages.Add(new TabPage("Model") { Name = "tabModel" });
+               Man = new PlugMan(Tabs, null);
+               Man.Load += Load;
+               Man.Build += Build;
+            } else {
+               Form = program;
+               Tabs = (TabControl)typeof(MainForm).GetField("mainTabs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program);
+               Man = (PlugMan)typeof(MainForm).GetField("plugManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program);
+            }
             Man.Comm += e => Comm.Add(e.Data?.ToString());
             Man.Status += e => { if (e.Data is string m) Status.Add(m); return e.Data as string; };
             answer.Tick += Answering;
             answer.Start();
-            Form.Show();
-            Pump();
-            Man.LoadPlugIns(null);
+            if (program == null) {
+               Form.Show();
+               Pump();
+               Man.LoadPlugIns(null);
+            }
             Page = Tabs.TabPages["tabMwPharm"];
             Assert.NotNull(Page);
             View = Page.Controls.OfType<WorkbookView>().Single();
@@ -412,6 +428,7 @@ namespace Edsim.Tests {
 
          public void Dispose() {
             answer.Stop();
+            if (program != null) return;
             Form.Close();
             Form.Dispose();
             Pump();

@@ -72,7 +72,7 @@ namespace Edsim.Tests {
    /// <summary>Jobs on the main window that Program.Start created, each run by the host program in a folder laid out as bin/.</summary>
    public static partial class WindowJobs {
 
-      static MainForm Window() {
+      internal static MainForm Window() {
          Program.GetField("NOLOGO").SetValue(null, true);
          var ui = new Thread(() => Program.GetMethod("Start", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null)) { IsBackground = true };
          ui.SetApartmentState(ApartmentState.STA);

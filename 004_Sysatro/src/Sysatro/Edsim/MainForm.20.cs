@@ -379,6 +379,9 @@ namespace Sysatro.Edsim
             // Page names are hidden strings that no TabState call can name, so every page is
             // visible.
             foreach (TabPage page in tabs.Values) page.Tag = true;
+            // Pages added later (the plug-ins' own, whose Tag they set) join the list, or the next
+            // rebuild would drop them.
+            tabControl.ControlAdded += (s, e) => { if (e.Control is TabPage p && !tabs.ContainsKey(p.Name)) tabs.Add(p.Name, p); };
             AddItems(menu.Items, menuItems);
             foreach (ContextMenuStrip contextMenu in contextMenus) AddItems(contextMenu.Items, contextItems);
             AddItems(tools.Items, toolItems);
