@@ -24,6 +24,7 @@ namespace Sysatro.Edsim.PlugIns
     {
       if (!AnalyzeModel(newinput)) return false;
 
+      txtDrug.Value = mwp.Drug.Name == null ? null : mwp.Drug.Name.ToUpper();
       txtInput.Value = mwp.Drug.Roa;
       txtRef.Value = mwp.Drug.Ref;
       txtVar.Value = ((TTool)robj).M.FullName;

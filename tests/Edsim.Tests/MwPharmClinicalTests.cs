@@ -202,6 +202,7 @@ namespace Edsim.Tests {
          using (var s = OpenCourse()) {
             double v = Value(s, "C01.V"), k = Value(s, "E.k");
             double Read(string name) => Number(s.Cell("Dosing", name));
+            Assert.Equal("AMIKACIN", s.Cell("Dosing", "txtDrug").Text);
             foreach (string target in new[] { "MIN_MAX", "AVE_MAX", "AVE_MIN", "AVE_INT", "AVE_AUTO" }) {
                s.Go("Settings");
                Choose(s, "txtMTarget", target);
@@ -243,8 +244,6 @@ namespace Edsim.Tests {
       }
 
       static void Fitting(Session s) {
-         // the course is looked at first: fitting straight from the history ends in NaN estimates
-         s.Go("Simulation");
          s.Go("Fitting");
          s.Click("chxFitFilter");   // all parameters, not only the fitted ones
          IRange parms = s.Cell("Fitting", "tabFitParms");

@@ -420,6 +420,7 @@ namespace Edsim.Tests {
          string Build(ref TWorkModel model, bool update) {
             if (Model == null) return null;
             Model.AppXML = Man.AppXML;
+            Model.Build();
             model = Model;
             return Document();
          }

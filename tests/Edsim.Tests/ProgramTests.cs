@@ -95,9 +95,9 @@ namespace Edsim.Tests {
          var form = Wait(() => Application.OpenForms.OfType<MainForm>().FirstOrDefault(f => f.Visible));
          Assert.Null(Program.GetField("splash", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
          var plugIns = Field<Sysatro.Edsim.PluLib.PlugMan>(form, "plugManager");
-         Wait(() => Ui(form, () => plugIns.Zoom) > 0 ? "" : null);
          double zoom = (double)Program.GetField("ZOOM").GetValue(null);
-         Assert.Equal((int)(zoom * 100), Ui(form, () => plugIns.Zoom));
+         // the window's own scale, while it settles at the start, multiplies in first
+         Wait(() => Ui(form, () => plugIns.Zoom) == (int)(zoom * 100) ? "" : null);
          return zoom;
       }
 
