@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using SpreadsheetGear;
+using SpreadsheetGear.Windows.Forms;
 using Sysatro.Edsim;
 using Sysatro.Edsim.ModLib;
 using Xunit;
@@ -34,16 +35,16 @@ namespace Edsim.Tests {
          return s;
       }
 
-      // The print preview that a report button opens, closed again: the sheet it prints.
-      static string Report(Session s, string button) {
-         string printed = null;
+      // The dialog that a button opens, looked at if it is of the type, and closed again.
+      static T Opened<F, T>(Session s, string button, Func<F, T> look) where F : Form {
+         T seen = default(T);
          var watch = new Timer { Interval = 10 };
          watch.Tick += (o, e) => {
-            var preview = Application.OpenForms.OfType<PrintPreviewDialog>().FirstOrDefault(f => f.Visible);
-            if (preview == null) return;
+            var opened = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Modal);
+            if (opened == null) return;
             watch.Stop();
-            printed = s.View.ActiveSheet.Name;
-            preview.Close();
+            if (opened is F dialog) seen = look(dialog);
+            opened.Close();
          };
          // the session's own answering of dialogs waits meanwhile
          var answer = (Timer)typeof(Session).GetField("answer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(s);
@@ -52,8 +53,11 @@ namespace Edsim.Tests {
          s.Click(button);
          watch.Stop();
          answer.Start();
-         return printed;
+         return seen;
       }
+
+      // The print preview that a report button opens: the sheet it prints.
+      static string Report(Session s, string button) => Opened(s, button, (PrintPreviewDialog f) => s.View.ActiveSheet.Name);
 
       static double Value(Session s, string symbol) => s.Model.FindSymbol<TSymbol>(symbol, true).UnitValue;
       static double Number(IRange cell) => double.Parse(cell.Text);
@@ -116,6 +120,10 @@ namespace Edsim.Tests {
             int shapes = s.View.ActiveWorksheet.Shapes.Count;
             s.Click("butSimText");   // an annotation on the plot
             Assert.Equal(shapes + 1, s.View.ActiveWorksheet.Shapes.Count);
+            // the chart editor opens on the simulation's chart, which it selects; with a shape
+            // selected, the shape editor opens on it
+            Assert.Equal(series.Cast<SpreadsheetGear.Charts.ISeries>().Select(x => x.Name), Opened(s, "butSimEdit", (ChartExplorer f) => f.Controls.OfType<ListBox>().Single().Items.Cast<string>().ToArray()));
+            Assert.StartsWith("chtSim", Opened(s, "butSimEdit", (ShapeExplorer f) => f.Controls.OfType<Label>().Single().Text));
             // the exact regimen for the targets 40..60 mg/L, worked out by hand for a bolus into
             // one compartment: at steady state Cmax = D/V / (1 − e^(−k·τ)) and Cmin = Cmax·e^(−k·τ)
             // practical regimens need the drug's dose units (mg) and time units (h), from Settings
@@ -156,7 +164,7 @@ namespace Edsim.Tests {
             Assert.Equal(dose, doses[2], 1);
             Assert.Equal("1064", s.Cell("History ", "rngHisEval").Cells[3, 0].Text);
             // each sheet's report opens in a print preview
-            foreach (var (sheet, button) in new[] { ("History ", "butHisReport"), ("Simulation", "butSimReport"), ("Dosing", "butDoseReport") }) {
+            foreach (var (sheet, button) in new[] { ("Status", "butStatusReport"), ("History ", "butHisReport"), ("Simulation", "butSimReport"), ("Fitting", "butFitReport"), ("Dosing", "butDoseReport") }) {
                s.Go(sheet);
                Assert.Equal(sheet, Report(s, button));
             }
