@@ -236,7 +236,16 @@ namespace Edsim.Tests {
             Assert.Equal(new[] { "Rate", "Tinf" }, new[] { s.Cell("Dosing", "txtDose").Offset(0, -2).Text, s.Cell("Dosing", "txtTint").Offset(0, -2).Text });
             Assert.Equal(50 * v, Read("txtLoad"), 1);
             Assert.Equal(50 * k * v, Read("txtDose"), 1);
-            Assert.InRange(Read("txtTint"), Math.Log(100) / k, Math.Log(100) / k + 0.5);
+            double rate = Read("txtDose"), tinf = Read("txtTint");
+            Assert.InRange(tinf, Math.Log(100) / k, Math.Log(100) / k + 0.5);
+            // advised in the history at 21:00: a loading dose up from what is left of the first
+            // (500/V·e^(−13k)) to 50 mg/L, then the infusion
+            s.Go("History ");
+            s.Pick(s.Cell("History ", "rngHisDate").Cells[3, 0].Address);
+            s.Click("butHisExact");
+            var advice = s.Model.Objects["IF"].Events;
+            Assert.Equal((50 - 500 / v * Math.Exp(-13 * k)) * v, advice[0].Eval, 0);
+            Assert.Equal((rate * tinf, tinf), (advice[1].Eval, advice[1].Tdur));
          }
       }
 
