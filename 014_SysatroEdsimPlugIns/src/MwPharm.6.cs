@@ -93,7 +93,7 @@ namespace Sysatro.Edsim.PlugIns {
         }
 
         if(ActiveState.caseREC != null) {
-          if(mode == EStoreMode.Update) {
+          if(mode != EStoreMode.Insert) {
             UpdateCase(ActiveState.caseID,false);
           }
           else {

@@ -77,7 +77,7 @@ namespace Edsim.Tests {
             Assert.Equal(12, s.Model.FindSymbol<TVariable>("C01.C", true).Observations.Last().Value);
             s.Pick(level.Address);
             s.Answer(DialogResult.OK);
-            s.View.GetType().GetMethod("OnKeyDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(s.View, new object[] { new KeyEventArgs(Keys.Delete) });
+            s.Press(Keys.Delete);
             s.Click("butHisSort");
             Assert.Equal(2, s.Model.FindSymbol<TVariable>("C01.C", true).Observations.Count);
             Assert.Null(level.Value);
@@ -246,6 +246,37 @@ namespace Edsim.Tests {
             var advice = s.Model.Objects["IF"].Events;
             Assert.Equal((50 - 500 / v * Math.Exp(-13 * k)) * v, advice[0].Eval, 0);
             Assert.Equal((rate * tinf, tinf), (advice[1].Eval, advice[1].Tdur));
+         }
+      }
+
+      // A row inserted (Insert) for the patient's status at 8:30 (F5), the history stored with the
+      // case and loaded again, then cleared.
+      public static void HistoryStoredAndCleared() {
+         using (var s = OpenCourse()) {
+            IRange dates = s.Cell("History ", "rngHisDate"), levels = s.Cell("History ", "rngHisConc");
+            s.Pick(dates.Cells[1, 0].Address);
+            s.Press(Keys.Insert);
+            Assert.Null(levels.Cells[1, 0].Value);
+            Assert.Equal(30.0, levels.Cells[2, 0].Value);
+            s.Type(dates.Cells[1, 0].Address, dates.Cells[0, 0].Text);
+            s.Type(s.Cell("History ", "rngHisTime").Cells[1, 0].Address, (8.5 / 24).ToString());
+            s.Pick(dates.Cells[1, 0].Address);
+            s.Press(Keys.F5);
+            Assert.Equal(s.Cell("Status", "txtPatBw").Value, s.Cell("History ", "rngHisWeight").Cells[1, 0].Value);
+            s.Click("butHisStore");
+            s.Go("Case");
+            Assert.Single(s.ListItems("lstCase"));
+            s.Model = null;
+            s.Select("lstCase", 0);
+            s.Click("butCaseLoad");
+            Assert.Equal(new[] { 500.0 }, s.Model.Objects["IV"].Events.Select(e => e.Eval));
+            Assert.Equal(new object[] { null, null, 30.0, 6.0 }, Enumerable.Range(0, 4).Select(r => levels.Cells[r, 0].Value));
+            Assert.Equal(s.Cell("Status", "txtPatBw").Value, s.Cell("History ", "rngHisWeight").Cells[1, 0].Value);
+            s.Go("History ");
+            s.Answer(DialogResult.OK);
+            s.Click("butHisClear");
+            Assert.Null(dates.Cells[0, 0].Value);
+            Assert.Empty(s.Model.Objects["IV"].Events);
          }
       }
 

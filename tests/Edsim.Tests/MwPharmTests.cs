@@ -38,6 +38,7 @@ namespace Edsim.Tests {
       [Fact] public void SettingsAreSavedAndReadBack() => app.Run(nameof(MwPharmJobs.Settings));
       [Fact] public void AboutButtonsAskTheHostToOpenTheDocuments() => app.Run(nameof(MwPharmJobs.About));
       [Fact] public void HistoryAdvicesDosesByTheTargetsAndTheSimulationShowsIt() => app.Run(nameof(MwPharmJobs.HistoryDosingAndSimulation));
+      [Fact] public void HistoryIsStoredWithTheCaseAndCleared() => app.Run(nameof(MwPharmJobs.HistoryStoredAndCleared));
       [Fact] public void BayesianFittingNeedsAnErrorModelAndThenEstimates() => app.Run(nameof(MwPharmJobs.BayesianFitting));
       [Fact] public void FittingRunsInTheProgramsWindowWithTheChosenAlgorithm() => app.Run(nameof(MwPharmJobs.FittingInTheProgram));
       [Fact] public void StatusWorksOutBodyMeasuresAndRenalFunction() => app.Run(nameof(MwPharmJobs.StatusMeasures));
@@ -519,6 +520,12 @@ namespace Edsim.Tests {
             Assert.True(editor.Visible, "no edit started in " + name);
             editor.Text = text;
             Call(editor, typeof(Control), "OnKeyDown", new KeyEventArgs(Keys.Enter));
+            Pump();
+         }
+
+         /// <summary>A key pressed on the workbook.</summary>
+         public void Press(Keys key) {
+            Call(View, typeof(Control), "OnKeyDown", new KeyEventArgs(key));
             Pump();
          }
 
