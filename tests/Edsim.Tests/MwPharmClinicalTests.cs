@@ -249,10 +249,11 @@ namespace Edsim.Tests {
          }
       }
 
-      // A row inserted (Insert) for the patient's status at 8:30 (F5), the history stored with the
-      // case and loaded again, then cleared.
+      // A row inserted (Insert) for the patient's status at 8:30 (F5), the user's regimen advised,
+      // the history stored with the case and loaded again, then cleared.
       public static void HistoryStoredAndCleared() {
          using (var s = OpenCourse()) {
+            double v = Value(s, "C01.V"), k = Value(s, "E.k");
             IRange dates = s.Cell("History ", "rngHisDate"), levels = s.Cell("History ", "rngHisConc");
             s.Pick(dates.Cells[1, 0].Address);
             s.Press(Keys.Insert);
@@ -263,13 +264,24 @@ namespace Edsim.Tests {
             s.Pick(dates.Cells[1, 0].Address);
             s.Press(Keys.F5);
             Assert.Equal(s.Cell("Status", "txtPatBw").Value, s.Cell("History ", "rngHisWeight").Cells[1, 0].Value);
+            // 500 mg every 6 h advised at 21:00: a loading dose up from what is left of the first
+            // (500/V·e^(−13k)) to the regimen's steady-state peak 500/V/(1 − e^(−6k)), then 500 mg
+            s.Go("Dosing");
+            s.Type(s.Cell("Dosing", "txtTint").Address, "6");
+            s.Type(s.Cell("Dosing", "txtDose").Address, "500");
+            s.Go("History ");
+            s.Pick(dates.Cells[4, 0].Address);
+            s.Click("butHisUser");
+            var doses = s.Model.Objects["IV"].Events.Select(e => e.Eval).ToArray();
+            Assert.Equal((500 / v / (1 - Math.Exp(-6 * k)) - 500 / v * Math.Exp(-13 * k)) * v, doses[1], 0);
+            Assert.Equal(new[] { 500.0, 500.0 }, new[] { doses[0], doses[2] });
             s.Click("butHisStore");
             s.Go("Case");
             Assert.Single(s.ListItems("lstCase"));
             s.Model = null;
             s.Select("lstCase", 0);
             s.Click("butCaseLoad");
-            Assert.Equal(new[] { 500.0 }, s.Model.Objects["IV"].Events.Select(e => e.Eval));
+            Assert.Equal(doses, s.Model.Objects["IV"].Events.Select(e => e.Eval));
             Assert.Equal(new object[] { null, null, 30.0, 6.0 }, Enumerable.Range(0, 4).Select(r => levels.Cells[r, 0].Value));
             Assert.Equal(s.Cell("Status", "txtPatBw").Value, s.Cell("History ", "rngHisWeight").Cells[1, 0].Value);
             s.Go("History ");
