@@ -198,4 +198,23 @@ namespace Edsim.Tests {
          }
       }
    }
+
+   public static partial class WindowJobs {
+
+      // DoseCalc in the program's window, whose Build hands it the model opened: the shipped
+      // Amikacin model (V = 20 L, k = 0.1/h, targets 40..60 mg/L, average 50) gets the exact
+      // regimen of the average D/(k·V·τ), with Cmax − Cmin = D/V.
+      public static void DoseCalcInTheProgram() {
+         var form = Window();
+         form.Invoke(new Action(() => form.OpenModelFile(Path.Combine(Application.StartupPath, "Models", "EDX", "MwPharm", "Amikacin adult.edx"), null, true)));
+         var tabs = Field<TabControl>(form, "mainTabs");
+         TabPage page = Ui(form, () => tabs.TabPages["tabDoseCalc"]);
+         form.Invoke(new Action(() => tabs.SelectedTab = page));
+         IWorksheet main = Ui(form, () => page.Controls.OfType<WorkbookView>().Single().ActiveWorkbook.Worksheets["Main"]);
+         double At(string row) => Ui(form, () => Convert.ToDouble(main.Range[row].Offset(0, 2).Value));
+         Assert.Equal(50, At("txtDose") / (0.1 * 20 * At("txtTint")), 1);
+         Assert.Equal(At("txtDose") / 20, At("txtMax") - At("txtMin"), 1);
+         Assert.Equal(60, At("txtMax"), 1);
+      }
+   }
 }

@@ -21,6 +21,7 @@ namespace Edsim.Tests {
       readonly MwPharmTests.AppFolder app;
       public ModelJobsTests(MwPharmTests.AppFolder app) { this.app = app; }
 
+      [Fact] public void DoseCalcWorksOutTheRegimenOfTheModelOpened() => app.Run(nameof(WindowJobs.DoseCalcInTheProgram), typeof(WindowJobs));
       [Fact] public void ModelFilesAreSavedOpenedMergedAndClosed() => app.Run(nameof(WindowJobs.ModelFiles), typeof(WindowJobs));
       [Fact] public void PatientsOfAWorkbookEachBecomeAModelFile() => app.Run(nameof(WindowJobs.MergePatients), typeof(WindowJobs));
       [Fact] public void TheDiagramMakesObjectsFromTheToolBarAndKeepsTheLinkRules() => app.Run(nameof(WindowJobs.DiagramEditing), typeof(WindowJobs));

@@ -58,7 +58,7 @@ namespace Edsim.Tests {
             foreach (string folder in new[] { "Views", "Templates", "Output", "Macros", "Objects", "Lib", "EdsimObjectLib.CPM", "Curves" }) Copy(Path.Combine(Bin, folder), Path.Combine(Dir, folder));
             // the window reads its unit definitions under the running program's name
             File.Copy(Path.Combine(Dir, "Edsim.unt.xml"), Path.Combine(Dir, "MwPharmHost.unt.xml"), true);
-            Copy(Path.Combine(Bin, "PlugIns", "MwPharm"), Plug);
+            Copy(Path.Combine(Bin, "PlugIns"), Path.Combine(Dir, "PlugIns"));
             // the shipped settings: a start of the program from bin/ writes its own connection there
             File.Copy(Path.Combine(Bin, "..", "014_SysatroEdsimPlugIns", "data", "MwPharm.xml"), Path.Combine(Plug, "MwPharm.xml"), true);
             Copy(Path.Combine(Bin, "Models", "EDX", "MwPharm"), Path.Combine(Dir, "Models", "EDX", "MwPharm"));
@@ -132,7 +132,7 @@ namespace Edsim.Tests {
 
       public static void TabAndWorkbook() {
          using (var s = new Session()) {
-            Assert.Equal(new[] { "Model", "MwPharm" }, s.Tabs.TabPages.Cast<TabPage>().Select(p => p.Text).ToArray());
+            Assert.Equal(new[] { "Model", "DoseCalc", "MwPharm" }, s.Tabs.TabPages.Cast<TabPage>().Select(p => p.Text).ToArray());
             Assert.Same(s.Page, s.Tabs.SelectedTab);
             Assert.True(s.View.Visible);
             Assert.DoesNotContain(s.Status, m => m.StartsWith("ERROR"));
