@@ -153,6 +153,10 @@ namespace Edsim.Tests {
             double top = Number(s.Cell("Dosing", "txtLoad")) / v * Math.Exp(-k * 6) + 500 / v;
             Assert.Equal(top, Number(s.Cell("Dosing", "txtMax")), 1);
             Assert.Equal(top * Math.Exp(-k * 6), Number(s.Cell("Dosing", "txtMin")), 1);
+            // the first practical regimen copied to the user's column
+            s.Click("butCopyP1");
+            foreach (string row in new[] { "txtDose", "txtTint", "txtAve" })
+               Assert.Equal(s.Cell("Dosing", row).Offset(0, 4).Text, s.Cell("Dosing", row).Text);
             // the advice inserted into the history at 21:00: the loading dose tops the level left
             // from the first dose up to Cmax, then the maintenance dose follows
             s.Go("History ");
