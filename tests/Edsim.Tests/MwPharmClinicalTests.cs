@@ -336,6 +336,13 @@ namespace Edsim.Tests {
          // the estimates move from the population values towards the levels' own (k = ln(30/6)/11)
          Assert.InRange(Value(s, "E.k"), 0.1, 0.2);
          Assert.Equal(Value(s, "E.k"), double.Parse(parms.Cells[Row("E.k"), 10].Text), 6);
+         // the fitted model is the patient's own; the Status sheet resets it to the population's
+         s.Go("Status");
+         Assert.Equal("Individual", s.Cell("Status", "txtPatModel").Text);
+         s.Answer(DialogResult.OK);
+         s.Click("butStatusPop");
+         Assert.Equal("Population", s.Cell("Status", "txtPatModel").Text);
+         Assert.Equal((0.1, 20.0), (Value(s, "E.k"), Value(s, "C01.V")));
       }
    }
 }
