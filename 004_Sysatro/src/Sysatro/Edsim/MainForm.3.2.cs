@@ -108,9 +108,6 @@ namespace Sysatro.Edsim
             // Escape during a fit is handled through Fit_OutputEvent and the fitter's own abort
             // flag instead.
             isDirty = pmode == ProcessMode.Fit;
-            var keyThread = new Thread(WatchForEscape);
-            keyThread.IsBackground = true;
-            keyThread.Start();
             Exception e = null;
 
             var aborted = false;
@@ -128,9 +125,12 @@ namespace Sysatro.Edsim
             modelInfo.ApplySimFitSettings();
             // With the default ProcessMode, the model is built, validated and configured but not
             // run. Only a non-default mode attaches output handlers and starts the escape
-            // watcher's consumers.
+            // watcher, which its finally block stops.
             if (pmode != default(ProcessMode))
             {
+                var keyThread = new Thread(WatchForEscape);
+                keyThread.IsBackground = true;
+                keyThread.Start();
                 ssgOutput = new SsgOutput(modelInfo.Model, chartWorkbookView);
 
                 // Handlers are cleared before they are attached, so repeated runs on the same
