@@ -297,6 +297,17 @@ namespace Edsim.Tests {
             s.Click("butCaseLoad");
             Assert.NotNull(s.Model);
             Assert.Equal("History", s.View.ActiveWorksheet.Name.Trim());
+
+            // copied, and the copy deleted again (after the question)
+            s.Go("Case");
+            s.Click("butCaseCopy");
+            s.Go("Case");
+            Assert.Equal(2, s.ListItems("lstCase").Length);
+            s.Select("lstCase", 1);
+            s.Answer(DialogResult.OK);
+            s.Click("butCaseDelete");
+            Assert.Single(s.ListItems("lstCase"));
+            Assert.Single(db.List("Casus", new TRecord { { "RefPatID", pat["PatID"] } }));
          }
       }
 
