@@ -168,7 +168,7 @@ namespace Edsim.Tests {
             Assert.Equal(dose, doses[2], 1);
             Assert.Equal("1064", s.Cell("History ", "rngHisEval").Cells[3, 0].Text);
             // each sheet's report opens in a print preview
-            foreach (var (sheet, button) in new[] { ("Status", "butStatusReport"), ("History ", "butHisReport"), ("Simulation", "butSimReport"), ("Fitting", "butFitReport"), ("Dosing", "butDoseReport") }) {
+            foreach (var (sheet, button) in new[] { ("Patient", "butPatReport"), ("Status", "butStatusReport"), ("History ", "butHisReport"), ("Simulation", "butSimReport"), ("Fitting", "butFitReport"), ("Dosing", "butDoseReport") }) {
                s.Go(sheet);
                Assert.Equal(sheet, Report(s, button));
             }
