@@ -72,7 +72,7 @@ namespace Edsim.Tests {
          Reply(DialogResult.Cancel);
          Assert.True(File.Exists(objects));
          // the next start copies it to Lib
-         typeof(MainForm).Assembly.GetType("Sysatro.Edsim.Program").GetMethod("UpdateLibrary").Invoke(null, null);
+         Program.GetMethod("UpdateLibrary").Invoke(null, null);
          Assert.Equal(File.ReadAllBytes(objects), File.ReadAllBytes(Path.Combine(Application.StartupPath, "Lib", "ModObj.dll")));
          // restore puts the backup copy back
          string backup = Path.Combine(Application.StartupPath, "Bak", "ModObj.dll");

@@ -47,12 +47,11 @@ namespace Edsim.Tests {
             opened.Close();
          };
          // the session's own answering of dialogs waits meanwhile
-         var answer = (Timer)typeof(Session).GetField("answer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(s);
-         answer.Stop();
+         s.answer.Stop();
          watch.Start();
          s.Click(button);
          watch.Stop();
-         answer.Start();
+         s.answer.Start();
          return seen;
       }
 
@@ -200,10 +199,9 @@ namespace Edsim.Tests {
       // An entry picked from the drop-down list of the named cell (Alt+Down, then a click).
       static void Choose(Session s, string name, string item) {
          s.Pick(name);
-         Type view = s.View.GetType();
-         view.GetMethod("ShowDropDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(s.View, null);
-         ((ListBox)view.GetField("dropDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(s.View)).SelectedItem = item;
-         view.GetMethod("PickFromList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(s.View, null);
+         Session.Call(s.View, typeof(WorkbookView), "ShowDropDown");
+         WindowJobs.Field<ListBox>(s.View, "dropDown").SelectedItem = item;
+         Session.Call(s.View, typeof(WorkbookView), "PickFromList");
          Assert.Equal(item, s.View.ActiveWorksheet.Range[name].Text);
       }
 

@@ -372,9 +372,9 @@ namespace Edsim.Tests {
          public readonly List<string> Status = new List<string>(), Comm = new List<string>();
          readonly MainForm program;
          TWorkModel model;
-         public TWorkModel Model { get => program == null ? model : Sysatro.Edsim.ModelInfo.Instance.Model; set => model = value; }
+         public TWorkModel Model { get => program == null ? model : ModelInfo.Instance.Model; set => model = value; }
          string diagram;
-         readonly Timer answer = new Timer { Interval = 100 };
+         internal readonly Timer answer = new Timer { Interval = 100 };
          DialogResult? reply;
          string file;
 
@@ -390,8 +390,8 @@ namespace Edsim.Tests {
                Man.Build += Build;
             } else {
                Form = program;
-               Tabs = (TabControl)typeof(MainForm).GetField("mainTabs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program);
-               Man = (PlugMan)typeof(MainForm).GetField("plugManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program);
+               Tabs = WindowJobs.Field<TabControl>(program, "mainTabs");
+               Man = WindowJobs.Field<PlugMan>(program, "plugManager");
             }
             Man.Comm += e => Comm.Add(e.Data?.ToString());
             Man.Status += e => { if (e.Data is string m) Status.Add(m); return e.Data as string; };
@@ -494,7 +494,7 @@ namespace Edsim.Tests {
          public string[] VisibleSheets() =>
             View.ActiveWorkbook.Worksheets.Cast<IWorksheet>().Where(w => w.Visible == SheetVisibility.Visible).Select(w => w.Name).ToArray();
 
-         static object Call(object target, Type type, string method, params object[] args) =>
+         internal static object Call(object target, Type type, string method, params object[] args) =>
             type.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
 
          /// <summary>A click on the sheet's tab.</summary>

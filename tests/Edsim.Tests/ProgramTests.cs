@@ -74,15 +74,16 @@ namespace Edsim.Tests {
 
       internal static MainForm Window() {
          Program.GetField("NOLOGO").SetValue(null, true);
-         var ui = new Thread(() => Program.GetMethod("Start", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null)) { IsBackground = true };
-         ui.SetApartmentState(ApartmentState.STA);
-         ui.Start();
-         return Wait(() => Application.OpenForms.OfType<MainForm>().FirstOrDefault(f => f.Visible));
+         Run("Start");
+         return (MainForm)Shown(nameof(MainForm));
       }
 
       // Program.Main, as the program starts, on the host's command line.
-      static Thread Main() {
-         var ui = new Thread(() => Program.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null)) { IsBackground = true };
+      static Thread Main() => Run("Main");
+
+      // The Program method on a window thread of its own.
+      static Thread Run(string method) {
+         var ui = new Thread(() => Program.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null)) { IsBackground = true };
          ui.SetApartmentState(ApartmentState.STA);
          ui.Start();
          return ui;
@@ -92,7 +93,7 @@ namespace Edsim.Tests {
 
       static double StartAndScale() {
          Main();
-         var form = Wait(() => Application.OpenForms.OfType<MainForm>().FirstOrDefault(f => f.Visible));
+         var form = (MainForm)Shown(nameof(MainForm));
          Assert.Null(Program.GetField("splash", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
          var plugIns = Field<Sysatro.Edsim.PluLib.PlugMan>(form, "plugManager");
          double zoom = (double)Program.GetField("ZOOM").GetValue(null);
@@ -105,7 +106,7 @@ namespace Edsim.Tests {
       public static void StartWithSplash() {
          Main();
          Form splash = Shown("SplashScreen");
-         Wait(() => Application.OpenForms.OfType<MainForm>().FirstOrDefault(f => f.Visible));
+         Shown(nameof(MainForm));
          Wait(() => splash.IsDisposed ? splash : null);
       }
 
@@ -147,7 +148,7 @@ namespace Edsim.Tests {
 
       static T Ui<T>(Control c, Func<T> f) { return (T)c.Invoke(f); }
 
-      static T Field<T>(object o, string name) {
+      internal static T Field<T>(object o, string name) {
          return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
       }
 
