@@ -115,14 +115,15 @@ namespace SpreadsheetGear
             return sb.ToString();
         }
 
-        /// <summary>A typed or pasted entry: empty, a number, a percentage, a date or time, TRUE/FALSE, or text.</summary>
+        /// <summary>A typed or pasted entry: empty, a number, a percentage, a date or time (its words apart from its
+        /// numbers: "nov2024" stays text), TRUE/FALSE, or text.</summary>
         internal static object ParseEntry(string entry, CultureInfo culture)
         {
             if (string.IsNullOrEmpty(entry)) return null;
             string s = entry.Trim();
             if (double.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, culture, out double d)) return d;
             if (s.EndsWith("%") && double.TryParse(s.TrimEnd('%'), NumberStyles.Float, culture, out d)) return d / 100;
-            if (DateTime.TryParse(s, culture, DateTimeStyles.NoCurrentDateDefault, out var t))
+            if (!Regex.IsMatch(s, @"\p{L}\d|\d\p{L}") && DateTime.TryParse(s, culture, DateTimeStyles.NoCurrentDateDefault, out var t))
                 return t.Date == DateTime.MinValue.Date ? t.TimeOfDay.TotalDays : t.ToOADate();
             if (s.Equals("TRUE", StringComparison.OrdinalIgnoreCase)) return true;
             if (s.Equals("FALSE", StringComparison.OrdinalIgnoreCase)) return false;

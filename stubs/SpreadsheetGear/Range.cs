@@ -210,6 +210,7 @@ namespace SpreadsheetGear
             ws.selection = areas;
             if (!areas.Any(a => a.Contains(ws.activeRow, ws.activeColumn))) { ws.activeRow = A.R1; ws.activeColumn = A.C1; }
             ws.Repaint();
+            ws.Workbook.WorkbookSet.view?.SelectionMoved(ws);
         }
 
         public void Activate()
@@ -218,6 +219,7 @@ namespace SpreadsheetGear
             ws.activeRow = A.R1;
             ws.activeColumn = A.C1;
             ws.Repaint();
+            ws.Workbook.WorkbookSet.view?.SelectionMoved(ws);
         }
 
         // state
@@ -235,7 +237,8 @@ namespace SpreadsheetGear
                 foreach (var cell in Each(true))
                 {
                     cell.Style = value;
-                    cell.Font = null; cell.Fill = null; cell.Format = null; cell.Locked = null;
+                    cell.Font = null; cell.Fill = null; cell.Locked = null;
+                    if (value.includeNumber) cell.Format = null;
                 }
                 ws.Repaint();
             }

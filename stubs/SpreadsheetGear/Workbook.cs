@@ -162,12 +162,14 @@ namespace SpreadsheetGear
         internal IStyle Normal => list[0];
     }
 
-    /// <summary>A named style: cells that use it and have no font or fill of their own take its font and fill.</summary>
+    /// <summary>A named style: cells that use it and have no font or fill of their own take its font and fill;
+    /// a style that includes no number format leaves a cell's own format when it is applied.</summary>
     public class IStyle
     {
         internal readonly FontData font = new FontData { Name = "Calibri", Size = 11, Bold = false, Italic = false, Strike = false, Underline = UnderlineStyle.None, Color = unchecked((int)0xFF000000) };
         internal int? fill;
         internal string format = "General";
+        internal bool includeNumber = true;
         internal bool locked = true;
 
         internal IStyle(string name)

@@ -1,7 +1,8 @@
 // Stand-in for SpreadsheetGear, written for this project: WorkbookView, a plain grid control over
 // the active sheet of its workbook set (sheet tabs, scrolling, selection, in-cell editing, list
 // drop-downs, clipboard, shapes and charts drawn), and the explorer dialogs, which only show values.
-// Its events are raised for user actions only; an ISheet.Select() raises the tab events as a tab click does.
+// Its events are raised for user actions only; an ISheet.Select() raises the tab events as a tab click does,
+// and an IRange.Select() or Activate() on the sheet shown the selection's change.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -59,7 +60,7 @@ namespace SpreadsheetGear.Windows.Forms
     public delegate void ScrollPositionChangedEventHandler(object sender, ScrollPositionChangedEventArgs e);
     public delegate void CalculateEventHandler(object sender, CalculateEventArgs e);
 
-    public class WorkbookView : UserControl
+    public class WorkbookView : Control
     {
         const int TabHeight = 22, HeaderHeight = 20, HeaderWidth = 40, BarSize = 17;
         readonly IWorkbookSet set;
@@ -83,6 +84,7 @@ namespace SpreadsheetGear.Windows.Forms
             vbar.Scroll += (s, e) => ScrollTo(vbar.Value, null);
             hbar.Scroll += (s, e) => ScrollTo(null, hbar.Value);
             editor.KeyDown += OnEditorKey;
+            editor.PreviewKeyDown += (s, e) => e.IsInputKey |= e.KeyCode == Keys.Tab;
             dropDown.MouseClick += (s, e) => PickFromList();
             dropDown.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter) PickFromList(); else if (e.KeyCode == Keys.Escape) { dropDown.Hide(); Focus(); } };
             dropDown.Leave += (s, e) => dropDown.Hide();
@@ -198,6 +200,11 @@ namespace SpreadsheetGear.Windows.Forms
             sheet.Workbook.active = sheet;
             Changed(false);
             ActiveTabChanged?.Invoke(this, new ActiveTabChangedEventArgs());
+        }
+
+        internal void SelectionMoved(IWorksheet ws)
+        {
+            if (ws == ActiveWorksheet && !Updating) RangeSelectionChanged?.Invoke(this, new RangeSelectionChangedEventArgs(RangeSelection));
         }
 
         GridLayout Layout(IWorksheet ws)

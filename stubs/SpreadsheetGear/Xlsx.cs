@@ -62,6 +62,7 @@ namespace SpreadsheetGear
                     ReadFont(ns.Style.Font, style.font);
                     style.fill = FillOf(ns.Style.Fill);
                     style.format = ns.Style.Numberformat.Format;
+                    style.includeNumber = (xb.StylesXml.DocumentElement.SelectSingleNode($"*[local-name()='cellStyleXfs']/*[{ns.StyleXfId + 1}]") as XmlElement)?.GetAttribute("applyNumberFormat") != "0";
                     style.locked = ns.Style.Locked;
                     if (style != book.Styles.Normal) book.Styles.list.Add(style);
                 }

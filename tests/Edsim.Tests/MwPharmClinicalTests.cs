@@ -18,10 +18,9 @@ namespace Edsim.Tests {
       static Session OpenCourse(MainForm program = null) {
          var s = new Session(program);
          s.InsertCase();
-         double day = new DateTime(2026, 12, 1).ToOADate();
          void Row(int r, double hour, string column, object value) {
-            s.Type(s.Cell("History ", "rngHisDate").Cells[r, 0].Address, day.ToString());
-            s.Type(s.Cell("History ", "rngHisTime").Cells[r, 0].Address, (hour / 24).ToString());
+            s.Type(s.Cell("History ", "rngHisDate").Cells[r, 0].Address, "2026-12-01");
+            s.Type(s.Cell("History ", "rngHisTime").Cells[r, 0].Address, hour + ":00");
             if (column == "rngHisRoas") {
                s.Type(s.Cell("History ", column).Cells[r, 0].Address, "iv");
                column = "rngHisEval";
@@ -29,6 +28,8 @@ namespace Edsim.Tests {
             s.Type(s.Cell("History ", column).Cells[r, 0].Address, value.ToString());
          }
          Row(0, 8, "rngHisRoas", 500);
+         // the columns keep their date and time formats under the sheet's input style
+         Assert.Equal(new[] { "01-12-2026", "08:00" }, new[] { "rngHisDate", "rngHisTime" }.Select(c => s.Cell("History ", c).Cells[0, 0].Text));
          Row(1, 9, "rngHisConc", 30);
          Row(2, 20, "rngHisConc", 6);
          s.Click("butHisSort");
@@ -68,8 +69,10 @@ namespace Edsim.Tests {
             Assert.Equal(new[] { 1.0, 12.0 }, s.Model.FindSymbol<TVariable>("C01.C", true).Observations.Select(o => o.UnitTobs));
             // a fourth row typed, changed, then deleted with the Delete key (after the question)
             IRange level = s.Cell("History ", "rngHisConc").Cells[3, 0];
-            s.Type(s.Cell("History ", "rngHisDate").Cells[3, 0].Address, s.Cell("History ", "rngHisDate").Cells[0, 0].Text);
-            s.Type(s.Cell("History ", "rngHisTime").Cells[3, 0].Address, (22 / 24.0).ToString());
+            // "=" copies the date above and moves on to the time, where "+" gives an hour after the time above
+            s.Pick(s.Cell("History ", "rngHisDate").Cells[3, 0].Address);
+            foreach (char key in "=+") Session.Call(s.View, typeof(Control), "OnKeyPress", new KeyPressEventArgs(key));
+            Assert.Equal(new[] { "01-12-2026", "21:00" }, new[] { "rngHisDate", "rngHisTime" }.Select(c => s.Cell("History ", c).Cells[3, 0].Text));
             s.Type(level.Address, "10");
             s.Type(level.Address, "12");
             s.Click("butHisSort");
@@ -261,8 +264,8 @@ namespace Edsim.Tests {
             s.Press(Keys.Insert);
             Assert.Null(levels.Cells[1, 0].Value);
             Assert.Equal(30.0, levels.Cells[2, 0].Value);
-            s.Type(dates.Cells[1, 0].Address, dates.Cells[0, 0].Text);
-            s.Type(s.Cell("History ", "rngHisTime").Cells[1, 0].Address, (8.5 / 24).ToString());
+            s.Type(dates.Cells[1, 0].Address, "2026-12-01");
+            s.Type(s.Cell("History ", "rngHisTime").Cells[1, 0].Address, "8:30");
             s.Pick(dates.Cells[1, 0].Address);
             s.Press(Keys.F5);
             Assert.Equal(s.Cell("Status", "txtPatBw").Value, s.Cell("History ", "rngHisWeight").Cells[1, 0].Value);

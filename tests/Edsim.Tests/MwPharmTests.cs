@@ -177,7 +177,8 @@ namespace Edsim.Tests {
             Assert.Equal(new[] { "Administrator" }, s.ListItems("lstUser"));
             s.Type("txtUsrFullName", "Jan Jansen");
             s.Type("txtUsrUserName", "jan");
-            s.Type("txtUsrPassWord", "geheim");
+            // a password that a spreadsheet would not read as a date stays as typed
+            s.Type("txtUsrPassWord", "nov2024");
             s.Type("txtUsrAccessLevel", "Single");
             s.Click("butUsrInsert");
             Assert.Contains("User <Jan Jansen> has been added to the database.", s.Status);
@@ -194,7 +195,7 @@ namespace Edsim.Tests {
             // the new user (single level) logs in: no users or settings sheet
             s.Go("Login");
             s.Click("butLogin");
-            s.Login("jan", "geheim");
+            s.Login("jan", "nov2024");
             Assert.Equal(new[] { "Login", "Patient", "Status", "Case", "Help", "About" }, s.VisibleSheets());
             s.Go("Login");
             s.Click("butLogin");
@@ -559,7 +560,9 @@ namespace Edsim.Tests {
             Go("Login");
             Type("txtUserName", user);
             Pick("txtPassWord");
-            foreach (char c in password) Call(View, typeof(Control), "OnKeyPress", new KeyPressEventArgs(c));
+            // the keys go to the control that holds the focus, the sheet itself after the user name's edit
+            Control focused = All(Form).Single(c => c.Focused);
+            foreach (char c in password) Call(focused, typeof(Control), "OnKeyPress", new KeyPressEventArgs(c));
             Assert.Equal(new string('*', password.Length), Cell("Login", "txtPassWord").Text);
             Call(View, typeof(Control), "OnKeyDown", new KeyEventArgs(Keys.Enter));
             Pump();
