@@ -110,7 +110,7 @@ namespace DatMan
       // uiFilterModels
       this.uiFilterModels.Location = new System.Drawing.Point(263, 112);
       this.uiFilterModels.Name = "uiFilterModels";
-      this.uiFilterModels.Size = new System.Drawing.Size(106, 23);
+      this.uiFilterModels.Size = new System.Drawing.Size(106, 25);
       this.uiFilterModels.TabIndex = 4;
       this.uiFilterModels.Text = "Filter Models";
       this.uiFilterModels.UseVisualStyleBackColor = true;
@@ -118,7 +118,7 @@ namespace DatMan
       // uiExtract
       this.uiExtract.Location = new System.Drawing.Point(139, 156);
       this.uiExtract.Name = "uiExtract";
-      this.uiExtract.Size = new System.Drawing.Size(230, 23);
+      this.uiExtract.Size = new System.Drawing.Size(230, 25);
       this.uiExtract.TabIndex = 6;
       this.uiExtract.Text = "Extract";
       this.uiExtract.UseVisualStyleBackColor = true;
@@ -141,7 +141,7 @@ namespace DatMan
       // uiFilterCases
       this.uiFilterCases.Location = new System.Drawing.Point(139, 112);
       this.uiFilterCases.Name = "uiFilterCases";
-      this.uiFilterCases.Size = new System.Drawing.Size(106, 23);
+      this.uiFilterCases.Size = new System.Drawing.Size(106, 25);
       this.uiFilterCases.TabIndex = 16;
       this.uiFilterCases.Text = "Filter Cases";
       this.uiFilterCases.UseVisualStyleBackColor = true;

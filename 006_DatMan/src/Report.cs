@@ -86,7 +86,7 @@ namespace DatMan
       report.Write(row + 3, "Bh", rec["Bh"]);
       report.Write(row + 3, "Bw", rec["Bw"]);
       report.Write(row + 3, "LF", rec["LF"]);
-      report.Write(row + 3, "RF", rec["LF"]);
+      report.Write(row + 3, "RF", rec["RF"]);
       report.Write(row + 3, "Ccr", rec["Ccr"]);
       report.Write(row + 3, "Ccy", rec["Ccy"]);
       report.Write(row + 3, "CLcr", rec["CLcr"]);

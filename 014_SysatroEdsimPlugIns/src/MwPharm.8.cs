@@ -102,7 +102,7 @@ namespace Sysatro.Edsim.PlugIns
 
       mwp.Drug.LTarget = (ELTarget)Enum.Parse(typeof(ELTarget), txtLTarget.Text, true);
       // Enum.Parse throws if the MTarget cell is empty or holds no known name. That cell is left
-      // unwritten when MTarget is NONE.
+      // unwritten when MTarget is AVE.
       mwp.Drug.MTarget = (EMTarget)Enum.Parse(typeof(EMTarget), txtMTarget.Text, true);
       mwp.Drug.pSS = txtpSST.Value.Convert<double>(null, 0);
 
@@ -121,7 +121,7 @@ namespace Sysatro.Edsim.PlugIns
       mwp.Drug.ScaleX = txtSimScaleX.Text;
       mwp.Drug.ScaleY = txtSimScaleY.Text;
 
-      // The Single box overrides the parsed MTarget, so single mode always reads back as NONE.
+      // The Single box overrides the parsed MTarget, so single mode always reads back as AVE.
       if (chxSingle.Checked)
         mwp.Drug.MTarget = EMTarget.AVE;
 

@@ -16,7 +16,7 @@ namespace Edsim.Tests {
 
       internal static string Model(string drug) {
          var m = new TWorkModel();
-         m.AddObject("P", new TPatient());
+         ((TPatient)m.AddObject("P", new TPatient())).RF.Vini = 0.6;
          var iv = m.AddObject("IV", new TInjection());
          m.AddObject("C01", new TCompartment());
          m.AddObject("E", new TElimination());
@@ -89,6 +89,9 @@ namespace Edsim.Tests {
          var names = Column(Path.Combine(dir, "Cases.xlsx"), "Cases", 4);
          Assert.Single(names);
          Assert.Equal(Encryption.CalculateS64Hash("Patient Vancomycin"), names[0]);
+         // the renal and liver function in their own columns, as percentages
+         using (var pk = new ExcelPackage(new FileInfo(Path.Combine(dir, "Cases.xlsx"))))
+            Assert.Equal(new[] { "60", "100" }, new[] { "RF", "LF" }.Select(n => pk.Workbook.Worksheets["Cases"].Cells[4, pk.Workbook.Names[n].Start.Column].Text));
 
          DatMan.MwPharm.Extract(db, new DatMan.Excel(Path.Combine(dir, "Models.xlsx"), false, false), false, progress);
          string edx = Path.Combine(dir, "Models", "Vancomycin adult.edx");

@@ -103,11 +103,16 @@ namespace Edsim.Tests {
          Answer(file);
          Thread.Sleep(1000);
          Assert.Equal(3, Objects(form));
+         // another file merged in: saving writes the model to the file opened, the other stays
+         string other = Path.Combine(Path.GetDirectoryName(file), "Other.wrkx");
+         File.Copy(file, other);
+         string three = File.ReadAllText(other);
          form.BeginInvoke(new Action(form.FileMergeModel));
-         Answer(file);
+         Answer(other);
          Thread.Sleep(1000);
          Assert.Equal(6, Objects(form));
          form.Invoke(new Action(form.FileSaveModel));
+         Assert.Equal(three, File.ReadAllText(other));
          form.BeginInvoke(new Action(form.FileCloseModel));
          Reply(DialogResult.OK);
          Assert.Equal(0, Objects(form));
@@ -187,6 +192,11 @@ namespace Edsim.Tests {
             typeof(MainForm).GetMethod("OnNameChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { nameBox, EventArgs.Empty });
          }));
          Assert.Equal("Tissue Tissue", Ui(form, () => nodes[0].Id + " " + ((TObject)nodes[0].Tag).Name));
+         // the type box (every compartment type once the filter is switched) changes the object's type
+         var typeBox = Field<ToolStripComboBox>(form, "shapeTypeBox");
+         form.Invoke(new Action(form.FilterType));
+         form.Invoke(new Action(() => typeBox.SelectedItem = "TPeripheral"));
+         Assert.Equal("TPeripheral Tissue", Ui(form, () => nodes[0].Tag.GetType().Name + " " + ((TObject)nodes[0].Tag).Name));
          form.Invoke(new Action(() => { Diagram(form).Selection.Clear(); nodes[1].Selected = true; form.DeleteItem(); }));
          Assert.Equal(2, Objects(form));
          Assert.Equal(0, Ui(form, () => Diagram(form).Links.Count));
@@ -295,17 +305,14 @@ namespace Edsim.Tests {
          // leaving the sheet reads the object back from it: its dose stays
          form.Invoke(new Action(() => item.Select()));
          Assert.Equal(100, Object<TInjection>(form, "I").Events[0].Eval);
-         // a word typed for the molar weight breaks the cell's rule: the status line and its message
-         // show it, the model keeps its dose
+         // a word typed for the molar weight breaks the cell's rule: the status line shows it (a
+         // message box only when the settings ask for one), the model keeps its dose
          form.BeginInvoke(new Action(() => {
             item.Range["ItemMolWeight"].Select();
             view.BeginEdit();
             Field<TextBox>(view, "editor").Text = "abc";
             view.GetType().GetMethod("StopEdit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { true });
          }));
-         Form box = Shown("InternalMessageBoxDialog");
-         Assert.StartsWith("  #:   abc", Ui(box, () => Field<TextBox>(box, "txtMessage").Text));
-         Reply(DialogResult.OK);
          Assert.StartsWith("  #:   abc", Ui(form, () => Field<ToolStripStatusLabel>(form, "StatusLabel").Text));
          Assert.Equal(100, Object<TInjection>(form, "I").Events[0].Eval);
       }

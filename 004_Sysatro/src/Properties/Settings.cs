@@ -24,7 +24,7 @@ namespace Edsim.Properties
         [UserScopedSetting, DefaultSettingValue("False")]
         public bool StartVisio { get { return (bool)this["StartVisio"]; } set { this["StartVisio"] = value; } }
 
-        [UserScopedSetting, DefaultSettingValue("True")]
+        [UserScopedSetting, DefaultSettingValue("False")]
         public bool ErrorDialog { get { return (bool)this["ErrorDialog"]; } set { this["ErrorDialog"] = value; } }
 
         [UserScopedSetting, DefaultSettingValue("False")]

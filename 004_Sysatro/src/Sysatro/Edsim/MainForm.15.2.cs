@@ -425,11 +425,12 @@ namespace Sysatro.Edsim
         /// </summary>
         private void OnShapeTypeChanged(object sender, EventArgs e)
         {
-            if (ReflectionHelper.GetProperty(sender, StringLookup.Get(16830)) != null) return;
             // activeItem can be NULL since toolstripbox is separate from diagram
             if (diagram.ActiveItem == null) return;
             if (diagram.ActiveItem.Tag == null) return;
             if (shapeTypeBox.SelectedItem == null) return;
+            // The ribbon's fill selects the object's own type, which is no type change.
+            if (shapeTypeBox.SelectedItem.ToString() == diagram.ActiveItem.Tag.GetType().Name) return;
             // The fill colour is read before the object is replaced, so SetNodeColor below can
             // restore it after the new shape and label are applied.
             int color = ((SolidBrush)diagram.ActiveItem.Brush).Color.ToArgb(); // get color from shape: controlled by the manager
@@ -449,9 +450,9 @@ namespace Sysatro.Edsim
             }
             string newType = shapeTypeBox.SelectedItem.ToString();
             string type = StringLookup.Get(16840) + newType + StringLookup.Get(16888);
-            // The type name is built from the combo text; Type.GetType returns null for a name it
-            // cannot resolve, and CreateInstance then throws.
-            Type t = Type.GetType(type);
+            // The type name is built from the combo text; a name that Type.GetType cannot resolve
+            // is looked up among the types the box lists.
+            Type t = Type.GetType(type) ?? Inventory.TypeList(o0).Find(x => x.Name == newType);
             var n0 = (TObject)Activator.CreateInstance(t);
 
             n0.Name = nameBox.Text;

@@ -240,11 +240,10 @@ namespace Sysatro.Edsim {
 
 	
 		/// <summary>
-		/// Picks arrow styling from the destination's direction. When the destination is
-		/// BidirectionalDouble, or the origin is an InputDouble BTransfer or any BEffect, an origin
-		/// without a SourceType supplies the direction instead. A type mismatch or an Interactant
-		/// clash then forces Inactive, and a BidirectionalDouble that survives also ends as
-		/// Inactive.
+		/// Picks arrow styling from the destination's direction. When the destination is a
+		/// Source, or the origin is a BiDirectional BTransfer or any BEffect, an origin without a
+		/// SourceType supplies the direction instead. A type mismatch or an Interactant clash then
+		/// forces UniDirectional, and a Source that survives also ends as UniDirectional.
 		/// </summary>
 		private void UpdateLinkArrows(DiagramLink link) {
 			if(link!=null){
@@ -259,12 +258,12 @@ namespace Sysatro.Edsim {
 				
 				if(destination.SourceType!=null) {
 					if (!destination.SourceType.IsAssignableFrom(origin.GetType())) direction = EDirection.UniDirectional;
-					// SourceInt must equal origin.Interactant for the link to stay active; a
-					// mismatch in either direction makes it Inactive.
+					// SourceInt must equal origin.Interactant; a mismatch in either direction makes
+					// it UniDirectional.
 					if (destination.SourceInt == !origin.Interactant) direction = EDirection.UniDirectional;
 				}
-				// BidirectionalDouble has no case in the switch, so it is mapped to Inactive here
-				// rather than leaving the previous arrow shapes in place.
+				// Source has no case in the switch, so it is mapped to UniDirectional here rather
+				// than leaving the previous arrow shapes in place.
 				if (direction == EDirection.Source) direction = EDirection.UniDirectional;
 				switch (direction) {
 					case EDirection.UniDirectional:

@@ -304,7 +304,8 @@ public void OpenModelFile(string file="", MergeProc mergeproc=null, bool nodialo
         {
             case ".wrkx":
             case ".edx":
-                captionTitle = file;
+                // A merged model stays the model of the file opened before.
+                if (mergeproc==null) captionTitle = file;
                 mt = OpenModelFile(file,false);
                 // The XML work format passes true, so the merge callback lays out the result
                 // itself. Other formats pass false and call LayoutModel here.
@@ -334,7 +335,7 @@ public void OpenModelFile(string file="", MergeProc mergeproc=null, bool nodialo
                 // compile wrote beside it.
                 goto case ".wrk";
             case ".dll":
-                captionTitle = file;
+                if (mergeproc==null) captionTitle = file;
                 mt = LoadPolyDataFile(file);
                 if (mergeproc!=null) mt = mergeproc(mt,true);
                 LayoutModel(mt);
