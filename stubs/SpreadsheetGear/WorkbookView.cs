@@ -69,7 +69,8 @@ namespace SpreadsheetGear.Windows.Forms
         readonly TextBox editor = new TextBox { Visible = false, BorderStyle = BorderStyle.FixedSingle };
         readonly ListBox dropDown = new ListBox { Visible = false, IntegralHeight = true };
         readonly List<(Rectangle rect, ISheet sheet)> tabs = new List<(Rectangle, ISheet)>();
-        int updates;
+        Rectangle tabsBack, tabsOn;
+        int updates, firstTab;
         internal bool Updating => updates > 0;
         bool editing, dragging, syncing;
 
@@ -269,11 +270,18 @@ namespace SpreadsheetGear.Windows.Forms
         void DrawTabs(Graphics g, IWorkbook book)
         {
             tabs.Clear();
-            int y = ClientSize.Height - TabHeight, x = 4;
+            int y = ClientSize.Height - TabHeight, x = 2 * TabHeight + 4;
             g.FillRectangle(SystemBrushes.Control, 0, y, ClientSize.Width, TabHeight);
             if (book == null) return;
+            // two arrows before the tabs scroll them, as the tab row may be wider than the view
+            tabsBack = new Rectangle(0, y, TabHeight, TabHeight);
+            tabsOn = new Rectangle(TabHeight, y, TabHeight, TabHeight);
+            g.FillPolygon(Brushes.Black, new[] { new Point(14, y + 5), new Point(14, y + 17), new Point(8, y + 11) });
+            g.FillPolygon(Brushes.Black, new[] { new Point(TabHeight + 8, y + 5), new Point(TabHeight + 8, y + 17), new Point(TabHeight + 14, y + 11) });
+            var shown = book.sheets.Where(s => s.Visible == SheetVisibility.Visible).ToList();
+            firstTab = Math.Max(0, Math.Min(firstTab, shown.Count - 1));
             using (var font = new Font(FontFamily.GenericSansSerif, 8f))
-                foreach (var sheet in book.sheets.Where(s => s.Visible == SheetVisibility.Visible))
+                foreach (var sheet in shown.Skip(firstTab))
                 {
                     int w = (int)g.MeasureString(sheet.Name, font).Width + 16;
                     var rect = new Rectangle(x, y, w, TabHeight - 3);
@@ -505,6 +513,7 @@ namespace SpreadsheetGear.Windows.Forms
             Focus();
             base.OnMouseDown(e);
             if (e.Button != MouseButtons.Left) return;
+            if (tabsBack.Contains(e.Location) || tabsOn.Contains(e.Location)) { firstTab += tabsOn.Contains(e.Location) ? 1 : -1; Invalidate(); return; }
             foreach (var tab in tabs)
                 if (tab.rect.Contains(e.Location))
                 {

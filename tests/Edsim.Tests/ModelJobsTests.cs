@@ -29,6 +29,8 @@ namespace Edsim.Tests {
       [Fact] public void AFitToTheModelsObservationsFindsItsParameters() => app.Run(nameof(WindowJobs.FitToObservations), typeof(WindowJobs));
       [Fact] public void ChartsAreCopiedAndTheirCurvesStoredAndLoaded() => app.Run(nameof(WindowJobs.Charts), typeof(WindowJobs));
       [Fact] public void ThePropertySheetsShowTheSelectedObjectAndRefuseABadNumber() => app.Run(nameof(WindowJobs.PropertySheets), typeof(WindowJobs));
+      [Fact] public void EverySheetOfThePaneIsReachedAndViewingItKeepsTheModel() => app.Run(nameof(WindowJobs.EverySheetViewedAndLeft), typeof(WindowJobs));
+      [Fact] public void ObservationsAndUnitsTypedOnTheirSheetsAreTheModels() => app.Run(nameof(WindowJobs.ObservationsAndUnitsTyped), typeof(WindowJobs));
       [Fact] public void AModelScriptIsWrittenSavedAndRunAndItsErrorsShown() => app.Run(nameof(WindowJobs.ModelScript), typeof(WindowJobs));
       [Fact] public void ObjectSourcesAndTheObjectLibraryAreBuiltAndRestored() => app.Run(nameof(WindowJobs.ObjectLibrary), typeof(WindowJobs));
       [Fact] public void BatchRunsCheckAFolderOfModelsAndRewriteSavesThemAgain() => app.Run(nameof(WindowJobs.BatchRuns), typeof(WindowJobs));
@@ -252,7 +254,7 @@ namespace Edsim.Tests {
             view.ActiveWorkbook.Worksheets["Units"].Select();
             Diagram(form).Selection.Clear();
             Diagram(form).FindNodeById("C01").Selected = true;
-            return view.ActiveWorkbook.Worksheets["18 - Table_Output"].Range["g6"];
+            return view.ActiveWorkbook.Worksheets["Units"].Range["g6"];
          });
          Assert.Equal(new[] { "C01.V", "E.k" }, Ui(form, () => new[] { corner.Offset(2, 0).Text, corner.Offset(3, 0).Text }));
          Assert.Equal(Object<TElimination>(form, "E").k.Value, Ui(form, () => (double)corner.Offset(3, 1).Value), 8);
@@ -295,26 +297,92 @@ namespace Edsim.Tests {
          editor.Invoke(new Action(editor.Close));
       }
 
+      static SpreadsheetGear.Windows.Forms.WorkbookView Pane(MainForm form) => Field<SpreadsheetGear.Windows.Forms.WorkbookView>(form, "workbookView");
+      static IWorksheet Sheet(MainForm form, string name) => Ui(form, () => Pane(form).ActiveWorkbook.Worksheets[name]);
+
+      // A click on the pane's tab, and on a node of the diagram.
+      static void Tab(MainForm form, string sheet) => form.Invoke(new Action(() =>
+         typeof(SpreadsheetGear.Windows.Forms.WorkbookView).GetMethod("SelectSheet", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Pane(form), new object[] { Sheet(form, sheet) })));
+      static void Pick(MainForm form, string node) => form.Invoke(new Action(() => { Diagram(form).Selection.Clear(); Diagram(form).FindNodeById(node).Selected = true; }));
+
+      // Typed into the cell and ended with Return.
+      static void Enter(MainForm form, IRange cell, string text) => form.Invoke(new Action(() => {
+         cell.Select();
+         Pane(form).BeginEdit();
+         Field<TextBox>(Pane(form), "editor").Text = text;
+         typeof(SpreadsheetGear.Windows.Forms.WorkbookView).GetMethod("StopEdit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Pane(form), new object[] { true });
+      }));
+
       public static void PropertySheets() {
          var form = WindowWithModel();
-         var view = Field<SpreadsheetGear.Windows.Forms.WorkbookView>(form, "workbookView");
-         IWorksheet item = Ui(form, () => view.ActiveWorkbook.Worksheets["Item"]);
-         form.Invoke(new Action(() => { view.ActiveWorkbook.Worksheets["Parameters"].Select(); Diagram(form).Selection.Clear(); Diagram(form).FindNodeById("I").Selected = true; }));
-         Assert.Equal("I", Ui(form, () => item.Range["ItemObject"].Text));
-         Assert.Equal("TInjection", Ui(form, () => item.Range["ItemClass"].Text));
-         // leaving the sheet reads the object back from it: its dose stays
-         form.Invoke(new Action(() => item.Select()));
+         Tab(form, "Parameters");
+         Pick(form, "I");
+         IWorksheet sheet = Sheet(form, "Parameters");
+         Assert.Equal("I TInjection", Ui(form, () => sheet.Range["ItemObject"].Text + " " + sheet.Range["ItemClass"].Text));
+         // the input's dose table: leaving the sheet keeps the dose, an edited dose is the next run's
+         IRange dose = Ui(form, () => sheet.Range["ItemPlaceholder"].Cells[0, 0]);
+         Assert.Equal("100", Ui(form, () => dose.Text));
+         Tab(form, "Units");
          Assert.Equal(100, Object<TInjection>(form, "I").Events[0].Eval);
+         form.Invoke(new Action(form.ModelRunNorm));
+         int column = Array.IndexOf(Sim(form, 0), "C01.C");
+         double level = double.Parse(Sim(form, 50)[column]);
+         Tab(form, "Parameters");
+         Enter(form, dose, "200");
+         Assert.Equal(200, Object<TInjection>(form, "I").Events[0].Eval);
+         form.Invoke(new Action(form.ModelRunNorm));
+         Assert.Equal(2 * level, double.Parse(Sim(form, 50)[column]), 6);
          // a word typed for the molar weight breaks the cell's rule: the status line shows it (a
          // message box only when the settings ask for one), the model keeps its dose
          form.BeginInvoke(new Action(() => {
-            item.Range["ItemMolWeight"].Select();
-            view.BeginEdit();
-            Field<TextBox>(view, "editor").Text = "abc";
-            view.GetType().GetMethod("StopEdit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { true });
+            sheet.Range["ItemMolWeight"].Select();
+            Pane(form).BeginEdit();
+            Field<TextBox>(Pane(form), "editor").Text = "abc";
+            Pane(form).GetType().GetMethod("StopEdit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Pane(form), new object[] { true });
          }));
          Assert.StartsWith("  #:   abc", Ui(form, () => Field<ToolStripStatusLabel>(form, "StatusLabel").Text));
-         Assert.Equal(100, Object<TInjection>(form, "I").Events[0].Eval);
+         Assert.Equal(200, Object<TInjection>(form, "I").Events[0].Eval);
+      }
+
+      // Every sheet that the pane's switch names has its tab; viewed and left in turn, each keeps the model.
+      public static void EverySheetViewedAndLeft() {
+         var form = WindowWithModel();
+         Assert.Equal(new[] { "Guide", "Settings", "Methods", "Processes", "Parameters", "Variables", "Units", "States", "Estimates", "Constants", "Links", "Symbols" },
+            Ui(form, () => Pane(form).ActiveWorkbook.Worksheets.Cast<IWorksheet>().Where(w => w.Visible == SheetVisibility.Visible).Select(w => w.Name).ToArray()));
+         Pick(form, "C01");
+         // the model's symbols with their units, observations and events, its settings
+         Func<string> model = () => Ui(form, () => {
+            var m = ModelInfo.Instance.Model;
+            return string.Join("\n", m.Symbols.Values.Select(x => x.FullName + " " + x.Value + " " + x.PopValue + " " + x.Unit.Name + " " + (x as TParameter)?.Sdev
+                  + string.Concat((x as TVariable)?.Observations.Select(o => " " + o.Tobs + ":" + o.Value) ?? new string[0]))
+               .Concat(m.Objects.Values.SelectMany(o => o.Events.Select(e => o.Name + " " + e.Eval + " " + e.Tnul + " " + e.Tint + " " + e.Nevt))))
+               + string.Concat(new object[] { ModelInfo.Instance.SimSet, ModelInfo.Instance.SimSet.Preset, ModelInfo.Instance.SimSet.Profile, ModelInfo.Instance.FitSet, ModelInfo.Instance.PlotSet }
+                  .SelectMany(o => o.GetType().GetFields().Where(f => f.FieldType.IsValueType || f.FieldType == typeof(string) || typeof(TSymbol).IsAssignableFrom(f.FieldType))
+                  .Select(f => " " + f.Name + "=" + ((f.GetValue(o) as TSymbol)?.FullName ?? f.GetValue(o)))));
+         });
+         string before = model();
+         foreach (string sheet in new[] { "Settings", "Methods", "Processes", "Parameters", "Variables", "Units", "States", "Estimates", "Constants", "Links", "Symbols", "Guide" }) Tab(form, sheet);
+         Assert.Equal(before, model());
+      }
+
+      // Observations and a fitted parameter typed on their sheets are the model's.
+      public static void ObservationsAndUnitsTyped() {
+         var form = WindowWithModel();
+         Pick(form, "C01");
+         Tab(form, "Variables");
+         IWorksheet data = Sheet(form, "Variables");
+         IRange first = Ui(form, () => data.Range["DATAROW0"].Cells[0, 1]);
+         Assert.Equal("C01.C", Ui(form, () => first.Offset(-2, 0).Text));
+         Enter(form, first, "9.5");
+         Tab(form, "Units");
+         var c = Object<TCompartment>(form, "C01");
+         Assert.Equal(6, c.C.Observations.Count);
+         Assert.Equal(9.5, c.C.Observations[0].UnitValue);
+         IWorksheet units = Sheet(form, "Units");
+         int row = Ui(form, () => Enumerable.Range(0, 4).First(i => units.Range["var_o"].Offset(i + 2, 0).Text == "C01.V"));
+         Enter(form, Ui(form, () => units.Range["var_o"].Offset(row + 2, 1)), "22.5");
+         Tab(form, "Guide");
+         Assert.Equal(22.5, Object<TCompartment>(form, "C01").V.UnitValue);
       }
    }
 }

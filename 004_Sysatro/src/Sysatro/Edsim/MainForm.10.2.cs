@@ -18,7 +18,7 @@ namespace Sysatro.Edsim
       // ranges "FirstSymbol", "FirstUnit" and "ShowFullNames" on it.
       PopulateSymbolSheetWithComments(obj);
 
-      SpreadsheetGear.IWorksheet ws1 = this.workbookView.ActiveWorkbook.Worksheets["Object1"];
+      SpreadsheetGear.IWorksheet ws1 = this.workbookView.ActiveWorkbook.Worksheets["Estimates"];
       // Protection is switched off so cells, lists and check boxes can be written, and the
       // previous state is put back at the end. An exception inside the loop leaves the sheet
       // unprotected.
@@ -140,7 +140,7 @@ namespace Sysatro.Edsim
 
       PopulateReducedSymbolSheet(obj);
 
-      SpreadsheetGear.IWorksheet ws2 = this.workbookView.ActiveWorkbook.Worksheets["Object2"];
+      SpreadsheetGear.IWorksheet ws2 = this.workbookView.ActiveWorkbook.Worksheets["Constants"];
       bool pc = ws2.ProtectContents;
       ws2.ProtectContents = false;
 
@@ -198,7 +198,7 @@ namespace Sysatro.Edsim
 
       PopulateOptionalSymbolSheet(obj);
 
-      SpreadsheetGear.IWorksheet ws3 = this.workbookView.ActiveWorkbook.Worksheets["Object3"];
+      SpreadsheetGear.IWorksheet ws3 = this.workbookView.ActiveWorkbook.Worksheets["Links"];
       bool pc = ws3.ProtectContents;
       ws3.ProtectContents = false;
 
@@ -241,7 +241,7 @@ namespace Sysatro.Edsim
 
       PopulateExtFixSymbolSheet(obj);
 
-      SpreadsheetGear.IWorksheet ws4 = this.workbookView.ActiveWorkbook.Worksheets["Object4"];
+      SpreadsheetGear.IWorksheet ws4 = this.workbookView.ActiveWorkbook.Worksheets["Symbols"];
       bool pc = ws4.ProtectContents;
       ws4.ProtectContents = false;
 

@@ -16,7 +16,7 @@ namespace Sysatro.Edsim
     #region LoadSimulationSheet
     void LoadSimulationSheet(bool dataOnly = true)
     {
-      IWorksheet sheet = workbookView.ActiveWorkbook.Worksheets["IO - Settings"];
+      IWorksheet sheet = workbookView.ActiveWorkbook.Worksheets[Localization.StringLookup.GetString(5138)];
       TSystem sys = modelInfo.SystemInfo;
       SimSet simSet = modelInfo.SimSet;
       TPlotSet plotSet = modelInfo.PlotSet;
@@ -67,16 +67,16 @@ namespace Sysatro.Edsim
       plotSet.Ygrid = PluLib.SpecialCells.GetCheckBox(sheet.Range["C41"]);
 
       simSet.Profile.EventObject = FindObjectByName(sheet.Range["C28"].Value);
-      simSet.Profile.ProfileVar = FindSymbolByName(sheet.Range["C29"].Value) as TVariable;
-      plotSet.Xvar = FindSymbolByName(sheet.Range["C31"].Value) as TVariable;
-      plotSet.Yvar = FindSymbolByName(sheet.Range["C33"].Value) as TVariable;
+      simSet.Profile.ProfileVar = FindSymbolByName(sheet.Range["C26"].Value) as TVariable;
+      plotSet.Xvar = FindSymbolByName(sheet.Range["C30"].Value) as TVariable;
+      plotSet.Yvar = FindSymbolByName(sheet.Range["C42"].Value) as TVariable;
     }
     #endregion
 
     #region LoadFitSheet
     void LoadFitSheet(bool dataOnly = true)
     {
-      IWorksheet sheet = workbookView.ActiveWorkbook.Worksheets["Fit - Settings2"];
+      IWorksheet sheet = workbookView.ActiveWorkbook.Worksheets["Methods"];
       FitSet fitSet = modelInfo.FitSet;
 
       // The validation list is split on the current culture's list separator, so the enum order
@@ -117,7 +117,7 @@ namespace Sysatro.Edsim
     #region SaveSettingsSheet
     void SaveSettingsSheet(bool dataOnly = true)
     {
-      IWorksheet sheet = workbookView.ActiveWorkbook.Worksheets["Tools - Settings"];
+      IWorksheet sheet = workbookView.ActiveWorkbook.Worksheets["Processes"];
 
       global::Edsim.Properties.Settings.Default.DesktopColor = PluLib.SpecialCells.GetColorPicker(sheet.Range["C2"]);
       global::Edsim.Properties.Settings.Default.ObjectColor = PluLib.SpecialCells.GetColorPicker(sheet.Range["D2"]);
@@ -145,7 +145,7 @@ namespace Sysatro.Edsim
     {
       if (Item == null) return;
 
-      IWorksheet sheet = workbookView.ActiveWorkbook.Worksheets["Item"];
+      IWorksheet sheet = workbookView.ActiveWorkbook.Worksheets["Parameters"];
       if (!sheet.Range["ItemSubstance"].Locked)
       {
         // A locked substance cell leaves the current substance untouched; otherwise an empty cell
@@ -233,16 +233,16 @@ namespace Sysatro.Edsim
       // Observations are only read when data is loaded; the call for settings alone does nothing.
       if (!dataOnly) return;
 
-      IWorksheet sheet = workbookView.ActiveWorkbook.Worksheets["Comp - Data"];
+      IWorksheet sheet = workbookView.ActiveWorkbook.Worksheets["Variables"];
       bool isChecked = PluLib.SpecialCells.GetCheckBox(sheet.Range["C3"]);
 
-      IRange Obs = PluLib.SpecialCells.UsedRange(sheet.Range["A1"]);
+      IRange Obs = PluLib.SpecialCells.UsedRange(sheet.Range["DATAROW0"]);
 
       // Observations of every listed variable are cleared first so the sheet fully replaces them.
       foreach (TSymbol As in GetVariables(Item, isChecked, false))
         ((TVariable)As).Observations.Clear();
 
-      int rows = sheet.Range["A1"].RowCount;
+      int rows = sheet.Range["DATAROW0"].RowCount;
 
       string key;
       TVariable Var;
@@ -262,34 +262,32 @@ namespace Sysatro.Edsim
             Var = (TVariable)Item.Model.Symbols[key];
             // Columns for a known symbol are validated against its distribution and unit range;
             // unknown keys accept any number.
-            PluLib.SpecialCells.AddNumeric(sheet.Range["A1"].Range[0, col, rows, col], Var.LogDist, Var.UnitMinValue, Var.UnitMaxValue);
+            PluLib.SpecialCells.AddNumeric(sheet.Range["DATAROW0"].Range[0, col, rows, col], Var.LogDist, Var.UnitMinValue, Var.UnitMaxValue);
           }
           else
           {
-            PluLib.SpecialCells.AddNumeric(sheet.Range["A1"].Range[0, col, rows, col], true, -1e100, 1e100);
+            PluLib.SpecialCells.AddNumeric(sheet.Range["DATAROW0"].Range[0, col, rows, col], true, -1e100, 1e100);
           }
         }
         // Protection is lifted only while locks change and is restored before the next column.
         sheet.ProtectContents = false;
         // The first column holds observation times and always stays editable.
-        sheet.Range["A1"].Range[0, 0, 999, 0].Locked = false;
-        sheet.Range["A1"].Range[0, col, 999, col].Locked = isReg;
-        if (isReg == true) sheet.Range["A1"].Range[0, col, 999, col].ClearContents();
+        sheet.Range["DATAROW0"].Range[0, 0, 999, 0].Locked = false;
+        sheet.Range["DATAROW0"].Range[0, col, 999, col].Locked = isReg;
+        if (isReg == true) sheet.Range["DATAROW0"].Range[0, col, 999, col].ClearContents();
         sheet.ProtectContents = true;
       }
 
-      ApplyLockedShading(PluLib.SpecialCells.UsedRange(sheet.Range["E1"]));
+      ApplyLockedShading(PluLib.SpecialCells.UsedRange(sheet.Range["DATABODY"]));
       for (int col = 1; col < Obs.ColumnCount; col++)
       {
         if (Obs.Cells[0, col].Offset(-2, 0).Value == null) continue;
         string key2 = Obs.Cells[0, col].Offset(-2, 0).Value.ToString();
-        // A key with three dot-separated parts marks a standard deviation column; two parts mark
-        // the measured values themselves.
-        bool isSd = key2.Split('.').Length == 3;
+        // A key ending in " (sdev)" marks a standard deviation column, as the observation sheet
+        // writes it; the rest is the symbol's full name.
+        bool isSd = key2.EndsWith(" (sdev)");
 
-        // The first two parts of the key rebuild the symbol name, so a key with one part fails on
-        // the second index.
-        key2 = key2.Split('.')[0] + " unit " + key2.Split('.')[1];
+        key2 = key2.Replace(" (sdev)", "");
         Var = (TVariable)Item.Model.Symbols[key2];
         for (int row = 0; row < Obs.RowCount; row++)
         {

@@ -28,7 +28,7 @@ namespace Sysatro.Edsim
 				return;
 			}
 			
-			IWorksheet wksh = workbookView.ActiveWorkbook.Worksheets["vars_unit"];
+			IWorksheet wksh = workbookView.ActiveWorkbook.Worksheets["Units"];
 			// The add_pop_values checkbox decides whether the sheet is written to the unit or the
 			// population fields; the same switch is used for values, sdevs and correlations.
 			bool addSubNames = wksh.Range["add_sub_names"].GetCheckBox();
@@ -84,7 +84,7 @@ namespace Sysatro.Edsim
 				return;
 			}
 			
-			IWorksheet wksh = workbookView.ActiveWorkbook.Worksheets["vars_extended"];
+			IWorksheet wksh = workbookView.ActiveWorkbook.Worksheets["States"];
 			bool addSubNames = wksh.Range["add_sub_names"].GetCheckBox();
 			bool addPopValues = wksh.Range["add_pop_values"].GetCheckBox();
 			int i = 0;
@@ -151,7 +151,7 @@ namespace Sysatro.Edsim
 				return;
 			}
 			
-			IWorksheet wksh = workbookView.ActiveWorkbook.Worksheets["vars_primary"];
+			IWorksheet wksh = workbookView.ActiveWorkbook.Worksheets["Estimates"];
 			bool addSubNames = wksh.Range["add_sub_names"].GetCheckBox();
 			bool addPopValues = wksh.Range["add_pop_values"].GetCheckBox();
 			int i = 0;
@@ -232,7 +232,7 @@ namespace Sysatro.Edsim
 				return;
 			}
 			
-			IWorksheet wksh = workbookView.ActiveWorkbook.Worksheets["vars_constant"];
+			IWorksheet wksh = workbookView.ActiveWorkbook.Worksheets["Constants"];
 			bool addSubNames = wksh.Range["add_sub_names"].GetCheckBox();
 			int i = 0;
 
@@ -267,7 +267,7 @@ namespace Sysatro.Edsim
 				return;
 			}
 			
-			IWorksheet wksh = workbookView.ActiveWorkbook.Worksheets["vars_option"];
+			IWorksheet wksh = workbookView.ActiveWorkbook.Worksheets["Links"];
 			bool addSubNames = wksh.Range["add_sub_names"].GetCheckBox();
 			int i = 0;
 
@@ -307,7 +307,7 @@ namespace Sysatro.Edsim
 				return;
 			}
 			
-			IWorksheet wksh = workbookView.ActiveWorkbook.Worksheets["sub_vars"];
+			IWorksheet wksh = workbookView.ActiveWorkbook.Worksheets["Symbols"];
 			bool addSubNames = wksh.Range["add_sub_names"].GetCheckBox();
 			int i = 0;
 

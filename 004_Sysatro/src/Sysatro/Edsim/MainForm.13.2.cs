@@ -274,11 +274,11 @@ namespace Sysatro.Edsim
             // writable event constant per type.
             foreach (ModLib.TSymbol symbol in symbols)
                 rs.Add((symbol as ModLib.TEvtConstant).ConType.ToString(), symbol as ModLib.TEvtConstant);
-            package.Add(rs["Tmach"]);
-            package.Add(rs["Init"]);
-            package.Add(rs["Exit"]);
-            package.Add(rs["Wshin"]);
-            package.Add(rs["Wshout"]);
+            package.Add(rs["Eval"]);
+            package.Add(rs["Tnul"]);
+            package.Add(rs["Tdur"]);
+            package.Add(rs["Tint"]);
+            package.Add(rs["Nevt"]);
             return package;
         }
 

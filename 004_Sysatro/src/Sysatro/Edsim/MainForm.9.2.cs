@@ -25,7 +25,7 @@ namespace Sysatro.Edsim
         // Get worksheet
         ClearSpecialCellsSheet();
 
-        IWorksheet ws = workbookView.ActiveWorkbook.Worksheets["Setup"];
+        IWorksheet ws = workbookView.ActiveWorkbook.Worksheets["Methods"];
         // Get fit set
         ModFit.FitSet f = modelInfo.FitSet;
 
@@ -70,7 +70,7 @@ namespace Sysatro.Edsim
         return;
 
       // Initialize Excel
-      ClearSecondarySheet(); IWorksheet ws = workbookView.ActiveWorkbook.Worksheets["Options"];
+      ClearSecondarySheet(); IWorksheet ws = workbookView.ActiveWorkbook.Worksheets["Processes"];
 
       var readOnly = ws.ProtectContents; ws.ProtectContents = false;
 
@@ -106,7 +106,7 @@ namespace Sysatro.Edsim
 
       // The sheet layout is configured before any named range is written, so values land in the
       // configured cells.
-      ConfigureMainSheet(o); IWorksheet ws = workbookView.ActiveWorkbook.Worksheets["Item"];
+      ConfigureMainSheet(o); IWorksheet ws = workbookView.ActiveWorkbook.Worksheets["Parameters"];
 
       var readOnly = ws.ProtectContents; ws.ProtectContents = false;
 
@@ -186,7 +186,7 @@ namespace Sysatro.Edsim
       //----------
       // Schedule
       //----------
-      bool hasSchedule = (o.hasMethod("Events") || o.hasMethod("Dataset") || o.hasMethod("LogicGate"));
+      bool hasSchedule = o.hasEvents;
       // Objects flagged to hide their schedule get no event table even when they support events,
       // datasets or logic gates.
       hasSchedule &= !o.HideSchedule;
@@ -218,6 +218,7 @@ namespace Sysatro.Edsim
         ws.Range["ItemVariables"].Offset(1, 0).RowHeight = ws.Range["ItemPadding"].RowHeight;
 
         ws.Range["ItemPlaceholder"].Interior.Color = Colors.LightGreen;
+        ws.Range["ItemPlaceholder"].Locked = false;
 
         // Set variables
         int col = 0;
@@ -280,7 +281,7 @@ namespace Sysatro.Edsim
         return;
 
       // Initialize Excel
-      ConfigureNumericSheet(o); IWorksheet ws = workbookView.ActiveWorkbook.Worksheets["Data"];
+      ConfigureNumericSheet(o); IWorksheet ws = workbookView.ActiveWorkbook.Worksheets["Variables"];
 
       var readOnly = ws.ProtectContents; ws.ProtectContents = false;
 

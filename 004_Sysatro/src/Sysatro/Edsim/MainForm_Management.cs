@@ -20,7 +20,7 @@ namespace Sysatro.Edsim {
             if (aObj == null) return;
             ConfigureCheckBoxSheet(aObj);
             IWorksheet WS;
-            WS = workbookView.ActiveWorkbook.Worksheets["18 - Table_Output"];
+            WS = workbookView.ActiveWorkbook.Worksheets["Units"];
             bool isProtected;
             // Protection is lifted so the cells can be written, and the previous state is put back
             // once both loops finish.
@@ -111,7 +111,7 @@ namespace Sysatro.Edsim {
             // That sheet is prepared first, before this one is written.
             PopulateFullSymbolSheet(aObj);
             IWorksheet WS;
-            WS = workbookView.ActiveWorkbook.Worksheets["17 - OutPut_Definition"];
+            WS = workbookView.ActiveWorkbook.Worksheets["States"];
             bool isProtected;
             isProtected = WS.ProtectContents;WS.ProtectContents = false;
             bool DevFlag = SpecialCells.GetCheckBox(WS.Range["g5"]);
@@ -176,7 +176,7 @@ namespace Sysatro.Edsim {
                 if (!V.Unit.IsFixed) {
                     // Each variable uses one column of row 1, starting at t1 and offset by j, as
                     // the list source for its unit choices.
-                    string RangeName = WS.Range["t1"].Offset(0, j).GetAddress(true, true, ReferenceStyle.R1C1, false, null);
+                    string RangeName = WS.Range["t1"].Offset(0, j).GetAddress(true, true, ReferenceStyle.A1, false, null);
                     WS.Range["g6"].Offset(j, 3).Locked = false;
                     SpecialCells.AddListbox(WS.Range["g6"].Offset(j, 3), GetUnitNames(V), RangeName, null);
                     WS.Range["g6"].Offset(j, 3).Validation.ErrorTitle = "Missing Unit Definition";
