@@ -249,13 +249,9 @@ namespace Edsim.Tests {
          Assert.Equal("", Log(form));
          // the correlation view: with the Units sheet shown, a selected object lists the fitted
          // parameters with their estimates and the correlation between them
-         var view = Field<SpreadsheetGear.Windows.Forms.WorkbookView>(form, "workbookView");
-         IRange corner = Ui(form, () => {
-            view.ActiveWorkbook.Worksheets["Units"].Select();
-            Diagram(form).Selection.Clear();
-            Diagram(form).FindNodeById("C01").Selected = true;
-            return view.ActiveWorkbook.Worksheets["Units"].Range["g6"];
-         });
+         Tab(form, "Units");
+         Pick(form, "C01");
+         IRange corner = Ui(form, () => Sheet(form, "Units").Range["g6"]);
          Assert.Equal(new[] { "C01.V", "E.k" }, Ui(form, () => new[] { corner.Offset(2, 0).Text, corner.Offset(3, 0).Text }));
          Assert.Equal(Object<TElimination>(form, "E").k.Value, Ui(form, () => (double)corner.Offset(3, 1).Value), 8);
          Assert.InRange(Ui(form, () => (double)corner.Offset(3, 5).Value), -1, -0.5);   // a larger volume goes with a slower elimination
@@ -334,12 +330,7 @@ namespace Edsim.Tests {
          Assert.Equal(2 * level, double.Parse(Sim(form, 50)[column]), 6);
          // a word typed for the molar weight breaks the cell's rule: the status line shows it (a
          // message box only when the settings ask for one), the model keeps its dose
-         form.BeginInvoke(new Action(() => {
-            sheet.Range["ItemMolWeight"].Select();
-            Pane(form).BeginEdit();
-            Field<TextBox>(Pane(form), "editor").Text = "abc";
-            Pane(form).GetType().GetMethod("StopEdit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Pane(form), new object[] { true });
-         }));
+         Enter(form, Ui(form, () => sheet.Range["ItemMolWeight"]), "abc");
          Assert.StartsWith("  #:   abc", Ui(form, () => Field<ToolStripStatusLabel>(form, "StatusLabel").Text));
          Assert.Equal(200, Object<TInjection>(form, "I").Events[0].Eval);
       }
