@@ -86,7 +86,7 @@ namespace Edsim.Tests {
       public static void BatchRuns() {
          var form = WindowWithModel();
          // the batch folder (Models beside the program): the model as a script, and as a fitted
-         // reference (.xml) beside its unfitted copy (.log)
+         // reference (.xml) beside its unfitted copy (.log); the window keeps the fitted model
          string models = Path.Combine(Application.StartupPath, "Models");
          var save = typeof(MainForm).GetMethod("SaveDiagramFile", BindingFlags.NonPublic | BindingFlags.Instance);
          form.Invoke(new Action(form.ModelMacro));
@@ -98,7 +98,10 @@ namespace Edsim.Tests {
          AcceptFolder();
          Wait(() => Log(form).Contains("Duration") ? "" : null);
          Assert.Contains("Fit1.csh\"  ok", Log(form));
-         Assert.Contains("(C01.C)_", File.ReadAllText(Path.Combine(models, "Fit1.txt")));
+         // the script's own model, not the window's: 100 into V 5 with k 0.2, C01.C at the end (72 h)
+         string txt = File.ReadAllText(Path.Combine(models, "Fit1.txt"));
+         double c = double.Parse(txt.Split(new[] { "(C01.C)_" }, StringSplitOptions.None)[1].Split('_')[0]);
+         Assert.Equal(1, c / (20 * Math.Exp(-0.2 * 72)), 3);
          // fitting the unfitted copy finds the reference's estimates
          form.BeginInvoke(new Action(form.FileBatchFit));
          AcceptFolder();
