@@ -30,6 +30,7 @@ namespace Edsim.Tests {
       [Fact] public void ChartsAreCopiedAndTheirCurvesStoredAndLoaded() => app.Run(nameof(WindowJobs.Charts), typeof(WindowJobs));
       [Fact] public void ThePropertySheetsShowTheSelectedObjectAndRefuseABadNumber() => app.Run(nameof(WindowJobs.PropertySheets), typeof(WindowJobs));
       [Fact] public void EverySheetOfThePaneIsReachedAndViewingItKeepsTheModel() => app.Run(nameof(WindowJobs.EverySheetViewedAndLeft), typeof(WindowJobs));
+      [Fact] public void EachSymbolSheetHoldsOnlyTheSelectedObjectsRows() => app.Run(nameof(WindowJobs.SymbolSheetsOfOneObject), typeof(WindowJobs));
       [Fact] public void ObservationsAndUnitsTypedOnTheirSheetsAreTheModels() => app.Run(nameof(WindowJobs.ObservationsAndUnitsTyped), typeof(WindowJobs));
       [Fact] public void AModelScriptIsWrittenSavedAndRunAndItsErrorsShown() => app.Run(nameof(WindowJobs.ModelScript), typeof(WindowJobs));
       [Fact] public void ObjectSourcesAndTheObjectLibraryAreBuiltAndRestored() => app.Run(nameof(WindowJobs.ObjectLibrary), typeof(WindowJobs));
@@ -354,6 +355,40 @@ namespace Edsim.Tests {
          string before = model();
          foreach (string sheet in new[] { "Settings", "Methods", "Processes", "Parameters", "Variables", "Units", "States", "Estimates", "Constants", "Links", "Symbols", "Guide" }) Tab(form, sheet);
          Assert.Equal(before, model());
+      }
+
+      // Each symbol sheet, shown with C01, E, the input and C01 again, holds no row of the object shown
+      // before, and none when no object is selected.
+      public static void SymbolSheetsOfOneObject() {
+         var form = WindowWithModel();
+         foreach (string[] sheet in new[] { new[] { "States", "g6" }, new[] { "Estimates", "FirstSymbol" }, new[] { "Constants", "FirstSymbol" }, new[] { "Links", "FirstSymbol" }, new[] { "Symbols", "FirstSymbol" } }) {
+            Tab(form, sheet[0]);
+            Func<string[]> names = () => Ui(form, () => Enumerable.Range(0, 20).Select(i => Sheet(form, sheet[0]).Range[sheet[1]].Offset(i, 0).Text).Where(t => t != "").ToArray());
+            foreach (string node in new[] { "C01", "E", "I", "C01" }) {
+               Pick(form, node);
+               Assert.All(names(), name => Assert.StartsWith(node + ".", name));
+            }
+            form.Invoke(new Action(Diagram(form).Selection.Clear));
+            Assert.Empty(names());
+         }
+         // a fit while E is shown changes C01.V, and the next run keeps the fitted value
+         Tab(form, "Estimates");
+         Pick(form, "C01");
+         Pick(form, "E");
+         form.Invoke(new Action(form.ModelFit));
+         double fitted = Object<TCompartment>(form, "C01").V.Value;
+         Assert.NotEqual(5, fitted);
+         form.Invoke(new Action(form.ModelRunNorm));
+         Assert.Equal(fitted, Object<TCompartment>(form, "C01").V.Value);
+         // the check box of full names, ticked and cleared: the model's parameters, then C01's alone
+         Pick(form, "C01");
+         Func<string[]> rows = () => Ui(form, () => Enumerable.Range(0, 20).Select(i => Sheet(form, "Estimates").Range["FirstSymbol"].Offset(i, 0).Text).Where(t => t != "").ToArray());
+         foreach (int count in new[] { 7, 4 }) {
+            form.Invoke(new Action(() => Sysatro.Edsim.PluLib.SpecialCells.Click(Sheet(form, "Estimates").Range["ShowFullNames"])));
+            Tab(form, "Constants");
+            Tab(form, "Estimates");
+            Assert.Equal(count, rows().Length);
+         }
       }
 
       // Observations and a fitted parameter typed on their sheets are the model's.

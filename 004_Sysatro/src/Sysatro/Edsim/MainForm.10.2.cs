@@ -14,11 +14,11 @@ namespace Sysatro.Edsim
     {
       if (obj == null) return;
 
+      SpreadsheetGear.IWorksheet ws1 = this.workbookView.ActiveWorkbook.Worksheets["Estimates"];
       // The sheet is prepared before any values are written; the loop below relies on the named
       // ranges "FirstSymbol", "FirstUnit" and "ShowFullNames" on it.
-      PopulateSymbolSheetWithComments(obj);
+      PopulateSymbolSheetWithComments(obj, ws1);
 
-      SpreadsheetGear.IWorksheet ws1 = this.workbookView.ActiveWorkbook.Worksheets["Estimates"];
       // Protection is switched off so cells, lists and check boxes can be written, and the
       // previous state is put back at the end. An exception inside the loop leaves the sheet
       // unprotected.
@@ -138,9 +138,9 @@ namespace Sysatro.Edsim
     {
       if (obj == null) return;
 
-      PopulateReducedSymbolSheet(obj);
-
       SpreadsheetGear.IWorksheet ws2 = this.workbookView.ActiveWorkbook.Worksheets["Constants"];
+      PopulateReducedSymbolSheet(obj, ws2);
+
       bool pc = ws2.ProtectContents;
       ws2.ProtectContents = false;
 
@@ -196,9 +196,9 @@ namespace Sysatro.Edsim
     {
       if (obj == null) return;
 
-      PopulateOptionalSymbolSheet(obj);
-
       SpreadsheetGear.IWorksheet ws3 = this.workbookView.ActiveWorkbook.Worksheets["Links"];
+      PopulateOptionalSymbolSheet(obj, ws3);
+
       bool pc = ws3.ProtectContents;
       ws3.ProtectContents = false;
 
@@ -239,9 +239,9 @@ namespace Sysatro.Edsim
     {
       if (obj == null) return;
 
-      PopulateExtFixSymbolSheet(obj);
-
       SpreadsheetGear.IWorksheet ws4 = this.workbookView.ActiveWorkbook.Worksheets["Symbols"];
+      PopulateExtFixSymbolSheet(obj, ws4);
+
       bool pc = ws4.ProtectContents;
       ws4.ProtectContents = false;
 

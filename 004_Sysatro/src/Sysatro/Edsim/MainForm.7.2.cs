@@ -352,11 +352,12 @@ namespace Sysatro.Edsim
                 ConfigureMainSheet(null);
                 ConfigureNumericSheet(null);
                 ConfigureCheckBoxSheet(null);
-                PopulateFullSymbolSheet(null);
-                PopulateSymbolSheetWithComments(null);
-                PopulateReducedSymbolSheet(null);
-                PopulateOptionalSymbolSheet(null);
-                PopulateExtFixSymbolSheet(null);
+                IWorksheets sheets = workbookView.ActiveWorkbook.Worksheets;
+                PopulateFullSymbolSheet(null, sheets["States"]);
+                PopulateSymbolSheetWithComments(null, sheets["Estimates"]);
+                PopulateReducedSymbolSheet(null, sheets["Constants"]);
+                PopulateOptionalSymbolSheet(null, sheets["Links"]);
+                PopulateExtFixSymbolSheet(null, sheets["Symbols"]);
             }
             finally
             {

@@ -15,9 +15,9 @@ namespace Sysatro.Edsim
         /// columns of each variable's row are opened again, one row per symbol from the anchor
         /// cell.
         /// </summary>
-        private void PopulateFullSymbolSheet(TObject a = null)
+        private void PopulateFullSymbolSheet(TObject a = null, IWorksheet worksheet = null)
         {
-            IWorksheet worksheet = workbookView.ActiveWorkbook.Worksheets[Localization.StringLookup.GetString(12774)];
+            worksheet ??= workbookView.ActiveWorkbook.Worksheets[Localization.StringLookup.GetString(12774)];
             // Protection is switched off for the rewrite and restored to its earlier state at the
             // end, so an unprotected sheet stays unprotected.
             bool protectContents = worksheet.ProtectContents;
@@ -71,9 +71,9 @@ namespace Sysatro.Edsim
         /// Fills the parameter sheet; unlike the variable sheet, most columns follow the
         /// parameter's read-only flag, and the block is reset to white before shading.
         /// </summary>
-        private void PopulateSymbolSheetWithComments(TObject a = null)
+        private void PopulateSymbolSheetWithComments(TObject a = null, IWorksheet worksheet = null)
         {
-            IWorksheet worksheet = workbookView.ActiveWorkbook.Worksheets[Localization.StringLookup.GetString(12784)];
+            worksheet ??= workbookView.ActiveWorkbook.Worksheets[Localization.StringLookup.GetString(12784)];
             bool protectContents = worksheet.ProtectContents;
             worksheet.ProtectContents = false;
             bool checkBox = Sysatro.Edsim.PluLib.SpecialCells.GetCheckBox(worksheet.Range[Localization.StringLookup.GetString(12950)]);
@@ -121,11 +121,11 @@ namespace Sysatro.Edsim
         /// <summary>
         /// Unlike the other sheets, this one is filled only when the flag is set.
         /// </summary>
-        private void PopulateReducedSymbolSheet(TObject a = null)
+        private void PopulateReducedSymbolSheet(TObject a = null, IWorksheet worksheet = null)
         {
             if (Localization.StringLookup.GetFlag(388))
             {
-                IWorksheet worksheet = workbookView.ActiveWorkbook.Worksheets[Localization.StringLookup.GetString(12794)];
+                worksheet ??= workbookView.ActiveWorkbook.Worksheets[Localization.StringLookup.GetString(12794)];
                 bool protectContents = worksheet.ProtectContents;
                 worksheet.ProtectContents = false;
                 bool checkBox = Sysatro.Edsim.PluLib.SpecialCells.GetCheckBox(worksheet.Range[Localization.StringLookup.GetString(12950)]);
@@ -157,9 +157,9 @@ namespace Sysatro.Edsim
         /// Only the value column is opened here, and only for writable constants; every other cell
         /// in the block stays locked.
         /// </summary>
-        private void PopulateOptionalSymbolSheet(TObject a = null)
+        private void PopulateOptionalSymbolSheet(TObject a = null, IWorksheet worksheet = null)
         {
-            IWorksheet worksheet = workbookView.ActiveWorkbook.Worksheets[Localization.StringLookup.GetString(12804)];
+            worksheet ??= workbookView.ActiveWorkbook.Worksheets[Localization.StringLookup.GetString(12804)];
             bool protectContents = worksheet.ProtectContents;
             worksheet.ProtectContents = false;
             bool checkBox = Sysatro.Edsim.PluLib.SpecialCells.GetCheckBox(worksheet.Range[Localization.StringLookup.GetString(12950)]);
@@ -187,11 +187,11 @@ namespace Sysatro.Edsim
         /// Filled only when the flag is set. Validation is not deleted on this sheet, so any
         /// existing rules on it remain.
         /// </summary>
-        private void PopulateExtFixSymbolSheet(TObject a = null)
+        private void PopulateExtFixSymbolSheet(TObject a = null, IWorksheet worksheet = null)
         {
             if (Localization.StringLookup.GetFlag(396))
             {
-                IWorksheet worksheet = workbookView.ActiveWorkbook.Worksheets[Localization.StringLookup.GetString(12814)];
+                worksheet ??= workbookView.ActiveWorkbook.Worksheets[Localization.StringLookup.GetString(12814)];
                 bool protectContents = worksheet.ProtectContents;
                 worksheet.ProtectContents = false;
                 bool checkBox = Sysatro.Edsim.PluLib.SpecialCells.GetCheckBox(worksheet.Range[Localization.StringLookup.GetString(12950)]);

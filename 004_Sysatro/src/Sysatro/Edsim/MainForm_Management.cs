@@ -108,10 +108,10 @@ namespace Sysatro.Edsim {
         void WriteVariableTable(TObject aObj) {
          //input worksheet
             if (aObj == null) return;
-            // That sheet is prepared first, before this one is written.
-            PopulateFullSymbolSheet(aObj);
             IWorksheet WS;
             WS = workbookView.ActiveWorkbook.Worksheets["States"];
+            // The sheet is prepared first, before it is written.
+            PopulateFullSymbolSheet(aObj, WS);
             bool isProtected;
             isProtected = WS.ProtectContents;WS.ProtectContents = false;
             bool DevFlag = SpecialCells.GetCheckBox(WS.Range["g5"]);
