@@ -361,15 +361,17 @@ namespace Edsim.Tests {
       // before, and none when no object is selected.
       public static void SymbolSheetsOfOneObject() {
          var form = WindowWithModel();
+         // the names in the sheet's first column of symbol rows
+         Func<string, string, string[]> names = (sheet, first) =>
+            Ui(form, () => Enumerable.Range(0, 20).Select(i => Sheet(form, sheet).Range[first].Offset(i, 0).Text).Where(t => t != "").ToArray());
          foreach (string[] sheet in new[] { new[] { "States", "g6" }, new[] { "Estimates", "FirstSymbol" }, new[] { "Constants", "FirstSymbol" }, new[] { "Links", "FirstSymbol" }, new[] { "Symbols", "FirstSymbol" } }) {
             Tab(form, sheet[0]);
-            Func<string[]> names = () => Ui(form, () => Enumerable.Range(0, 20).Select(i => Sheet(form, sheet[0]).Range[sheet[1]].Offset(i, 0).Text).Where(t => t != "").ToArray());
             foreach (string node in new[] { "C01", "E", "I", "C01" }) {
                Pick(form, node);
-               Assert.All(names(), name => Assert.StartsWith(node + ".", name));
+               Assert.All(names(sheet[0], sheet[1]), name => Assert.StartsWith(node + ".", name));
             }
             form.Invoke(new Action(Diagram(form).Selection.Clear));
-            Assert.Empty(names());
+            Assert.Empty(names(sheet[0], sheet[1]));
          }
          // a fit while E is shown changes C01.V, and the next run keeps the fitted value
          Tab(form, "Estimates");
@@ -382,12 +384,11 @@ namespace Edsim.Tests {
          Assert.Equal(fitted, Object<TCompartment>(form, "C01").V.Value);
          // the check box of full names, ticked and cleared: the model's parameters, then C01's alone
          Pick(form, "C01");
-         Func<string[]> rows = () => Ui(form, () => Enumerable.Range(0, 20).Select(i => Sheet(form, "Estimates").Range["FirstSymbol"].Offset(i, 0).Text).Where(t => t != "").ToArray());
          foreach (int count in new[] { 7, 4 }) {
             form.Invoke(new Action(() => Sysatro.Edsim.PluLib.SpecialCells.Click(Sheet(form, "Estimates").Range["ShowFullNames"])));
             Tab(form, "Constants");
             Tab(form, "Estimates");
-            Assert.Equal(count, rows().Length);
+            Assert.Equal(count, names("Estimates", "FirstSymbol").Length);
          }
       }
 

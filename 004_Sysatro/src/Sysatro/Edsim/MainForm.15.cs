@@ -454,15 +454,20 @@ namespace Sysatro.Edsim
         // ================================================================
 
         /// <summary>
-        /// A model from a file: a C# script is compiled and its model created from the assembly;
-        /// any other file is read as an XML model. Compile errors go to the log, and give no model.
+        /// A model from a file, with its diagram (a run rebuilds the model from the diagram): a C#
+        /// script is compiled, its model created from the assembly and laid out; any other file is
+        /// read as an XML model with its diagram. Compile errors go to the log, and give no model.
         /// </summary>
         private Sysatro.Edsim.ModWrk.TWorkModel CreateModelFromScript(string file, bool noGraph)
         {
             if (Path.GetExtension(file).ToLower() != ConstLib.FileExt.Csh) return OpenModelFile(file, noGraph);
             string errors;
             if (Sysatro.Edsim.ModWrk.TWorkModel.CompileCSH(file, out errors))
-                return Sysatro.Edsim.ModWrk.TWorkModel.CreateFromDLL(Path.ChangeExtension(file, ConstLib.FileExt.Dll));
+            {
+                var model = Sysatro.Edsim.ModWrk.TWorkModel.CreateFromDLL(Path.ChangeExtension(file, ConstLib.FileExt.Dll));
+                LayoutModel(model);
+                return model;
+            }
             logger.Out(errors);
             return null;
         }

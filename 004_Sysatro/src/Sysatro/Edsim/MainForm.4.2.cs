@@ -447,8 +447,6 @@ namespace Sysatro.Edsim
           // read, calc and plot each model //
 
           this.modelInfo.Model = this.CreateModelFromScript(modelFile, true);
-          // The run rebuilds the model from the diagram, so the script's model is laid out there.
-          this.LayoutModel(this.modelInfo.Model);
 
           this.modelInfo.ExtractPlotSettings();
           this.modelInfo.ExtractSimFitSettings();
