@@ -382,13 +382,17 @@ namespace Edsim.Tests {
          Assert.NotEqual(5, fitted);
          form.Invoke(new Action(form.ModelRunNorm));
          Assert.Equal(fitted, Object<TCompartment>(form, "C01").V.Value);
-         // the check box of full names, ticked and cleared: the model's parameters, then C01's alone
+         // the boxes of full names and population means, each ticked and cleared with Space: the
+         // model's parameters, then C01's alone, and no value changes when the sheet is left
          Pick(form, "C01");
-         foreach (int count in new[] { 7, 4 }) {
-            form.Invoke(new Action(() => Sysatro.Edsim.PluLib.SpecialCells.Click(Sheet(form, "Estimates").Range["ShowFullNames"])));
-            Tab(form, "Constants");
+         var e = Object<TElimination>(form, "E");
+         double k = e.k.Value, th = e.th.Value, pop = Object<TCompartment>(form, "C01").V.UnitPopValue;
+         foreach (var box in new[] { ("ShowFullNames", 7), ("ShowFullNames", 4), ("ShowPopMeans", 4), ("ShowPopMeans", 4) }) {
             Tab(form, "Estimates");
-            Assert.Equal(count, names("Estimates", "FirstSymbol").Length);
+            form.Invoke(new Action(() => { Sheet(form, "Estimates").Range[box.Item1].Select(); Call(Pane(form), "OnKeyDown", new KeyEventArgs(Keys.Space)); }));
+            Tab(form, "Constants");
+            Assert.Equal(new[] { k, th, fitted, pop }, new[] { e.k.Value, e.th.Value, Object<TCompartment>(form, "C01").V.Value, Object<TCompartment>(form, "C01").V.UnitPopValue });
+            Assert.Equal(box.Item2, names("Estimates", "FirstSymbol").Length);
          }
       }
 

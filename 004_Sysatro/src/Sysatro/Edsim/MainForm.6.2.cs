@@ -313,7 +313,7 @@ namespace Sysatro.Edsim
       } else if (e.KeyCode == Keys.Right && (e.Modifiers & Keys.Control) == Keys.Control) {
         Navigation.NavigateSheet(sender, e, +1);
       } else if (e.KeyCode == Keys.Space && SpecialCells.IsSpecialCell(workbookView.ActiveCell)) {
-        SpecialCells.Click(workbookView.ActiveCell);
+        ClickSpecialCell(workbookView.ActiveCell);
         e.Handled = true;
         e.SuppressKeyPress = true;
       } else if (e.KeyCode == Keys.Home) {
@@ -512,6 +512,21 @@ namespace Sysatro.Edsim
     }
 
     /// <summary>
+    /// Toggles a check box or picks a colour. The full-names and population-means boxes choose the
+    /// rows and values that the sheet shows, so the rows shown are read back with the setting they
+    /// were written with, and the sheet is then filled again with the new one.
+    /// </summary>
+    /// <param name="cell">The cell clicked.</param>
+    private void ClickSpecialCell(IRange cell)
+    {
+      bool view = cell.Worksheet.Range["add_sub_names"]?.Intersect(cell) != null
+        || cell.Worksheet.Range["add_pop_values"]?.Intersect(cell) != null;
+      if (view) RefreshSheet(modelInfo.Object, true);
+      SpecialCells.Click(cell);
+      if (view) ShowObject(modelInfo.Object);
+    }
+
+    /// <summary>
     /// Handles mouse click events.
     /// </summary>
     /// <param name="sender">Event sender.</param>
@@ -523,7 +538,7 @@ namespace Sysatro.Edsim
         // Clicks on empty cells are ignored, even on named cells.
         if (cell != null && cell.Value != null) {
           if (SpecialCells.IsSpecialCell(cell)) {
-            SpecialCells.Click(cell);
+            ClickSpecialCell(cell);
           } else if (cell.Name != null) {
             if (cell.Name.Name == "EmbedLocation") {
 
