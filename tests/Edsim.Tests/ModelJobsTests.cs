@@ -386,12 +386,13 @@ namespace Edsim.Tests {
          // model's parameters, then C01's alone, and no value changes when the sheet is left
          Pick(form, "C01");
          var e = Object<TElimination>(form, "E");
-         double k = e.k.Value, th = e.th.Value, pop = Object<TCompartment>(form, "C01").V.UnitPopValue;
+         var v = Object<TCompartment>(form, "C01").V;
+         double k = e.k.Value, th = e.th.Value, pop = v.UnitPopValue;
          foreach (var box in new[] { ("ShowFullNames", 7), ("ShowFullNames", 4), ("ShowPopMeans", 4), ("ShowPopMeans", 4) }) {
             Tab(form, "Estimates");
             form.Invoke(new Action(() => { Sheet(form, "Estimates").Range[box.Item1].Select(); Call(Pane(form), "OnKeyDown", new KeyEventArgs(Keys.Space)); }));
             Tab(form, "Constants");
-            Assert.Equal(new[] { k, th, fitted, pop }, new[] { e.k.Value, e.th.Value, Object<TCompartment>(form, "C01").V.Value, Object<TCompartment>(form, "C01").V.UnitPopValue });
+            Assert.Equal(new[] { k, th, fitted, pop }, new[] { e.k.Value, e.th.Value, v.Value, v.UnitPopValue });
             Assert.Equal(box.Item2, names("Estimates", "FirstSymbol").Length);
          }
       }
