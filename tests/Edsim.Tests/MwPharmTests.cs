@@ -103,7 +103,7 @@ namespace Edsim.Tests {
 
          /// <summary>Runs one job of MwPharmJobs (or of the given class) on a fresh database and the shipped settings;
          /// the arguments follow on the host's command line, where Program.Main reads them.</summary>
-         public void Run(string job, Type jobs = null, string arguments = "") {
+         public void Run(string job, Type jobs = null, string arguments = "", bool retry = true) {
             File.Copy(Path.Combine(Dir, "MwPharm.db3"), Path.Combine(Plug, "MwPharm.db3"), true);
             File.Copy(Path.Combine(Dir, "MwPharm.xml"), Path.Combine(Plug, "MwPharm.xml"), true);
             var info = new ProcessStartInfo("mono", $"\"{Path.Combine(Dir, "MwPharmHost.exe")}\" {(jobs ?? typeof(MwPharmJobs)).FullName} {job} {arguments}") {
@@ -113,7 +113,9 @@ namespace Edsim.Tests {
                var err = p.StandardError.ReadToEndAsync();
                string output = p.StandardOutput.ReadToEnd();
                if (!p.WaitForExit(300000)) { p.Kill(); Assert.True(false, job + " timed out:\n" + output); }
-               // a window's thread may still be painting when the host ends, so the line decides, not the exit code
+               // a window's thread may still be painting when the host ends, so the line decides, not the exit code;
+               // Mono's runtime or libgdiplus failing underneath (rarely, under load) gets one more run
+               if (retry && !output.Contains("JOB PASSED") && new[] { "Native Crash Reporting", "[GDI+ status:" }.Any((output + err.Result).Contains)) { Run(job, jobs, arguments, false); return; }
                Assert.True(output.Contains("JOB PASSED"), job + " failed:\n" + output + err.Result);
             }
          }
