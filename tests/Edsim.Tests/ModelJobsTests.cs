@@ -40,8 +40,8 @@ namespace Edsim.Tests {
 
    public static partial class WindowJobs {
 
-      static void Call(Control c, string name, EventArgs e) {
-         c.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
+      static void Call(Control c, string name, params object[] args) {
+         c.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, args);
       }
 
       // Answers the file dialog that the command opened with the path, as a user types it.
@@ -192,7 +192,7 @@ namespace Edsim.Tests {
          var nameBox = Field<ToolStripTextBox>(form, "nameBox");
          form.Invoke(new Action(() => {
             nameBox.Text = "Tissue";
-            typeof(MainForm).GetMethod("OnNameChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { nameBox, EventArgs.Empty });
+            Call(form, "OnNameChanged", nameBox, EventArgs.Empty);
          }));
          Assert.Equal("Tissue Tissue", Ui(form, () => nodes[0].Id + " " + ((TObject)nodes[0].Tag).Name));
          // the type box (every compartment type once the filter is switched) changes the object's type
@@ -298,8 +298,7 @@ namespace Edsim.Tests {
       static IWorksheet Sheet(MainForm form, string name) => Ui(form, () => Pane(form).ActiveWorkbook.Worksheets[name]);
 
       // A click on the pane's tab, and on a node of the diagram.
-      static void Tab(MainForm form, string sheet) => form.Invoke(new Action(() =>
-         typeof(SpreadsheetGear.Windows.Forms.WorkbookView).GetMethod("SelectSheet", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Pane(form), new object[] { Sheet(form, sheet) })));
+      static void Tab(MainForm form, string sheet) => form.Invoke(new Action(() => Call(Pane(form), "SelectSheet", Sheet(form, sheet))));
       static void Pick(MainForm form, string node) => form.Invoke(new Action(() => { Diagram(form).Selection.Clear(); Diagram(form).FindNodeById(node).Selected = true; }));
 
       // Typed into the cell and ended with Return.
@@ -307,7 +306,7 @@ namespace Edsim.Tests {
          cell.Select();
          Pane(form).BeginEdit();
          Field<TextBox>(Pane(form), "editor").Text = text;
-         typeof(SpreadsheetGear.Windows.Forms.WorkbookView).GetMethod("StopEdit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Pane(form), new object[] { true });
+         Call(Pane(form), "StopEdit", true);
       }));
 
       public static void PropertySheets() {

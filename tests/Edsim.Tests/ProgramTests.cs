@@ -159,7 +159,7 @@ namespace Edsim.Tests {
 
       public static void ErrorInACommand() {
          var form = Window();
-         Ui(form, () => typeof(MainForm).GetMethod("Process", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { "NoSuchCommand", "test" }));
+         form.Invoke(new Action(() => Call(form, "Process", "NoSuchCommand", "test")));
          Assert.Contains("NoSuchCommand is not implemented.", Log(form));
          Assert.True(Ui(form, () => form.Visible));
       }
