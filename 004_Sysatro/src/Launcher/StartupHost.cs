@@ -57,7 +57,7 @@ namespace Launcher
                     // argument that includes the option text also matches.
                     if (args[i].ToUpper().Contains(StringLookup.ek5CqGr4w2(51850)))
                     {
-                        InputFile = args[1];
+                        InputFile = args[i];
                     }
                     if (args[i].ToUpper() == StringLookup.ek5CqGr4w2(51862))
                     {
