@@ -124,7 +124,7 @@ namespace MessageDialogs
             SetButtonText(MessageBoxButtons.OK);
             SetButtonAcceptCancelButtons(MessageBoxButtons.OK);
             SetMessageBoxIcon(ExtendedMessageBoxIcon.None);
-            SetMessageText(message);
+            SetMessageText("", message, detail);
 
             DisplayMessage();
 		}
