@@ -562,22 +562,22 @@ namespace Sysatro.Dialogs
          switch (buttons)
          {
             case MessageBoxButtons.AbortRetryIgnore:
-               btnThree.Focus();
+               this.ActiveControl = btnThree;
                break;
             case MessageBoxButtons.OK:
-               btnOne.Focus();
+               this.ActiveControl = btnOne;
                break;
             case MessageBoxButtons.OKCancel:
-               btnTwo.Focus();
+               this.ActiveControl = btnTwo;
                break;
             case MessageBoxButtons.RetryCancel:
-               btnTwo.Focus();
+               this.ActiveControl = btnTwo;
                break;
             case MessageBoxButtons.YesNo:
-               btnTwo.Focus();
+               this.ActiveControl = btnTwo;
                break;
             case MessageBoxButtons.YesNoCancel:
-               btnThree.Focus();
+               this.ActiveControl = btnThree;
                break;
          }
       }
@@ -596,22 +596,22 @@ namespace Sysatro.Dialogs
                switch (buttons)
                {
                   case MessageBoxButtons.AbortRetryIgnore:
-                     btnThree.Focus();
+                     this.ActiveControl = btnThree;
                      break;
                   case MessageBoxButtons.OK:
-                     btnOne.Focus();
+                     this.ActiveControl = btnOne;
                      break;
                   case MessageBoxButtons.OKCancel:
-                     btnTwo.Focus();
+                     this.ActiveControl = btnTwo;
                      break;
                   case MessageBoxButtons.RetryCancel:
-                     btnTwo.Focus();
+                     this.ActiveControl = btnTwo;
                      break;
                   case MessageBoxButtons.YesNo:
-                     btnTwo.Focus();
+                     this.ActiveControl = btnTwo;
                      break;
                   case MessageBoxButtons.YesNoCancel:
-                     btnThree.Focus();
+                     this.ActiveControl = btnThree;
                      break;
                }
                break;
@@ -619,22 +619,22 @@ namespace Sysatro.Dialogs
                switch (buttons)
                {
                   case MessageBoxButtons.AbortRetryIgnore:
-                     btnTwo.Focus();
+                     this.ActiveControl = btnTwo;
                      break;
                   case MessageBoxButtons.OK:
-                     btnOne.Focus();
+                     this.ActiveControl = btnOne;
                      break;
                   case MessageBoxButtons.OKCancel:
-                     btnOne.Focus();
+                     this.ActiveControl = btnOne;
                      break;
                   case MessageBoxButtons.RetryCancel:
-                     btnOne.Focus();
+                     this.ActiveControl = btnOne;
                      break;
                   case MessageBoxButtons.YesNo:
-                     btnOne.Focus();
+                     this.ActiveControl = btnOne;
                      break;
                   case MessageBoxButtons.YesNoCancel:
-                     btnTwo.Focus();
+                     this.ActiveControl = btnTwo;
                      break;
                }
                break;
@@ -642,22 +642,22 @@ namespace Sysatro.Dialogs
                switch (buttons)
                {
                   case MessageBoxButtons.AbortRetryIgnore:
-                     btnOne.Focus();
+                     this.ActiveControl = btnOne;
                      break;
                   case MessageBoxButtons.OK:
-                     btnOne.Focus();
+                     this.ActiveControl = btnOne;
                      break;
                   case MessageBoxButtons.OKCancel:
-                     btnTwo.Focus();
+                     this.ActiveControl = btnTwo;
                      break;
                   case MessageBoxButtons.RetryCancel:
-                     btnTwo.Focus();
+                     this.ActiveControl = btnTwo;
                      break;
                   case MessageBoxButtons.YesNo:
-                     btnTwo.Focus();
+                     this.ActiveControl = btnTwo;
                      break;
                   case MessageBoxButtons.YesNoCancel:
-                     btnOne.Focus();
+                     this.ActiveControl = btnOne;
                      break;
                }
                break;
