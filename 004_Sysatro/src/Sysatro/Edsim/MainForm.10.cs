@@ -106,7 +106,7 @@ namespace Sysatro.Edsim
       {
          // Gives the row's cells from the first column up to, but not including, the first locked
          // column.
-         for (int LCol = 0; LCol < range.ColumnCount; LCol++) if (range.Cells[row, LCol].Locked) return range.Cells[row, 0, row, LCol - 1];
+         for (int LCol = 0; LCol < range.ColumnCount; LCol++) if (range.Cells[row, LCol].Locked) return (LCol == 0) ? null : range.Cells[row, 0, row, LCol - 1];
          return range.Cells[row, 0, row, range.ColumnCount - 1];
       }
       private bool AllCellsHaveColor(IRange range, SpreadsheetGear.Color color)

@@ -433,9 +433,8 @@ namespace Sysatro.Edsim
 			{
 				if (range.Cells[row, column].Locked)
 				{
-					// The first locked column ends the run; if column 0 is locked, column - 1 is
-					// -1 and the returned range does not start at column 0.
-					return range.Cells[row, 0, row, column - 1];
+					// The first locked column ends the run; if column 0 is locked, there is none.
+					return column == 0 ? null : range.Cells[row, 0, row, column - 1];
 				}
 			}
 

@@ -427,7 +427,7 @@ namespace Sysatro.Edsim
           IRange source = GetUnlockedRowRange(range, row);
 
           // Ignore if none.
-          if (!HasAnyValue(source)) return;
+          if (source == null || !HasAnyValue(source)) return;
 
           // Update highlight color.
           try {

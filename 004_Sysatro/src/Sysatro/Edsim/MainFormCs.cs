@@ -150,7 +150,7 @@ namespace Sysatro.Edsim {
 						int colOffsetInTable = activeRow.Column - tableMetrics.Column;
 						IRange table = GetUnlockedRowRange(tableMetrics, rowOffsetInTable);
 						// Rows with no value are never coloured and the key is not marked handled.
-						if (!HasAnyValue(table)) {
+						if (table == null || !HasAnyValue(table)) {
 							return;
 						}
 
