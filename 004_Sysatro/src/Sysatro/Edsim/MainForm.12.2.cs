@@ -313,7 +313,7 @@ namespace Sysatro.Edsim
 
 			foreach (TSymbol symbol in GetExternals(obj, addSubNames))
 			{
-				symbol.ExtName = wksh.Range["var_o"].Offset(i, 1).Value.ToString();
+				symbol.ExtName = wksh.Range["var_o"].Offset(i, 1).Value?.ToString() ?? "";
 				
 				i++;
 			}
