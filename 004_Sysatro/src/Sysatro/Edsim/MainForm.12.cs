@@ -501,7 +501,7 @@ namespace Sysatro.Edsim
 		private void OnNameBoxCommitted(object sender, EventArgs e)
 		{
 			// Commits are ignored while the text box is being filled from the model.
-			if (ReflectionHelper.GetProperty(sender, "IsPopulatingModelTextbox") != null)
+			if (true.Equals(ReflectionHelper.GetProperty(sender, "IsPopulatingModelTextbox")))
 			{
 				return;
 			}
