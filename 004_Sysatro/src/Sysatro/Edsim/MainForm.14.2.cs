@@ -256,10 +256,10 @@ public partial class MainForm : Form
          {
             switch (range.Range.Validation.Operator)
             {
-               case ValidationOperator.Greater:      r = @"EQUAL - " + range.Validation.Formula1; break;
-               case ValidationOperator.GreaterEqual: r = @"LESS - " + range.Validation.Formula1; break;
-               case ValidationOperator.Less:         r = @"GREAT - " + range.Validation.Formula1; break;
-               case ValidationOperator.LessEqual:    r = @"NOTEQUAL - " + range.Validation.Formula1; break;
+               case ValidationOperator.Greater:      r = @"GREAT - " + range.Validation.Formula1; break;
+               case ValidationOperator.GreaterEqual: r = @"GREATEQUAL - " + range.Validation.Formula1; break;
+               case ValidationOperator.Less:         r = @"LESS - " + range.Validation.Formula1; break;
+               case ValidationOperator.LessEqual:    r = @"LESSEQUAL - " + range.Validation.Formula1; break;
                case ValidationOperator.Between:      r = range.Validation.Formula1 + @" - " + range.Range.Validation.Formula2; break;
                default: r = ""; break;
             }
