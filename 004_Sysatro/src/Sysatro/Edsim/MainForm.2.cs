@@ -19,6 +19,8 @@ namespace Sysatro.Edsim
 {
 	public partial class MainForm : Form
 	{
+		private readonly ToolTip sliderTip = new ToolTip();
+
 		void CollapseSliderPanel()
 		{
 			// --- collapse panel, disable time range controls
@@ -102,7 +104,7 @@ namespace Sysatro.Edsim
 			// The window restarts at the beginning of the range whenever its width changes.
 			this.resultsScrollBar.Value = 0;
 
-			if (double.TryParse(this.cboChartTime.Text, out double p) && p > 0)
+			if (double.TryParse(this.cboChartTime.Text, out double p) && p > 0 && n != m)
 			{
 				// This is the window width as a share of the full range. Example: a step of 1000
 				// with factor 1 over 0..10000 gives 1000, one tenth of the bar.
@@ -493,7 +495,7 @@ namespace Sysatro.Edsim
 				this.numericUpDowns[i].Minimum = this.numericUpDowns[i].Maximum = new decimal(1);
 				this.unitLabels[i].Visible = this.numericUpDowns[i].Visible = false;
 
-				ToolTip slTip = new ToolTip();
+				ToolTip slTip = this.sliderTip;
 				slTip.SetToolTip(this.labels[i], null);
 			}
 		}
@@ -509,7 +511,7 @@ namespace Sysatro.Edsim
 				// --- reset
 
 				this.OutputValueBoxes[i].Text = this.OutputUnitLabels[i].Text = "";
-				ToolTip slTip = new ToolTip();
+				ToolTip slTip = this.sliderTip;
 				slTip.SetToolTip(this.OutputUnitLabels[i], null);
 			}
 		}
@@ -613,7 +615,7 @@ namespace Sysatro.Edsim
 				this.inputTextBoxes[i].Text = ws.Max.ToString(Culture);
 				this.labels[i].Text         = ws.Symbol.Unit.Name;
 
-				ToolTip slTip = new ToolTip();
+				ToolTip slTip = this.sliderTip;
 				slTip.SetToolTip(this.labels[i], this.labels[i].Text);
 
 				// --- set enabled

@@ -13,6 +13,8 @@ namespace Sysatro.Edsim
 {
     public partial class MainForm : Form
     {       
+        private readonly ToolTip labelTip = new ToolTip();
+
         #region Chart functions
 
         public void ChartEdit()
@@ -326,7 +328,7 @@ namespace Sysatro.Edsim
                 // Setting both bounds to 1 keeps the Value of 1 assigned just above within range.
                 numericBoxes[i].Minimum = numericBoxes[i].Maximum = decimal.One;
                 unitLabels[i].Visible = numericBoxes[i].Visible = false;
-                ToolTip tp = new ToolTip();
+                ToolTip tp = this.labelTip;
                 tp.SetToolTip(captionLabels[i], null);
             }
         }
@@ -337,7 +339,7 @@ namespace Sysatro.Edsim
             {
                 RebindControlProperty(choiceCombos[i], "SelectedValueChanged", this.OnOutputSymbolChanged, "Text", "");
                 formulaBoxes[i].Text = hintLabels[i].Text = "";
-                ToolTip tp = new ToolTip();
+                ToolTip tp = this.labelTip;
                 tp.SetToolTip(hintLabels[i], null);
             }
         }
@@ -421,7 +423,7 @@ namespace Sysatro.Edsim
                 valueBoxes[i].Text = slider.Min.ToString(culture);
                 labelBoxes[i].Text = slider.Max.ToString(culture);
                 captionLabels[i].Text = slider.Symbol.Unit.Name;
-                ToolTip tp = new ToolTip();
+                ToolTip tp = this.labelTip;
                 tp.SetToolTip(captionLabels[i], captionLabels[i].Text);
                 unitLabels[i].Visible = slider.Symbol is TEvtConstant;
                 numericBoxes[i].Visible = slider.Symbol is TEvtConstant;
@@ -444,7 +446,7 @@ namespace Sysatro.Edsim
 
                 formulaBoxes[i].Text = MathExt.Round(output.Symbol.UnitValue, 10).ToString(culture);
                 hintLabels[i].Text = output.Symbol.Unit.Name;
-                ToolTip tp = new ToolTip();
+                ToolTip tp = this.labelTip;
                 tp.SetToolTip(hintLabels[i], hintLabels[i].Text);
                 i++;
             }

@@ -47,7 +47,7 @@ namespace  Sysatro.Edsim {
       // size changes.
       plotScrollBar.Value = 0;
       double Ts_d; 
-      if (double.TryParse(plotXComboBox.Text, out Ts_d) && Ts_d > 0)
+      if (double.TryParse(plotXComboBox.Text, out Ts_d) && Ts_d > 0 && maxXScale != minXScale)
         plotScrollBar.LargeChange = (int)(Ts_d / multiple / (maxXScale - minXScale) * 10000);
       else
        plotScrollBar.LargeChange = plotScrollBar.Maximum;
