@@ -141,9 +141,9 @@ namespace Sysatro.Edsim
                 modelInfo.Model.Fitter.OutputEvent += Fit_OutputEvent;
 
                 UpdateMenuState(true);
-                ValidateModel(pmode);
                 try
                 {
+                    ValidateModel(pmode);
                     if (pmode == ProcessMode.Run)
                     {
                         messageStatusLabel.Visible = false;
