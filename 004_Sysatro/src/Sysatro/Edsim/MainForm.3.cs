@@ -143,9 +143,9 @@ namespace Sysatro.Edsim
 
 							if (xUnit.Attribute("Coefficient") != null)
 							{
-								// double.Parse uses the current culture, so the decimal separator
-								// in the file must match it.
-								coef = double.Parse(xUnit.Attribute("Coefficient").Value);
+								// Parsed with the invariant culture, so the file uses a dot as the
+								// decimal separator.
+								coef = double.Parse(xUnit.Attribute("Coefficient").Value, System.Globalization.CultureInfo.InvariantCulture);
 							}
 							if (xUnit.Attribute("Scaled") != null)
 							{
@@ -372,7 +372,6 @@ namespace Sysatro.Edsim
 						LoadModel(model);
 						break;
 					case ".txt":
-						modelPath = file;
 						model = BuildModelFromObservations(file);
 						if (mergeproc != null)
 						{
@@ -410,7 +409,7 @@ namespace Sysatro.Edsim
 
 			string filter = "Save Files";
 			filter += "|*.xml";
-			filter += "|*.cshtml";
+			filter += ";*.cshtml";
 			if (FileBox.SaveFile(ref fileName, startPath, "Save model", filter, true))
 			{
 				string name = Path.GetFileNameWithoutExtension(fileName);
