@@ -276,6 +276,7 @@ namespace Sysatro.Edsim
                 }
 
                 var ppp = modelInfo.Model.Parameters.Values.Count(p => p.Bayes && p.Fitted);
+                paRand = ppp;
                 // If no random-effect parameters are left, the whole fit falls back to
                 // frequentist, which changes the data-count rule below.
                 if (ppp == 0)

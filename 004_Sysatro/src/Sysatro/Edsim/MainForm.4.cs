@@ -468,6 +468,7 @@ namespace Sysatro.Edsim
 				{
 				// Bayesian parameters need no measurement of their own, e.g. 5 fitted parameters
 				// with 2 Bayesian need at least 3 observations.
+				pfitcnt = modelInfo.Model.Parameters.Values.Count(IsBayesianParameter);
 				if (ocnt < pcnt - pfitcnt) throw new Exception(string.Format("Only {0} measurements - at least {1} required for fit - add homegenous curves for combined measurements",ocnt,pcnt - pfitcnt));
 				}
 			else
