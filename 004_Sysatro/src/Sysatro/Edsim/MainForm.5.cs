@@ -558,7 +558,7 @@ namespace Sysatro.Edsim
             FindReplaceOptions opt = new FindReplaceOptions();
             opt.SearchType = FindReplaceSearchType.RegularExpression;
             opt.FindText = "class (\\w+)";
-            opt.ReplaceText = aName;
+            opt.ReplaceText = "class " + aName;
             // Replaces every match in the script, not only the first.
             codeEditor.Document.FindReplace.ReplaceAll(opt);
         }
