@@ -344,7 +344,7 @@ namespace Sysatro.Edsim
             // A failed build returns null and leaves trw unchanged.
             if (!ModelBuild(false)) return null;
             trw = modelInfo.Model;
-            return BuildReportXml().SelectSingleNode("//sims@filename").OuterXml;
+            return BuildReportXml().SelectSingleNode("//sims/@filename").OuterXml;
 
         }
 
