@@ -53,7 +53,7 @@ namespace Sysatro.Edsim
 			}
 
 			// set isolate only flag
-			SpecialCells.AddCheckBox(Sheet.Range[STR.KISOELSVAR], CheckVars, true);
+			SpecialCells.AddCheckBox(Sheet.Range[STR.KFIXSELVAR], CheckVars, true);
 
 			// reset protection status
 			Sheet.ProtectContents = XXX;
