@@ -82,8 +82,9 @@ namespace Sysatro.Edsim
           // of its value column.
           bool noSD = name.Split('.').Length == 3;  // fit by population
           // Reduces the header to its first two parts, so "a.b.c" looks up the variable "a.b".
-          name = name.Split('.')[0] + "." + name.Split('.')[1];
-          TVariable v = objFitting.Model.Symbols[name] as TVariable;
+          if (name.Split('.').Length >= 2) name = name.Split('.')[0] + "." + name.Split('.')[1];
+          TVariable v = objFitting.Model.Symbols.ContainsKey(name) ? objFitting.Model.Symbols[name] as TVariable : null;
+          if (v == null) continue;
           
           for (int row = 0; row < rgFitRange.RowCount; ++row)
           {
@@ -324,7 +325,7 @@ namespace Sysatro.Edsim
       int index = 0;
       foreach (TSymbol s in GetSortedExternals(objFitting, systemFit))
       {
-        s.ExtName = wsFitData.Range[CellAddr.rgFitExtPlots].Offset(index, 1).Value.ToString();
+        s.ExtName = wsFitData.Range[CellAddr.rgFitExtPlots].Offset(index, 1).Value.Convert<string>(null, "");
         ++index;
       }
     }
