@@ -317,7 +317,7 @@ namespace Sysatro.Edsim
           IWorksheet ws = iwb.Worksheets["Parameter"];
           Boolean wsProtect = ws.ProtectContents; ws.ProtectContents = false;
 
-          Boolean AddCIndicators = SpecialCells.GetCheckBox(ws.Range["B110"]);
+          Boolean AddCIndicators = SpecialCells.GetCheckBox(ws.Range["B108"]);
 
           ws.UsedRange.Validation.Delete(); 
 
@@ -350,7 +350,7 @@ namespace Sysatro.Edsim
             IWorksheet ws = iwb.Worksheets["Variable"];
             Boolean wsProtect = ws.ProtectContents; ws.ProtectContents = false;
 
-            Boolean AddCIndicators = SpecialCells.GetCheckBox(ws.Range["B76"]);
+            Boolean AddCIndicators = SpecialCells.GetCheckBox(ws.Range["B74"]);
 
             ws.UsedRange.Validation.Delete(); 
 
