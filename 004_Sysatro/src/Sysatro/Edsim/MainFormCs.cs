@@ -479,7 +479,7 @@ namespace Sysatro.Edsim {
 
 			// This runs after any of the branches above, so a $GO cell also restyles every
 			// outgoing link of the active diagram node.
-			if (range.Name != null && range.Name.Name == "$GO") {
+			if (range.Name != null && range.Name.Name.EndsWith("$GO")) {
 				DiagramNode thisNode = (DiagramNode)diagram.ActiveItem;
 				foreach (DiagramLink outLink in thisNode.OutgoingLinks) {
 					ApplyLinkDirectionStyle(outLink);
