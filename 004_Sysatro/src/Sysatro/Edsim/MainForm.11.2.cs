@@ -155,7 +155,7 @@ namespace Sysatro.Edsim
         {
           if (sheet.Range["ItemMolWeight"].Value != null)
           {
-            Item.Substance = new TSubstance(sheet.Range["ItemSubstance"].Value.ToString(), (double)sheet.Range["ItemMolWeight"].Value);
+            Item.Substance = new TSubstance(sheet.Range["ItemSubstance"].Value.ToString(), MathExt.Convert<double>(sheet.Range["ItemMolWeight"].Value, 1.0));
           }
           else
           {

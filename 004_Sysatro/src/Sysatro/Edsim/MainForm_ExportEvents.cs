@@ -181,7 +181,7 @@ namespace Sysatro.Edsim
 				if(ws.Range["varSubstance"].Value!= null)
 				{
 					if(ws.Range["valSubstance"].Value!= null)
-						o.Substance= new TSubstance(ws.Range["varSubstance"].Value.ToString(),(double)ws.Range["valSubstance"].Value);
+						o.Substance= new TSubstance(ws.Range["varSubstance"].Value.ToString(),MathExt.Convert<double>(ws.Range["valSubstance"].Value,1.0));
 					else
 						o.Substance= new TSubstance(ws.Range["varSubstance"].Value.ToString());
 				}
