@@ -190,7 +190,7 @@ namespace Sysatro.Edsim
                         if (!o.Symbol.ReadOnly && !(o.Symbol is TVariable)) continue;
 
                         outval.Symbol = Model.Symbols[o.Symbol.FullName];
-                        Model.ReportSet.Outputs.Add(o);
+                        Model.ReportSet.Outputs.Add(outval);
                     }
                 }
             }
@@ -467,14 +467,15 @@ namespace Sysatro.Edsim
             if (key.Item1.StartsWith(oldObjName + "."))
             {
                 string item1 = key.Item1.Replace(oldObjName + ".", newObjName + ".");
+                string item2 = key.Item2.StartsWith(oldObjName + ".") ? key.Item2.Replace(oldObjName + ".", newObjName + ".") : key.Item2;
 
                 // A renamed object can change the sort position of the name, so the pair is
                 // reordered to keep the smaller name first, as SetCorrelation expects. For
                 // example, renaming "Z.k" to "A.k" against "M.p" gives the key ("A.k", "M.p").
-                if (String.Compare(item1, key.Item2) > 0)
-                    newkey = new Tuple<string, string>(key.Item2, item1);
+                if (String.Compare(item1, item2) > 0)
+                    newkey = new Tuple<string, string>(item2, item1);
                 else
-                    newkey = new Tuple<string, string>(item1, key.Item2);
+                    newkey = new Tuple<string, string>(item1, item2);
             }
             else if (key.Item2.StartsWith(oldObjName + "."))
             {
