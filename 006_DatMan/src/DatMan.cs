@@ -204,13 +204,13 @@ namespace DatMan
     {
       if (sheet == null) return null;
       Dictionary<string, TXLColumn> res = new Dictionary<string, TXLColumn>(StringComparer.InvariantCultureIgnoreCase);
-      for (int c = 0; sheet.Cells[0, c].Value != null; c++)
+      for (int c = 1; sheet.Cells[1, c].Value != null; c++)
       {
         TXLColumn col = new TXLColumn();
         col.Sheet = sheet;
-        col.ID = sheet.Cells[0, c].Text;
+        col.ID = sheet.Cells[1, c].Text;
         col.Name = col.ID.ToLower().Replace("dose", "value");
-        col.Unit = sheet.Cells[1, c].Text.Replace("umol", "µmol").Replace("ug", "µg");
+        col.Unit = sheet.Cells[2, c].Text.Replace("umol", "µmol").Replace("ug", "µg");
         col.Col = c; 
         if ((col.ID != "CysC") && (col.ID != "eGFR")) res.Add(col.Name.ToLower(), col); 
       }
