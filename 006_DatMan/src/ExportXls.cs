@@ -177,7 +177,7 @@ namespace DatMan
                     {
                         // The key is the lowercased alias, but the header shows the alias as
                         // written, or the full name when there is no alias.
-                        cols1.Add(c, new TXLColumn(sh1, v, c, v.Alias == "" ? v.FullName : v.Alias, u, cols1.Count));
+                        cols1.Add(c, new TXLColumn(sh1, v, c, v.Alias == "" ? v.FullName : v.Alias, u, cols1.Count + 1));
                     }
                 }
             }
