@@ -85,7 +85,7 @@ namespace Sysatro.Edsim.ModLib
             // Zero gives pSS 0 to avoid division by zero; the first call compares against an
             // initial Vold of 0.
             if (Value != 0) {
-                pSS = 100 - Math.Abs(Value - Vold) / Value * 100;
+                pSS = 100 - Math.Abs((Value - Vold) / Value) * 100;
                 }
              else {
                 pSS = 0;
