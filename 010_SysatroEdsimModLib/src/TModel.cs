@@ -619,10 +619,12 @@ public class TModel : MarshalByRefObject {
 
     private void HotwireFixedProcs() {
         // Handlers are cleared before they are attached again, so rebuilding does not add
-        // duplicates. ConnectProc and PreSimProc are not cleared here.
+        // duplicates.
         InitProc = null;
+        ConnectProc = null;
         FinalProc = null;
         ResetProc = null;
+        PreSimProc = null;
         PreStepProc = null;
         CalcNormProc = null;
         CalcDiffProc = null;
