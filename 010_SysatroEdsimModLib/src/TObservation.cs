@@ -97,9 +97,13 @@ namespace Sysatro.Edsim.ModLib
             if (Time < obs.Time)
                 return -1;
             // Tsim observations sort first among equal times; two Tsim observations at one time
-            // each report -1 against the other.
-            if (Variable.FullName == "Sys.Tsim")
+            // compare as equal.
+            bool isTsim = Variable.FullName == "Sys.Tsim";
+            bool otherTsim = obs.Variable.FullName == "Sys.Tsim";
+            if (isTsim && !otherTsim)
                 return -1;
+            if (otherTsim && !isTsim)
+                return 1;
             return 0;
         }
 
