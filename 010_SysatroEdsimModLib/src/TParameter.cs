@@ -407,13 +407,13 @@ namespace Sysatro.Edsim.ModLib
 					// Check covariate referencing
 					if (param != null && param.CovarSymbol != null)
 					{
-						// Only the first parameter that has a covariate is followed; the recursion
-						// returns its result directly.
+						// Every parameter that has a covariate is followed; the search stops at
+						// the first circular reference found.
 						if (obj0.Name == param.CovarSymbol.Object.Name)
 							return true;
-						else
+						else if (CircularReference(obj0, param.CovarSymbol.Object))
 							// Recursive call to check deeper covariate referencing
-							return CircularReference(obj0, param.CovarSymbol.Object);
+							return true;
 					}
 				} // foreach
 			}
