@@ -122,8 +122,9 @@ namespace Sysatro.Edsim.ModLib
 			FRate.StdUnit = new TUnit(FRate.DefUnit);
 			Flow.StdUnit = new TUnit(Flow.DefUnit);
 			Length.StdUnit = new TUnit(Length.DefUnit);
-			// Bmi and Auc get no StdUnit here, so it stays null and ToString on them throws.
 			Area.StdUnit = new TUnit(Area.DefUnit);
+			Bmi.StdUnit = new TUnit(Bmi.DefUnit);
+			Auc.StdUnit = new TUnit(Auc.DefUnit);
 
 			// Every quantity also lists its default unit in Units, so lookups by the default name
 			// succeed.
@@ -228,9 +229,8 @@ namespace Sysatro.Edsim.ModLib
 			Rate.Add(new TUnit(Rate, "µg/s", 1e-3 * 60 * 60));
 			Rate.Add(new TUnit(Rate, "mg/s", 1.0 * 60 * 60));
 			Rate.Add(new TUnit(Rate, "g/s", 1000.0 * 60 * 60));
-			// Adding the default unit a second time is ignored, because Add skips names already
-			// present.
-			Rate.Add(Rate.DefUnit);
+			// Unit (U) rates use the same scale as mg rates: 1 mU/h = 1 mg/h.
+			Rate.Add(new TUnit(Rate, "mU/h", 1));
 			Rate.Add(new TUnit(Rate, "pU/h", 1e-9));
 			Rate.Add(new TUnit(Rate, "nU/h", 1e-6));
 			Rate.Add(new TUnit(Rate, "µU/h", 1e-3));
@@ -353,6 +353,9 @@ namespace Sysatro.Edsim.ModLib
 		{
 			Name = quantity.Name;
 			Description = quantity.Description;
+			Units = new Dictionary<string, TUnit>(quantity.Units, StringComparer.InvariantCultureIgnoreCase);
+			DefUnit = new TUnit(quantity.DefUnit);
+			StdUnit = quantity.StdUnit == null ? null : new TUnit(quantity.StdUnit);
 		}
 
 		/// <summary>
