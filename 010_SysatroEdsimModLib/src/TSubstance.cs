@@ -70,9 +70,9 @@ namespace Sysatro.Edsim.ModLib
 		/// <returns>Result code</returns>
 		public string ToSource()
 		{
-			// MolWeight is formatted with the current culture, so a comma decimal separator would
-			// produce invalid C# source.
-			return "new TSubstance(\"" + Name + "\", " + MolWeight + ")";
+			// MolWeight is formatted with the invariant culture, so the decimal separator is
+			// always valid in C# source.
+			return "new TSubstance(\"" + Name + "\", " + MolWeight.ToString("R", System.Globalization.CultureInfo.InvariantCulture) + ")";
 		}
 
 		/// <summary>

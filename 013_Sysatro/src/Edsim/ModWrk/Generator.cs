@@ -191,7 +191,7 @@ namespace Sysatro.Edsim.ModWrk
                 {
                     elem.SetAttribute("value", value.ToString());
                     elem.SetAttribute("type", type.Name);
-                    strval = value.ToString();
+                    strval = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
                     // Enum values are qualified with the type name, as Type.Member, so that the
                     // emitted code compiles.
                     if (type.IsEnum) strval = type.Name + "." + strval;
