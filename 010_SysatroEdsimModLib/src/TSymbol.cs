@@ -287,8 +287,7 @@ namespace Sysatro.Edsim.ModLib
         public static double UsrUnitValue(TSymbol symbol, double value)
         {
             if (symbol.ExtSymbol != null) symbol = symbol.ExtSymbol;
-            // Object must be non-null when the unit is molar.
-            if (symbol.Unit.IsMolar && symbol.Object.Substance != null)
+            if (symbol.Unit.IsMolar && symbol.Object != null && symbol.Object.Substance != null)
                 return value / symbol.Object.Substance.MolWeight / symbol.Unit.Factor;
             else
                 return value / symbol.Unit.Factor;
@@ -306,7 +305,7 @@ namespace Sysatro.Edsim.ModLib
         public static double StdUnitValue(TSymbol symbol, double value)
         {
             if (symbol.ExtSymbol != null) symbol = symbol.ExtSymbol;
-            if (symbol.Unit.IsMolar && symbol.Object.Substance != null)
+            if (symbol.Unit.IsMolar && symbol.Object != null && symbol.Object.Substance != null)
                 return value * symbol.Object.Substance.MolWeight * symbol.Unit.Factor;
             else
                 return value * symbol.Unit.Factor;

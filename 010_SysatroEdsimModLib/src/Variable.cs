@@ -235,7 +235,7 @@ namespace Sysatro.Edsim.ModLib
         {
             double sub = 1.0;
             double fac = symbol.Unit.Factor;
-            if (symbol.Unit.IsMolar && symbol.Object.Substance != null)
+            if (symbol.Unit.IsMolar && symbol.Object != null && symbol.Object.Substance != null)
                 sub = symbol.Object.Substance.MolWeight;
             double total = sub * fac;
             if (exp == 2)
