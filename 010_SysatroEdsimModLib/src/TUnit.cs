@@ -133,9 +133,9 @@ namespace Sysatro.Edsim.ModLib
 		public string ToSource()
 		{
 			string quantity = "TQuantity." + Quantity.Name;
-			// Factor goes through culture-dependent ToString, which can write a comma into the
-			// generated source.
-			string strUnit = ", \"" + Name + "\", " + Factor + ", " + (IsMolar ? "true" : "false");
+			// Factor is written with the invariant culture, so the generated source always uses a
+			// period as decimal separator.
+			string strUnit = ", \"" + Name + "\", " + Factor.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + (IsMolar ? "true" : "false");
 	
 			// Check standard quantity
 			if (TQuantity.Quantities.ContainsKey(Quantity.Name))
