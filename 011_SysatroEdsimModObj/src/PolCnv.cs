@@ -67,7 +67,8 @@ namespace Sysatro.Edsim.ModObj {
                         // Distribution nodes are not peripheral compartments; the compartment is
                         // the target of the first link leaving the node, and its name supplies the
                         // suffix digit used below.
-                        TObject dst = model.Links.Where(lnk2 => lnk2.source.Name == name).FirstOrDefault().target;
+                        TObject dst = model.Links.Where(lnk2 => lnk2.source.Name == name).FirstOrDefault()?.target;
+                        if (dst == null) return null;
                         name = dst.Name;
                         comps.Add(dst);
                     } else comps.Add(obj);
