@@ -36,7 +36,8 @@ namespace Sysatro.Edsim.ModObj
         }
         public override void Init()
         {
-            EventObject = Model.Sys;
+            if (EventObject == null)
+                EventObject = Model.Sys;
         }
         public override void Connect()
         {
