@@ -135,8 +135,13 @@ namespace Sysatro.Edsim.ModObj
                 // sample.
                 Model.Observations.Sort();
                 qlist.Sort();
-                qobs = new Queue<TObservation>(qlist);
-            } 
+            }
+            else
+            {
+                qlist.AddRange(Model.Observations.Where(obs => obs.Variable == Vobs));
+                qlist.Sort();
+            }
+            qobs = new Queue<TObservation>(qlist);
         }
 
         /// <summary>
