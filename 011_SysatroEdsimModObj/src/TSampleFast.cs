@@ -144,8 +144,8 @@ namespace Sysatro.Edsim.ModObj
         public override void Event(bool pre)
         {
             TEvent evt = Model.Events[Model.EventIndex];
-            // Only input events count as doses.
-            if (!(evt.Object is TInput))
+            // Without own events, only input events count as doses.
+            if (Events.Count == 0 && !(evt.Object is TInput))
                 return;
 
             // Once own events are defined, events from other objects are ignored.

@@ -142,6 +142,25 @@ namespace Edsim.Tests {
       }
 
       [Fact]
+      public void FastSampleToolSamplesAfterItsOwnEvents() {
+         var m = new TModel();
+         var input = (TInjection)m.AddObject("I", new TInjection());
+         var c = (TCompartment)m.AddObject("C01", new TCompartment());
+         m.AddObject("E", new TElimination());
+         var s = (TSampleFast)m.AddObject("S", new TSampleFast());
+         m.Link("I", "C01");
+         m.Link("C01", "E");
+         m.Link("C01", "S");
+         input.AddEvent(100, 0, 0, 0, 1);
+         s.AddEvent(0, 1, 0, 0, 1);
+         s.Tobs.Value = 1;
+         m.Build();
+         Run(m, c.C);
+         // sampled at the first step 1 h after its own event at 1 h, not after the dose
+         Assert.InRange(s.Vobs.Value, 100 * Math.Exp(-0.22), 100 * Math.Exp(-0.2));
+      }
+
+      [Fact]
       public void ClosedFormToolsMatchTheCompartmentModel() {
          var m = new TModel();
          var input = (TInjection)m.AddObject("I", new TInjection());
