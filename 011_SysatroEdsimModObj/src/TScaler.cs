@@ -26,7 +26,7 @@ namespace Sysatro.Edsim.ModObj
                 // The unit of A is built as M's unit per PV's unit and fixed, so it cannot be
                 // changed by the user afterwards.
                 string UName = M.Unit.Name + "/" + PV.Unit.Name;
-                double UFactor = M.Unit.Factor * PV.Unit.Factor;
+                double UFactor = M.Unit.Factor / PV.Unit.Factor;
                 bool UIsMolar = M.Unit.IsMolar;
                 A.Unit = new TUnit(UName, UFactor, UIsMolar);
                 A.Unit.IsFixed = true;
