@@ -105,9 +105,9 @@ public class XInsulin : TCompLinked
         {
             th = t;               
         }
-        // Recomputed every step from the current kx0 and kix; if kix is zero the result is
+        // Recomputed every step from the current kx0 and kix; if kx0 is zero the result is
         // infinite.
-        Si.Value = P2 / P3;                        // insulin sensitivity
+        Si.Value = P3 / P2;                        // insulin sensitivity
     }
 
     // calculates the derivatives
