@@ -73,7 +73,7 @@ namespace Sysatro.Edsim.ModObj
     public override void CalcNorm()
     {
       // Setting receptor synthesis equal to degradation keeps RT at RT0 while DR is 1.
-      kSR.Value = kDR.Value;
+      kSR.Value = kDR.Value * RT0.Value;
       BGN.Value = C.Value / Kd.Value;
       // Endogenous and exogenous agonist compete for the same receptor, so their normalized
       // concentrations add in the occupancy term.
