@@ -54,7 +54,7 @@ namespace Sysatro.Edsim.ModObj {
 
         public override void CalcNorm() {
             // Post event time is simulation time offset by the Tnul symbol value.
-            Tpet.Value = Sys.Tsim.Value + Tnul.Value;
+            Tpet.Value = Math.Max(0d, Sys.Tsim.Value - Tnul.Value);
             // At Tpet = T50, sigmoidal mode gives Fnul*(1 + Fmax/2). As Tpet grows both modes
             // approach Fnul*(1 + Fmax).
             if (Mode.Value == 0)

@@ -161,6 +161,21 @@ namespace Edsim.Tests {
       }
 
       [Fact]
+      public void TrendCovariateRisesFromItsEventTime() {
+         var m = new TModel();
+         var ev = (XEvent)m.AddObject("EV", new XEvent());
+         var trend = (XTrend)m.AddObject("T", new XTrend());
+         m.Link("EV", "T");
+         ev.Factor.Value = 5;   // the event time the trend reads
+         trend.Mode.Value = 1;
+         m.Build();
+         var rows = Run(m, trend.Factor);
+         Assert.Equal(1, At(rows, 4), 6);
+         // T50 = 1 h after the event, half of Fmax
+         Assert.Equal(1.5, At(rows, 6), 6);
+      }
+
+      [Fact]
       public void ClosedFormToolsMatchTheCompartmentModel() {
          var m = new TModel();
          var input = (TInjection)m.AddObject("I", new TInjection());
