@@ -147,7 +147,7 @@ namespace Sysatro.Edsim.ModWrk
     {
       // Generate inter-parameter correlations
 
-      XElement cors = doc.XPathSelectElement("TWorkModel/Correlations");
+      XElement cors = doc.Root.Element("Correlations");
       if (cors != null) {
         foreach (XElement cor in cors.Descendants("Correlation")) {
           string parm1 = cor.Attribute("parm1").Value;
@@ -161,7 +161,7 @@ namespace Sysatro.Edsim.ModWrk
 
       // Generate inter-partition correlations
 
-      cors = doc.XPathSelectElement("TWorkModel/Porrelations");
+      cors = doc.Root.Element("Porrelations");
       if (cors != null) {
         foreach (XElement cor in cors.Descendants("Porrelation")) {
           string parm1 = cor.Attribute("parm1").Value;
