@@ -263,9 +263,8 @@ namespace Sysatro.Edsim.PlugIns
             var time = (double)output.Offset(index, 0).Value;
             if (time < axisX.MinimumScale || time > axisX.MaximumScale)
             {
-                // Picks the page that holds the time. This works from zero and ignores xMin, so it
-                // matches ChangePage only when xMin is 0.
-                pnum = (int)(time / psize);
+                // Picks the page that holds the time, counted from xMin as in ChangePage.
+                pnum = (int)((time - xMin) / psize);
                 ChangePage(0);
             }
 
@@ -386,7 +385,7 @@ namespace Sysatro.Edsim.PlugIns
                 var refIndex = FindIndex(xMin + offset);
                 // AUCC at the reference event becomes the zero point for the AUCC shown from now
                 // on.
-                AUCCref = (double)output.Offset(refIndex, iAUCC).Value;
+                AUCCref = iAUCC >= 0 ? (double)output.Offset(refIndex, iAUCC).Value : 0;
                 Track(txtSimAUCC, index, iAUCC, AUCCref);
             }
         }
