@@ -720,9 +720,12 @@ namespace Sysatro.Edsim.PlugIns
                     }
                 }
 
-                // Ctrl+F, and F alone, are always swallowed, even when the cell has no name.
-                e.Handled = e.SuppressKeyPress = true;
-                return;
+                // Ctrl+F is always swallowed, even when the cell has no name.
+                if ((e.Modifiers & Keys.Control) == Keys.Control)
+                {
+                    e.Handled = e.SuppressKeyPress = true;
+                    return;
+                }
             }
 
             // need to handle backspace to handle
@@ -1026,9 +1029,8 @@ namespace Sysatro.Edsim.PlugIns
 
         private DateTime FindLastDate(IRange cell, int offset = 0)
         {
-            // Outside History the cell's own value is used directly, so it must already hold a
-            // number.
-            if (view.ActiveSheet != wsHistory) return DateTime.FromOADate((double)cell.Value);
+            // Outside History the cell's own value is used directly. An empty cell gives today.
+            if (view.ActiveSheet != wsHistory) return cell.Value != null ? DateTime.FromOADate((double)cell.Value) : DateTime.Now.Date;
 
             // The search walks upward from the cell to the first row of the data block. When no
             // value is found, it returns today.
@@ -1043,7 +1045,7 @@ namespace Sysatro.Edsim.PlugIns
 
         private double FindLastTime(IRange cell, int offset = 0)
         {
-            if (view.ActiveSheet != wsHistory) return (double)cell.Value;
+            if (view.ActiveSheet != wsHistory) return cell.Value != null ? (double)cell.Value : 0d;
 
             while (cell.Row - offset >= rngHisData.Row)
             {
