@@ -732,7 +732,8 @@ namespace Sysatro.Edsim.PlugIns
       mwp.Drug.Tdur = txtTdur.Value.Convert<double>(0.0);
       mwp.Drug.Tinf = txtTinf.Value.Convert<double>(0.0);
       mwp.Drug.LTarget = (ELTarget)Enum.Parse(typeof(ELTarget), txtLTarget.Text, true);
-      mwp.Drug.MTarget = (EMTarget)Enum.Parse(typeof(EMTarget), txtMTarget.Text, true);
+      if (!chxSingle.Checked)
+        mwp.Drug.MTarget = (EMTarget)Enum.Parse(typeof(EMTarget), txtMTarget.Text, true);
       mwp.Drug.pSS = txtpSST.Value.Convert<double>(0.0);
       mwp.Drug.Ttop = txtTtop.Value.Convert<double>(0.0);
       mwp.Drug.Tdal = txtTdal.Value.Convert<double>(0.0);
@@ -789,7 +790,7 @@ namespace Sysatro.Edsim.PlugIns
     // Apply the user regimen as new input
     void ApplyUserRegimen()
     {
-      if (reg == null)
+      if (reg == null || reg.User == null)
         return;
 
       // First sync with the GUI
@@ -886,7 +887,7 @@ namespace Sysatro.Edsim.PlugIns
     // Update the regimen only for user changes
     void UpdateRegimen()
     {
-      if (reg == null)
+      if (reg == null || reg.User == null)
         return;
 
       // Start timer
@@ -1187,7 +1188,7 @@ namespace Sysatro.Edsim.PlugIns
     // Copy the regimen form the GUI to the user defined calculated regimen
     void ReadReg()
     {
-      if (reg == null)
+      if (reg == null || reg.User == null)
         return;
       reg.User.UnitLoad = txtLoad.Value.Convert<double>(0.0);
       reg.User.UnitDose = txtDose.Value.Convert<double>(0.0);

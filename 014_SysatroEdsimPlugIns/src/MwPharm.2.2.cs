@@ -132,6 +132,7 @@ namespace Sysatro.Edsim.PlugIns
         DosingUpdate(); // to get new reg
       }
       Mwp2Eds(mwp.Patient.Hsd); ReadReg();
+      if (reg?.User == null) return;
       
       const bool update = false; // maintain clearance (ms) and vol1 etc. better done outside
       bool opti = true;

@@ -74,11 +74,14 @@ namespace Sysatro.Edsim.PlugIns
       
       // Unit labels sit 12 columns right of each value cell. Rate is shown per hour only in single
       // mode.
-      txtLoad.Offset(0, 12).Value = input.Dose.Unit.Name;
-      if (!chxSingle.Checked)
-        txtDose.Offset(0, 12).Value = input.Dose.Unit.Name;
-      else
-        txtDose.Offset(0, 12).Value = input.Dose.Unit.Name + "/h";
+      if (input != null)
+      {
+        txtLoad.Offset(0, 12).Value = input.Dose.Unit.Name;
+        if (!chxSingle.Checked)
+          txtDose.Offset(0, 12).Value = input.Dose.Unit.Name;
+        else
+          txtDose.Offset(0, 12).Value = input.Dose.Unit.Name + "/h";
+      }
       txtMin.Offset(0, 12).Value = ((TTool)robj).M.Unit.Name;
       txtMax.Offset(0, 12).Value = ((TTool)robj).M.Unit.Name;
       txtAve.Offset(0, 12).Value = ((TTool)robj).M.Unit.Name;
@@ -103,7 +106,8 @@ namespace Sysatro.Edsim.PlugIns
       mwp.Drug.LTarget = (ELTarget)Enum.Parse(typeof(ELTarget), txtLTarget.Text, true);
       // Enum.Parse throws if the MTarget cell is empty or holds no known name. That cell is left
       // unwritten when MTarget is AVE.
-      mwp.Drug.MTarget = (EMTarget)Enum.Parse(typeof(EMTarget), txtMTarget.Text, true);
+      if (!chxSingle.Checked)
+        mwp.Drug.MTarget = (EMTarget)Enum.Parse(typeof(EMTarget), txtMTarget.Text, true);
       mwp.Drug.pSS = txtpSST.Value.Convert<double>(null, 0);
 
       mwp.Drug.Ttop = txtTtop.Value.Convert<double>(null, 0);
@@ -206,7 +210,7 @@ namespace Sysatro.Edsim.PlugIns
     private void UpdateRegimen()
     {
       // Avoid problems when reg is not yet created yet
-      if (reg == null) return;
+      if (reg == null || reg.User == null) return;
 
       Tick(true);
       // It's necessary to manually read the cells and apply all settings.
@@ -473,7 +477,7 @@ namespace Sysatro.Edsim.PlugIns
 
     private void ReadReg()
     {
-      if (reg == null) return;
+      if (reg == null || reg.User == null) return;
 
       reg.User.UnitLoad = txtLoad.Value.Convert<double>(null, 0);
       reg.User.UnitDose = txtDose.Value.Convert<double>(null, 0);
@@ -633,6 +637,7 @@ namespace Sysatro.Edsim.PlugIns
       }
       finally
       {
+        reg.Model.Simulator.OutputEvent -= SimOutput;
         // Restore current settings
         reg.Model.Simulator.Settings.Preset = preset;
 
