@@ -89,7 +89,7 @@ partial class MwPharm {
             double value = MathExt.Convert<double>(range.Value, null, 0d);
             Parms[r].UnitValue = value;
         } else {
-            string text = range.Value.ToString();
+            string text = range.Value == null ? "" : range.Value.ToString();
             if (text == Bayes[0]) {
                 Parms[r].Fitted = false;
             } else if (text == Bayes[1]) {
@@ -247,7 +247,7 @@ partial class MwPharm {
                     variable.Sd3 = 0d;
                     variable.Weighting = EWeighting.WLSS;
             chxFitBayes.Checked = true;
-            ListParms();
+            ApplyBayes();
         }
     }
 }

@@ -323,6 +323,10 @@ namespace Edsim.Tests {
          s.Answer(DialogResult.OK);
          s.Click("butFitGenBayes");
          Assert.Equal(0.03, double.Parse(parms.Cells[Row("E.k"), 6].Text), 6);
+         // and ticks the Bayes box, which switches the fit to Bayesian as a tick by hand does
+         Assert.True(s.Model.Fitter.Settings.Bayes);
+         s.Type(parms.Cells[Row("E.k"), 14].Address, "Non-Bayesian");
+         s.Type(parms.Cells[Row("C01.V"), 14].Address, "Non-Bayesian");
          // the algorithm chosen fits: two levels, two parameters, k = ln(30/6)/11, 30 = 500/V·e^(−k)
          Choose(s, "txtFitAlgo", "Nelder-Mead");
          s.Click("butFit");
