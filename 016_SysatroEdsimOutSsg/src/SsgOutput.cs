@@ -950,8 +950,8 @@ namespace Sysatro.Edsim.OutSsg
                     XmlElement p = (XmlElement)c.AppendChild(doc.CreateElement("Point"));
                     // Values are padded to 16 characters. LoadECX trims that padding again before
                     // it uses them.
-                    p.SetAttribute("x", string.Format("{0,-16}", x[i, 0]));
-                    p.SetAttribute("y", string.Format("{0,-16}", y[i, 0]));
+                    p.SetAttribute("x", string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0,-16}", x[i, 0]));
+                    p.SetAttribute("y", string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0,-16}", y[i, 0]));
                     }
 
 
@@ -1050,8 +1050,8 @@ namespace Sysatro.Edsim.OutSsg
                 object[,] y = (object[,])outSheet.Range[s.Values.ToString().Split('!')[1]].Cells.Value;
                 for (int k = 0; k < x.Length; k++)
                     {
-                    res[j, 0] = x[k, 0].ToString();
-                    res[j, i] = y[k, 0].ToString();
+                    res[j, 0] = Convert.ToString(x[k, 0], System.Globalization.CultureInfo.InvariantCulture);
+                    res[j, i] = Convert.ToString(y[k, 0], System.Globalization.CultureInfo.InvariantCulture);
                     j++;
                     }
 
