@@ -368,15 +368,16 @@ namespace Sysatro.Edsim.PluLib
     {
       bool[] unp = UnProtect(view.ActiveSheet);
       
-      // Clears Return-as-Tab and rebuilds the input-cell list on every update, since the active
-      // sheet may have changed.
-      enter = false;
-      // The field list is built while protection is lifted, from the used range of the active
-      // worksheet.
-      cells = Navigation.BuildFieldList(view.ActiveWorksheet.UsedRange);
-
       try
       {
+        // Clears Return-as-Tab and rebuilds the input-cell list on every update, since the active
+        // sheet may have changed.
+        enter = false;
+        // The field list is built while protection is lifted, from the used range of the active
+        // worksheet.
+        if(view.ActiveWorksheet != null)
+          cells = Navigation.BuildFieldList(view.ActiveWorksheet.UsedRange);
+
         OnUpdate(e);
       }
       finally
