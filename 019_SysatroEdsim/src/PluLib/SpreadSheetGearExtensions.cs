@@ -31,7 +31,13 @@ namespace Sysatro.Edsim.PluLib
 
       // Simmulate the command history
       IConvertible c = value as IConvertible;
-      System.Windows.Forms.Clipboard.SetText(c.ToString(v.ActiveWorkbookSet.Culture));
+      string text = c == null ? null : c.ToString(v.ActiveWorkbookSet.Culture);
+      if(string.IsNullOrEmpty(text))
+      {
+        range.Value = value;
+        return;
+      }
+      System.Windows.Forms.Clipboard.SetText(text);
       v.Paste();
     }
   }
