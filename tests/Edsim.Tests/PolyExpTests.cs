@@ -69,6 +69,11 @@ namespace Edsim.Tests {
          // rate = Cave·CL = 1.5/h; duration until 99 % of the plateau: ln 100/k
          Assert.Equal(Math.Log(100) / 0.1, p.Tinf, 2);
          Assert.Equal(1.5 * p.Tinf, p.Dose, 3);
+         // an infusion longer than 100/k h has no profile, and the lag time stays
+         var q = OneCompartment(ERoa.IFS, 1, 24, 1, 2000);
+         q.t0 = 2;
+         Assert.False(q.CalcProf());
+         Assert.Equal(2, q.t0);
       }
 
       [Fact]

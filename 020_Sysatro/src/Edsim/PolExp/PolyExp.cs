@@ -124,7 +124,7 @@ namespace Sysatro.Edsim.PolExp
         public bool CalcReg(int idx = 1, bool free = true)
         {
             // The lag time is zeroed during planning so that targets are met on the dosing grid,
-            // and it is restored at the end. An early return leaves t0 at zero.
+            // and it is restored at the end, also on an early return.
             double tnul = t0;
             t0 = 0.0;
             bool result = true;
@@ -148,10 +148,12 @@ namespace Sysatro.Edsim.PolExp
                     case EMTarget.MIN_MAX: // interval and start dose calc
                         if (!CalcTint(idx, free)) 
                         { 
+                            t0 = tnul;
                             return false;
                         }
                         if (!CalcDm(idx, free)) 
                         { 
+                            t0 = tnul;
                             return false; 
                         }
                         break;
@@ -179,6 +181,7 @@ namespace Sysatro.Edsim.PolExp
                         }
                         break;
                     default:
+                        t0 = tnul;
                         return false;
                 }
             }
@@ -310,7 +313,7 @@ namespace Sysatro.Edsim.PolExp
             {
                 // An infusion longer than 100 fast-phase half-lives (by rate) is refused; the
                 // profile is left unchanged.
-                if (Tinf > 100 / L[1]) { return false; }
+                if (Tinf > 100 / L[1]) { t0 = tnul; return false; }
                 double tss = Tinf;
                 // Steady-state concentration of an infusion: rate/CL. For example Dose 120 over
                 // Tinf 12 with CL 5 gives 2.
@@ -609,7 +612,7 @@ namespace Sysatro.Edsim.PolExp
                 if (MTarget == EMTarget.AVE_INT || MTarget == EMTarget.AVE_MIN)
                 {
                     cmax = 0;
-                    for (int n = 1; n <= Ndos; n++) { cmax = Math.Max(cmax, Auc(Tint, n, false, idx, free, 0, null, true)); }
+                    for (int n = 1; n <= Ndos; n++) { cmax = Math.Max(cmax, Auc(0, n, false, idx, free, 0, null, true)); }
                     return CaveT - cmax;
                 }
                 else
