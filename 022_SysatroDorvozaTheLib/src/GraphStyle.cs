@@ -48,11 +48,17 @@ namespace Sysatro.Edsim.TheLib
         {
             Color axiscolor = Theme.ColorFromRGB(AxisColor);
 
-            chart.Axes[AxisType.Category, AxisGroup.Primary].Format.Line.ForeColor.RGB = axiscolor;
-            chart.Axes[AxisType.Category, AxisGroup.Primary].TickLabels.Font.Color = axiscolor;
+            if (chart.HasAxis[AxisType.Category, AxisGroup.Primary])
+            {
+                chart.Axes[AxisType.Category, AxisGroup.Primary].Format.Line.ForeColor.RGB = axiscolor;
+                chart.Axes[AxisType.Category, AxisGroup.Primary].TickLabels.Font.Color = axiscolor;
+            }
 
-            chart.Axes[AxisType.Value, AxisGroup.Primary].Format.Line.ForeColor.RGB = axiscolor;
-            chart.Axes[AxisType.Value, AxisGroup.Primary].TickLabels.Font.Color = axiscolor;
+            if (chart.HasAxis[AxisType.Value, AxisGroup.Primary])
+            {
+                chart.Axes[AxisType.Value, AxisGroup.Primary].Format.Line.ForeColor.RGB = axiscolor;
+                chart.Axes[AxisType.Value, AxisGroup.Primary].TickLabels.Font.Color = axiscolor;
+            }
 
             // Secondary axes are only recoloured when the chart already has them; they are never
             // created here.
