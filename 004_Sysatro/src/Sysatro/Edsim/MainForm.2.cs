@@ -495,8 +495,7 @@ namespace Sysatro.Edsim
 				this.numericUpDowns[i].Minimum = this.numericUpDowns[i].Maximum = new decimal(1);
 				this.unitLabels[i].Visible = this.numericUpDowns[i].Visible = false;
 
-				ToolTip slTip = this.sliderTip;
-				slTip.SetToolTip(this.labels[i], null);
+				this.sliderTip.SetToolTip(this.labels[i], null);
 			}
 		}
 
@@ -511,8 +510,7 @@ namespace Sysatro.Edsim
 				// --- reset
 
 				this.OutputValueBoxes[i].Text = this.OutputUnitLabels[i].Text = "";
-				ToolTip slTip = this.sliderTip;
-				slTip.SetToolTip(this.OutputUnitLabels[i], null);
+				this.sliderTip.SetToolTip(this.OutputUnitLabels[i], null);
 			}
 		}
 
@@ -615,8 +613,7 @@ namespace Sysatro.Edsim
 				this.inputTextBoxes[i].Text = ws.Max.ToString(Culture);
 				this.labels[i].Text         = ws.Symbol.Unit.Name;
 
-				ToolTip slTip = this.sliderTip;
-				slTip.SetToolTip(this.labels[i], this.labels[i].Text);
+				this.sliderTip.SetToolTip(this.labels[i], this.labels[i].Text);
 
 				// --- set enabled
 

@@ -328,8 +328,7 @@ namespace Sysatro.Edsim
                 // Setting both bounds to 1 keeps the Value of 1 assigned just above within range.
                 numericBoxes[i].Minimum = numericBoxes[i].Maximum = decimal.One;
                 unitLabels[i].Visible = numericBoxes[i].Visible = false;
-                ToolTip tp = this.labelTip;
-                tp.SetToolTip(captionLabels[i], null);
+                this.labelTip.SetToolTip(captionLabels[i], null);
             }
         }
 
@@ -339,8 +338,7 @@ namespace Sysatro.Edsim
             {
                 RebindControlProperty(choiceCombos[i], "SelectedValueChanged", this.OnOutputSymbolChanged, "Text", "");
                 formulaBoxes[i].Text = hintLabels[i].Text = "";
-                ToolTip tp = this.labelTip;
-                tp.SetToolTip(hintLabels[i], null);
+                this.labelTip.SetToolTip(hintLabels[i], null);
             }
         }
 
@@ -423,8 +421,7 @@ namespace Sysatro.Edsim
                 valueBoxes[i].Text = slider.Min.ToString(culture);
                 labelBoxes[i].Text = slider.Max.ToString(culture);
                 captionLabels[i].Text = slider.Symbol.Unit.Name;
-                ToolTip tp = this.labelTip;
-                tp.SetToolTip(captionLabels[i], captionLabels[i].Text);
+                this.labelTip.SetToolTip(captionLabels[i], captionLabels[i].Text);
                 unitLabels[i].Visible = slider.Symbol is TEvtConstant;
                 numericBoxes[i].Visible = slider.Symbol is TEvtConstant;
                 inputBoxes[i].Enabled = valueBoxes[i].Enabled = labelBoxes[i].Enabled = 
@@ -446,8 +443,7 @@ namespace Sysatro.Edsim
 
                 formulaBoxes[i].Text = MathExt.Round(output.Symbol.UnitValue, 10).ToString(culture);
                 hintLabels[i].Text = output.Symbol.Unit.Name;
-                ToolTip tp = this.labelTip;
-                tp.SetToolTip(hintLabels[i], hintLabels[i].Text);
+                this.labelTip.SetToolTip(hintLabels[i], hintLabels[i].Text);
                 i++;
             }
         }

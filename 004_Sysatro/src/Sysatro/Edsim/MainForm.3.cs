@@ -36,8 +36,7 @@ namespace Sysatro.Edsim
 				// Rounded to 10 decimal places and formatted with the form's culture.
 				OutputValueBoxes[n].Text = MathExt.Round(o.Symbol.UnitValue, 10).ToString(Culture);
 				OutputUnitLabels[n].Text = o.Symbol.Unit.Name;
-				ToolTip ttip = this.sliderTip;
-				ttip.SetToolTip(OutputUnitLabels[n], OutputUnitLabels[n].Text);
+				this.sliderTip.SetToolTip(OutputUnitLabels[n], OutputUnitLabels[n].Text);
 				n += 1;
 			}
 		}
