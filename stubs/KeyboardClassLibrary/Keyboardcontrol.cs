@@ -1,6 +1,6 @@
 // Stand-in written for this project (Edsim), not the vendor's code. It stands for
 // KeyboardClassLibrary, an outside on-screen keyboard control that no package registry serves.
-// Only what 019_SysatroEdsim/src/VirtualKeyboard.cs uses: a grid of buttons that raises
+// Only what SysatroEdsimPluLib/src/VirtualKeyboard.cs uses: a grid of buttons that raises
 // UserKeyPressed with the key as a SendKeys string ("a", "A", "{BACKSPACE}", "{ENTER}", "+{TAB}").
 using System;
 using System.Collections.Generic;

@@ -74,7 +74,7 @@ namespace Edsim.Tests {
       [Fact]
       public void ObjectLibrarySourcesCompileIntoModObj() {
          string dir = TempDir();
-         string src = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "011_SysatroEdsimModObj", "src");
+         string src = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "SysatroEdsimModObj", "src");
          foreach (string f in Directory.GetFiles(src, "*.cs", SearchOption.AllDirectories))
             File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
          Assert.True(TWorkModel.CompileCSH(dir, out string errors), errors);

@@ -60,7 +60,7 @@ namespace Edsim.Tests {
             File.Copy(Path.Combine(Dir, "Edsim.unt.xml"), Path.Combine(Dir, "MwPharmHost.unt.xml"), true);
             Copy(Path.Combine(Bin, "PlugIns"), Path.Combine(Dir, "PlugIns"));
             // the shipped settings: a start of the program from bin/ writes its own connection there
-            File.Copy(Path.Combine(Bin, "..", "014_SysatroEdsimPlugIns", "data", "MwPharm.xml"), Path.Combine(Plug, "MwPharm.xml"), true);
+            File.Copy(Path.Combine(Bin, "..", "SysatroEdsimPlugIns/MwPharm", "data", "MwPharm.xml"), Path.Combine(Plug, "MwPharm.xml"), true);
             Copy(Path.Combine(Bin, "Models", "EDX", "MwPharm"), Path.Combine(Dir, "Models", "EDX", "MwPharm"));
             // a fresh database from the shipped schema and seed
             string db = Path.Combine(Dir, "MwPharm.db3");

@@ -65,7 +65,7 @@ namespace Edsim.Tests {
 
       static WorkbookView View() {
          var view = new WorkbookView();
-         string file = Path.Combine(Root, "004_Sysatro", "src", "Sysatro", "Edsim", "Views", "Charts.xlsx");
+         string file = Path.Combine(Root, "SysatroEdsim", "src", "Sysatro", "Edsim", "Views", "Charts.xlsx");
          view.WorkbookSetState = Convert.ToBase64String(File.ReadAllBytes(file));
          return view;
       }
