@@ -143,15 +143,9 @@ namespace Edsim.Tests {
 
       [Fact]
       public void FastSampleToolSamplesAfterItsOwnEvents() {
-         var m = new TModel();
-         var input = (TInjection)m.AddObject("I", new TInjection());
-         var c = (TCompartment)m.AddObject("C01", new TCompartment());
-         m.AddObject("E", new TElimination());
+         var m = OneCompartment(new TInjection(), out var c);
          var s = (TSampleFast)m.AddObject("S", new TSampleFast());
-         m.Link("I", "C01");
-         m.Link("C01", "E");
          m.Link("C01", "S");
-         input.AddEvent(100, 0, 0, 0, 1);
          s.AddEvent(0, 1, 0, 0, 1);
          s.Tobs.Value = 1;
          m.Build();
