@@ -135,7 +135,7 @@ public class Regimen : Object
 
 	private void Monitor(double Tsim, ref bool abort)
 	{
-		if (sw.ElapsedMilliseconds > TimeOut)
+		if (sw != null && sw.ElapsedMilliseconds > TimeOut)
 			throw new TimeOutException();
 	}
 
@@ -301,8 +301,8 @@ public class Regimen : Object
 			{
 				TCompartment comp = MyVar.Object as TCompartment;
 
-				// A baseline at or above the minimum target makes the lower bound unreachable.
-				if (comp != null && comp.Cb.Value >= VTmin)
+				// A baseline above the minimum target makes the lower bound unreachable.
+				if (comp != null && comp.Cb.Value > VTmin)
 					throw new Exception(string.Format("Baseline parameter {0} exceeds minimum target value.", comp.Cb.FullName));
 			}
 

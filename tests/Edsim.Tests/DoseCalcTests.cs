@@ -164,6 +164,11 @@ namespace Edsim.Tests {
             // average with the peak: x/(1 − e^(−x)) = Cmax/Cave, x = 1.59362; the load V·Cmax
             target("AVE_MAX");
             exact(V * Cmax, Cave * CL * 15.9362, 15.9362);
+            // a minimum target of zero, which this target leaves free, is no higher than the zero baseline
+            h.Status.Clear();
+            h.Type("Main", "txtVmin", "0");
+            Assert.DoesNotContain(h.Status, s => s.StartsWith("ERROR"));
+            h.Type("Main", "txtVmin", "2");
             // average at the drug's interval of 12 h: Dose = Cave·CL·12, the load D/(1 − e^(−k·12)) starts at steady state
             target("AVE_INT");
             exact(Cave * CL * 12 / (1 - Math.Exp(-K * 12)), Cave * CL * 12, 12);
