@@ -387,15 +387,15 @@ namespace Sysatro.Edsim.ModLib
             get {
                 if (Table == null || Object.Model.Sys.Tend.Value == 0)
                     return base.Value;
-                // Position in the table, e.g. Tsim 5, Tend 10 and 4 entries give 2.0, so Table[2].
-                double tab = Object.Model.Sys.Tsim.Value / Object.Model.Sys.Tend.Value * Table.Length;
+                // Position in the table, e.g. Tsim 5, Tend 10 and 5 entries give 2.0, so Table[2].
+                double tab = Object.Model.Sys.Tsim.Value / Object.Model.Sys.Tend.Value * (Table.Length - 1);
                 int up = (int)tab;
                 double low = tab - up;
 
                 if (tab <= 0)
                     return Table[0];
 
-                // Positions within the last interval hold the last entry instead of interpolating.
+                // From Tend on, the last entry holds.
                 if (tab >= Table.Length - 1)
                     return Table[Table.Length - 1];
                 return  Table[up] + low * (Table[up + 1] - Table[up]);

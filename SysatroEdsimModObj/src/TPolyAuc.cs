@@ -50,12 +50,13 @@ namespace Sysatro.Edsim.ModObj
 
             foreach (PolyExp pe in polyList)
             {
-                // Only observed outputs are integrated; an unobserved output stays at zero.
+                // Only observed outputs are integrated; an unobserved output stays at zero. AUCC is
+                // also integrated for AVEC, which is derived from it.
                 if (AVE.Observed)
                     AVE.Value += pe.Auc(Sys.Tsim.Value, N: 0, all: false, idx: 1, free: false, Tsta: 0, times: times, ave: true);
                 if (AUC.Observed)
                     AUC.Value += pe.Auc(Sys.Tsim.Value, N: 0, all: false, idx: 1, free: false, Tsta: 0, times: times, ave: false);
-                if (AUCC.Observed)
+                if (AUCC.Observed || AVEC.Observed)
                     AUCC.Value += pe.Auc(Sys.Tsim.Value, N: 0, all: true, idx: 1, free: false, Tsta: 0, times: times, ave: false);
             }
 

@@ -170,6 +170,17 @@ namespace Edsim.Tests {
       }
 
       [Fact]
+      public void PatientMeasuresFollowTheirTableOverTheRun() {
+         var m = new TModel();
+         var p = (TPatient)m.AddObject("P", new TPatient());
+         p.HistSize.Value = 4;   // five entries at 0, 6, 12, 18 and 24 h
+         m.Build();
+         double age0 = p.Age.Value;
+         var rows = Run(m, p.Age);
+         Assert.Equal(age0 + 12 / 8760.0, At(rows, 12), 9);
+      }
+
+      [Fact]
       public void ClosedFormToolsMatchTheCompartmentModel() {
          var m = new TModel();
          var input = (TInjection)m.AddObject("I", new TInjection());
@@ -185,12 +196,15 @@ namespace Edsim.Tests {
          Assert.Equal(Math.Log(2) / 0.1, pk.Thalf[0].Value, 6);
 
          var p = new TModel();
-         var poly = (TPolyExp)p.AddObject("Default", new TPolyExp());
+         var poly = (TPolyAuc)p.AddObject("Default", new TPolyAuc());
          poly.AddEvent(100, 0, 0, 12, 2);
          p.Build();
+         poly.AVEC.Observed = true;
          var rows = Run(p, poly.C);
          Assert.Equal(100 * Math.Exp(-1.0), At(rows, 10), 6);
          Assert.Equal(100 * Math.Exp(-2.4) + 100 * Math.Exp(-1.2), At(rows, 24), 6);
+         // the cumulative average over 24 h: the area of both doses, 1000·(1 − e^−2.4) + 1000·(1 − e^−1.2), over 24
+         Assert.Equal(1000 * (2 - Math.Exp(-2.4) - Math.Exp(-1.2)) / 24, poly.AVEC.Value, 2);
       }
    }
 }
