@@ -69,6 +69,20 @@ namespace Edsim.Tests {
          var m = TWorkModel.CreateFromDLL(Path.ChangeExtension(file, "dll"));
          m.Build();
          Assert.Equal(Expected, Curve(m), new Tolerance(1e-3));
+
+         // a correlation is written as a C# literal whatever the culture's decimal separator
+         var culture = System.Globalization.CultureInfo.CurrentCulture;
+         try {
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            var c = Model();
+            c.SetCorrelation("C01.V", "E.k", 0.5);
+            File.WriteAllText(file = Path.Combine(TempDir(), "Correlated.csh"), c.GetCSH("Correlated"));
+         }
+         finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+         Assert.True(TWorkModel.CompileCSH(file, out errors), errors);
+         m = TWorkModel.CreateFromDLL(Path.ChangeExtension(file, "dll"));
+         m.Build();
+         Assert.Equal(0.5, m.GetCorrelation("C01.V", "E.k"));
       }
 
       [Fact]

@@ -461,9 +461,8 @@ namespace Sysatro.Edsim.ModWrk
                 Append(3, "// Parameter Correlations");
                 foreach (KeyValuePair<Tuple<string, string>, double> item in model.Corr)
                 {
-                    // Correlation values are written with the current culture's ToString, so a
-                    // comma decimal separator would break the generated code.
-                    Append(3, "SetCorrelation(\"" + item.Key.Item1 + "\", \"" + item.Key.Item2 + "\", " + item.Value + ");");
+                    // Correlation values are written with the invariant culture, as C# literals.
+                    Append(3, "SetCorrelation(\"" + item.Key.Item1 + "\", \"" + item.Key.Item2 + "\", " + item.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) + ");");
                 }
                 Append(0, "");
             }
@@ -477,7 +476,7 @@ namespace Sysatro.Edsim.ModWrk
                 Append(3, "// Population Correlations");
                 foreach (KeyValuePair<Tuple<string, string>, double> item in model.Porr)
                 {
-                    Append(3, "SetCorrelation(\"" + item.Key.Item1 + "\", \"" + item.Key.Item2 + "\", " + item.Value + ", true);");
+                    Append(3, "SetCorrelation(\"" + item.Key.Item1 + "\", \"" + item.Key.Item2 + "\", " + item.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", true);");
                 }
                 Append(0, "");
             }
