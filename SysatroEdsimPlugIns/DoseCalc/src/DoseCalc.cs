@@ -963,6 +963,7 @@ namespace Sysatro.Edsim.PlugIns
       {
         // Stopping everything because some calculations need the exact regimen
         pman.DoStatus("ERROR: " + reg.Status);
+        Tick(false);
         return;
       }
 
@@ -970,6 +971,7 @@ namespace Sysatro.Edsim.PlugIns
       if (!reg.CalcProf(mwp.Drug.Ttop, mwp.Drug.Tdal))
       {
         pman.DoStatus("ERROR: " + reg.Status);
+        Tick(false);
         return;
       }
 
@@ -988,6 +990,7 @@ namespace Sysatro.Edsim.PlugIns
           if (!reg.CalcPrac(DU, TU, mwp.Drug.Ttop, mwp.Drug.Tdal))
           {
             pman.DoStatus("ERROR: " + reg.Status);
+            Tick(false);
             return;
           }
       }
@@ -1395,7 +1398,7 @@ namespace Sysatro.Edsim.PlugIns
     {
       // Get the required end times
       Double[] tend = new Double[6];
-      if (chxUser.Checked)
+      if (chxUser.Checked && reg.User != null)
         tend[0] = GetSimEndTime(reg.User);
       if (chxExact.Checked)
         tend[1] = GetSimEndTime(reg);

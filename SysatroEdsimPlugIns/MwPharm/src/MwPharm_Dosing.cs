@@ -273,12 +273,14 @@ namespace Sysatro.Edsim.PlugIns
       if (!reg.CalcReg())
       {
         pman.DoStatus("ERROR: " + reg.Status);
+        Tick(false);
         return;
       }
 
       if (!reg.CalcProf(mwp.Drug.Ttop, mwp.Drug.Tdal))
       {
         pman.DoStatus("ERROR: " + reg.Status);
+        Tick(false);
         return;
       }
 
@@ -297,6 +299,7 @@ namespace Sysatro.Edsim.PlugIns
         if (doseUnits != null && doseUnits.Length > 0 && !reg.CalcPrac(doseUnits, timeUnits, mwp.Drug.Ttop, mwp.Drug.Tdal))
         {
           pman.DoStatus("ERROR: " + reg.Status);
+          Tick(false);
           return;
         }
       }
@@ -683,7 +686,7 @@ namespace Sysatro.Edsim.PlugIns
     {
       double[] tend = new double[6];
 
-      if (chxUser.Checked)
+      if (chxUser.Checked && reg.User != null)
         tend[0] = GetSimEndTime(reg.User);
 
       if (chxExact.Checked)
