@@ -993,8 +993,7 @@ namespace MessageDialogs
         }
 
         /// <summary>
-        /// This handler is wired to lnkDetails' Click in InitializeComponent. The file holds the
-        /// header, the body and the hidden detail, in that order.
+        /// The file holds the header, the body and the hidden detail, in that order.
         /// </summary>
         private void lnkSaveToFile_Click(object sender, System.EventArgs e)
         {
@@ -1042,9 +1041,8 @@ namespace MessageDialogs
         }
 
         /// <summary>
-        /// This handler is wired to lnkSaveToFile's Click in InitializeComponent. Clipboard.SetText
-        /// throws for an empty string, so at least one of the header, body or detail must be
-        /// non-empty when this runs.
+        /// Clipboard.SetText throws for an empty string, so at least one of the header, body or
+        /// detail must be non-empty when this runs.
         /// </summary>
         private void lnkClipboard_Click(object sender, System.EventArgs e)
         {
@@ -1101,10 +1099,9 @@ namespace MessageDialogs
         }
 
         /// <summary>
-        /// This handler is wired to lnkClipboard's Click in InitializeComponent. It toggles between
-        /// the collapsed view (body only, no border or scroll bars) and the expanded view (body, a
-        /// blank line, then the hidden detail). The form size is not recomputed here; only the
-        /// vertical scroll bar makes longer text readable.
+        /// Toggles between the collapsed view (body only, no border or scroll bars) and the expanded
+        /// view (body, a blank line, then the hidden detail). The form size is not recomputed here;
+        /// only the vertical scroll bar makes longer text readable.
         /// </summary>
         private void lnkDetails_Click(object sender, System.EventArgs e)
         {
@@ -1270,7 +1267,7 @@ namespace MessageDialogs
 			this.lnkClipboard.Size = new System.Drawing.Size(16, 23);
 			this.lnkClipboard.TabIndex = 5;
 			this.tip.SetToolTip(this.lnkClipboard, "Click to save everything to the clipboard");
-			this.lnkClipboard.Click += new System.EventHandler(this.lnkDetails_Click);
+			this.lnkClipboard.Click += new System.EventHandler(this.lnkClipboard_Click);
 			this.lnkClipboard.MouseEnter += new System.EventHandler(this.lnkClipboard_MouseEnter);
 			this.lnkClipboard.MouseLeave += new System.EventHandler(this.lnkClipboard_MouseLeave);
 			//
@@ -1296,7 +1293,7 @@ namespace MessageDialogs
 			this.lnkSaveToFile.Size = new System.Drawing.Size(16, 23);
 			this.lnkSaveToFile.TabIndex = 4;
 			this.tip.SetToolTip(this.lnkSaveToFile, "Click to save the content to a file!");
-			this.lnkSaveToFile.Click += new System.EventHandler(this.lnkClipboard_Click);
+			this.lnkSaveToFile.Click += new System.EventHandler(this.lnkSaveToFile_Click);
 			this.lnkSaveToFile.MouseEnter += new System.EventHandler(this.lnkSaveToFile_MouseEnter);
 			this.lnkSaveToFile.MouseLeave += new System.EventHandler(this.lnkSaveToFile_MouseLeave);
 			//
@@ -1310,7 +1307,7 @@ namespace MessageDialogs
 			this.lnkDetails.Size = new System.Drawing.Size(16, 23);
 			this.lnkDetails.TabIndex = 3;
 			this.tip.SetToolTip(this.lnkDetails, "Click to show details!");
-			this.lnkDetails.Click += new System.EventHandler(this.lnkSaveToFile_Click);
+			this.lnkDetails.Click += new System.EventHandler(this.lnkDetails_Click);
 			this.lnkDetails.MouseEnter += new System.EventHandler(this.lnkDetails_MouseEnter);
 			this.lnkDetails.MouseLeave += new System.EventHandler(this.lnkDetails_MouseLeave);
 			//
