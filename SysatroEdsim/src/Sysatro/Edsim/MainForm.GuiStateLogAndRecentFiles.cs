@@ -69,9 +69,8 @@ namespace Sysatro.Edsim
 				if (obj != null && fqnm != null && fqnm != "")
 				{
 					// Only the first two dot-separated parts of the argument form the lookup key,
-					// so "a.b.c" is looked up as "a.b". An argument without a dot throws an index
-					// exception here instead of returning "Unknown".
-					string name = fqnm.Split('.')[0] + "." + fqnm.Split('.')[1];
+					// so "a.b.c" is looked up as "a.b"; an argument without a dot is looked up as it is.
+					string name = fqnm.Split('.').Length < 2 ? fqnm : fqnm.Split('.')[0] + "." + fqnm.Split('.')[1];
 					if (obj.Model.Symbols.ContainsKey(name)) result.Text = obj.Model.Symbols[name].Unit.Name;
 					else result.Text = "Unknown";
 				}
@@ -351,9 +350,9 @@ namespace Sysatro.Edsim
 
         public static bool IsKeyToggled(Keys key)
         {
-             // This also uses the asynchronous default, so the Toggled bit comes from
-             // GetAsyncKeyState rather than GetKeyState.
-             return KeyStateFlags.Toggled == (GetKeyStates(key) & KeyStateFlags.Toggled);
+             // The Toggled bit comes from GetKeyState, as the asynchronous query only reports a
+             // press since the last call.
+             return KeyStateFlags.Toggled == (GetKeyStates(key, false) & KeyStateFlags.Toggled);
         }
 
     }
