@@ -311,6 +311,26 @@ namespace Edsim.Tests {
             s.Click("butCaseDelete");
             Assert.Single(s.ListItems("lstCase"));
             Assert.Single(db.List("Casus", new TRecord { { "RefPatID", pat["PatID"] } }));
+
+            // listed by patient and drug, two courses of one drug show as one line; the active patient's
+            // line is selected, and deleting it ends the active patient
+            s.Select("lstCase", 0);
+            s.Click("butCaseCopy");
+            s.Go("Patient");
+            s.Answer(DialogResult.OK);
+            s.Click("butPatStandard");
+            s.InsertPatient("P-0002", "de Vries, Anna");
+            s.Go("Case");
+            s.Select("lstDrug", 0);
+            s.Select("lstModel", 0);
+            s.Type("txtCaseDesc", "first course");
+            s.Click("butCaseInsert");
+            s.Go("Patient");
+            s.Type("txtListMode", "2 Patients and drugs");
+            Assert.Equal(2, s.ListItems("lstPatient").Length);
+            s.Answer(DialogResult.OK);
+            s.Click("butPatDelete");
+            Assert.False(s.Shape("butPatUpdate").Visible);
          }
       }
 

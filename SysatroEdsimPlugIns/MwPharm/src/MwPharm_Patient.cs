@@ -476,11 +476,11 @@ namespace Sysatro.Edsim.PlugIns {
 				}
 
 				// Auto-selects the active patient's row. In joined modes the drug must also match.
-				// The row added last is the one selected.
+				// The row added last is the one selected; its record is taken once the duplicates
+				// are gone from patLIST.
 				if ((int)v["PatID"] == ActiveState.patID) {
 					if (listMode == '1' || ((listMode != '1') && (int)v["DrugID"] == ActiveState.drugID)) {
 						lstPatient.ListIndex = lstPatient.ListCount - 1; // synchronizes SearchState with current state
-						SelectPatient ();
 					}
 				}
 			}
@@ -490,6 +490,7 @@ namespace Sysatro.Edsim.PlugIns {
 				// Removing after the loop avoids changing patLIST while it is being enumerated.
 				SearchState.patLIST.Remove (v);
 			}
+			SelectPatient ();
 
 			if (lstPatient.ListIndex == -1) {
 				SearchState.patREC = null;
