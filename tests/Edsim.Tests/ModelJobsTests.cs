@@ -315,6 +315,12 @@ namespace Edsim.Tests {
          Pick(form, "I");
          IWorksheet sheet = Sheet(form, "Parameters");
          Assert.Equal("I TInjection", Ui(form, () => sheet.Range["ItemObject"].Text + " " + sheet.Range["ItemClass"].Text));
+         // the sheets' unit function: a symbol's full name gives its unit, a name without a dot that no symbol has gives Unknown
+         IRange unit = Ui(form, () => sheet.Range["AZ1"]);
+         form.Invoke(new Action(() => unit.Formula = "=GetUnit(\"I.Dose\")"));
+         Assert.Equal(Object<TInjection>(form, "I").Dose.Unit.Name, Ui(form, () => unit.Text));
+         form.Invoke(new Action(() => unit.Formula = "=GetUnit(\"Dose\")"));
+         Assert.Equal("Unknown", Ui(form, () => unit.Text));
          // the input's dose table: leaving the sheet keeps the dose, an edited dose is the next run's
          IRange dose = Ui(form, () => sheet.Range["ItemPlaceholder"].Cells[0, 0]);
          Assert.Equal("100", Ui(form, () => dose.Text));
