@@ -70,7 +70,8 @@ namespace Sysatro.Edsim
 				{
 					// Only the first two dot-separated parts of the argument form the lookup key,
 					// so "a.b.c" is looked up as "a.b"; an argument without a dot is looked up as it is.
-					string name = fqnm.Split('.').Length < 2 ? fqnm : fqnm.Split('.')[0] + "." + fqnm.Split('.')[1];
+					string[] parts = fqnm.Split('.');
+					string name = parts.Length < 2 ? fqnm : parts[0] + "." + parts[1];
 					if (obj.Model.Symbols.ContainsKey(name)) result.Text = obj.Model.Symbols[name].Unit.Name;
 					else result.Text = "Unknown";
 				}
